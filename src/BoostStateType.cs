@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Off is 0, the default state.
+/// </summary>
+public enum BoostStateType
+{
+    Off,
+    On,
+    Slashing
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Callback that receives the DamageData of a hit.
+/// </summary>
+public delegate void DamageDataFunction(DamageData damageData);

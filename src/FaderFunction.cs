@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Callback that receives the Fader.
+/// </summary>
+public delegate void FaderFunction(Fader fader);

@@ -1,0 +1,13 @@
+using RunnerShared;
+using UnityEngine;
+
+/// <summary>
+/// Runs in edit mode as well as play mode.
+/// </summary>
+[ExecuteInEditMode]
+public class FoliageEditor : MonoBehaviour
+{
+   
+
+
+}

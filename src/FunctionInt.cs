@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Callback that takes a single int.
+/// </summary>
+public delegate void FunctionInt(int a);

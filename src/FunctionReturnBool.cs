@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Predicate with no parameters.
+/// </summary>
+public delegate bool FunctionReturnBool();

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Callback that receives a SaveSlotData.
+/// </summary>
+public delegate void FunctionSaveData(SaveSlotData saveSlotData);

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Off is 0; BOM sits between Off and On.
+/// </summary>
+public enum LockOnLevel
+{
+    Off,
+    BOM,
+    On
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Normal is 0 and the default.
+/// </summary>
+public enum MovementEventAccelerationType
+{
+    Normal,
+    Fast,
+    Slow
+}

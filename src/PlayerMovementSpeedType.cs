@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Normal is 0 and the default.
+/// </summary>
+public enum PlayerMovementSpeedType
+{
+    Normal,
+    Slow
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Empty subclass of HumanCharacter.
+/// </summary>
+public class Xyla : HumanCharacter
+{
+}
