@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Tech;
 
 /// <summary>
 /// Building that fires missiles and spins a radar while in view, until its radar body part is

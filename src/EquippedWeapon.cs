@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ModMaker.Utility;
 
 /// <summary>
 /// Weapon attached to an entity's hand, with optional particle effect, scrolling texture and

@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-public delegate void FaderFunction(Fader fader);
-
 /// <summary>
 /// Holds every setting for one fade. Callbacks and IntId are optional, and the delay defaults to
 /// none.

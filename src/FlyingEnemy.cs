@@ -1,5 +1,4 @@
 using UnityEngine;
-using SplineMesh;
 
 public class FlyingEnemy : Character
 {

@@ -1,4 +1,3 @@
-using RunnerShared;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Tech;
 
 /// <summary>
 /// Hidden enemy that turns to watch the player when near, panics when first hit, then flees along

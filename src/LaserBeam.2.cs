@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using RewiredConsts;
-using ExtensionMethods;
 using System.Collections.Generic;
 
 public class LaserBeam : MonoBehaviour 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Tech;
 
 /// <summary>
 /// Route event that spawns a leaping worm from the first StartRelease entry in its list.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Tech;
 
 /// <summary>
 /// Eye that eases its rotation toward a goal facing, bounded around a central facing.

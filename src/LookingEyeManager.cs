@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Tech;
 
 /// <summary>
 /// Forwards targets, states and updates to every eye in its list.

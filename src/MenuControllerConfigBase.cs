@@ -25,7 +25,7 @@ public class MenuControllerConfigBase : MenuBase
 
     protected virtual bool IsGamepadMenu { get { return true; } }
 
-    protected Player RewiredPlayer { get { return InputManager.RewiredPlayer; } }
+    protected Rewired.Player RewiredPlayer { get { return InputManager.RewiredPlayer; } }
 
     protected PlayerInputManager InputManager { get { return Stage.InputManager; } }
 

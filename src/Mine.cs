@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Tech;
 
 /// <summary>
 /// Floating mine that circles a base position and may fire a ring of plasma orbs.

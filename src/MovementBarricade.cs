@@ -1,5 +1,4 @@
 using UnityEngine;
-using Tech;
 
 /// <summary>
 /// Boundary values along the barricade's right and up axes, set from its pose and size.

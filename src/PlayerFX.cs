@@ -1,11 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-public enum EngineMode
-{
-    NormalSpeed, HighSpeed, Boost, Reverse, LiftOff, EnteringAtmosphere, Off, BeamUp
-}
-
 public class PlayerFX : MonoBehaviour
 {
     [SerializeField] private Player Player = null;

@@ -25,7 +25,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
     public TMP_SpriteAsset SwitchGlyphAtlas;
 
     //Used from Rewired to mimic a "Player" (input centric).
-    public Player RewiredPlayer { get; set; }
+    public Rewired.Player RewiredPlayer { get; set; }
 
     //FUNCTIONS//
 

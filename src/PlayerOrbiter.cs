@@ -2,7 +2,6 @@ using UnityEngine;
 using Rewired;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using Rewired.Utils;
 using UnityEngine.Serialization;
 using UnityEngine.Rendering.PostProcessing;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Tech;
 
 /// <summary>
 /// Tags a pooled enemy with its type.

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using DigitalRuby.ThunderAndLightning;
-using Pathfinding;
 
 /// <summary>
 /// Drone that orbits a MechPriest parent; its position and personal axes are taken from the parent

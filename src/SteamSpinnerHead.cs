@@ -1,5 +1,4 @@
 using UnityEngine;
-using Tech;
 
 public class SteamSpinnerHead : Character
 {

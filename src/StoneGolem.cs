@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Pathfinding;
 /// <summary>
 /// Golem that starts as an inert statue when grounded and later flies up to fire from two turrets.
 /// </summary>

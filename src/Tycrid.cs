@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using RaceRunner.FX;
 
 public class Tycrid : TycridBase {
   [SerializeField] private TycridChaser Chaser = null;

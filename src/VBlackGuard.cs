@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Pathfinding;
 
 /// <summary>
 /// Armoured guard whose aerial attacks alternate between a plasma volley alone and a volley

@@ -154,7 +154,7 @@ public class WA_Boost : WeaponAction
             case BoostStateType.Off:
                 if (Player.IsAlive)
                 {
-                    if (Player.PlayerFX.EngineMode != EngineMode.Normal)
+                    if (Player.PlayerFX.EngineMode != EngineMode.NormalSpeed)
                     {
                         Player.PlayerFX.ReturnToNormalEngine();
                     }

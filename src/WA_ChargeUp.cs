@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using GenericUnityStuff;
 
 /// <summary>
 /// Charge attack driven by holding fire: a delay, then a charge phase, then a fully charged state

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GenericUnityStuff;
 
 /// <summary>
 /// Energy is spent only when the charged burst is unleashed, not per shot.

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using GenericUnityStuff;
 
 /// <summary>
 /// Shotgun with a weak volley when energy is short and a rank-based strong volley otherwise,

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using GenericUnityStuff;
 
 /// <summary>
 /// Rapid-fire gun with a spinning barrel, jittered shots, optional angled side shots and orbiter

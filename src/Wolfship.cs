@@ -1,9 +1,6 @@
-using Lean.Touch;
 using Rewired;
 using UnityEngine;
-using UnityEngine.Experimental.PlayerLoop;
 using UnityEngine.UI;
-using Constants;
 using UnityEngine.Audio;
 using System.Security.AccessControl;
 using System.Collections.Generic;

@@ -4,8 +4,6 @@ using UnityEngine;
 
 using Prototype.UI;
 
-namespace Prototype
-{
 	/// <summary>
 	/// Small energy bar that follows the player. It fades in when energy falls below half and fades
 	/// out after a short idle time. A cross is shown over it while energy is below the cost of the
@@ -857,4 +855,3 @@ namespace Prototype
 			}
 		}
 	}
-}

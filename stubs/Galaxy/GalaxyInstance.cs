@@ -1,0 +1,153 @@
+// Stands in for the GOG Galaxy SDK's GalaxyInstance: keeps what it is told in memory; the user is not signed in unless a test signs it in.
+using System;
+using System.Collections.Generic;
+
+namespace Galaxy.Api
+{
+    public class InitParams
+    {
+        public string ClientID;
+        public string ClientSecret;
+
+        public InitParams(string clientID, string clientSecret)
+        {
+            ClientID = clientID;
+            ClientSecret = clientSecret;
+        }
+    }
+
+    public class ShutdownParams
+    {
+        public bool PreserveStaticObjects;
+
+        public ShutdownParams(bool preserveStaticObjects)
+        {
+            PreserveStaticObjects = preserveStaticObjects;
+        }
+    }
+
+    public static class GalaxyInstance
+    {
+        /// <summary>
+        /// What the SDK throws when a call fails; the stand-in's calls don't fail.
+        /// </summary>
+        public class Error : Exception
+        {
+        }
+
+        private static readonly IUser user = new IUser();
+        private static readonly IStats stats = new IStats();
+        private static readonly IApps apps = new IApps();
+
+        public static bool Initialized { get; private set; }
+
+        public static void Init(InitParams initParams)
+        {
+            Initialized = true;
+        }
+
+        public static void Shutdown(bool unloadModule)
+        {
+            Initialized = false;
+        }
+
+        public static void ShutdownEx(ShutdownParams shutdownParams)
+        {
+            Initialized = false;
+        }
+
+        /// <summary>
+        /// Would deliver the service's pending callbacks; the stand-in has none.
+        /// </summary>
+        public static void ProcessData()
+        {
+        }
+
+        public static IUser User()
+        {
+            return user;
+        }
+
+        public static IStats Stats()
+        {
+            return stats;
+        }
+
+        public static IApps Apps()
+        {
+            return apps;
+        }
+    }
+
+    public class IUser
+    {
+        /// <summary>
+        /// Whether the user is signed in. False until a test sets it; SignInGalaxy doesn't set it.
+        /// </summary>
+        public bool IsSignedIn { get; set; }
+
+        public void SignInGalaxy()
+        {
+        }
+
+        public bool SignedIn()
+        {
+            return IsSignedIn;
+        }
+    }
+
+    public class IApps
+    {
+        /// <summary>
+        /// The language the stand-in reports, in the service's lowercase names; a test may set it.
+        /// </summary>
+        public string CurrentGameLanguage { get; set; } = "english";
+
+        public string GetCurrentGameLanguage()
+        {
+            return CurrentGameLanguage;
+        }
+    }
+
+    /// <summary>
+    /// Keeps the unlocked achievements, by API name, with their unlock time in seconds since 1970.
+    /// </summary>
+    public class IStats
+    {
+        private readonly Dictionary<string, uint> unlockTimes = new Dictionary<string, uint>();
+
+        /// <summary>
+        /// Display names by API name; an achievement not in here has an empty name.
+        /// </summary>
+        public Dictionary<string, string> AchievementDisplayNames { get; } = new Dictionary<string, string>();
+
+        public void RequestUserStatsAndAchievements()
+        {
+        }
+
+        public void GetAchievement(string name, ref bool unlocked, ref uint unlockTime)
+        {
+            unlocked = unlockTimes.TryGetValue(name, out unlockTime);
+        }
+
+        public void SetAchievement(string name)
+        {
+            unlockTimes[name] = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        public void ClearAchievement(string name)
+        {
+            unlockTimes.Remove(name);
+        }
+
+        public void StoreStatsAndAchievements()
+        {
+        }
+
+        public string GetAchievementDisplayName(string name)
+        {
+            string displayName;
+            return AchievementDisplayNames.TryGetValue(name, out displayName) ? displayName : "";
+        }
+    }
+}
