@@ -84,7 +84,7 @@ public class AATurret : SingleAxisTurret
                 Vector3 projectileForward = RunnerStage.GetFlattenedZPosition(TurretPoint, PersonalForward);
                 Vector3 projectileDir = RunnerStage.GetFlattenedZDir(TurretDir, PersonalForward);
                 RunnerStage.FirePooledProjectile(PooledProjectileType.AATurretShot, projectileForward, projectileDir, PersonalForward,
-                    Turret, AttackerType.Enemy, ProjectileSpeed, isActive: true, destroyAfterDuration: 1f);
+                    Turret, AttackerType.Enemy, ProjectileSpeed, playFireSound: true, damageMultiplier: 1f);
 
                 yield return VolleyYield;
             }

@@ -531,7 +531,7 @@ public class AngelOfDestruction : Character {
 							firingTimer = 0f;
 
 							// Check for attacks
-							if (Player.PlayerControl.AutoMovementMode == MovementMode.Forced){
+							if (Player.PlayerControl.AutoMovementMode == AutoMovmentMode.Off){
 								// Setting timer to the check interval makes state 1 search on the
 								// very next frame.
 								timer = targetCheckInterval;
@@ -856,7 +856,7 @@ public class AngelOfDestruction : Character {
 							
 							dir = Calculations.GetDirBetween2Vectors(CentralPoint, temp.CentralPoint);
 							impactPos = CentralPoint + dir * 1.3f;
-							if (SlashCollider.Collision(temp, impactPos, dir) == DamageCollider.HitState.Hit){
+							if (SlashCollider.Collision(temp, impactPos, dir) == HitResultType.Success){
 								// Three impact effects are reused in a ring, so a fourth hit
 								// restarts the oldest one.
 								SlashImpactPTFX[SlashImpactCurrent].Go(impactPos, Quaternion.LookRotation(dir));

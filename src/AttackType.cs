@@ -10,5 +10,8 @@ public enum AttackType {
 	Flamethrower,
 	DamageTick,
 	Lightning,
-	Beam
+	Beam,
+	Clash,
+	Thrust,
+	Direct
 }

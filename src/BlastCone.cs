@@ -22,7 +22,7 @@ public class BlastCone : MuzzleFlareInstant
     [SerializeField] private float Range = 5f;
 
     [SerializeField] private bool ShakesScreen = false;
-    [SerializeField] private ShakeInstruction ShakeInstruction = null;
+    [SerializeField] private ShakeInstruction ShakeInstruction;
 
     [SerializeField] private float DamageMultiplierMinimum = 0.2f;
     [SerializeField] private float DamageFallOffStart = 0.4f;

@@ -169,7 +169,7 @@ public class BloodFlea : FloatingEnemy
                     Vector3 pos = Position3D + angleDir * 0.4f;
 
                     RunnerStage.FirePooledProjectile(PooledProjectileType.BloodFleaVisceraDrop, pos, Vector3.down, PlanarForward
-                        , transform, AttackerType.Enemy, Random.Range(speedMin, speedMax), trackTarget: false);
+                        , transform, AttackerType.Enemy, Random.Range(speedMin, speedMax), playFireSound: false);
 
                     timer = 0f;
                 }

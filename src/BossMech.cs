@@ -276,7 +276,7 @@ public class BossMech : Character
 	{
 		get {return PersonalRight * AxisPosition.x + PersonalUp * AxisPosition.y + ZOffsetV3;}
 	}
-	protected void MoveTo (Vector3 targetAxisPos, float speed, Function halfwayFunction, Function reachedDestinationFunction)
+	protected void MoveTo (Vector3 targetAxisPos, float speed, Function halfwayFunction = null, Function reachedDestinationFunction = null)
 	{
 		SetMovementType(MechMovementType.AutoMovement);
 		StartCoroutine(RoutineMoveTo(targetAxisPos, speed, halfwayFunction, reachedDestinationFunction));
@@ -896,7 +896,7 @@ public class BossMech : Character
 		base.NonLethalDamageTaken(damageData);
 		if(damageData.ImpactLevel > 0 && MovementType == MechMovementType.FlyingAround && CanBeKnockedBack)
 		{
-			if(damageData.AttackType != Constants.AttackTypes.Clash)
+			if(damageData.AttackType != AttackType.Clash)
 			{
 				// Non-clash hits push with twice the impact level, clashes with only 0.8 times,
 				// and only while flying around.

@@ -166,7 +166,7 @@ public class BringerOfLightBeam : LaserBeam
                     {
                         hitList.Add(hitCollider.Parent);
 
-                        if (DamageCollider.Collision(hitCollider, raycastHit.point, dir) == HitResultType.Connected)
+                        if (DamageCollider.Collision(hitCollider, raycastHit.point, dir) == HitResultType.Success)
                         {
                             if (ImpactPTFXRef != null)
                             {

@@ -131,7 +131,7 @@ public class BringerOfMayhemZap : MonoBehaviour
                     var result = DamageCollider.Collision(TargetHitCollider, targetPos, dir);
 
                     // Energy is granted once per zap, on the first connecting tick only.
-                    if (hasHit == false && result == HitResultType.Connected)
+                    if (hasHit == false && result == HitResultType.Success)
                     {
                         hasHit = true;
                         Player.Energy += 10;

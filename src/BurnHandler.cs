@@ -107,7 +107,7 @@ public class BurnHandler : MonoBehaviour
                 float flammabilityMultiplier = 1f;
                 switch (Flammability)
                 {
-                    case Flammability.Normal:
+                    case Flammability.Average:
                         break;
                     case Flammability.High:
                         flammabilityMultiplier = 0.5f;
@@ -156,7 +156,7 @@ public class BurnHandler : MonoBehaviour
                 float freezabilityMultiplier = 1f;
 				switch (Freezability)
 				{
-					case Flammability.Normal:
+					case Flammability.Average:
 						break;
 					case Flammability.High:
 						freezabilityMultiplier = 0.5f;
@@ -549,7 +549,7 @@ public class BurnHandler : MonoBehaviour
 				}
 				break;
 			case HolyEffectStatus.Beamed:
-				ObjectPool objectPool = Parent.RunnerStage.ObjectPool;
+				ObjectPoolManager objectPool = Parent.RunnerStage.ObjectPool;
 				LaserBeam laserBeam = objectPool.ProjectilePoolDictionary[HolyBeamProjectileType].PullLaser();
 				if (laserBeam != null)
 				{

@@ -167,7 +167,7 @@ public class CableCleanserBase : Character
         // firing loop.
         if (DistanceAlongPath > EndDistanceStart)
         {
-            if (CleanserState == CleanserState.ReachedStart)
+            if (CleanserState == CleanserState.Normal)
             {
                 //this one stops after reaching end
                 if (Id == 0)
@@ -233,7 +233,7 @@ public class CableCleanserBase : Character
         float timer = 0;
         // Stops firing once the end zone is reached or the connector dies; the timer advances only
         // while the stage can update.
-        while (CleanserState == CleanserState.ReachedStart && Top.Connector.IsAlive)
+        while (CleanserState == CleanserState.Normal && Top.Connector.IsAlive)
         {
             if (Stage.CanUpdate)
             {

@@ -764,7 +764,7 @@ public class CableCleanserTop : Character
         {
             // Terrain colliders are taken off the terrain layer so the wreck no longer counts as
             // ground.
-            tmpCol.gameObject.layer = (int)TerrainLayer.None;
+            tmpCol.gameObject.layer = Constants.Layers.Default;
         }
 
         foreach (Renderer tmpRenderer in HideArray)

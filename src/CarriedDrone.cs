@@ -249,7 +249,7 @@ public class CarriedDrone : Character
 	{
 		base.NonLethalDamageTaken(damageData);
 
-		if(damageData.ImpactLevel > DamageData.ImpactType.NoImpact)
+		if(damageData.ImpactLevel > ImpactLevelType.Weak)
 		{
 			Velocity = damageData.HitDir3D * 8f;
 

@@ -34,7 +34,7 @@ public class CircularMotionModule : MonoBehaviour
     private float Angle { get; set; }
 
     #region Radius Radial Magnitude
-    public void EnableCircularMotion(float targetRadiusMultiplier, float duration)//Modules normally only called to disable
+    public void EnableCircularMotion(float targetRadiusMultiplier = 1f, float duration = 1f)//Modules normally only called to disable
     {
         StopCoroutine(ROUTINE_CIRCULAR_MOTION_EXPAND);
         StartCoroutine(ROUTINE_CIRCULAR_MOTION_EXPAND, new CircularMotionChangeData(targetRadiusMultiplier, duration));//When Enabled Expands for time set in target ship

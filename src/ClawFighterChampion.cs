@@ -95,7 +95,7 @@ public class ClawFighterChampion : FlyingEnemy
 					// Aim angle is mirrored by facing so the turret pitches towards the target on
 					// either side.
 					float dirAngle = 270f - Calculations.GetAngle(dirFromPos);
-					if(FacingDir == Constants.Direction.Right)
+					if(FacingDir == Constants.FacingDirection.FacingRight)
 					{
 						dirAngle = 270f + Calculations.GetAngle(dirFromPos);
 					}
@@ -183,11 +183,11 @@ public class ClawFighterChampion : FlyingEnemy
 			// Faces the side of the next activity before handing control back to keep-up movement.
 			if(ActivityNext.ScreenPointX > 0)
 			{
-				FacingDir = Constants.Direction.Right;
+				FacingDir = Constants.FacingDirection.FacingRight;
 			}
 			else
 			{
-				FacingDir = Constants.Direction.Left;
+				FacingDir = Constants.FacingDirection.FacingLeft;
 			}
 			KeepUpActive = false;
 		}

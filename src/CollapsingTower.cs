@@ -41,7 +41,7 @@ public class CollapsingTower : CollapserBase
                     becameDeadly = true;
                     // The collider becomes a hazard only once the tower has visibly started to
                     // lean.
-                    this.Collider.gameObject.layer = (int)GameLayers.HazardOverhead;
+                    this.Collider.gameObject.layer = Constants.Layers.EnemyAttack;
                 }
 
                 float tempRot = Mathf.Lerp(0f, targetRot, value01);
@@ -56,7 +56,7 @@ public class CollapsingTower : CollapserBase
 
         this.RunnerStage.SoundPlayer.PlaySound(this.SmashSound);
         // Once flat, the tower is solid terrain rather than a trigger.
-        this.Collider.gameObject.layer = (int)GameLayers.Terrain;
+        this.Collider.gameObject.layer = Constants.Layers.Terrain;
 
         this.Collider.isTrigger = false;
         this.CollapsedPTFX.Play();

@@ -832,4 +832,18 @@ public static class Constants {
 			public const int BloodOfValfarisToBloodMetalConversionRate = 10;
 
 			public const int SoulEaterPieceTotal = 3;
+}		public static class FacingDirection {
+			/// <summary>
+			/// Values of FacingDir: right is 1, left is -1, and 0 is the midway pose between them.
+			/// </summary>
+			public const int FacingLeft = -1;
+
+			public const int FacingCentre = 0;
+
+			public const int FacingRight = 1;
+}		public static class Values {
+			/// <summary>
+			/// Half of 120 degrees in radians (60 degrees).
+			/// </summary>
+			public const float HalfRadian120 = 1.0471976f;
 }}

@@ -243,7 +243,7 @@ public class Credits : Stage {
 				break;
 		}
 
-		text.FadeIn();
+		text.FadeIn(1f);
 
 		return text;
 	}
@@ -255,10 +255,10 @@ public class Credits : Stage {
 			// Goes to the completion screen only if the save slot reports at least one clear
 			// record. Otherwise it returns to the main menu.
 			if (GameSaver.CheckCompletionData(CurrentGameData.SaveSlot, out List<GameClearStatsData> clearStats, out _) && clearStats.Count > 0) {
-				JumpToScene(SceneType.MissionComplete, fadeSpeed, false, false);
+				JumpToScene(Constants.Scenes.MissionComplete, fadeSpeed, false, false);
 			}
 			else {
-				JumpToScene(SceneType.MainMenu, fadeSpeed, false, true);
+				JumpToScene(Constants.Scenes.Title, fadeSpeed, false, true);
 			}
 
 			// Set after the jump so that later calls from the skip routine or the scroll routine

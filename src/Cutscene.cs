@@ -212,9 +212,9 @@ public class Cutscene : EventTriggerBase
         // exactly on that camera.
         CamTargetPointData data = new CamTargetPointData(targetCamera.transform.position, 0, targetCamera.transform.rotation, targetCamera.fieldOfView, changeDuration);
 
-        // In Runner mode the cinematic camera is snapped to the point and the blend is done
+        // In FollowingPlayer mode the cinematic camera is snapped to the point and the blend is done
         // through weight. Otherwise the stage camera moves to the target.
-        if (CamStage.CameraMode == CameraMode.Runner)
+        if (CamStage.CameraMode == CameraMode.FollowingPlayer)
         {
             CamStage.SetFromCamTargetPointInstant(data, false);
             CamStage.ShiftWeightToCinematicCam(true, changeDuration);

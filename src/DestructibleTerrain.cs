@@ -126,7 +126,7 @@ public class DestructibleTerrain : RouteDependant
 
             if (PooledPTFXRef != null)
             {
-                RunnerStage.CreatePooledPTFX(PooledPTFXRef.PooledPTFX, ExplodePoint);
+                RunnerStage.CreatePooledPTFX(PooledPTFXRef.PooledPTFX, ExplodePoint, Quaternion.identity);
             }
 
             if (ExplodingPartManager != null)

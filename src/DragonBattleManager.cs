@@ -141,7 +141,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 		// cutscene is skipped.
 		if (RunnerStage.CurrentGameData.ActivatedEventListHard.Contains("DRAGON_INTRO"))
 		{
-			DragonMech.EnemyControl.Activate(isActive: true, SpawnType.Instant);
+			DragonMech.EnemyControl.Activate(true, SpawnType.Instant);
 			DragonMech.GetComponent<DragonMechCutscene>().ET_SkipIntro();
 		}
 	}
@@ -222,7 +222,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 	private System.Collections.IEnumerator RoutineSwapBunkerBusterType()
 	{
 		yield return new UnityEngine.WaitForSeconds(2.5f);
-		Player.WeaponManager.SetAuxiliary(AuxiliaryType.BunkerBuster, autoEquip: true);
+		Player.WeaponManager.SetAuxiliary(AuxiliaryType.BunkerBuster, updateOverallWeaponLevel: true);
 	}
 
 	public void JumpedIntoSpace()
@@ -230,7 +230,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 		RunnerStage.IsZeroGravityStage = true;
 		if (RunnerStage.CurrentGameData.EquippedAuxiliary == AuxiliaryType.BunkerBuster)
 		{
-			Player.WeaponManager.SetAuxiliary(AuxiliaryType.BunkerBuster, autoEquip: true);
+			Player.WeaponManager.SetAuxiliary(AuxiliaryType.BunkerBuster, updateOverallWeaponLevel: true);
 		}
 	}
 
@@ -246,8 +246,8 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 	{
 		PlayerAutoMovement playerAutoMovement = Player.PlayerControl.PlayerAutoMovement;
 		CamStage camStage = RunnerStage.CamStage;
-		// The fader calls WhiteOutFinished before it finishes, which releases the wait loop below.
-		Fader fader = RunnerStage.UISystem.CreateFader(new FaderData(FaderColour.White, 0f, 1f, 0.5f, makeCallbackBeforeFinish: true, WhiteOutFinished, null, 0, 0f));
+		// The fader calls WhiteOutFinished once the fade is done, which releases the wait loop below.
+		Fader fader = RunnerStage.UISystem.CreateFader(new FaderData(FaderColour.White, 0f, 1f, 0.5f, useScaledTime: true, WhiteOutFinished, null, 0, 0f));
 		// The sequence waits here until the white fade fully covers the screen; WhiteOutFinished
 		// moves DefeatState from 0 to 1, so the camera jump and ship setup are hidden behind the
 		// white.
@@ -257,13 +257,13 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 		}
 		DragonSkullShip.SetupForExplosion(0);
 		playerAutoMovement.VK_SetToStartPoint(PlayerDashFromPointTrans.transform.position);
-		Player.EnableAssistants(enable: false);
+		Player.EnableAssistants(false);
 		CamChangeTime = 0.7f;
 		CamFocusPointTarget = DragonSkullBattleCentre.transform.position;
 		RouteAngleSpeedTargetY = -25f;
 		StartCoroutine(RoutineCamera());
 		yield return new UnityEngine.WaitForSeconds(0.1f);
-		fader.Fade(new FaderData(FaderColour.White, 1f, 0f, 0.5f, makeCallbackBeforeFinish: true, null, null, 0, 0f));
+		fader.Fade(new FaderData(FaderColour.White, 1f, 0f, 0.5f, useScaledTime: true, null, null, 0, 0f));
 		DragonSkullShip.SetupForExplosion(1);
 		yield return new UnityEngine.WaitForSeconds(1.5f);
 		DragonSkullShip.FlashBeforeExplode();
@@ -277,7 +277,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 		// The Bathoryn is equipped for the finishing stab only. The saved melee type is written
 		// back into the game data, so the player's own choice is kept after the scene.
 		MeleeType meleeType = RunnerStage.CurrentGameData.EquippedMelee;
-		Player.WeaponManager.SetMelee(MeleeType.Bathoryn, autoEquip: true);
+		Player.WeaponManager.SetMelee(MeleeType.Bathoryn, updateOverallWeaponLevel: true);
 		Player.WeaponManager.MeleeAction.SetRank(3);
 		RunnerStage.CurrentGameData.EquippedMelee = meleeType;
 		Player.RemoveFacingTarget();
@@ -315,14 +315,14 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 		CamChangeTime = 1f;
 		LordVroll.StartRotatingWithCamera();
 		CamTargetPointData camTargetPointData = GetCamPointData(CameraArray[0]);
-		camStage.SetFromCamTargetPointInstant(camTargetPointData, isLocal: true);
+		camStage.SetFromCamTargetPointInstant(camTargetPointData, alsoShiftWeightToCinematicCamInstantly: true);
 		playerAutoMovement.VK_ReadyBlade();
 		VrollKillTextTriggerArray[0].Trigger(RunnerStage);
 		CamTargetPointData to = GetCamPointData(CameraArray[1]);
 		camStage.TransitionBetweenCamTargets(camTargetPointData, to, 2f, EaseType.EaseOutSine);
 		yield return new UnityEngine.WaitForSeconds(1.5f);
 		RouteAngleY = 90f;
-		camStage.ShiftWeightToCinematicCam(foreground: false, 1.8f);
+		camStage.ShiftWeightToCinematicCam(toCinematicCam: false, 1.8f);
 		camStage.CameraMode = CameraMode.Cinematic;
 		yield return new UnityEngine.WaitForSeconds(0.3f);
 		// The stab point sits 1.5 units to the left of Vroll's landing point. Arriving there is
@@ -494,7 +494,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 				// presses.
 				if (punchTimer >= punchLimit || punchFinalTimer >= punchFinalLimit)
 				{
-					LordVroll.EnablePunch(enable: true);
+					LordVroll.EnablePunch(true);
 				}
 				if (counter >= 0.04f && playerInputManager.AttackWasPressed && Player.IsAlive)
 				{
@@ -513,7 +513,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 					BathorynPulsePTFXArray[LordVroll.PhaseCurrent].Go(RunnerStage, true);
 					LordVroll.StabHit(VrollImpaleDamage);
 					punchTimer = 0f;
-					LordVroll.EnablePunch(enable: false);
+					LordVroll.EnablePunch(false);
 					if (!LordVroll.IsAlive)
 					{
 						DefeatState = 4;
@@ -642,7 +642,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 					{
 						// One second after the eruption, a black fade starts. Its callback runs
 						// the ending through PortalFaderFinished.
-						RunnerStage.UISystem.CreateFader(new FaderData(FaderColour.Black, 0f, 1f, 1.5f, makeCallbackBeforeFinish: true, PortalFaderFinished, null, 0, 0f));
+						RunnerStage.UISystem.CreateFader(new FaderData(FaderColour.Black, 0f, 1f, 1.5f, useScaledTime: true, PortalFaderFinished, null, 0, 0f));
 						state++;
 					}
 					break;
@@ -667,7 +667,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 		Moonlight.IsVisible = false;
 		Player.WeaponManager.MeleeWeapon.IsVisible = false;
 		Player.SetPosition3D(PlayerDashFromPointTrans.transform.position);
-		Player.EnableAssistants(enable: false);
+		Player.EnableAssistants(false);
 		RunnerStage.PlayerControl.AutoMovementMode = AutoMovmentMode.FreeMovementWithCollision;
 		RunnerStage.PlayerHUD.HideHUD();
 		SetMoodToSpace();
@@ -683,8 +683,8 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 		RunnerStage.SoundPlayer.MusicController.PlayMusic(EndingMusic);
 		CamStage camStage = RunnerStage.CamStage;
 		CamTargetPointData camData = GetCamPointData(CameraArray[2]);
-		camStage.SetFromCamTargetPointInstant(camData, isLocal: true);
-		DragonSkullShip.EnemyControl.Activate(isActive: false, SpawnType.Instant);
+		camStage.SetFromCamTargetPointInstant(camData, alsoShiftWeightToCinematicCamInstantly: true);
+		DragonSkullShip.EnemyControl.Activate(false, SpawnType.Instant);
 		RunnerStage.IsRunning = true;
 		UnityEngine.GameObject gameObject = UnityEngine.Object.Instantiate(WolfShipObj);
 		Wolfship wolfship = gameObject.GetComponent<Wolfship>();
@@ -692,7 +692,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 		yield return new UnityEngine.WaitForSeconds(0.1f);
 		if (fader != null)
 		{
-			fader.Fade(new FaderData(FaderColour.Black, 1f, 0f, 1f, makeCallbackBeforeFinish: true, null, null, 0, 0f));
+			fader.Fade(new FaderData(FaderColour.Black, 1f, 0f, 1f, useScaledTime: true, null, null, 0, 0f));
 		}
 		yield return new UnityEngine.WaitForSeconds(0.4f);
 		wolfship.SetEndingPosition(this, PlayerDashFromPointTrans);

@@ -1069,7 +1069,7 @@ const float CamRotOffsetTargetX_RapidFire = 35;
 
 	private IEnumerator RoutineBite()
 	{
-		BiteCollider.gameObject.layer = PhysicsUtil.DamageColliderLayer;
+		BiteCollider.gameObject.layer = Constants.Layers.EnemyAttack;
 		while( IsAlive && ( BiteState == BiteStateType.Biting ) )
 		{
 			if( Stage.CanUpdate )
@@ -1078,16 +1078,16 @@ const float CamRotOffsetTargetX_RapidFire = 35;
 				// happening, so a parry does not also hurt the player.
 				if( RunnerStage.Player.WeaponManager.MeleeWeapon.IsSwinging || IsClashing )
 				{
-					BiteCollider.gameObject.layer = PhysicsUtil.DefaultLayer;
+					BiteCollider.gameObject.layer = Constants.Layers.Default;
 				}
 				else
 				{
-					BiteCollider.gameObject.layer = PhysicsUtil.DamageColliderLayer;
+					BiteCollider.gameObject.layer = Constants.Layers.EnemyAttack;
 				}
 			}
 			yield return null;
 		}
-		BiteCollider.gameObject.layer = PhysicsUtil.DefaultLayer;
+		BiteCollider.gameObject.layer = Constants.Layers.Default;
 	}
 
 	private void SnapJawShut()
@@ -1488,7 +1488,7 @@ const float CamRotOffsetTargetX_RapidFire = 35;
 		{
 			if( IsAlive )
 			{
-				BoostDamageCollider.gameObject.layer = PhysicsUtil.DamageColliderLayer;
+				BoostDamageCollider.gameObject.layer = Constants.Layers.EnemyAttack;
 				BoostPTFX.Go( RunnerStage );
 				SoundPlayer.PlaySound( BoostSound );
 				Spin( 360, 1.9f, EaseType.EaseInOutSine );
@@ -1496,7 +1496,7 @@ const float CamRotOffsetTargetX_RapidFire = 35;
 		}
 		else
 		{
-			BoostDamageCollider.gameObject.layer = PhysicsUtil.DefaultLayer;
+			BoostDamageCollider.gameObject.layer = Constants.Layers.Default;
 			BoostPTFX.Stop( 0.2f );
 		}
 	}

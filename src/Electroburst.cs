@@ -17,7 +17,7 @@ public class Electroburst : MonoBehaviour
 
     public void Initiate(RunnerStage runnerStage)
     {
-        PTFX.Initiate(runnerStage: runnerStage);
+        PTFX.Initiate(null, runnerStage);
         DamageCollider.ActivateEntityList();
         // Every enemy hit spawns a pooled impact effect at the hit point.
         DamageCollider.ImpactFunction = ElectroHit;

@@ -150,14 +150,14 @@ public class EliteGuardDuo : VGuard
     public virtual void ReceiveHeal()
     { }
     /// <summary>
-    /// Higher is less available: 30 is added while looking, plus the rounded distance to the target
-    /// axis.
+    /// Higher is more available: 30 is added while not attacking, plus the rounded distance to the
+    /// target axis.
     /// </summary>
     public virtual void SetAvailability(EliteGuardDuo damagedPartner)
     {
         Availability = 0;
 
-        if (AttackStatus == AttackStatusType.Looking)
+        if (AttackStatus == VGuardAttackStatus.NotAttacking)
         {
             Availability += 30;
         }

@@ -40,7 +40,7 @@ public class EnemyControl : MonoBehaviour
     public bool IsActive { get; set; }
 
     #region Initiators
-    public void InitiateEnemyControl(RunnerStage runnerStage, EnemyToken enemyToken)
+    public void InitiateEnemyControl(RunnerStage runnerStage, EnemyToken enemyToken = null)
     {
         // Updates stay disabled until StartUpdates, so a newly made enemy does nothing before it
         // is spawned.
@@ -107,7 +107,7 @@ public class EnemyControl : MonoBehaviour
             Activate(true, spawnType);
     }
 
-    public void GoPooled(EnemyToken enemyToken)
+    public void GoPooled(EnemyToken enemyToken = null)
     {
         EnemyToken = enemyToken;
 
@@ -379,7 +379,7 @@ public class EnemyControl : MonoBehaviour
         return dirToTarget;
     }
 
-    public bool HasLineOfSightToTarget(Vector3 origin, float distance)
+    public bool HasLineOfSightToTarget(Vector3 origin, float distance = float.PositiveInfinity)
     {
         RaycastHit hit;
         if (Physics.Raycast(origin, Calculations.GetDirBetween2Vectors(origin, TargetPosition3D), out hit, distance, RunnerStage.ReferenceHolder.LayerMaskEnemyLineOfSight))

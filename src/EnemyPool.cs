@@ -25,7 +25,7 @@ public class EnemyPool {
         AvailableList.Add(enemy);
     }
 
-	public EnemyControl PullEnemy(bool canBeChampion, EnemyToken enemyToken = null) {
+	public EnemyControl PullEnemy(bool canBeChampion = false, EnemyToken enemyToken = null) {
         if (AvailableList.Count > 0) {
             EnemyControl enemy = AvailableList[0];
             AvailableList.RemoveAt(0);

@@ -61,7 +61,7 @@ public class EnemySpawnTriggerBase : RouteSplineEventBase
     {
         if (!FireStepHasBeenSet)
         {
-            if (runnerStage.CurrentGameData.DifficultyLevel == DifficultyLevel.Normal)
+            if (runnerStage.CurrentGameData.DifficultyLevel == DifficultyType.Normal)
             {
                 FireStepHasBeenSet = true;
                 FireStep++;

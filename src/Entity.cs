@@ -774,7 +774,7 @@ public class Entity : MonoBehaviour {
 
     #region phases
 
-    protected void AddPhases(float[] hpDecimals) {
+    protected void AddPhases(params float[] hpDecimals) {
         PhaseManager = gameObject.AddComponent<PhaseManager>();
         PhaseManager.Initiate(hpDecimals, SetPhase);
     }
@@ -919,7 +919,7 @@ public class Entity : MonoBehaviour {
                 }
                 break;
             case AttackStatusEffect.HolyBeam:
-                if (BurnHandler && BurnHandler.HolyBeamType != HolyBeamType.None) {
+                if (BurnHandler && BurnHandler.HolyBeamType != HolyBeamType.Off) {
                     BurnHandler.ApplyHoly(damageData.BurnBuildUp);
                 }
                 break;
@@ -998,7 +998,7 @@ public class Entity : MonoBehaviour {
         if (damageData.HitSoundType != HitSoundType.None) {
             SoundPlayer.PlaySound(CommonSounds.HitSoundDictionary[damageData.HitSoundType], CentralPoint);
         }
-        if (damageData.ImpactLevel > ImpactLevelType.Average && MeshFX != null && UsesHeavyDamageShake) {
+        if (damageData.ImpactLevel > ImpactLevelType.Weak && MeshFX != null && UsesHeavyDamageShake) {
             MeshFX.Shaker.Shake(0.35f * DamageShakeMultiplier, 0.15f, null);
         }
     }
@@ -1009,7 +1009,7 @@ public class Entity : MonoBehaviour {
     public virtual void FrozenExplosion() {
     }
 
-    public void Kill(DamageData damageData) {
+    public void Kill(DamageData damageData = default) {
         // The IsAlive guard makes Kill idempotent so the death action runs once.
         if (IsAlive) {
             IsAlive = false;

@@ -207,7 +207,7 @@ public class EquippedWeapon : WeaponDisplay
 
     #region Explosions
 
-    public void Explode(RunnerStage runnerStage, Vector3 centralPoint, DamageData damageData)
+    public void Explode(RunnerStage runnerStage, Vector3 centralPoint, DamageData damageData = default)
     {
         IsActive = false;
         RemovePTFX();

@@ -716,11 +716,11 @@ public class EventTrigger : EventTriggerBase
                             {
                                 hasTarget = true;
                                 bool instant = eventTriggerItem.BoolParam;
-                                // In Lock mode the cinematic target is set directly when the
-                                // cinematic weight is zero. Otherwise it is updated in place, and
-                                // the weight is blended over ChangeDuration unless the move is
-                                // instant.
-                                if(camStage.CameraMode == CamMode.Lock)
+                                // While the camera follows the player, the cinematic target is
+                                // set directly when the cinematic weight is zero. Otherwise it is
+                                // updated in place, and the weight is blended over ChangeDuration
+                                // unless the move is instant.
+                                if(camStage.CameraMode == CameraMode.FollowingPlayer)
                                 {
                                     if(Mathf.Approximately(camStage.CameraWeight, 0))
                                     {
@@ -744,7 +744,7 @@ public class EventTrigger : EventTriggerBase
                                     }
                                     else
                                     {
-                                        // Outside Lock mode, a second target point in ObjectParam2
+                                        // Once cinematic, a second target point in ObjectParam2
                                         // makes the camera travel from the first to the second
                                         // over the second point's ChangeDuration.
                                         CamTargetPoint newTable = null;
@@ -774,7 +774,7 @@ public class EventTrigger : EventTriggerBase
                                     CamTargetPointData camData = new CamTargetPointData(cam.transform.position, 0, cam.transform.rotation, cam.fieldOfView, eventTriggerItem.FloatTime);
                                     hasTarget = true;
                                     bool instant = eventTriggerItem.BoolParam;
-                                    if (camStage.CameraMode == CamMode.Lock)
+                                    if (camStage.CameraMode == CameraMode.FollowingPlayer)
                                     {
                                         if (Mathf.Approximately(camStage.CameraWeight, 0))
                                         {

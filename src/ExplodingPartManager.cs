@@ -32,7 +32,7 @@ public class ExplodingPartManager : MonoBehaviour
         }
     }
 
-    public void Explode(RunnerStage runnerStage, Vector3 centralPoint, DamageData damageData, bool isLightExplosion = false)
+    public void Explode(RunnerStage runnerStage, Vector3 centralPoint, DamageData damageData = default, bool isLightExplosion = false)
     {
         // Iterates over a copy because non-pooled parts are removed from the list during the loop.
         var explodingPartListTemp = new List<ExplodingPart>(ExplodingPartList);

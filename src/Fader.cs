@@ -20,7 +20,7 @@ public struct FaderData
     public FunctionInt FadeFinishedIntFunction;
     public int IntId;
 
-    public FaderData(FaderColour faderColour, float fromAlpha, float toAlpha, float duration, bool useScaledTime, FaderFunction fadeFinishedFunction = null, FunctionInt fadeFinishedIntFunction = null, int intId = 0, float delayDuration = 0.0f)
+    public FaderData(FaderColour faderColour, float fromAlpha, float toAlpha, float duration, bool useScaledTime = false, FaderFunction fadeFinishedFunction = null, FunctionInt fadeFinishedIntFunction = null, int intId = 0, float delayDuration = 0.0f)
     {
         FaderColour = faderColour;
         FromAlpha = fromAlpha;

@@ -292,7 +292,7 @@ public class FireWorm : ShipBursterBase
 
 
         // Runs even if the boss has died during the bend wait.
-        RunnerStage.ShakeCamera();
+        RunnerStage.ShakeCamera(0.15f, 0.3f);
 
         StartCoroutine(RoutineLaunchFireballs());
 

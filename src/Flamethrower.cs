@@ -62,7 +62,7 @@ public class Flamethrower : MonoBehaviour
     /// On repeat calls the list is cleared and a fresh set of colliders is created, so the earlier
     /// colliders stay alive unless ClearForReuse destroyed them first.
     /// </summary>
-    public void Initiate(RunnerStage runnerStage, Transform turret, AttackerType attackerType, Collider[] colliderIgnoreArray)
+    public void Initiate(RunnerStage runnerStage, Transform turret, AttackerType attackerType, Collider[] colliderIgnoreArray = null)
     {
         if (!HasBeenInitiated)
         {

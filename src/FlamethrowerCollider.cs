@@ -192,8 +192,8 @@ public class FlamethrowerCollider : DamageColliderContact
             yield return RunnerStage.YieldFixedUpdate;
         }
 
-        Collider.gameObject.layer = LayerNew.Default;
-        TerrainCollider.gameObject.layer = LayerNew.Default;
+        Collider.gameObject.layer = Constants.Layers.Default;
+        TerrainCollider.gameObject.layer = Constants.Layers.Default;
     }
 
     protected override void Hit(Collider col)
@@ -204,7 +204,7 @@ public class FlamethrowerCollider : DamageColliderContact
         {
             if (HitLayerList.Contains(col.gameObject.layer))
             {
-                if (DamageCollider.Collision(hitCol, hitCol.Parent.GorePoint, Dir) == HitReaction.Normal)
+                if (DamageCollider.Collision(hitCol, hitCol.Parent.GorePoint, Dir) == HitResultType.Success)
                 {
                     RunnerStage.CreatePooledPTFX(ImpactPTFXType, hitCol.Parent.GorePoint, Parent.Rotation);
                 }

@@ -1130,7 +1130,7 @@ public class FlyingEnemy : Character
     private bool LineMovementAlreadySplashed { get; set; }
     private float LineMovementSplashHeight { get; set; }
     public virtual void SetLinearMovement(Vector3 startPos, Vector3 dir, LineMovementData lineMovementData,
-        Vector3 up, Vector3 right, Vector3 forward, bool useCircularMotion, bool canFire, bool splashes = false, float splashHeight = 0f)
+        Vector3 up, Vector3 right, Vector3 forward, bool useCircularMotion = false, bool canFire = false, bool splashes = false, float splashHeight = 0f)
     {
         Position3D = startPos;
         FlightPos = startPos;

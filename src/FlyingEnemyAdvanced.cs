@@ -28,9 +28,9 @@ public class FlyingEnemyAdvanced : FlyingEnemy
         FlyingEnemyActivityData item = SpawnData.ActivityList[index];
         switch (item.ActivityType)
         {
-            case FlyingEnemyActivityType.FlyOff:
+            case FlyingEnemyActivityType.Move:
                 {
-                    // FlyOff keeps the screen X sign equal to FacingDir, so the enemy keeps going
+                    // Move keeps the screen X sign equal to FacingDir, so the enemy keeps going
                     // the way it faces; e.g. facing 1 with -0.8 becomes 0.8.
                     if (FacingDir == 1)
                     {

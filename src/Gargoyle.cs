@@ -641,7 +641,7 @@ public class Gargoyle : Character
 
     protected override DamageData DamageTaken(DamageData damageData)
     {
-        if (damageData.ImpactLevel > ImpactLevel.None)
+        if (damageData.ImpactLevel > ImpactLevelType.Weak)
         {
             if (damageData.AttackType != AttackType.Projectile)
             {

@@ -65,7 +65,7 @@ public class GatlingTurret : SingleAxisTurret
         {
             RunnerStage.FirePooledProjectile(PooledProjectileType.GatlingTurretShot, TurretPoint, 
                 Quaternion.AngleAxis(shotAngleOffsetArray[shotSlot] * angleLimit, PersonalForward) * TurretDir, -PersonalForward,
-                Turret, AttackerType.Enemy, ProjectileSpeed, isActive: true, destroyAfterDuration: 1f);
+                Turret, AttackerType.Enemy, ProjectileSpeed, playFireSound: true, damageMultiplier: 1f);
 
             shotCount++;
             shotSlot++;

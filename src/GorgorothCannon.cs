@@ -83,7 +83,7 @@ public class GorgorothCannon : Character
     private System.Collections.IEnumerator RoutineWakeUp()
     {
         yield return new WaitForSeconds(0.5f);
-        StartUpPTFX.Go(RunnerStage, com: true);
+        StartUpPTFX.Go(RunnerStage, playSound: true);
         SoundPlayer.MusicController.PlayMiniBossMusic();
         AddMiniHealthBar(MiniHealthBarWidthType.Large, new Vector3(0f, 2f, 0f));
         EnableAllColliders(com: true);
@@ -220,7 +220,7 @@ public class GorgorothCannon : Character
         RunnerStage.CreatePooledPTFX(PooledExplosionPTFX.PooledPTFX, CentralPoint, Quaternion.identity);
         SoundPlayer.PlaySound(ExplodeSound, GorePoint);
         LeakingPTFX.Stop();
-        ExplodingPartManager.Explode(RunnerStage, ExplodingPartCentreTrans.transform.position, default(DamageData), com: false);
+        ExplodingPartManager.Explode(RunnerStage, ExplodingPartCentreTrans.transform.position, default(DamageData), isLightExplosion: false);
     }
 
     protected override void SetPhase(int phase)
@@ -240,6 +240,6 @@ public class GorgorothCannon : Character
         HeavyDamagePTFX.Stop();
         Parent.CannonDefeated();
         MeshFX.DamageFlash();
-        DeathPTFXLoop.Go(RunnerStage, com: true);
+        DeathPTFXLoop.Go(RunnerStage, playSound: true);
     }
 }

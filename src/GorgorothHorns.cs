@@ -19,7 +19,7 @@ public class GorgorothHorns : BodyPart
 
     public void SetupHorns(Function finishedFiringFunction)
     {
-        LightningPool.Initiate(RunnerStage, com: true);
+        LightningPool.Initiate(RunnerStage, instantly: true);
         FinishedFiringFunction = finishedFiringFunction;
         // Any other difficulty leaves YieldHornBeamCharge null, so strikes would follow their
         // targeting with no wait.
@@ -66,7 +66,7 @@ public class GorgorothHorns : BodyPart
         // Spreads the strikes over 170 degrees, e.g. Normal: 170 / 7 is about 24.3 degrees apart.
         float angleSpacing = totalAngle / (float)lightningTotal;
         int lightningCurrent = 0;
-        HornChargeUpPTFX.Go(RunnerStage, com: true);
+        HornChargeUpPTFX.Go(RunnerStage, playSound: true);
         while (BothAreAlive && state < 4)
         {
             if (Stage.CanUpdate)
@@ -145,13 +145,13 @@ public class GorgorothHorns : BodyPart
         if (lightningStrike != null)
         {
             lightningStrike.SetupSplines(RunnerStage.GetFlattenedZPosition(Turret.transform.position, Parent.PersonalForward), Quaternion.AngleAxis(angle, Parent.PersonalForward) * Vector3.left, Parent.PersonalForward, true);
-            lightningStrike.FireTargetingLightning(com: true);
+            lightningStrike.FireTargetingLightning(playSound: true);
             // Strike lands only after the difficulty-based charge; a death during this wait
             // cancels it.
             yield return YieldHornBeamCharge;
             if (BothAreAlive)
             {
-                lightningStrike.FireStrikeLightning(com: true, playSound: false, 0f);
+                lightningStrike.FireStrikeLightning(playSound: true, holdBeam: false, 0f);
             }
             else
             {

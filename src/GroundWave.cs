@@ -134,7 +134,7 @@ public class GroundWave : MonoBehaviour
                         // Layer Default stops further hits, so only the fade-out continues.
                         if (distance > distanceLimit)
                         {
-                            DamageCollider.gameObject.layer = LayerNew.Default;
+                            DamageCollider.gameObject.layer = Constants.Layers.Default;
                             SurfaceBurnPTFX.Stop();
                             TrailPTFX.Stop();
                             ActivityState = 2;

@@ -52,14 +52,14 @@ public class GuardFortress : Character
 
     public override void Spawn(SpawnType spawnType)
     {
-        RunnerStage.ObjectPool.AddProjectilePool(PooledProjectileType.GatlingTurretShot, com: true);
+        RunnerStage.ObjectPool.AddProjectilePool(PooledProjectileType.GatlingTurretShot, instant: true);
         // HPMax is rebuilt from the turrets each spawn, so the boss bar tracks turret health only.
         HPMax = 0;
         TankList = new List<VrollTank>();
         GatlingTurretList = new List<GatlingTurret>();
         for (int i = 0; i < TurretTokenArray.Length; i++)
         {
-            GatlingTurret turret = RunnerStage.SpawnEnemy(TurretTokenArray[i].SpawnObj, TurretTokenArray[i], com: false).GetComponent<GatlingTurret>();
+            GatlingTurret turret = RunnerStage.SpawnEnemy(TurretTokenArray[i].SpawnObj, TurretTokenArray[i], canBeChampion: false).GetComponent<GatlingTurret>();
             // Turrets do not fire on their own; RoutineUpdateTurrets staggers their shots.
             turret.AutomaticallyFires = false;
             turret.EntityTakenDamageFunction = TurretDamaged;
@@ -168,7 +168,7 @@ public class GuardFortress : Character
                 break;
             }
             OpenGates(com: true);
-            VrollTank tank = RunnerStage.SpawnEnemy(TankToken.SpawnObj, TankToken, com: true).GetComponent<VrollTank>();
+            VrollTank tank = RunnerStage.SpawnEnemy(TankToken.SpawnObj, TankToken, canBeChampion: true).GetComponent<VrollTank>();
             tank.BloodMetalValueCurrent = 0;
             tank.EntityDeathFunction = TankDestroyed;
             TankList.Add(tank);

@@ -85,10 +85,10 @@ public class HawkFighter : FlyingEnemyAngledAttacker
             }
 
 
-            // Modes other than Standard and HighSpeed leave all engine particles stopped.
+            // Modes other than On and HighSpeed leave all engine particles stopped.
             switch (engineMode)
             {
-                case FlyingEnemyEngineMode.Standard:
+                case FlyingEnemyEngineMode.On:
                 case FlyingEnemyEngineMode.HighSpeed:
                     foreach (var particle in EnginePTFX)
                     {

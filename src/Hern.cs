@@ -119,7 +119,7 @@ public class Hern : Character
 			case DifficultyType.Easy:
 				shotCount = 6;
 				break;
-			case DifficultyType.Medium:
+			case DifficultyType.Normal:
 			case DifficultyType.Hard:
 				shotCount = 8;
 				break;

@@ -195,7 +195,7 @@ public class Herrick : BossMech
   public override void Initiate(RunnerStage runnerStage)
   {
     base.Initiate(runnerStage);
-    this.Sword.Initiate(runnerStage, (Entity) this, (SoundData) null);
+    this.Sword.Initiate(runnerStage, (Entity) this, (Transform) null);
     this.Sword.IsVisible = false;
   }
 
@@ -283,7 +283,7 @@ public class Herrick : BossMech
     base.ET_StartAI();
     this.EnableAllColliders(true);
     this.HitColliders[0].DamageMultiplier = 1f;
-    this.Player.AddFacingTarget((Entity) this, 0.5f);
+    this.Player.AddFacingTarget((Character) this, 0.5f);
     this.AddBossBar(BossType.Herrick, false);
     this.RunnerStage.ActivateXylasRage(true);
     this.RunActivity(Herrick.HerrickActivityType.MeleeAttack);

@@ -120,7 +120,7 @@ public class HitCollider : MonoBehaviour
 				damageData.HitResult = this.Parent.Hit(damageData);
 				return damageData;
 			}
-			if (this.FailedAttackInteraction == FailedAttackInteractionType.Normal)
+			if (this.FailedAttackInteraction == FailedAttackInteractionType.Collide)
 			{
 				damageData.HitResult = HitResultType.Blocked;
 			}

@@ -34,7 +34,7 @@ public class InfoPanel : PanelBase
     /// Text given before the panel finishes opening is only stored. It is applied in
     /// PanelFinishedOpening.
     /// </summary>
-    public void SetupInfoPanel(float width, float height, string strCodeAfterOpening, TMP_SpriteAsset spriteAsset, bool usesTextCode = true)
+    public void SetupInfoPanel(float width, float height, string strCodeAfterOpening, TMP_SpriteAsset spriteAsset = null, bool usesTextCode = false)
     {
         Width = width;
         ScaleY = height;
@@ -48,7 +48,7 @@ public class InfoPanel : PanelBase
         SetSize(new Vector2(width, height));
     }
 
-    public void SetText(string strCode, TMP_SpriteAsset spriteAsset, bool isCode = true)
+    public void SetText(string strCode = null, TMP_SpriteAsset spriteAsset = null, bool isCode = false)
     {
         UsesTextCode = isCode;
         Text.TextMesh.spriteAsset = spriteAsset;

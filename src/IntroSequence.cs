@@ -78,7 +78,7 @@ public class IntroSequence : CutsceneSequence {
 	public void CT_DropDownPlayer(CutsceneMessage csMsg) {
 		Player.SetPosition3D(Wolfship.PlayerSpawnPoint.transform.position);
 
-		PlayerControl.MoveToDestination(new PlayerMoveToDestinationData(PlayerEntryTargetObj), false);
+		PlayerControl.MoveToDestination(new PlayerMoveToDestinationData(PlayerEntryTargetObj, Vector2.zero, MovementEventSpeedType.Normal, MovementEventAxisType.All, null, false), false);
 	}
 
 	public void CT_LaunchPlayer(CutsceneMessage csMsg) {

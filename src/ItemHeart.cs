@@ -20,9 +20,9 @@ public class ItemHeart : ItemPickup
 
     protected override void ItemCollected()
     {
-        // Abram uses the heart's colour: a red heart heals 1 HP, a blue one gives 500 energy. Any
+        // Mech uses the heart's colour: a red heart heals 1 HP, a blue one gives 500 energy. Any
         // other player type heals Therion by 1, whatever the colour.
-        if (RunnerStage.PlayerControl.PlayerType == PlayerType.Abram)
+        if (RunnerStage.PlayerControl.PlayerType == PlayerType.Mech)
         {
             if (!IsBlueHeart)
             {

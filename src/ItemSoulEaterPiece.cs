@@ -23,7 +23,7 @@ public class ItemSoulEaterPiece : ItemWeaponOrModule
 	{
 		yield return new WaitForSeconds(0.1f);
 
-        RunnerStage.UISystem.MenuDictionary[MenuType.SpecialItem].GetComponent<MenuSpecialItem>().ItemSetup(PooledItemType.SoulEaterPiece, ItemID);
+        RunnerStage.UISystem.MenuDictionary[MenuType.SpecialItem].GetComponent<MenuSpecialItem>().ItemSetup(PooledItemType.SoulEaterPiece, ItemID, true, null);
 		if(RunnerStage.Player.IsAlive)
         {
 			RunnerStage.UISystem.OpenMenu(MenuType.SpecialItem);

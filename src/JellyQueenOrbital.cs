@@ -65,7 +65,7 @@ public class JellyQueenOrbital : BodyPart
     {
         if (IsAlive)
         {
-            AimBeam = RunnerStage.FirePooledLaserBeam(PooledProjectileType.LaserSight, Turret, rotationWeight: 1, friendlyFire: true);
+            AimBeam = RunnerStage.FirePooledLaserBeam(PooledProjectileType.LaserSight, Turret, damageMultiplier: 1, playSound: true);
         }
     }
 

@@ -384,7 +384,7 @@ public class JellyWarrior : Character
 	private void ConnectToSplinePath(EnemySplinePath splinePath)
 	{
 		IsSplinePathSpawning = true;
-		SplineMovementModule.SetupSplineMovement(this, splinePath, EnemyToken.SpecialF, 0f, 0f);
+		SplineMovementModule.SetupSplineMovement(this, splinePath, EnemyToken.SpecialF, 0f, 0f, false, null);
 		SplineMovementModule.SplineMover.EndOfPathFunction = ReachedEndOfPath;
 
 		StartCoroutine(RoutineUpdateSplineMovement());

@@ -22,9 +22,9 @@ public class JetBike : FlyingEnemyAngledAttacker
 
     protected override void RunAttackAction(FlyingEnemyAttackType attackType, FlyingEnemyActivityData previousActivityData)
     {
-        // Only V-guard uses the base angled attack. Every other attack type keeps pace with the
+        // Only Ranged uses the base angled attack. Every other attack type keeps pace with the
         // player and runs the missile routine.
-        if (attackType == FlyingEnemyAttackType.VGuard)
+        if (attackType == FlyingEnemyAttackType.Ranged)
         {
             base.RunAttackAction(attackType, previousActivityData);
         }

@@ -724,7 +724,7 @@ public class Kalmah : EliteGuardDuo
                 DamageCounter = 0;
             }
         }
-        if (IsInterruptible && damageData.ImpactLevel > ImpactLevelType.None && damageData.AttackType != default(AttackType))
+        if (IsInterruptible && damageData.ImpactLevel > ImpactLevelType.Weak && damageData.AttackType != default(AttackType))
         {
             HeavyDamageTakenCount++;
             // The fourth heavy hit during the interruptible part of the cast interrupts it. The

@@ -705,7 +705,7 @@ public class Kingspin : Character
         // checks used it, and the destroyed-terrain collider takes over.
         TerrainCollider.gameObject.layer = 0;
         DestroyedTerrainCollider.gameObject.SetActive(value: true);
-        RunnerStage.ActivateXylasRage(activate: false);
+        RunnerStage.ActivateXylasRage(false);
         Explode();
         RunnerStage.BossExplode(CentralPoint);
         DestroyedPTFX.Go(RunnerStage);

@@ -200,7 +200,7 @@ public class KingspinHead : Character
         RunnerStage.CreatePooledPTFX(PooledExplosionPTFX.PooledPTFX, CentralPoint, Quaternion.identity);
         Vector3 flattenedZPosition = RunnerStage.GetFlattenedZPosition(CentralPoint, MainRouteForward);
         Vector3 flattenedZDir = RunnerStage.GetFlattenedZDir(base.transform.up, MainRouteForward);
-        RunnerStage.SpawnPooledItem(PooledItemType.PowerUp, null, flattenedZPosition, MainRouteData.Rotation, flattenedZDir * 3f, FindScreenType.Off, useEventIdCheck: true, ItemMovementType.BurstOut);
+        RunnerStage.SpawnPooledItem(PooledItemType.PowerUp, null, flattenedZPosition, MainRouteData.Rotation, flattenedZDir * 3f, FindScreenType.Off, usesNewMovementType: true, ItemMovementType.BurstOut);
         RunnerStage.ShakeCamera(0.15f, 0.25f);
         MeshFilter.mesh = DestroyedMesh;
     }

@@ -26,7 +26,7 @@ public class KykrisCocoon : Character
 	public override void Spawn (SpawnType spawnType)
 	{
 		MaximumActiveSoldiers = 2;
-		if (CurrentGameData.DifficultyLevel == DifficultyLevel.Easy)
+		if (CurrentGameData.DifficultyLevel == DifficultyType.Easy)
 			MaximumActiveSoldiers = 1;
 
 		// The list is rebuilt on each spawn, and each soldier's death callback is pointed at

@@ -398,7 +398,7 @@ public class LandingPad : Entity
                             if (activeC.type == Rewired.ControllerType.Keyboard || activeC.type == Rewired.ControllerType.Mouse) isStick = true;
                         }
 
-                        string str = RunnerStage.InputManager.GetStrForInputOnActiveController(RInput.Use, out spriteAsset);
+                        string str = RunnerStage.InputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Checkpoint, out spriteAsset);
                         if (str != null)
                         {
 

@@ -469,7 +469,7 @@ public class LaserBeam : MonoBehaviour
                     // Passing the connected transform to the looper lets it follow the muzzle.
                     BeamSoundLooper = RunnerStage.CreateSoundLooper(BeamLoopSound, ConnectedTrans.transform, UseDistanceVolume, true);
                 }
-                BeamSoundLooper.FadeIn();
+                BeamSoundLooper.FadeIn(0.1f);
             }
 
             if (HeadPTFX)
@@ -757,7 +757,7 @@ public class LaserBeam : MonoBehaviour
 
         if (BeamSoundLooper != null && playSound)
         {
-            BeamSoundLooper.FadeOut();
+            BeamSoundLooper.FadeOut(FadeDuration);
         }
 
         if (HeadPTFX)
@@ -892,7 +892,7 @@ public class LaserBeam : MonoBehaviour
 
     private float GetWaterCollision(Vector3 origin, Vector3 dir, float radius, float length)
     {
-        if(WaterCollisionType != LaserWaterCollisionType.None)
+        if(WaterCollisionType != LaserWaterCollisionType.IgnoresWater)
         {
             RaycastHit waterHit;
             // Triggers are included so that water trigger volumes count as hits.
@@ -970,7 +970,7 @@ public class LaserBeam : MonoBehaviour
 
 
         RaycastHit terrainHit;
-        if (CollisionType == LaserCollisionType.HitWalls &&
+        if (CollisionType != LaserCollisionType.TargetOnly &&
             Physics.SphereCast(origin, terrainRadius, dir, out terrainHit, length, RunnerStage.ReferenceHolder.LayerMaskBasicTerrain, QueryTriggerInteraction.Collide))
         {
             length = terrainHit.distance;
@@ -1012,8 +1012,8 @@ public class LaserBeam : MonoBehaviour
                     if (fadeOutMultiplier > DamageAlphaLimit && foundHit.Parent.InHitView)
                     {
                         Vector3 point = origin + dir * closest;
-                        DamageResult result = DamageCollider.Collision(foundHit, point, dir);
-                        if(result == DamageResult.Hit)
+                        HitResultType result = DamageCollider.Collision(foundHit, point, dir);
+                        if(result == HitResultType.Success)
                         {
                             if (ImpactPTFXRef != null)
                             {
@@ -1045,7 +1045,7 @@ public class LaserBeam : MonoBehaviour
         length = UpdateStopBeamAtScreen(origin, dir, length);
 
         RaycastHit terrainHit;
-        if (CollisionType == LaserCollisionType.HitWalls && 
+        if (CollisionType != LaserCollisionType.TargetOnly && 
             Physics.SphereCast(origin, radius * TerrainRayRadiusMultiplier, dir, out terrainHit, length, RunnerStage.ReferenceHolder.LayerMaskBasicTerrain, QueryTriggerInteraction.Collide))
         {
             length = terrainHit.distance;
@@ -1075,8 +1075,8 @@ public class LaserBeam : MonoBehaviour
                         if (foundHit != null && foundHit.Parent != null && !hitEntityList.Contains(foundHit.Parent) && foundHit.Parent.InHitView)
                         {
                             hitEntityList.Add(foundHit.Parent);
-                            DamageResult result = DamageCollider.Collision(foundHit, hit.point, dir);
-                            if(result == DamageResult.Hit)
+                            HitResultType result = DamageCollider.Collision(foundHit, hit.point, dir);
+                            if(result == HitResultType.Success)
                             {
                                 if (ImpactPTFXRef != null)
                                 {

@@ -120,7 +120,7 @@ public class LaserBeamPulse : MonoBehaviour
                 if (parentBeam.ToughHitCollider != null && parentBeam.ToughHitCollider.Parent != null)
                 {
                     // The impact effect plays only when the collision reports success.
-                    if (DamageCollider.Collision(parentBeam.ToughHitCollider, transform.position, parentBeam.Dir) == DamageCollider.NoDamageResult.Success)
+                    if (DamageCollider.Collision(parentBeam.ToughHitCollider, transform.position, parentBeam.Dir) == HitResultType.Success)
                     {
                         ImpactPTFX.Go(RunnerStage, transform.position, parentBeam.Rotation);
                     }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Route event that spawns a leaping worm from the first StartRelease entry in its list.
+/// Route event that spawns a leaping worm from the first Leap entry in its list.
 /// </summary>
 public class LeapingWormTrigger : RouteSplineEventBase
 {
@@ -21,13 +21,13 @@ public class LeapingWormTrigger : RouteSplineEventBase
 	public override void Trigger(RunnerStage runnerStage)
 	{
 		LeapingWormEvent firstEvent = this.EventList[0];
-		// Walks the list until a StartRelease entry is found; an empty list throws at the first
+		// Walks the list until a Leap entry is found; an empty list throws at the first
 		// index.
-		for (int i = 0; firstEvent.Instruction != LeapingWormInstructionType.StartRelease && i < this.EventList.Count; firstEvent = this.EventList[i], i++)
+		for (int i = 0; firstEvent.Instruction != LeapingWormEventInstruction.Leap && i < this.EventList.Count; firstEvent = this.EventList[i], i++)
 		{
 		}
 
-		if (firstEvent.Instruction == LeapingWormInstructionType.StartRelease)
+		if (firstEvent.Instruction == LeapingWormEventInstruction.Leap)
 		{
 			if (firstEvent.SplinePath != null)
 			{

@@ -519,7 +519,7 @@ public class LightningBeam : MonoBehaviour
         {
             // The cone widens for each later link, since the dot limit drops by 0.15 per link,
             // e.g. 0.5, 0.35, 0.2.
-            if (hitCollider.LockOnLevel >= LockOnLevel.EnemyTargetAssigned && !targetList.Contains(hitCollider) && TargetLayers.Contains(hitCollider.gameObject.layer) && Calculations.CastDetectionCone(origin, hitCollider.CentralPoint, forward, DetectionDOTLimit - (id * GracePeriodDuration)) && HasLineOfSight(origin, hitCollider.CentralPoint))
+            if (hitCollider.LockOnLevel >= LockOnLevel.On && !targetList.Contains(hitCollider) && TargetLayers.Contains(hitCollider.gameObject.layer) && Calculations.CastDetectionCone(origin, hitCollider.CentralPoint, forward, DetectionDOTLimit - (id * GracePeriodDuration)) && HasLineOfSight(origin, hitCollider.CentralPoint))
             {
                 float dist = Vector3.Distance(origin, hitCollider.CentralPoint);
                 // Targets nearer than 0.15 units are ignored so a link cannot collapse onto its
@@ -549,7 +549,7 @@ public class LightningBeam : MonoBehaviour
                 var col = rayHitArray[i].collider.GetComponent<HitCollider>();
                 if (col)
                 {
-                    if (col.LockOnLevel >= LockOnLevel.EnemyTargetAssigned)
+                    if (col.LockOnLevel >= LockOnLevel.On)
                     {
                         return true;
                     }

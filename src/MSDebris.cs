@@ -9,7 +9,7 @@ public class MSDebris : FloatingDebris
     {
         base.RunDeathAction(damageData);
 
-        RunnerStage.CreatePooledPTFX(PooledExplosionPTFX.PooledPTFX, CentralPoint);
+        RunnerStage.CreatePooledPTFX(PooledExplosionPTFX.PooledPTFX, CentralPoint, Quaternion.identity);
         SoundPlayer.PlaySound(ExplodeSound, CentralPoint);     
         DropItem(CentralPoint);
         Destroy(gameObject);

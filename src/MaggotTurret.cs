@@ -30,7 +30,7 @@ public class MaggotTurret : SingleAxisTurret
         Vector3 projectileDir = RunnerStage.GetFlattenedZDir(Turret.transform.forward, PersonalForward);
 
         RunnerStage.FirePooledProjectile(PooledProjectileType.PlasmaOrb, projectileForward, projectileDir, PersonalForward,
-            transform, AttackerType.Enemy, ProjectileSpeed, isActive: true, destroyAfterDuration: 1f);
+            transform, AttackerType.Enemy, ProjectileSpeed, playFireSound: true, damageMultiplier: 1f);
 
         SoundPlayer.PlaySound(FireSound, transform.position);
     }

@@ -317,7 +317,7 @@ public class MegashipBlock : Character
         {
             if (IsAlive)
             {
-                GameObject obj = RunnerStage.SpawnEnemy(MissileObj);
+                EnemyControl obj = RunnerStage.SpawnEnemy(MissileObj);
                 DroppedMissileEnemy missile = obj.GetComponent<DroppedMissileEnemy>();
                 // Missile i aims at height -11 + 2i, which spreads three missiles over -11, -9 and
                 // -7.

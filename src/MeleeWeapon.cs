@@ -140,7 +140,7 @@ public class MeleeWeapon : EquippedWeapon
 
     public int SlashForwardDir { get; set; }
 
-    public override void Initiate(RunnerStage runnerStage, Entity parent, Transform connectedParent)
+    public override void Initiate(RunnerStage runnerStage, Entity parent, Transform connectedParent = null)
     {
         base.Initiate(runnerStage, parent, connectedParent);
         SlashForwardDir = 1;
@@ -548,7 +548,7 @@ public class MeleeWeapon : EquippedWeapon
 
     void HitTarget(DamageData damageData)
     {
-        if (damageData.HitResult == HitResultType.Hit || damageData.HitResult == HitResultType.Blocked)
+        if (damageData.HitResult == HitResultType.Success || damageData.HitResult == HitResultType.Blocked)
         {
             Quaternion eulerRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(-ImpactPTFXAngleOffsetLimit, ImpactPTFXAngleOffsetLimit), Vector3.forward);
             Quaternion slashDir = Quaternion.LookRotation(damageData.HitDir3D);
@@ -557,7 +557,7 @@ public class MeleeWeapon : EquippedWeapon
             // the normal branch.
             if (MeleeAttackType == MeleeAttackType.Critical && !HasHitCriticalTarget && damageData.HardnessType == ColliderHardnessType.CauseCriticalSlash)
             {
-                if (damageData.HitResult == HitResultType.Hit)
+                if (damageData.HitResult == HitResultType.Success)
                 {
                     RunnerStage.CreateFlashFade(FaderColour.White, 0.3f, 0.1f);
                     if (!RunnerStage.Player.ModuleManager.CriticalHit(damageData, slashDir))
@@ -619,7 +619,7 @@ public class MeleeWeapon : EquippedWeapon
             RunnerStage.Player.HitEnemyWithMeleeWeapon();
         }
 
-        if (damageData.HardnessType != ColliderHardnessType.Regular && !IsThrown)
+        if (damageData.HardnessType != ColliderHardnessType.CauseCriticalSlash && !IsThrown)
         {
             RunnerStage.Player.MeleeAttackHitToughTarget(damageData.HitPoint);
         }

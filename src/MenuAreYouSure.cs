@@ -34,7 +34,7 @@ public class MenuAreYouSure : MenuBase
 
         BasePanel.AddMenuOptionToPanelAsList(CreateMenuOption("OP_Yes", BasePanel.transform, Vector2.zero, YesPressed), 1);
         BasePanel.AddMenuOptionToPanelAsList(CreateMenuOption("OP_No", BasePanel.transform, Vector2.zero, NoPressed), 1);
-        BasePanel.Open(playSound: true);
+        BasePanel.Open(isVisible: true);
     }
 
     private void YesPressed()
@@ -71,6 +71,6 @@ public class MenuAreYouSure : MenuBase
 
     private void NoPressed()
     {
-        UISystem.OpenMenu(MenuType.Pause);
+        UISystem.OpenMenu(MenuType.Pause, true);
     }        
 }

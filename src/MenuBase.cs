@@ -105,7 +105,7 @@ public class MenuBase : MonoBehaviour
         MenuPanelList = new List<MenuPanel>();        
     }
 
-    protected MenuOption CreateMenuOption(string textCode, Transform parent, Vector2 pos, Function function)
+    protected MenuOption CreateMenuOption(string textCode, Transform parent, Vector2 pos, Function function = null)
     {
         // Options are anchored top-left so list layout positions them from the panel's corner;
         // text is looked up by code.
@@ -129,7 +129,7 @@ public class MenuBase : MonoBehaviour
         return menuOption;
     }
 
-    public PanelOption CreatePanelOption(string textCode, Transform parent, Vector2 pos, Vector2 size, Function function)
+    public PanelOption CreatePanelOption(string textCode, Transform parent, Vector2 pos, Vector2 size, Function function = null)
     {
         PanelOption menuOption = UISystem.CreateUIElement(UISystem.PanelOptionObj, parent, pos, AnchorMiddle).GetComponent<PanelOption>();
         menuOption.Text.TextMesh.SetText(XMLReader.GetText(textCode));

@@ -49,7 +49,7 @@ public class MenuChooseDemoLevel : MenuNewGame
         back.Text.SetPosition(Vector2.zero);
         BasePanel.AddMenuOptionToPanel(back);
 
-        BasePanel.Open(false, null);
+        BasePanel.Open(false);
         if (useOptionCurrentMemory)
         {
             // Restores the last chosen slot, stored as a zero-based index into the list, not a

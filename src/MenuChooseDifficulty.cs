@@ -183,7 +183,7 @@ public class MenuChooseDifficulty : MenuBase
         // the first level loads directly.
         if (ReleaseModeData.LimitedStageMode == LimitedStageType.Off || (ReleaseModeData.LimitedStageMode == LimitedStageType.CanChooseFromLimitedSelection && CurrentGameData.InitialDemoLevel == StageType.Space))
         {
-            Stage.JumpToScene((int)SceneNames.Level_First);
+            Stage.JumpToScene(Constants.Scenes.Space);
         }
         else
         {
@@ -196,6 +196,6 @@ public class MenuChooseDifficulty : MenuBase
 
     void FinishedClosingStartNewGame()
     {
-        Stage.JumpToScene((int)SceneNames.Level_First);
+        Stage.JumpToScene(Constants.Scenes.Space);
     }
 }

@@ -105,7 +105,7 @@ public class MenuCompletionStats : MenuStatsBase
         Close();
     }
 
-    private void GoBack() => UISystem.OpenMenu(MenuType.StartNewGamePlus);
+    private void GoBack() => UISystem.OpenMenu(MenuType.StartNewGamePlus, true);
 
     public override void Close()
     {

@@ -209,13 +209,10 @@ public class MenuControllerConfigBase : MenuBase
         // Languages with longer text use the small font so labels and icons fit the row.
         switch (CurrentGameData.LanguageCurrent)
         {
-            case LanguageType.Turkish:
-            case LanguageType.Danish:
             case LanguageType.Italian:
             case LanguageType.Polish:
             case LanguageType.Russian:
             case LanguageType.Spanish:
-            case LanguageType.SpanishMexican:
             case LanguageType.German:
             case LanguageType.French:
             {
@@ -397,11 +394,11 @@ public class MenuControllerConfigBase : MenuBase
 
         if (StaticGameData.UsesKeyboard)
         {
-            UISystem.OpenMenu(MenuType.Controls);
+            UISystem.OpenMenu(MenuType.Controls, true);
         }
         else
         {
-            UISystem.OpenMenu(MenuType.Options);
+            UISystem.OpenMenu(MenuType.Options, true);
         }
     }
 

@@ -103,8 +103,8 @@ public class MenuDisplay : MenuBase
 		}
 		// The panel width depends on the language, because longer translated labels need more
 		// room; 500 is the default.
-		base.BasePanel = CreateMenuPanel(UISystem.transform, Vector2.zero, AnchorMiddle, i: true, BackButtonPressed, num);
-		base.BasePanel.AddTitleToPanel("OP_Display", b: false, 485f);
+		base.BasePanel = CreateMenuPanel(UISystem.transform, Vector2.zero, AnchorMiddle, becomeActive: true, BackButtonPressed, num);
+		base.BasePanel.AddTitleToPanel("OP_Display", has2Lines: false, 485f);
 		float d = 140f;
 		if (Stage.ReleaseModeData.CanChangeFullScreen)
 		{
@@ -124,7 +124,7 @@ public class MenuDisplay : MenuBase
 				break;
 			}
 			FullScreenOption = CreateMenuOption("OP_FullScreen", base.BasePanel.transform, Vector2.zero, null);
-			FullScreenOption.ConvertToArrowOption(width, b: true, b2: false, null, b3: true, 0f);
+			FullScreenOption.ConvertToArrowOption(width, shiftBelowOption: true, canBePushed: false, null, arrowsCanWrapAround: true, 0f);
 			FullScreenOption.ArrowText.SetPosition(new Vector2(d + num2, FullScreenOption.ArrowText.Position.y));
 			FullScreenOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_Off"), FontSizeType.Normal, ChangeFullScreen));
 			FullScreenOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_FullScreenWindow"), FontSizeType.Normal, ChangeFullScreen));
@@ -136,7 +136,7 @@ public class MenuDisplay : MenuBase
 		if (Stage.ReleaseModeData.CanChangeResolution)
 		{
 			ResolutionOption = CreateMenuOption("OP_Resolution", base.BasePanel.transform, Vector2.zero, null);
-			ResolutionOption.ConvertToArrowOption(110f, b: true, b2: false, null, b3: true, 0f);
+			ResolutionOption.ConvertToArrowOption(110f, shiftBelowOption: true, canBePushed: false, null, arrowsCanWrapAround: true, 0f);
 			ResolutionOption.ArrowText.SetToLatinFont();
 			ResolutionOption.ArrowText.SetPosition(new Vector2(d, ResolutionOption.ArrowText.Position.y));
 			for (int i = 0; i < Resolutions.Count; i++)
@@ -153,7 +153,7 @@ public class MenuDisplay : MenuBase
 			{
 				if (ResolutionsMatch(StaticGameData.Resolution, Resolutions[j]))
 				{
-					ResolutionOption.SetOptionArrowCurrent(j, b: true);
+					ResolutionOption.SetOptionArrowCurrent(j, performFunction: true);
 				}
 			}
 			switch (CurrentGameData.LanguageCurrent)
@@ -199,7 +199,7 @@ public class MenuDisplay : MenuBase
 				num3 = 0f;
 			}
 			VSyncOption = CreateMenuOption("OP_VSync", base.BasePanel.transform, Vector2.zero, null);
-			VSyncOption.ConvertToArrowOption(width2, assignFullWidth, b2: false, null, b3: true, num3);
+			VSyncOption.ConvertToArrowOption(width2, assignFullWidth, canBePushed: false, null, arrowsCanWrapAround: true, num3);
 			VSyncOption.name = "V Sync Option";
 			VSyncOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_On"), FontSizeType.Normal, SetVSync));
 			VSyncOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_Off"), FontSizeType.Normal, SetVSync));
@@ -211,28 +211,28 @@ public class MenuDisplay : MenuBase
 			UpdateVSyncHighlightedOption();
 			base.BasePanel.AddOptionSpacing(0.5f);
 			FrameRateOption = CreateMenuOption("OP_FrameRateLimit", base.BasePanel.transform, Vector2.zero, null);
-			FrameRateOption.ConvertToArrowOption(45f, b: true, b2: false, null, b3: true, 0f);
+			FrameRateOption.ConvertToArrowOption(45f, shiftBelowOption: true, canBePushed: false, null, arrowsCanWrapAround: true, 0f);
 			FrameRateOption.ArrowText.SetPosition(new Vector2(d, FrameRateOption.ArrowText.Position.y));
 			FrameRateOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_Off"), FontSizeType.Normal, SetFrameRateLimit));
 			FrameRateOption.AddArrowOption(new InnerOptionData("60", FontSizeType.Normal, SetFrameRateLimit));
 			FrameRateOption.AddArrowOption(new InnerOptionData("120", FontSizeType.Normal, SetFrameRateLimit));
 			base.BasePanel.AddMenuOptionToPanelAsList(FrameRateOption);
 			// FrameRateLimit doubles as the arrow index: 0 is off, 1 is 60 and 2 is 120.
-			FrameRateOption.SetOptionArrowCurrent(StaticGameData.FrameRateLimit, b: false);
+			FrameRateOption.SetOptionArrowCurrent(StaticGameData.FrameRateLimit, performFunction: false);
 			// Must run after the option is added, since with vsync on it blanks the arrow text and
 			// disables selection.
 			UpdateFrameRateOptionBasedOnVSync();
 		}
 		base.BasePanel.AddOptionSpacing(0.7f);
 		MenuOption menuOption = CreateMenuOption("OP_Quality", base.BasePanel.transform, Vector2.zero, null);
-		menuOption.ConvertToArrowOption(80f, b: true, b2: false, null, b3: true, 0f);
+		menuOption.ConvertToArrowOption(80f, shiftBelowOption: true, canBePushed: false, null, arrowsCanWrapAround: true, 0f);
 		menuOption.ArrowText.SetPosition(new Vector2(d, menuOption.ArrowText.Position.y));
 		menuOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_Low"), FontSizeType.Normal, ChangeGraphicsQuality));
 		menuOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_Medium"), FontSizeType.Normal, ChangeGraphicsQuality));
 		menuOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_High"), FontSizeType.Normal, ChangeGraphicsQuality));
 		// Assumes the quality levels in order are low, medium and high, matching the three
 		// entries.
-		menuOption.SetOptionArrowCurrent(QualitySettings.GetQualityLevel(), b: false);
+		menuOption.SetOptionArrowCurrent(QualitySettings.GetQualityLevel(), performFunction: false);
 		base.BasePanel.AddMenuOptionToPanelAsList(menuOption);
 		base.BasePanel.AddOptionSpacing(0.7f);
 		MenuOption o = CreateMenuOption("OP_Back", base.BasePanel.transform, Vector2.zero, BackButtonPressed);
@@ -261,7 +261,7 @@ public class MenuDisplay : MenuBase
 		}
 		if (num != FullScreenOption.ArrowCurrent || forced)
 		{
-			FullScreenOption.SetOptionArrowCurrent(num, b: false);
+			FullScreenOption.SetOptionArrowCurrent(num, performFunction: false);
 		}
 	}
 
@@ -314,11 +314,11 @@ public class MenuDisplay : MenuBase
 			// shows the setting in effect.
 			if (QualitySettings.vSyncCount == 0)
 			{
-				VSyncOption.SetOptionArrowCurrent(1, b: false);
+				VSyncOption.SetOptionArrowCurrent(1, performFunction: false);
 			}
 			else
 			{
-				VSyncOption.SetOptionArrowCurrent(0, b: false);
+				VSyncOption.SetOptionArrowCurrent(0, performFunction: false);
 			}
 		}
 	}
@@ -342,7 +342,7 @@ public class MenuDisplay : MenuBase
 			}
 			else
 			{
-				FrameRateOption.SetOptionArrowCurrent(StaticGameData.FrameRateLimit, b: false);
+				FrameRateOption.SetOptionArrowCurrent(StaticGameData.FrameRateLimit, performFunction: false);
 				FrameRateOption.IsSelectable = true;
 			}
 		}
@@ -387,7 +387,7 @@ public class MenuDisplay : MenuBase
 		RecordedScreenResolution = new Vector2Int(Screen.width, Screen.height);
 		Vector2Int vector2Int = Resolutions[ResolutionOption.ArrowCurrent];
 		Screen.SetResolution(vector2Int.x, vector2Int.y, Screen.fullScreenMode);
-		ConfirmResolutionPanel = CreateMenuPanel(UISystem.transform, Vector2.zero, AnchorMiddle, i: true, NewResolutionCancelled, 450f);
+		ConfirmResolutionPanel = CreateMenuPanel(UISystem.transform, Vector2.zero, AnchorMiddle, becomeActive: true, NewResolutionCancelled, 450f);
 		ConfirmResolutionPanel.name = "Confirm Resolution Panel";
 		UIText uIText = UISystem.CreateText("HE_UseResolution", ConfirmResolutionPanel.transform, Vector2.zero, AnchorTop, TextColourType.Red);
 		ConfirmResolutionPanel.AddTextToPanel(uIText, -35f);
@@ -470,7 +470,7 @@ public class MenuDisplay : MenuBase
 	{
 		if (BasePanel.IsActive)
 		{
-			UISystem.OpenMenu(MenuType.Options);
+			UISystem.OpenMenu(MenuType.Options, true);
 		}
 		else if (ConfirmResolutionPanel.IsActive)
 		{

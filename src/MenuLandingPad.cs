@@ -498,7 +498,7 @@ public class MenuLandingPad : MenuBase
     private void CreateUpgradeRequirementPanel()
     {
         Vector2 UpgradeReqPos = new Vector2(-ChangeOrUpgradeMenuPosition.x, 80f);
-        UpgradeRequirementPanel = CreateMenuPanel(UISystem.transform, UpgradeReqPos, AnchorMiddle);
+        UpgradeRequirementPanel = CreateMenuPanel(UISystem.transform, UpgradeReqPos, AnchorMiddle, false, null);
         UpgradeRequirementPanel.gameObject.name = "Upgrade Requirement Panel";
         UpgradeRequirementPanel.EnterPanel(Vector2.left);
         UpgradeRequirementPanel.AddTextToPanel(UISystem.CreateText("LABEL_RESOURCE_REQUIRED", UpgradeRequirementPanel.transform, Vector2.zero, AnchorTop, TextColourType.Red), -35f);
@@ -570,7 +570,7 @@ public class MenuLandingPad : MenuBase
             if (weaponData.BaseWeaponType == BaseWeaponType.Destroyer && weaponData.DestroyerType == DestroyerType.BringerOfMayhem)
             {
                 LanguageType language = CurrentGameData.LanguageCurrent;
-                if (language == LanguageType.Japanese || language == LanguageType.ChineseSimplified || language == LanguageType.ChineseTraditional || language == LanguageType.Polish || language == LanguageType.Russian)
+                if (language == LanguageType.Japanese || language == LanguageType.SimplifiedChinese || language == LanguageType.TraditionalChinese || language == LanguageType.Polish || language == LanguageType.Russian)
                 {
                     addNewLine = false;
                 }

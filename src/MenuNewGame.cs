@@ -72,7 +72,7 @@ public class MenuNewGame : MenuBase
         bool allSlotsEmpty = true;
         foreach (var file in SaveSlotList)
         {
-            if (file.FileType != FileType.None) allSlotsEmpty = false;
+            if (file.FileType != SaveSlotFileType.NewGame) allSlotsEmpty = false;
         }
         EraseFileOption = CreateMenuOption("OP_EraseFile", OptionPanel.transform, Vector2.zero, EraseFilePressed);
         // With every slot empty there is nothing to erase, so the option is kept but cannot be

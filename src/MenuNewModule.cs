@@ -155,7 +155,7 @@ public class MenuNewModule : MenuModuleOrSpecialItem
             if (modulePanel.PanelOption.ModuleData.ModuleType == moduleData.ModuleType) pos = modulePanel.PanelOption.Position - Vector2.right * 110f;
         }
         // Start the line 60 units right of the new module's image centre.
-        UISystem.DrawLineBetween2Points(0, ModuleHolder.Position + Vector2.right * 60f, pos);
+        UISystem.DrawLineBetween2Points(0, ModuleHolder.Position + Vector2.right * 60f, pos, true);
     }
     void ModulePressed(int slot)
     {

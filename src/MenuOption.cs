@@ -382,7 +382,7 @@ public class MenuOption : UIElement
 	/// Adds a line of text with left and right arrows for choosing from InnerOptionList; add the
 	/// choices with AddArrowOption before calling SetOptionArrowCurrent.
 	/// </summary>
-	public virtual void ConvertToArrowOption(float arrowSpacing, bool shiftBelowOption, 
+	public virtual void ConvertToArrowOption(float arrowSpacing, bool shiftBelowOption = true, 
 		bool canBePushed = false, FunctionInt arrowOptionSelectedFunction = null, bool arrowsCanWrapAround = true, float arrowOffsetX = 0f)
 	{
 		IsArrowOption = true;
@@ -437,7 +437,7 @@ public class MenuOption : UIElement
 		}
 	}
 
-	public void SetOptionArrowCurrent(int option, bool performFunction)
+	public void SetOptionArrowCurrent(int option, bool performFunction = false)
 	{
 		ArrowCurrent = option;
 

@@ -313,7 +313,7 @@ public class MenuPanel : PanelBase
     /// Ignored on an inactive panel, so a second exit during the slide-out does nothing. EntryDir
     /// is negated because Exit moves the panel against EntryDir.
     /// </summary>
-    public void ExitPanel(Vector2 exitDir, bool destroyAtEnd, float distance = 600f)
+    public void ExitPanel(Vector2 exitDir, bool destroyAtEnd = true, float distance = 600f)
     {
         if(IsActive)
         {
@@ -337,7 +337,7 @@ public class MenuPanel : PanelBase
     /// <summary>
     /// Requires SetTo2D; ExitAllElementsFunction is never assigned for 1D panels.
     /// </summary>
-    public void ExitAllElements(bool destroyAtEnd)
+    public void ExitAllElements(bool destroyAtEnd = true)
     {
         if(IsActive)
         {

@@ -49,7 +49,7 @@ public class MenuStartTutorial : MenuBase
 	public void StartGame()
 	{
 		SoundPlayer.MusicController.FadeOutMusic(0.55f);
-		Stage.StartNewGame(SaveSlot, ChosenDifficulty);
+		Stage.StartNewGame(SaveSlot, ChosenDifficulty, FadeSpeedType.Normal);
 	}
 
 	///////////////////////////////////////

@@ -15,7 +15,7 @@ public class MeshDissolver : MonoBehaviour
 
     // Note that the materal contained within the mesh data remain in place so to restore the default material, just restore the basic setup
 
-    public void Dissolve(bool dissolve, float duration, Function finishFunction)
+    public void Dissolve(bool dissolve, float duration, Function finishFunction = null)
     {
         // Every call makes a new material copy. All renderers share that one copy, so they
         // dissolve together.

@@ -8,7 +8,7 @@ public struct MissionStatData
 	public bool HasSpaceAfter;
 	public bool ForceStatValueToLatin;
 
-	public MissionStatData(string labelCode, string dataStr, bool hasSpaceAfter, bool forceStatValueToLatin)
+	public MissionStatData(string labelCode, string dataStr, bool hasSpaceAfter = false, bool forceStatValueToLatin = false)
 	{
 		this.LabelCode = labelCode;
 		this.DataStr = dataStr;

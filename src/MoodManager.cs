@@ -57,7 +57,7 @@ public class MoodManager : MonoBehaviour {
 		mood.StartMood();
 		SoundPlayer.SetAudioReverbPreset(mood.AudioReverbPreset);
 		// Full weight so the mood's elements start fully applied rather than mid-blend.
-		mood.UpdateMood(1f);
+		mood.UpdateMood(1f, null);
 	}
 
 	public void SetMoodLight(Mood mood) {
@@ -123,7 +123,7 @@ public class MoodManager : MonoBehaviour {
 	/// Each call starts a separate coroutine, and overlapping calls will both write the blend every
 	/// frame.
 	/// </summary>
-	public void ChangeMoodTimed(Mood fromMood, Mood toMood, float duration, EaseType easeType) 
+	public void ChangeMoodTimed(Mood fromMood, Mood toMood, float duration, EaseType easeType = EaseType.EaseInOutSine) 
 	{
         StartCoroutine(RoutineChangeMoodTimed(fromMood, toMood, duration, easeType));
     }

@@ -119,7 +119,7 @@ public class MountedTurret : TurretBase
         Vector3 projectileForward = RunnerStage.GetFlattenedZPosition(TurretPoint, PersonalForward);
         Vector3 projectileDir = RunnerStage.GetFlattenedZDir(TurretDir, PersonalForward);
         RunnerStage.FirePooledProjectile(PooledProjectileType.GreenPlasmaShot, projectileForward, projectileDir, PersonalForward,
-            Turret, AttackerType.Enemy, ProjectileSpeed, isActive: true, destroyAfterDuration: 1f);
+            Turret, AttackerType.Enemy, ProjectileSpeed, playFireSound: true, damageMultiplier: 1f);
     }
 
     private IEnumerator RoutineTurretRetract()

@@ -48,7 +48,7 @@ public class MovementTrigger : EventTriggerBase
                     // this wait. The callback sets it again.
                     HasReachedDestination = false;
                     playerControl.MoveToDestination(new PlayerMoveToDestinationData(movementEventItem.DestinationObj, Vector2.zero, movementEventItem.SpeedType, 
-                        movementEventItem.AxisType, new Function(ReachedDestination), true));
+                        movementEventItem.AxisType, new Function(ReachedDestination), true), false);
                     while(HasReachedDestination == false)
                     {
                         yield return null;

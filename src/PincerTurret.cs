@@ -82,8 +82,8 @@ public class PincerTurret : SingleAxisTurret
                 // Rotates the token's up by the negated turret angle plus the offset about the
                 // forward axis.
                 Vector3 targetForward = Quaternion.AngleAxis(-TurretAngleTarget + angleOffset[anglePos], PersonalForward) * EnemyToken.transform.up;
-                strike.SetupSplines(projectileForward, targetForward, PersonalForward, isTargeting: true);
-                strike.FireTargetingLightning(isActive: true);
+                strike.SetupSplines(projectileForward, targetForward, PersonalForward, updateChaos: true);
+                strike.FireTargetingLightning(playSound: true);
             }
 
             anglePos++;
@@ -106,7 +106,7 @@ public class PincerTurret : SingleAxisTurret
                             {
                                 if (strike != null)
                                 {
-                                    strike.FireStrikeLightning(isActive: true);
+                                    strike.FireStrikeLightning(playSound: true);
                                 }
                             }
 

@@ -553,7 +553,7 @@ public class PlainsSoldier : FlyingEnemyAdvanced {
             time = TurnDuration;
         }
 
-        if (damageData.ImpactLevel > ImpactLevelType.None) {
+        if (damageData.ImpactLevel > ImpactLevelType.Weak) {
             if (damageData.AttackType != AttackType.Thrust) {
                 FFM.ForceVelocity(damageData.HitDir3D * force, time, 0.4f);
             } else {

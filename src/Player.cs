@@ -1122,7 +1122,7 @@ public class Player : Character
 
             // A wall ahead while at the back edge in normal rightward flight means the camera is
             // pushing the player into it.
-            if (rightCollision && PlayerControl.FlightMode == FlightMode.Normal && cameraScrollDir == CamScrollDir.Right)
+            if (rightCollision && PlayerControl.FlightMode == FlightMode.Standard && cameraScrollDir == CamScrollDir.Right)
             {
                 pushedAgainstObstacle = true;
             }
@@ -1511,7 +1511,7 @@ public class Player : Character
     /// </summary>
     public void ManualTurnPressed()
     {
-        if(PlayerControl.FlightMode == FlightMode.Normal)
+        if(PlayerControl.FlightMode == FlightMode.Standard)
         {
             ManualTurnTargetDir = -FacingDir;
         }
@@ -1585,7 +1585,7 @@ public class Player : Character
             PlayerFX.ReturnToNormalEngine();
         }
 
-        if (newFlightMode != FlightMode.Normal)
+        if (newFlightMode != FlightMode.Standard)
         {
             AutoTurnTargetDir = 1;
             ManualTurnTargetDir = 1;
@@ -2131,7 +2131,7 @@ public class Player : Character
             hitResult = HitResultType.Success;
         }
 
-        if(IsAlive && damageData.StatusEffect != StatusEffectType.None)
+        if(IsAlive && damageData.StatusEffect != AttackStatusEffect.None)
         {
             PlayerFX.InflictStatus(damageData.StatusEffect);
         }

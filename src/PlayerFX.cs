@@ -301,7 +301,7 @@ public class PlayerFX : MonoBehaviour
     public void BoostIsReady()
     {
         // The cue plays only while the player has input and no automatic movement is running.
-        if (PlayerControl.InputOn && PlayerControl.AutoMovementMode == AutoMovementMode.Off)
+        if (PlayerControl.InputOn && PlayerControl.AutoMovementMode == AutoMovmentMode.Off)
         {
             BoostReadyPTFX.Go(RunnerStage);
             SoundPlayer.PlayUISound(BoostReadySound);

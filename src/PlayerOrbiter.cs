@@ -239,8 +239,8 @@ public class PlayerOrbiter : MonoBehaviour {
         var hc = col.GetComponent<HitCollider>();
 
         if( hc && hc.Parent && hc.Parent.IsProjectile ) {
-            // Energy, effects and sound only happen when the collider reports a LocalHit.
-            if( DamageCollider.Collision( hc, hc.Parent.GorePoint, DamageDir ) == DamageData.RefreshType.LocalHit ) {
+            // Energy, effects and sound only happen when the collider reports Success.
+            if( DamageCollider.Collision( hc, hc.Parent.GorePoint, DamageDir ) == HitResultType.Success ) {
                 Player.RunnerStage.CreatePooledPTFX( PooledPTFXType.OrbiterImpact, transform.position, Quaternion.LookRotation( DamageDir ) );
                 Player.SoundPlayer.PlaySound( ImpactSound );
                 Player.Energy += EnergyGain;

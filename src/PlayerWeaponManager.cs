@@ -167,17 +167,17 @@ public class PlayerWeaponManager : MonoBehaviour
 
         #region Check And Debug Weapons
 
-        if (CurrentGameData.EquippedDestroyer == DestroyerType.Idle)
+        if (CurrentGameData.EquippedDestroyer == DestroyerType.None)
         {
             CurrentGameData.EquippedDestroyer = DestroyerType.Hellwraith;
         }
 
-        if (CurrentGameData.EquippedMelee == MeleeType.Idle)
+        if (CurrentGameData.EquippedMelee == MeleeType.None)
         {
             CurrentGameData.EquippedMelee = MeleeType.Bathoryn;
         }
 
-        if (CurrentGameData.EquippedAuxiliary == AuxiliaryType.Idle)
+        if (CurrentGameData.EquippedAuxiliary == AuxiliaryType.None)
         {
             CurrentGameData.EquippedAuxiliary = AuxiliaryType.HomingSwords;
         }

@@ -332,7 +332,7 @@ public class Projectile : Entity
     /// The attacker is reset to None so that the check in Fire always sees a difference and
     /// rebuilds the target layers. This path is used for non-pooled shots.
     /// </summary>
-    public void InitiateAndFire(RunnerStage runnerStage, Vector3 pos, Vector3 dir, Vector3 forwardDir, Transform muzzleFlareParent, AttackerType attackerType, float speed, bool playFireSound, float damageMultiplier)
+    public void InitiateAndFire(RunnerStage runnerStage, Vector3 pos, Vector3 dir, Vector3 forwardDir, Transform muzzleFlareParent, AttackerType attackerType, float speed, bool playFireSound, float damageMultiplier = 1)
     {
         Initiate(runnerStage);
 
@@ -345,7 +345,7 @@ public class Projectile : Entity
     /// Launches or relaunches the projectile. Reflection calls this again on a live object, so
     /// every step here must be safe to repeat.
     /// </summary>
-    public virtual void Fire(Vector3 pos, Vector3 dir, Vector3 forwardDir, Transform muzzleFlareParent, AttackerType attackerType, float speed, bool playFireSound = true, float damageMultiplier = 1)
+    public virtual void Fire(Vector3 pos, Vector3 dir, Vector3 forwardDir, Transform muzzleFlareParent, AttackerType attackerType, float speed = 0f, bool playFireSound = true, float damageMultiplier = 1)
     {
         enabled = true;
         // Interpolation stays off while the projectile is teleported to pos, and is turned back on

@@ -130,7 +130,7 @@ public class ProjectileBouncing : Projectile
     {
         base.NonLethalDamageTaken(damageData);
 
-        if (damageData.ImpactLevel != ImpactLevelType.NoImpact)
+        if (damageData.ImpactLevel != ImpactLevelType.Weak)
         {
             // Bounces only when the hit pushes against the current direction, so a hit from behind
             // does not turn it.

@@ -38,7 +38,7 @@ public class RoomAreaTrigger : AreaTriggerBase
             }
 
             EnterRoom(true, runnerStage);
-            mainRouteTraveller.EnterRoomArea(camData, runnerStage, TransitionDuration, ArrivalRouteDistance, Exiting);
+            mainRouteTraveller.EnterRoomArea(camData, runnerStage, TransitionDuration, ArrivalRouteDistance, Exiting, ExitRoomSeries, SpeedUpOnExit);
 
             // Entering a room shuts off the previous room's objects.
             if (PreviousRoom != null)

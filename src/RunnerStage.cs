@@ -1508,7 +1508,7 @@ public class RunnerStage : Stage
 
     }
 
-    public EnemyControl SpawnEnemy(GameObject enemyObj, EnemyToken enemyToken, bool canBeChampion)
+    public EnemyControl SpawnEnemy(GameObject enemyObj, EnemyToken enemyToken = null, bool canBeChampion = false)
     {
         // With max threat and a champion linked to the token, a champion replaces the normal
         // spawn.
@@ -1532,7 +1532,7 @@ public class RunnerStage : Stage
         }
         return null;
     }
-    public EnemyControl SpawnEnemy(PooledEnemyType pooledEnemyType, EnemyToken enemyToken, bool canBeChampion)
+    public EnemyControl SpawnEnemy(PooledEnemyType pooledEnemyType, EnemyToken enemyToken = null, bool canBeChampion = false)
     {
         // Token enemies below their minimum difficulty are not spawned; token-less spawns ignore
         // difficulty.
@@ -1601,7 +1601,7 @@ public class RunnerStage : Stage
         }
 
         // 1 - Spawn barricade
-        if (championType == ChampionType.Standard || championType == ChampionType.VBlackGuard)
+        if (championType == ChampionType.VGuard || championType == ChampionType.VBlackGuard)
         {
             Quaternion rotation = MainRouteData.Rotation;
             championBarricade = Instantiate(ReferenceHolder.ChampionBarricadeObj, RoutePosition, rotation).GetComponent<MovementBarricade>();
@@ -1613,7 +1613,7 @@ public class RunnerStage : Stage
         }
 
         // 2 - Pick the champion type for the stage
-        if (championType == ChampionType.Standard)
+        if (championType == ChampionType.VGuard)
         {
             // Fortress and cathedral stages swap the standard champion for the black guard.
             if (this.StageType == StageType.Fortress || this.StageType == StageType.Cathedral)
@@ -1626,16 +1626,16 @@ public class RunnerStage : Stage
         EnemyControl newEnemyControl = SpawnEnemy(ReferenceHolder.ChampionObjDictionary[championType], enemyToken, false).GetComponent<EnemyControl>();
         if (enemyToken == null)
         {
-            if (championType == ChampionType.Standard || championType == ChampionType.VBlackGuard)
+            if (championType == ChampionType.VGuard || championType == ChampionType.VBlackGuard)
             {
                 VGuardChampion vGuardChampion = newEnemyControl.GetComponent<VGuardChampion>();
                 vGuardChampion.WasSpawnedAsChampion = true;
-                vGuardChampion.VGuardSetup(pos, MainRouteData.RotationRight, false, championBarricade, facingDir);
+                vGuardChampion.VGuardSetup(pos, MainRouteData.RotationRight, false, championBarricade, facingDir, false);
             }
         }
         else
         {
-            if (championType == ChampionType.Standard || championType == ChampionType.VBlackGuard)
+            if (championType == ChampionType.VGuard || championType == ChampionType.VBlackGuard)
             {
                 VGuardChampion vGuardChampion = newEnemyControl.GetComponent<VGuardChampion>();
                 vGuardChampion.WasSpawnedAsChampion = true;
@@ -1695,7 +1695,7 @@ public class RunnerStage : Stage
         return newProjectile;
     }
 
-    public Projectile FirePooledProjectile(PooledProjectileType projectileType, Vector3 pos, Vector3 dir, Vector3 forwardDir, Transform muzzleFlareParent, AttackerType attackerType, float speed, bool playFireSound = true, float damageMultiplier = 1f)
+    public Projectile FirePooledProjectile(PooledProjectileType projectileType, Vector3 pos, Vector3 dir, Vector3 forwardDir, Transform muzzleFlareParent, AttackerType attackerType, float speed = 0f, bool playFireSound = true, float damageMultiplier = 1f)
     {
         Projectile newProjectile = ProjectilePoolDictionary[projectileType].PullProjectile();
         if (newProjectile != null)
@@ -1754,7 +1754,7 @@ public class RunnerStage : Stage
 
     public PooledPTFX CreatePooledPTFX(PooledPTFXType ptfxType, Vector3 pos, Quaternion rot)
     {
-        if (ptfxType != PooledPTFXType.Null)
+        if (ptfxType != PooledPTFXType.None)
         {
             PooledPTFX newPTFX = (ObjectPool.PTFXPoolDictionary[ptfxType]).PullPTFX();
             if (newPTFX != null)

@@ -31,7 +31,7 @@ public class SecretAreaTrigger : AreaTriggerBase
         {
             EnterRoom(true, runnerStage);
 
-            mainRouteTraveller.ChangeToSecretArea(runnerStage, TransitionDuration, ArrivalRouteDistance, Exiting);
+            mainRouteTraveller.ChangeToSecretArea(runnerStage, TransitionDuration, ArrivalRouteDistance, Exiting, false);
 
             if (Mood != null)
             {

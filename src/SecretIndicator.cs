@@ -85,7 +85,7 @@ public class SecretIndicator : RouteDependant
                     {
                         if(yDistanceFromCamera < camDistanceLimitMin)
                         {
-                            poi = RunnerStage.ShowPointOfInterest(transform);
+                            poi = RunnerStage.ShowPointOfInterest(transform, 0f);
                             poiActive = true;
                         }
                     }

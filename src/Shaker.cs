@@ -14,9 +14,9 @@ public struct ShakeInstruction
 	public ShakeInstruction(
 		float magnitude,
 		float duration,
-		bool useCameraDistance,
-		bool useScaledTime,
-		string shakeID)
+		bool useCameraDistance = true,
+		bool useScaledTime = true,
+		string shakeID = null)
 	{
 		Magnitude = magnitude;
 		Duration = duration;

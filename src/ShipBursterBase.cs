@@ -212,7 +212,7 @@ public class ShipBursterBase : Character
 		}
 	}
 
-	protected void OpenJaws(float openVolume)
+	protected void OpenJaws(float openVolume = 0.8f)
 	{
 		StopCoroutine(ROUTINE_OPEN_JAW);
 		StartCoroutine(ROUTINE_OPEN_JAW, openVolume);

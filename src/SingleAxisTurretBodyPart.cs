@@ -166,7 +166,7 @@ public class SingleAxisTurretBodyPart : BodyPart
             switch (TurretType)
             {
                 //targetAngle relative to rest position, manages elevation
-                case TurretBodyPartType.LockedElevationOnly:
+                case TurretBodyPartType.SingleAxis:
                     posBase.x = 0;
                     float targetAngle = Mathf.LerpAngle(TurretAngleTarget, Calculations.GetAngle(posBase.y, posBase.z), 1);
                     TurretAngleTarget = Mathf.Clamp(targetAngle, AimLowerLimit, AimUpperLimit);
@@ -197,7 +197,7 @@ public class SingleAxisTurretBodyPart : BodyPart
             {
                 switch (TurretType)
                 {
-                    case TurretBodyPartType.LockedElevationOnly:
+                    case TurretBodyPartType.SingleAxis:
                         TurretAngleTarget = TurretRestingAngle;
                         break;
 
@@ -211,7 +211,7 @@ public class SingleAxisTurretBodyPart : BodyPart
 
         switch (TurretType)
         {
-            case TurretBodyPartType.LockedElevationOnly:
+            case TurretBodyPartType.SingleAxis:
                 TurretAngle = Mathf.SmoothDampAngle(TurretAngle, TurretAngleTarget, ref TurretAimVelRef, TurretAimTime);
                 BarrelsTrans.localRotation = Quaternion.AngleAxis(-TurretAngle, Vector3.right);
                 break;

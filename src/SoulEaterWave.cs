@@ -263,7 +263,7 @@ public class SoulEaterWave : MonoBehaviour
 
                                         var result = CentralCollider.Collision(hitCollider, CentralHitPointTrans.transform.position, dir);
 
-                                        if (result == global::DamageCollider.ColliderCollisionResult.HitMade)
+                                        if (result == HitResultType.Success)
                                         {
                                             RunnerStage.SoundPlayer.PlaySound(CentralImpactSound, CentralHitPointTrans.transform.position);
                                             RunnerStage.CreatePooledPTFX(PooledPTFXType.SoulEaterCentralImpact, CentralHitPointTrans.transform.position, rotation);

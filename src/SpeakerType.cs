@@ -21,5 +21,6 @@ public enum SpeakerType
     Vroll,
     AngelOfDestruction,
     Herrick,
-    VrollComs
+    VrollComs,
+    None
 }

@@ -271,7 +271,7 @@ public class SpiderGenerator : RouteDependant
 					{
 						didSpawnChampion = true;
 
-						spider = RunnerStage.SpawnChampion(ChampionType.Spider);
+						spider = RunnerStage.SpawnChampion(ChampionType.Spider, null, Vector3.zero, 0);
 					}
 				}
 			}

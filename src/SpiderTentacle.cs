@@ -55,7 +55,7 @@ public class SpiderTentacle : FiringFlexibleTentacle
 			}
 
 			float pulsateMotionTime = Calculations.GetMotionTime(this.GetPulsateOffset(boneData), EaseType.EaseInOutSine);
-			float scale = Mathf.Lerp(this.PulsateScaleMin, this.PulsatescaleMax, pulsateMotionTime) * boneData.PulsateMultiplier;
+			float scale = Mathf.Lerp(PulsateScaleMin, PulsatescaleMax, pulsateMotionTime) * boneData.PulsateMultiplier;
 			this.UpdateBoneScale(boneData.Bone, i, scale);
 			i++;
 		}

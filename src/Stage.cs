@@ -461,7 +461,7 @@ public class Stage : MonoBehaviour {
         JumpToScene(Constants.Scenes.GetStageSceneNumber(stageType), FadeSpeedType.Normal);
     }
 
-    public void JumpToScene(int sceneIndex, FadeSpeedType fadeSpeed, bool fadeOutSounds = true, bool fadeOutMusic = true) {
+    public void JumpToScene(int sceneIndex, FadeSpeedType fadeSpeed = FadeSpeedType.Normal, bool fadeOutSounds = true, bool fadeOutMusic = true) {
         
         float fadeDuration = GetFadeDurationFromType(fadeSpeed);
 
@@ -566,7 +566,7 @@ public class Stage : MonoBehaviour {
         CamBase.Shaker.StopShake(shakeId);
     }
 
-    public SoundLooper CreateSoundLooper(SoundData soundData, Transform parent, bool useDistanceVolume, bool useReverb = true, bool isUI = false) {
+    public SoundLooper CreateSoundLooper(SoundData soundData, Transform parent, bool useDistanceVolume = false, bool useReverb = true, bool isUI = false) {
 
         string objectName = "?";
 

@@ -13,7 +13,7 @@ public class StageTimer {
 
     private const float MaxValue = 1;
 
-    public StageTimer(int difficultyLevel, float[] duration) {
+    public StageTimer(int difficultyLevel, params float[] duration) {
 
         // difficultyLevel must be a valid index into duration.
         Duration = duration[difficultyLevel];

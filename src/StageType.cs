@@ -21,5 +21,6 @@ public enum StageType
     Cathedral = 8, 
     ThroneRoom = 9, 
     BossRush = 10, 
-    Finished = 11  
+    Finished = 11,
+    Descent = 12
 }

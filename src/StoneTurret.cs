@@ -47,6 +47,6 @@ public class StoneTurret : MountedTurret
         // Shots ignore the turret's first hit collider so they are not stopped by the turret that
         // fires them.
         RunnerStage.FirePooledProjectile(PooledProjectileType.StoneCannonball, projectileForward, projectileDir, transform.forward,
-            Turret, AttackerType.Neutral, ProjectileSpeed, isActive: true, ignoreCollisionArray: IgnoreCollisionArray, destroyAfterDuration: 1f);
+            Turret, AttackerType.Neutral, ProjectileSpeed, playFireSound: true, ignoreColliderArray: IgnoreCollisionArray, damageMultiplier: 1f);
     }
 }

@@ -150,7 +150,7 @@ public class SwordLockManager : MonoBehaviour
         
         RunnerStage.ShakeCamera(0.035f, 0, shakeID);
 
-        SoundLooper swordScrapeLoop = RunnerStage.CreateSoundLooper(SwordScrapeSound, transform, include3DComponent: true);
+        SoundLooper swordScrapeLoop = RunnerStage.CreateSoundLooper(SwordScrapeSound, transform, useDistanceVolume: true);
         swordScrapeLoop.FadeIn(0.1f);
         
         PooledPTFX swordLockSpark = Instantiate(SwordLockSparkObj).GetComponent<PooledPTFX>();
@@ -195,7 +195,7 @@ public class SwordLockManager : MonoBehaviour
 
                 if (swordLockStartedPlaying == false)
                 {
-                    swordLockSpark.Go(RunnerStage, fadeIn: true);
+                    swordLockSpark.Go(RunnerStage, playSound: true);
                     swordLockStartedPlaying = true;
                 }
                 

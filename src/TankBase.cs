@@ -61,6 +61,7 @@ public class TankBase : GroundedEnemy
     private float SurfaceAngle { get; set; }
     private bool IsGrounded { get; set; }
     protected Vector3 MovementRight { get; set; }
+    protected Vector3 SurfaceNormal { get; set; }
 
     private MovementBarricade Barricade { get; set; }
 

@@ -45,7 +45,7 @@ public class TargetingSystemModule : MonoBehaviour
         // All markers are created here and reused through the free and occupied lists.
         for (int i = 0; i < targetMarkerTotal; ++i) {
 
-            GameObject markerObj = runnerStage.UISystem.CreateUIElement (RunnerStage.ReferenceHolder.TargetMarkerObj, RunnerStage.StageCanvas.transform,
+            UIElement markerObj = runnerStage.UISystem.CreateUIElement (RunnerStage.ReferenceHolder.TargetMarkerObj, RunnerStage.StageCanvas.transform,
                                        Vector2.zero, pivot);
             TargetMarker marker = markerObj.GetComponent<TargetMarker> ();
 

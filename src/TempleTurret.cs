@@ -22,6 +22,6 @@ public class TempleTurret : SingleAxisTurret
         Vector3 projectileDir = RunnerStage.GetFlattenedZDir(TurretDir, PersonalForward);
 
         RunnerStage.FirePooledProjectile(PooledProjectileType.TempleCannonball, projectileForward, projectileDir, PersonalForward,
-            Turret, AttackerType.Enemy, ProjectileSpeed, isActive: true, destroyAfterDuration: 1f);
+            Turret, AttackerType.Enemy, ProjectileSpeed, playFireSound: true, damageMultiplier: 1f);
     }
 }

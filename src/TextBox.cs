@@ -191,9 +191,9 @@ public class TextBox : PanelBase {
       if (Stage.CanUpdate) {
         float ramControlMult = 1f;
 
-        if (RunnerStage && RunnerStage.Player.PlayerControl.AutoMovementMode == AutoMovementMode.Stop) {
-          // In stop mode the timer runs faster as ram control weight rises; a weight of 1 gives
-          // 2.5 times speed.
+        if (RunnerStage && RunnerStage.Player.PlayerControl.AutoMovementMode == AutoMovmentMode.Off) {
+          // Under player control the timer runs faster as ram control weight rises; a weight of 1
+          // gives 2.5 times speed.
           ramControlMult = 1f + (RunnerStage.Player.RamControlWeight * 1.5f);
         }
 

@@ -211,7 +211,7 @@ public class TextManager : MonoBehaviour
     /// Nothing is shown while the HUD is off. A new message replaces any current one, whether plain
     /// or flashing.
     /// </summary>
-    public void ShowMessage(string str, bool useTextCode, TextAnchor textAnchor)
+    public void ShowMessage(string str, bool useTextCode = true, TextAnchor textAnchor = TextAnchor.UpperCenter)
     {
         if(Stage.HUDOn)
         {
@@ -291,8 +291,8 @@ public class TextManager : MonoBehaviour
             this.MessageText = this.UISystem.CreateText("", this.UISystem.Stage.StageCanvas.transform, this.GetPostionOffset(textAnchor), new Vector2(0.5f, 0.5f), TextColourType.Orange);
 
             FontSizeType fontSizeType = FontSizeType.Large;
-            // These three languages get a smaller size than Large.
-            if((this.UISystem.Stage.CurrentGameData.LanguageCurrent == LanguageType.Polish) || (this.UISystem.Stage.CurrentGameData.LanguageCurrent == LanguageType.Russian) || (this.UISystem.Stage.CurrentGameData.LanguageCurrent == LanguageType.Czech))
+            // These two languages get a smaller size than Large.
+            if((this.UISystem.Stage.CurrentGameData.LanguageCurrent == LanguageType.Polish) || (this.UISystem.Stage.CurrentGameData.LanguageCurrent == LanguageType.Russian))
             {
                 fontSizeType = FontSizeType.BetweenNormalAndLarge;
             }
@@ -388,14 +388,14 @@ public class TextManager : MonoBehaviour
 
     /// <summary>
     /// This builds a line of the form "hold label: button - description". The button text and
-    /// spriteAsset come from the active controller's Module input.
+    /// spriteAsset come from the active controller's Boost input.
     /// </summary>
     public string GetBoostToBreakThroughStr(out TMP_SpriteAsset spriteAsset)
     {
         XMLReader xmlReader = this.UISystem.XMLReader;
 
         spriteAsset = null;
-        string boostString = this.UISystem.Stage.InputManager.GetStrForInputOnActiveController(InputManager.InputType.Module, out spriteAsset);
+        string boostString = this.UISystem.Stage.InputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Boost, out spriteAsset);
 
         return xmlReader.GetText("INPUT_HOLD") + ": " + boostString + " - " + xmlReader.GetText("TUT_BoostBreakThrough");
     }
@@ -421,9 +421,9 @@ public class TextManager : MonoBehaviour
         this.HitAttackRepeatedlyIsActive = true;
         
         TMP_SpriteAsset spriteAsset = null;
-        // The Primary input's sprite asset is needed to render controller button glyphs embedded
+        // The Melee input's sprite asset is needed to render controller button glyphs embedded
         // in the string.
-        string represseStr = this.UISystem.XMLReader.GetText("SWD_LK_SPAM_0") + " " + this.UISystem.Stage.InputManager.GetStrForInputOnActiveController(InputManager.InputType.Primary, out spriteAsset) + " " + this.UISystem.XMLReader.GetText("SWD_LK_SPAM_1");
+        string represseStr = this.UISystem.XMLReader.GetText("SWD_LK_SPAM_0") + " " + this.UISystem.Stage.InputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Melee, out spriteAsset) + " " + this.UISystem.XMLReader.GetText("SWD_LK_SPAM_1");
 
         UIText hitAttackText = this.UISystem.CreateText(null, this.UISystem.Stage.StageCanvas.transform, new Vector2(0f, -120f), new Vector2(0.5f, 0.5f), TextColourType.White);
         hitAttackText.SetFontSize(FontSizeType.Huge);
@@ -542,9 +542,9 @@ public class TextManager : MonoBehaviour
             AuxiliaryType auxiliaryType = weaponData.AuxiliaryType;
             // Only these three auxiliaries get the hold prefix. For the others, spriteAsset stays
             // null.
-            if((auxiliaryType == AuxiliaryType.BladeStorm) || (auxiliaryType == AuxiliaryType.Regeneration) || (auxiliaryType == AuxiliaryType.WrathOfKykris))
+            if((auxiliaryType == AuxiliaryType.HomingSwords) || (auxiliaryType == AuxiliaryType.Electroburst) || (auxiliaryType == AuxiliaryType.WrathOfKykris))
             {
-                descriptionStr += xmlReader.GetText("INPUT_HOLD") + ": " + inputManager.GetStrForInputOnActiveController(InputManager.InputType.Boost, out spriteAsset) + " - ";
+                descriptionStr += xmlReader.GetText("INPUT_HOLD") + ": " + inputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Auxiliary, out spriteAsset) + " - ";
             }
         }
         descriptionStr += xmlReader.GetText(weaponData.DescriptionCode);
@@ -559,11 +559,11 @@ public class TextManager : MonoBehaviour
         PlayerInputManager inputManager = this.UISystem.Stage.InputManager;
 
         string descriptionStr = null;
-        // Only Reaper gets the hold prefix with the Primary input. For other modules, spriteAsset
+        // Only Reaper gets the hold prefix with the Melee input. For other modules, spriteAsset
         // stays null.
         if(moduleData.ModuleType == ModuleType.Reaper)
         {
-            descriptionStr += xmlReader.GetText("INPUT_HOLD") + ": " + inputManager.GetStrForInputOnActiveController(InputManager.InputType.Primary, out spriteAsset) + " - ";
+            descriptionStr += xmlReader.GetText("INPUT_HOLD") + ": " + inputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Melee, out spriteAsset) + " - ";
         }
         descriptionStr += xmlReader.GetText(moduleData.DescriptionCode);
 

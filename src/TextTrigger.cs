@@ -164,7 +164,7 @@ public class TextTrigger : EventTriggerBase
                 {
                     // get input key code, as well as a premade sentence
                     return xmlReader.GetText("TUT_Landing_02_0") + " " +
-                        playerInputManager.GetStrForInputOnActiveController(ButtonMapType.Submit, out spriteAsset, true) + "\n" +
+                        playerInputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Checkpoint, out spriteAsset, true) + "\n" +
                         xmlReader.GetText("TUT_Landing_02_1");
                 }
         }

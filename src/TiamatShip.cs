@@ -152,7 +152,7 @@ public class TiamatShip : TiamatShipBase
 	public void TiamatShipSetup(SpawnTriggerSingularData sd)
 	{
 		SD = sd;
-		if (sd.EntrySpeedType == FlyingEnemySpeedType.NormalSpeed) MoveSpeed = MoveSpeedNormal;
+		if (sd.EntrySpeedType == FlyingEnemySpeedType.Normal) MoveSpeed = MoveSpeedNormal;
 		else MoveSpeed = MoveSpeedFast;
 
 		RB.interpolation = RigidbodyInterpolation.None;
@@ -170,7 +170,7 @@ public class TiamatShip : TiamatShipBase
 			InLineWithPlayer = false;
 			// Only a non-zero entry depth at high speed starts banked sideways, at 75 degrees
 			// toward the side it enters from; normal-speed entries keep their yaw.
-			if (sd.EntrySpeedType != FlyingEnemySpeedType.NormalSpeed)
+			if (sd.EntrySpeedType != FlyingEnemySpeedType.Normal)
 			{
 				if (sd.EntryDepth > 0) Yaw = YawAngleSide;
 				else Yaw = -YawAngleSide;

@@ -6,7 +6,7 @@ using TMPro;
 
 /// <summary>
 /// Tutorial hints run only on the first playthrough (NewGameCurrent == 0). The landing-pad hints
-/// are also skipped on Master difficulty and above.
+/// are also skipped on Hard difficulty.
 /// </summary>
 public class TutorialSupplement : MonoBehaviour
 {
@@ -93,9 +93,9 @@ public class TutorialSupplement : MonoBehaviour
 	public const int LandingTutorialLandingPadId = 3;
 	public void ET_ApproachingFirstCheckpoint()
 	{
-		if (FirstLandingPad.LPState == LandingPadState.Landable)
+		if (FirstLandingPad.LPState == LandingPadState.Active)
 		{
-			if(CurrentGameData.DifficultyLevel < Difficulty.Master)
+			if(CurrentGameData.DifficultyLevel < DifficultyType.Hard)
 			{
 				if(CurrentGameData.NewGameCurrent == 0)
 				{
@@ -110,9 +110,9 @@ public class TutorialSupplement : MonoBehaviour
 	public const int BloodMetalInDemoLandingPadId = 1;
 	public void ET_ApproachingSecondCheckpoint()
 	{
-		if (SecondLandingPad.LPState == LandingPadState.Landable)
+		if (SecondLandingPad.LPState == LandingPadState.Active)
 		{
-			if (CurrentGameData.DifficultyLevel < Difficulty.Master)
+			if (CurrentGameData.DifficultyLevel < DifficultyType.Hard)
 			{
 				if (CurrentGameData.NewGameCurrent == 0)
 				{
@@ -129,7 +129,7 @@ public class TutorialSupplement : MonoBehaviour
 	/// </summary>
 	private IEnumerator RoutineLandingPadWait(LandingPad lp, PointOfInterest pointOfInterest)
 	{
-		while (lp.LPState == LandingPadState.Landable && lp.CanDetectPlayer)
+		while (lp.LPState == LandingPadState.Active && lp.CanDetectPlayer)
 		{
 			yield return null;
 		}
@@ -139,9 +139,9 @@ public class TutorialSupplement : MonoBehaviour
 
 	public void ET_PassedFirstCheckpoint()
 	{
-		if (FirstLandingPad.LPState == LandingPadState.Landable)
+		if (FirstLandingPad.LPState == LandingPadState.Active)
 		{
-			if (CurrentGameData.DifficultyLevel < Difficulty.Master)
+			if (CurrentGameData.DifficultyLevel < DifficultyType.Hard)
 			{
 				if (CurrentGameData.NewGameCurrent == 0)
 				{

@@ -497,7 +497,7 @@ public class Tycrid : TycridBase {
         if (spawnTimer >= spawnInterval) {
           EnemyControl spawnedSwarm = SwarmSpawnModule.SpawnEnemy(PooledEnemyType.PlainsSwarm, CentralPoint);
           if (spawnedSwarm != null) {
-            spawnedSwarm.GetComponent<PlainsSwarm>().SetupSwarm(CentralPoint, Vector3.zero, SwarmBarricade);
+            spawnedSwarm.GetComponent<PlainsSwarm>().SetupSwarm(CentralPoint, Vector3.zero, SwarmBarricade, null);
           }
           spawnTimer = 0f;
         }

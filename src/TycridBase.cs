@@ -291,7 +291,7 @@ public class TycridBase : Character
 
 		Light.FadeOutLight(0.5f);
 
-		MeshFX.FadeOut(0.5f);
+		MeshFX.FadeOut(0.5f, null);
 		BurnHandler.CoolOff();
 		// Colliders go off while the mesh fades out, so the sand cloud can only be hit through the
 		// swirling sand damage collider.

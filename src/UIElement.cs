@@ -196,7 +196,7 @@ public class UIElement : MonoBehaviour
     /// <summary>
     /// A repeat call only swaps the target data; the single running routine picks it up.
     /// </summary>
-    public void FollowTarget(GameObject targetObj, Vector3 targetOffset, Vector2 uiOffset)
+    public void FollowTarget(GameObject targetObj, Vector3 targetOffset, Vector2 uiOffset = default)
     {
         FollowData = new UIFollowData(targetObj, targetOffset, uiOffset);
 
@@ -354,7 +354,7 @@ public class UIElement : MonoBehaviour
     /// <summary>
     /// Scaled time is the default, so growth pauses along with the stage.
     /// </summary>
-    public void Grow(Vector2 fromScale, Vector2 toScale, float duration, EaseType easeType, bool usesScaledTime = true, Function reachedScaleFunction = null)
+    public void Grow(Vector2 fromScale, Vector2 toScale, float duration, EaseType easeType = EaseType.Linear, bool usesScaledTime = true, Function reachedScaleFunction = null)
     {
         StopCoroutine(ROUTINE_GROW);
         StartCoroutine(ROUTINE_GROW, new UIGrowData(fromScale, toScale, duration, easeType, usesScaledTime, reachedScaleFunction));

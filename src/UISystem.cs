@@ -124,9 +124,9 @@ public class UISystem : MonoBehaviour
 			[MenuType.Language]					= gameObject.AddComponent<MenuLanguage>(),
 		};
 
-		// Hub-only and tutorial-only menus are added conditionally; opening a menu type absent
+		// Title-only and tutorial-only menus are added conditionally; opening a menu type absent
 		// from the dictionary throws KeyNotFoundException in OpenMenu.
-		if (Stage.SceneType == SceneType.Hub)
+		if (Stage.SceneType == SceneType.Title)
 		{
 			MenuDictionary[MenuType.NewGame]			= gameObject.AddComponent<MenuNewGame>();
 			MenuDictionary[MenuType.Unlock]				= gameObject.AddComponent<MenuUnlock>();
@@ -186,8 +186,8 @@ public class UISystem : MonoBehaviour
 		return textObj;
 	}
 
-	public TutorialTextSet CreateTutorialText(string str, Vector2 pos, Vector2 anchor, TMP_SpriteAsset spriteAsset, float width, TextAlignmentOptions alignment, bool hasWindow, Vector2 windowOffset,
-		Vector2 windowSize, FontSizeType fontSize = FontSizeType.Normal, bool useScaledTime = true)
+	public TutorialTextSet CreateTutorialText(string str, Vector2 pos, Vector2 anchor, TMP_SpriteAsset spriteAsset, float width = 0f, TextAlignmentOptions alignment = TextAlignmentOptions.Top, bool hasWindow = true, Vector2 windowOffset = default,
+		Vector2 windowSize = default, FontSizeType fontSize = FontSizeType.Normal, bool useScaledTime = true)
 	{
 		UIImage window = null;
 		if (hasWindow)
@@ -202,7 +202,7 @@ public class UISystem : MonoBehaviour
 
 			// These languages get a smaller normal size, presumably because their captions run
 			// longer.
-			if (curLang == LanguageType.Polish || curLang == LanguageType.PortugueseBrazil || curLang == LanguageType.PortuguesePortugal)
+			if (curLang == LanguageType.Polish || curLang == LanguageType.BrazilianPortuguese || curLang == LanguageType.Portuguese)
             {
 				fontSize = FontSizeType.BetweenSmallAndNormal;
 			}
@@ -404,7 +404,7 @@ public class UISystem : MonoBehaviour
 	/// horizontal set, the bend is at (50,40). Requires CreateUILineSet to have made at least i+1
 	/// pairs.
 	/// </summary>
-	public void DrawLineBetween2Points(int i, Vector2 fromPoint, Vector2 toPoint, bool horizontalIntersect)
+	public void DrawLineBetween2Points(int i, Vector2 fromPoint, Vector2 toPoint, bool horizontalIntersect = false)
 	{
 		Vector2 pointCurrent = Vector2.zero;
 		if (horizontalIntersect)
@@ -525,7 +525,7 @@ public class UISystem : MonoBehaviour
 
 	//MENUS
 
-	public void OpenMenu(MenuType menuType, bool useOptionCurrentMemory)
+	public void OpenMenu(MenuType menuType, bool useOptionCurrentMemory = false)
 	{
 		// The previous menu is closed before the new one is created, so only one menu is current.
 		if (MenuCurrent != null)

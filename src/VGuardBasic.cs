@@ -85,7 +85,7 @@ public class VGuardBasic : VGuard
                         RunnerStage.FirePooledProjectile(PooledProjectileType.VGuardMissileCluster,
                             RunnerStage.GetFlattenedZPosition(MissileTurret.transform.position, PersonalForward),
                             RunnerStage.GetFlattenedZDir(MissileTurret.transform.forward, PersonalForward),
-                            PersonalForward, MissileTurret, AttackerType.Enemy, attackerSpeed: 1f);
+                            PersonalForward, MissileTurret, AttackerType.Enemy, speed: 1f);
                     }
                 }
 

@@ -54,7 +54,7 @@ public class VGuardChampion : VGuard
             RunnerStage.ShakeCamera(0.125f, 0.2f);
             
             RunnerStage.FirePooledProjectile(PooledProjectileType.VGuardChampionShot, presetPosition, fireDir, PersonalForward, transform, AttackerType.Enemy, 
-                attackerSpeed: 1f, modifiedEndRange: 1f);
+                speed: 1f, damageMultiplier: 1f);
         }
 
         int state = 0;
@@ -64,8 +64,8 @@ public class VGuardChampion : VGuard
 
         int missileAlternator = 0;
 
-        // Classic difficulty fires two missiles instead of three.
-        if (CurrentGameData.DifficultyLevel == DifficultyLevel.Classic)
+        // Easy difficulty fires two missiles instead of three.
+        if (CurrentGameData.DifficultyLevel == DifficultyType.Easy)
         {
             missileTotal = 2;
         }
@@ -113,7 +113,7 @@ public class VGuardChampion : VGuard
                             Vector3 flatPosition = RunnerStage.GetFlattenedZPosition(turretTrans.position, PersonalForward);
 
                             RunnerStage.FirePooledProjectile(PooledProjectileType.VGuardMissileCluster, flatPosition, flatDir, PersonalForward, 
-                                turretTrans, AttackerType.Enemy, attackerSpeed: 0f);
+                                turretTrans, AttackerType.Enemy, speed: 0f);
 
                             missileAlternator++;
 

@@ -170,7 +170,7 @@ public class VGuardJelliedElite : VGuard
 
             FFM.EnableTerrainCollider(true);
 
-            StartFlight();
+            StartFlight(VGuardEntryMode.Normal);
         }
     }
 

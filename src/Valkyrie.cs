@@ -138,7 +138,7 @@ public class Valkyrie : EliteGuardDuo
             case SpawnType.Instant:
                 SetAction(EliteGuardActionType.RangedAttack);
                 break;
-            case SpawnType.Default:
+            case SpawnType.SpawnAnimation:
                 break;
             case SpawnType.SplinePath:
                 IsSplinePathSpawning = true;
@@ -646,7 +646,7 @@ public class Valkyrie : EliteGuardDuo
     public override void ReceiveShield()
     {
         ShieldPTFX.Go(RunnerStage, true);
-        HitColliders[0].DefenceLevel = ImpactLevelType.Powerful;
+        HitColliders[0].DefenceLevel = (int)ImpactLevelType.Powerful;
         HitColliders[0].DamageMultiplier = 0.25f;
         HitColliders[0].BodyType = BodyType.Plasma;
         // Shield takes 8 hits (a SuperPowerful hit counts as two) and cuts damage and knockback.
@@ -677,7 +677,7 @@ public class Valkyrie : EliteGuardDuo
         ShieldShatterPTFX.Go(RunnerStage, true);
         ShieldPTFX.Stop(0.2f);
         KnockbackForceMultiplier = 1f;
-        HitColliders[0].DefenceLevel = ImpactLevelType.NoDamage;
+        HitColliders[0].DefenceLevel = 0;
         HitColliders[0].DamageMultiplier = 1f;
         HitColliders[0].BodyType = BodyType.BioMech;
     }
@@ -733,7 +733,7 @@ public class Valkyrie : EliteGuardDuo
 
         base.NonLethalDamageTaken(damageData);
 
-        if (ActionStatus != EliteGuardActionType.None)
+        if (ActionStatus != EliteGuardActionType.Idle)
         {
             DamageCounter += damageData.FinalDamage;
             if (DamageCounter >= DamageValueToTriggerPartnerAction)
@@ -742,7 +742,7 @@ public class Valkyrie : EliteGuardDuo
                 DamageCounter = 0;
             }
             // Shielded, Direct or no-damage hits cannot break a heal cast.
-            if (IsInterruptible == true && damageData.ImpactLevel > ImpactLevelType.NoDamage && damageData.AttackType != AttackType.Direct && ShieldRemainingHP == 0)
+            if (IsInterruptible == true && damageData.ImpactLevel > ImpactLevelType.Weak && damageData.AttackType != AttackType.Direct && ShieldRemainingHP == 0)
             {
                 Interrupt();
                 RunNextAction();

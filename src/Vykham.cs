@@ -1531,7 +1531,7 @@ public class Vykham : Character
 	{
 		yield return new WaitForSeconds(duration);
 		
-		orbitRing.DestroyAllOrbiters();
+		orbitRing.DestroyAllOrbiters(0.15f);
 	}
 	
 	//--------------------
@@ -1799,7 +1799,7 @@ public class Vykham : Character
 		
 		
 		WeakPointDestroyedPTFX.Go(RunnerStage, true);
-		RunnerStage.CreatePooledPTFX(PooledPTFXType.GoreExplosionLarge, MeshFX.MeshList[0].Renderer.transform.position);
+		RunnerStage.CreatePooledPTFX(PooledPTFXType.GoreExplosionLarge, MeshFX.MeshList[0].Renderer.transform.position, Quaternion.identity);
 		
 		MeshFX.MeshList[0].Renderer.enabled = false;
 		

@@ -128,10 +128,10 @@ public class VykhamEye : Character
     private IEnumerator RoutineFireEyeBeams()
     {
         YieldInstruction fireInterval = new WaitForSeconds(0.4f);
-        // Casual fires only the first two small eyes; SmallEyeArray must hold at least four
+        // Easy fires only the first two small eyes; SmallEyeArray must hold at least four
         // entries on other levels.
         int eyeTotal = 4;
-        if (CurrentGameData.DifficultyLevel == DifficultyLevels.Casual)
+        if (CurrentGameData.DifficultyLevel == DifficultyType.Easy)
         {
             eyeTotal = 2;
         }

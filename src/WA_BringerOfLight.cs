@@ -88,9 +88,9 @@ public class WA_BringerOfLight : WeaponAction
 		BeamWeak = UnityEngine.Object.Instantiate(WeaponBaseData.ObjArray[2]).GetComponent<BringerOfLightBeam>();
 		BeamWeak.Initiate(RunnerStage, AttackerType.Player);
 		BeamWeak.EnergyUsedFunction = Player.UsedWeakAttack;
-		ObjectPool.AddProjectilePool(PooledProjectileType.SkysplitterMegaBeam, autosizeHint: true);
-		ObjectPool.AddProjectilePool(PooledProjectileType.HolyBeam, autosizeHint: true);
-		ObjectPool.AddProjectilePool(PooledProjectileType.HolyBeamSmall, autosizeHint: true);
+		ObjectPool.AddProjectilePool(PooledProjectileType.SkysplitterMegaBeam, instant: true);
+		ObjectPool.AddProjectilePool(PooledProjectileType.HolyBeam, instant: true);
+		ObjectPool.AddProjectilePool(PooledProjectileType.HolyBeamSmall, instant: true);
 		// A separate turret transform gives both beams a fixed muzzle offset on the player,
 		// independent of the destroyer turret the charge effects attach to.
 		TrueTurret = new UnityEngine.GameObject("Bringer Of Light Turret").GetComponent<UnityEngine.Transform>();

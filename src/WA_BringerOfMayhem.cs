@@ -78,7 +78,7 @@ public class WA_BringerOfMayhem : WeaponAction
 		SetRank(weaponData.Rank);
 		if (CurrentGameData.IsPoweredUp)
 		{
-			Player.PlayerFX.EnableBoMAura(enable: true);
+			Player.PlayerFX.EnableBoMAura(true);
 			StartCoroutine(RoutineZap());
 		}
 	}
@@ -195,7 +195,7 @@ public class WA_BringerOfMayhem : WeaponAction
 	public override void PowerUp()
 	{
 		StartCoroutine(RoutineZap());
-		Player.PlayerFX.EnableBoMAura(enable: true);
+		Player.PlayerFX.EnableBoMAura(true);
 	}
 
 	private System.Collections.IEnumerator RoutineZap()
@@ -207,7 +207,7 @@ public class WA_BringerOfMayhem : WeaponAction
 		// must start it again.
 		while (Player.IsAlive && CurrentGameData.IsPoweredUp)
 		{
-			if (Stage.CanUpdate && Player.PlayerControl.AutoMovementMode == PlayerAutoMovementMode.On && Player.AssistantsAreEnabled)
+			if (Stage.CanUpdate && Player.PlayerControl.AutoMovementMode == AutoMovmentMode.Off && Player.AssistantsAreEnabled)
 			{
 				timer += UnityEngine.Time.deltaTime;
 				// A zap is attempted every 0.35 s. The timer resets even when there is no target
@@ -222,7 +222,7 @@ public class WA_BringerOfMayhem : WeaponAction
 					HitCollider zapTarget = GetZapTarget;
 					// The zap index and bend direction advance only on a zap that succeeds, so
 					// consecutive zaps curve in alternate directions.
-					if ((bool)zapTarget && array[zapCurrent].Zap(zapTarget, zapBendDir))
+					if ((bool)zapTarget && array[zapCurrent].Zap(zapTarget, zapBendDir, ZapDistanceMax))
 					{
 						zapCurrent++;
 						zapBendDir = -zapBendDir;
@@ -250,7 +250,7 @@ public class WA_BringerOfMayhem : WeaponAction
 			float maxDistance = float.PositiveInfinity;
 			foreach (HitCollider item in RunnerStage.HitCollidersInView)
 			{
-				if (HitColliderIsntTargetedByMainBeam(item) && item.LockOnLevel >= 1 && ZapTargetLayers.Contains(((UnityEngine.Component)item).gameObject.layer))
+				if (HitColliderIsntTargetedByMainBeam(item) && item.LockOnLevel >= LockOnLevel.BOM && ZapTargetLayers.Contains(((UnityEngine.Component)item).gameObject.layer))
 				{
 					UnityEngine.RaycastHit[] array = UnityEngine.Physics.RaycastAll(Player.CentralPoint, Calculations.GetDirBetween2Vectors(Player.CentralPoint, item.CentralPoint), 5f, RunnerStage.ReferenceHolder.LayerMaskEnemyHit, UnityEngine.QueryTriggerInteraction.Collide);
 					foreach (UnityEngine.RaycastHit raycastHit in array)
@@ -322,7 +322,7 @@ public class WA_BringerOfMayhem : WeaponAction
 	/// </summary>
 	public override void PlayerDied()
 	{
-		Player.PlayerFX.EnableBoMAura(enable: false);
+		Player.PlayerFX.EnableBoMAura(false);
 	}
 
 	public override void Remove()
@@ -332,7 +332,7 @@ public class WA_BringerOfMayhem : WeaponAction
 		UnityEngine.Object.Destroy(BoMBeam.gameObject);
 		BoMBeamWeak.Remove();
 		UnityEngine.Object.Destroy(BoMBeamWeak.gameObject);
-		Player.PlayerFX.EnableBoMAura(enable: false);
+		Player.PlayerFX.EnableBoMAura(false);
 		for (int i = 0; i < ZapArray.Length; i++)
 		{
 			UnityEngine.Object.Destroy(ZapArray[i].gameObject);

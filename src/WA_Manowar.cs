@@ -296,7 +296,7 @@ public class WA_Manowar : WeaponAction
 
         // Any loss of manual control, input or life ends the burst, and the line after the loop
         // resets the status.
-        while (Player.IsAlive && Player.PlayerControl.AutoMovementMode == PlayerMovementMode.Manual && Player.PlayerControl.InputOn && EruptionStatus != EruptionStatusType.Off)
+        while (Player.IsAlive && Player.PlayerControl.AutoMovementMode == AutoMovmentMode.Off && Player.PlayerControl.InputOn && EruptionStatus != EruptionStatusType.Off)
         {
             if (Stage.CanUpdate)
             {

@@ -294,13 +294,13 @@ public class WA_SoulEater : WeaponAction
         var speedMin = 1f;
         var speedMax = 2f;
 
-        // The loop ends when the player dies and fires drops only while powered up during active
-        // auto movement.
+        // The loop ends when the player dies and fires drops only while powered up and the player
+        // is in control, with auto movement off.
         while (Player.IsAlive)
         {
             if (Stage.CanUpdate)
             {
-                if (Player.PlayerControl.AutoMovementMode == AutoMovementType.Active)
+                if (Player.PlayerControl.AutoMovementMode == AutoMovmentMode.Off)
                 {
                     if (IsPoweredUp)
                     {

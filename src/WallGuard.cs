@@ -480,7 +480,7 @@ public class WallGuard : Character
         base.Explode();
         IsVisible = false;
         // Moves the collider to the Default layer so the defeated body no longer takes hits.
-        HitColliders[0].SetLayer(RunnerLayers.Default);
+        HitColliders[0].SetLayer(Constants.Layers.Default);
 
 
         PreExplodePTFX.Stop(0.2f);

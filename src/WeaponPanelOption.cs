@@ -107,11 +107,11 @@ public class WeaponPanelOption
 			}
 			if (i <= rank)
 			{
-				RankIconList[i].Activate();
+				RankIconList[i].Activate(true);
 			}
 			else
 			{
-				RankIconList[i].Activate(b: false);
+				RankIconList[i].Activate(false);
 			}
 		}
 	}

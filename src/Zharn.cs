@@ -143,7 +143,7 @@ public class Zharn : AnvinAndZharn
         
         SoundPlayer.MusicController.PlayAlternateBossMusic();
 
-        RunnerStage.ActivateXylasRage();
+        RunnerStage.ActivateXylasRage(true);
         
         StartCoroutine(RoutineBeforeSummonWait());
     }
@@ -213,7 +213,7 @@ public class Zharn : AnvinAndZharn
 
         if (projectile != null)
         {
-            projectile.Fire(shotPos, baseShotDir, PersonalForward, Turret, AttackerType.Enemy);
+            projectile.Fire(shotPos, baseShotDir, PersonalForward, Turret, AttackerType.Enemy, ProjectileSpeed);
         }
     }
 
@@ -361,7 +361,7 @@ public class Zharn : AnvinAndZharn
         // From this point HP may reach 0, and the skeleton balls and orb rings run until Zharn
         // dies.
         IsAllowedToDie = true;
-        RunnerStage.ObjectPool.InitiateEnemyPool(SkeletonBallPool, RunnerStage);
+        RunnerStage.ObjectPool.InitiateEnemyPool(SkeletonBallPool, RunnerStage, true);
 
         StartCoroutine(RoutineSummonSkeletonBalls());
 

@@ -440,10 +440,10 @@ using Prototype.UI;
 
 			XMLReader xMLReader = this.RunnerStage.XMLReader;
 
-			// Only WaveBonus has text. Other message types show empty text.
+			// Only WaveDestroyed has text. Other message types show empty text.
 			text = null;
 
-			if (bloodMetalMessage == BloodMetalMessageType.WaveBonus)
+			if (bloodMetalMessage == BloodMetalMessageType.WaveDestroyed)
 			{
 				text = xMLReader.GetText("MSG_WaveBonus");
 			}

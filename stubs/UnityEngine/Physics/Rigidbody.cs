@@ -116,6 +116,8 @@ namespace UnityEngine
 	public enum RigidbodyConstraints
 	{
 		None = 0,
+		FreezePositionX = 2,
+		FreezePositionZ = 8,
 		FreezePosition = 14,
 		FreezeRotation = 112
 	}
