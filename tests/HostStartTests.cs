@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The host's start: scene 0 with the logos, Confirm presses, then the title scene and its menu.
+/// </summary>
+[Collection("StandInEngine")]
+public class HostStartTests : IDisposable {
+    private readonly string DataPath = Path.Combine(Path.GetTempPath(), "host-start-" + Guid.NewGuid().ToString("N"));
+
+    public HostStartTests() {
+        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", DataPath);
+    }
+
+    public void Dispose() {
+        StandInEngine.Reset();
+        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", null);
+        if (Directory.Exists(DataPath)) {
+            Directory.Delete(DataPath, true);
+        }
+    }
+
+    [Fact]
+    public void ConfirmPassesTheLogosAndTheTitleMenuOffersBeginOptionsAndQuit() {
+        Program.Start();
+        Assert.Equal("Logos", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+        // Each logo takes input once it has faded in; Confirm skips it.
+        foreach (string line in new[] { "1", "Confirm", "1", "Confirm", "2" }) {
+            Assert.True(Program.Enter(line));
+        }
+
+        Assert.Equal("Title", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("Title", Program.OpenMenu());
+        UISystem uiSystem = UnityEngine.Object.FindObjectsOfType<UISystem>().Single();
+        string[] options = uiSystem.MenuCurrent.MenuPanelList.Single().MenuOptionList1D.Select(option => option.Text.TextMesh.text).ToArray();
+        Assert.Equal(new[] { "Begin", "Options", "Quit" }, options);
+        Assert.Equal(new[] { "Steam  v." + Application.version, "Begin", "Options", "Quit" }, Program.VisibleTexts());
+    }
+}
