@@ -40,4 +40,20 @@ public class HostStartTests : IDisposable {
         Assert.Equal(new[] { "Begin", "Options", "Quit" }, options);
         Assert.Equal(new[] { "Steam  v." + Application.version, "Begin", "Options", "Quit" }, Program.VisibleTexts());
     }
+
+    [Fact]
+    public void BeginOpensTheNewGameMenuWithItsThreeSaveSlotsAndCancelGoesBack() {
+        Program.Start();
+        foreach (string line in new[] { "1", "Confirm", "1", "Confirm", "2", "Confirm" }) {
+            Assert.True(Program.Enter(line));
+        }
+
+        Assert.Equal("NewGame", Program.OpenMenu());
+        string[] slots = UnityEngine.Object.FindObjectsOfType<PanelOption>().Select(slot => slot.name).ToArray();
+        Assert.Equal(new[] { "Save Slot Panel 0", "Save Slot Panel 1", "Save Slot Panel 2" }, slots);
+        Assert.Equal(new[] { "Steam  v." + Application.version, "~ New Game ~", "~ New Game ~", "~ New Game ~", "Erase File", "Back" }, Program.VisibleTexts());
+
+        Assert.True(Program.Enter("Cancel"));
+        Assert.Equal("Title", Program.OpenMenu());
+    }
 }
