@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// The least of a running stage that Entity and Character read, set as the scene would set it: a
+/// RunnerStage with its CurrentGameData, ScreenController, main route, SoundPlayer, enemy holder
+/// and ObjectPool, and a Bat prefab. Stage objects stay inactive, so their Awake (which builds the
+/// whole game) doesn't run.
+/// </summary>
+public sealed class StageFixture : IDisposable {
+    public readonly RunnerStage RunnerStage;
+    public readonly CurrentGameData CurrentGameData;
+    public readonly GameObject BatPrefab;
+
+    public StageFixture() {
+        // The stage finds no Persistence in the scene and makes it from this prefab.
+        GameObject persistenceObj = StandInEngine.NewAsset("Persistence");
+        persistenceObj.SetActive(false);
+        persistenceObj.AddComponent<Persistence>().CurrentGameData = persistenceObj.AddComponent<CurrentGameData>();
+        StandInEngine.RegisterResource(ResourcePath.ForUIPrefab("Persistence"), persistenceObj);
+
+        GameObject stageObj = new GameObject("Stage");
+        stageObj.SetActive(false);
+        RunnerStage = stageObj.AddComponent<RunnerStage>();
+        RunnerStage.HitCollidersInView = new List<HitCollider>();
+        RunnerStage.EnemyHolder = new GameObject("Enemies");
+        RunnerStage.SoundPlayer = stageObj.AddComponent<SoundPlayer>();
+        RunnerStage.ScreenController = stageObj.AddComponent<ScreenController>();
+        RunnerStage.ScreenController.ScreenRect = new Rect(-10f, -6f, 20f, 12f);
+        // A route along the world axes: right is x, up is y, forward is z.
+        RunnerStage.MainRouteTraveller = stageObj.AddComponent<CamRouteTraveller>();
+        RunnerStage.MainRouteTraveller.RouteData = new RouteData(Vector3.zero, Vector3.right, Quaternion.AngleAxis(90f, Vector3.up), 0f);
+        RunnerStage.ObjectPool = stageObj.AddComponent<ObjectPoolManager>();
+        RunnerStage.ObjectPool.EnemyPoolDictionary = new Dictionary<PooledEnemyType, EnemyPool>();
+        CurrentGameData = RunnerStage.CurrentGameData;
+
+        BatPrefab = StandInEngine.NewAsset("Bat");
+        Bat bat = BatPrefab.AddComponent<Bat>();
+        bat.RB = BatPrefab.AddComponent<Rigidbody>();
+        bat.EnemyControl = BatPrefab.AddComponent<EnemyControl>();
+        bat.EnemyControl.Character = bat;
+        bat.HPBase = 100;
+        bat.HitViewSize = new Vector2(2f, 2f);
+        bat.DeathSound = BatPrefab.AddComponent<SoundData>();
+        Set(bat, "BloodMetalValue", 50);
+        Set(bat, "PooledDeathPTFX", BatPrefab.AddComponent<PooledPTFXReference>());
+        bat.MeshFX = BatPrefab.AddComponent<MeshFX>();
+        bat.MeshFX.MeshList = new List<MeshData>();
+        bat.MeshFX.ShakeParent = Child(BatPrefab, "Mesh").transform;
+        bat.TurnModule = BatPrefab.AddComponent<TurnModule>();
+        Set(bat.TurnModule, "Parent", bat);
+        GameObject body = Child(BatPrefab, "Body");
+        body.layer = 11;
+        HitCollider hitCollider = body.AddComponent<HitCollider>();
+        hitCollider.Collider = body.AddComponent<SphereCollider>();
+        // Stone asks for no blood spray nor impact effect, so no effect pool is needed.
+        hitCollider.BodyType = BodyType.Stone;
+        bat.HitColliders = new List<HitCollider> { hitCollider };
+    }
+
+    public void Dispose() {
+        Stage.CanUpdate = false;
+        StandInEngine.Reset();
+    }
+
+    public static GameObject Child(GameObject parent, string name) {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    /// <summary>A serialized field that only the editor sets.</summary>
+    public static void Set(object target, string fieldName, object value) {
+        for (Type type = target.GetType(); type != null; type = type.BaseType) {
+            FieldInfo field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (field != null) {
+                field.SetValue(target, value);
+                return;
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, fieldName);
+    }
+
+    /// <summary>The pool the stage fills when it starts: its enemies made from the prefab, inactive.</summary>
+    public EnemyPool AddPool(PooledEnemyType enemyType, GameObject prefab, int total = 1) {
+        EnemyPool pool = new EnemyPool { EnemyObj = prefab, EnemyTotal = total };
+        RunnerStage.ObjectPool.EnemyPoolDictionary[enemyType] = pool;
+        RunnerStage.ObjectPool.InitiateEnemyPool(pool, RunnerStage, true);
+        return pool;
+    }
+
+    /// <summary>A token that has come into view, as its view detection leaves it.</summary>
+    public EnemyToken Token(Vector3 position) {
+        EnemyToken token = new GameObject("Token").AddComponent<EnemyToken>();
+        token.transform.position = position;
+        token.IsActive = true;
+        return token;
+    }
+
+    /// <summary>A Bat pulled from its pool (made on first use) for a token at the position.</summary>
+    public Bat SpawnPooledBat(Vector3 position) {
+        if (!RunnerStage.ObjectPool.EnemyPoolDictionary.ContainsKey(PooledEnemyType.Bat)) {
+            AddPool(PooledEnemyType.Bat, BatPrefab);
+        }
+        return (Bat)RunnerStage.SpawnEnemy(PooledEnemyType.Bat, Token(position)).Character;
+    }
+
+    /// <summary>A Bat made from its prefab, not pooled, as a group spawns it.</summary>
+    public Bat SpawnBat() {
+        return (Bat)RunnerStage.SpawnEnemy(BatPrefab).Character;
+    }
+
+    /// <summary>A shot's collision with the entity's first hit collider.</summary>
+    public static HitResultType Hit(Entity entity, int damage, AttackType attackType = AttackType.Projectile) {
+        DamageCollider shot = new GameObject("Shot").AddComponent<DamageCollider>();
+        shot.DamageAmountType = DamageAmountType.Custom;
+        shot.Damage = damage;
+        shot.AttackType = attackType;
+        return shot.Collision(entity.HitColliders[0], entity.CentralPoint, Vector3.right);
+    }
+}
