@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -55,5 +56,23 @@ public class HostStartTests : IDisposable {
 
         Assert.True(Program.Enter("Cancel"));
         Assert.Equal("Title", Program.OpenMenu());
+    }
+
+    [Fact]
+    public void OptionsControlsKeyboardShowsEachActionWithItsKeyAndCancelGoesBack() {
+        Program.Start();
+        foreach (string line in new[] { "1", "Confirm", "1", "Confirm", "2", "MoveVertical -1", "Confirm", "MoveVertical -1", "Confirm", "Confirm" }) {
+            Assert.True(Program.Enter(line));
+        }
+
+        Assert.Equal("ControllerConfigKeyboard", Program.OpenMenu());
+        // Each action's row shows its label, then the key bound to it.
+        List<string> texts = Program.VisibleTexts();
+        Assert.Equal("<color=#ffe71c>Enter</color>", texts[texts.IndexOf("Confirm") + 1]);
+        Assert.Equal("<color=#ffe71c>Up Arrow</color>", texts[texts.IndexOf("Move Up") + 1]);
+        Assert.Equal("<color=#ffe71c>Space</color>", texts[texts.IndexOf("Boost") + 1]);
+
+        Assert.True(Program.Enter("Cancel"));
+        Assert.Equal("Controls", Program.OpenMenu());
     }
 }
