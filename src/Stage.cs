@@ -575,10 +575,8 @@ public class Stage : MonoBehaviour {
         }
 
         var soundLooper = Instantiate(ReferenceHolder.SoundLooperObj, parent.transform).GetComponent<SoundLooper>();
-        // soundData is used here without a null check, although the name lookup above allows it to
-        // be null.
-        soundData.transform.localPosition = Vector3.zero;
-        soundData.gameObject.name = "Sound Loop: " + objectName;
+        soundLooper.transform.localPosition = Vector3.zero;
+        soundLooper.gameObject.name = "Sound Loop: " + objectName;
         soundLooper.Initiate(soundData, SoundPlayer, useDistanceVolume, useReverb, isUI);
 
         return soundLooper;
