@@ -39,21 +39,19 @@ namespace Galaxy.Api
         private static readonly IStats stats = new IStats();
         private static readonly IApps apps = new IApps();
 
-        public static bool Initialized { get; private set; }
-
+        /// <summary>
+        /// Would start the SDK; the stand-in holds no session to start or end.
+        /// </summary>
         public static void Init(InitParams initParams)
         {
-            Initialized = true;
         }
 
         public static void Shutdown(bool unloadModule)
         {
-            Initialized = false;
         }
 
         public static void ShutdownEx(ShutdownParams shutdownParams)
         {
-            Initialized = false;
         }
 
         /// <summary>

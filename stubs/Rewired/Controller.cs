@@ -29,7 +29,7 @@ namespace Rewired
 
 		public ControllerType type { get; private set; }
 
-		public bool isConnected { get; internal set; }
+		public bool isConnected { get; private set; }
 
 		public Guid deviceInstanceGuid { get; private set; }
 

@@ -52,12 +52,6 @@ namespace Rewired
 			return IsHeld(actionId, Time.frameCount) && !IsHeld(actionId, Time.frameCount - 1);
 		}
 
-		/// <summary>True only in the frame the action was released.</summary>
-		public bool GetButtonUp(int actionId)
-		{
-			return !IsHeld(actionId, Time.frameCount) && IsHeld(actionId, Time.frameCount - 1);
-		}
-
 		public float GetAxis(int actionId)
 		{
 			float value;
@@ -70,26 +64,6 @@ namespace Rewired
 				}
 			}
 			return Math.Clamp(value, -1f, 1f);
-		}
-
-		public bool GetButton(string actionName)
-		{
-			return GetButton(ReInput.mapping.GetActionId(actionName));
-		}
-
-		public bool GetButtonDown(string actionName)
-		{
-			return GetButtonDown(ReInput.mapping.GetActionId(actionName));
-		}
-
-		public bool GetButtonUp(string actionName)
-		{
-			return GetButtonUp(ReInput.mapping.GetActionId(actionName));
-		}
-
-		public float GetAxis(string actionName)
-		{
-			return GetAxis(ReInput.mapping.GetActionId(actionName));
 		}
 
 		/// <summary>Every map is user assignable, so the flag changes nothing.</summary>
@@ -193,12 +167,6 @@ namespace Rewired
 				maps.AddMap(joystick);
 			}
 
-			internal void RemoveJoystick(Joystick joystick)
-			{
-				m_Joysticks.Remove(joystick);
-				maps.RemoveMap(joystick);
-			}
-
 			private Controller GetLastActive(ControllerType? controllerType)
 			{
 				Controller lastActive = null;
@@ -300,11 +268,6 @@ namespace Rewired
 					ControllerMap map = new ControllerMap(controller);
 					ReInput.mapping.LoadDefaults(map);
 					m_Maps.Add(map);
-				}
-
-				internal void RemoveMap(Controller controller)
-				{
-					m_Maps.RemoveAll(map => map.controller == controller);
 				}
 
 				/// <summary>The action's bindings on the controllers that give the player input.</summary>

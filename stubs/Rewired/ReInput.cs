@@ -10,7 +10,7 @@ namespace Rewired
 	/// across scenes and times the running InputMappers. When the engine destroys that object (a
 	/// reset), the next use starts the library afresh: player, actions, maps and events.
 	/// Input is fed from outside: Player.SetButton / SetAxis by action id, Controller.SetButton by
-	/// element name; ConnectJoystick / DisconnectJoystick plug a pad in and out.
+	/// element name; ConnectJoystick plugs a pad in.
 	/// </summary>
 	public static class ReInput
 	{
@@ -21,8 +21,6 @@ namespace Rewired
 
 		/// <summary>Raised when a joystick is connected; keyboard and mouse never raise it.</summary>
 		public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
-
-		public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 
 		public static PlayerHelper players
 		{
@@ -55,18 +53,6 @@ namespace Rewired
 			return joystick;
 		}
 
-		/// <summary>Unplugs the joystick, removes it and its map from the player, then raises ControllerDisconnectedEvent.</summary>
-		public static void DisconnectJoystick(Joystick joystick)
-		{
-			Initiate();
-			joystick.isConnected = false;
-			s_Players.Player.controllers.RemoveJoystick(joystick);
-			if (ControllerDisconnectedEvent != null)
-			{
-				ControllerDisconnectedEvent(new ControllerStatusChangedEventArgs());
-			}
-		}
-
 		internal static Keyboard Keyboard { get; private set; }
 
 		internal static Mouse Mouse { get; private set; }
@@ -91,7 +77,6 @@ namespace Rewired
 			s_Updater = managerObj.AddComponent<InputUpdater>();
 
 			ControllerConnectedEvent = null;
-			ControllerDisconnectedEvent = null;
 			s_NextJoystickId = 0;
 			Keyboard = new Keyboard();
 			Mouse = new Mouse();
@@ -170,12 +155,6 @@ namespace Rewired
 			internal InputAction GetAction(int actionId)
 			{
 				return Actions.Find(action => action.id == actionId);
-			}
-
-			internal int GetActionId(string actionName)
-			{
-				InputAction action = Actions.Find(a => a.name == actionName);
-				return action != null ? action.id : -1;
 			}
 
 			/// <summary>Empties the map and fills it with the defaults of its controller type.</summary>

@@ -25,11 +25,7 @@ namespace UnityEngine
 				throw new ArgumentException("The Object you want to instantiate is null.");
 			}
 			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-			GameObject source = original as GameObject;
-			if (source == null && original is Component component)
-			{
-				source = component.m_GameObject;
-			}
+			GameObject source = StandInEngine.GameObjectOf(original);
 			if (source == null)
 			{
 				Object copy = original.CloneShallow();
@@ -236,8 +232,9 @@ namespace UnityEngine
 				Delegate copy = null;
 				foreach (Delegate single in d.GetInvocationList())
 				{
-					bool inside = single.Target != null && map.TryGetValue(single.Target, out object target);
-					copy = Delegate.Combine(copy, inside ? Delegate.CreateDelegate(d.GetType(), map[single.Target], single.Method) : single);
+					object target = null;
+					bool inside = single.Target != null && map.TryGetValue(single.Target, out target);
+					copy = Delegate.Combine(copy, inside ? Delegate.CreateDelegate(d.GetType(), target, single.Method) : single);
 				}
 				return copy;
 			}

@@ -139,14 +139,7 @@ namespace UnityEngine
 
 		public T GetComponent<T>()
 		{
-			foreach (Component c in m_Components)
-			{
-				if (c is T t)
-				{
-					return t;
-				}
-			}
-			return default(T);
+			return (T)(object)GetComponent(typeof(T));
 		}
 
 		internal Component GetComponent(Type type)
@@ -205,12 +198,12 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName, SendMessageOptions options)
 		{
-			StandInEngine.SendMessage(this, methodName, null, options);
+			StandInEngine.SendMessage(this, methodName, null);
 		}
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			StandInEngine.SendMessage(this, methodName, value, options);
+			StandInEngine.SendMessage(this, methodName, value);
 		}
 
 		public static GameObject Find(string name)
@@ -231,9 +224,9 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>The game only sends messages that need no receiver.</summary>
 	public enum SendMessageOptions
 	{
-		RequireReceiver,
 		DontRequireReceiver
 	}
 }

@@ -166,11 +166,6 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				if (type.IsInstanceOfType(go))
-				{
-					list.Add(go);
-					continue;
-				}
 				foreach (Component c in go.m_Components)
 				{
 					if (type.IsInstanceOfType(c))
@@ -381,21 +376,14 @@ namespace UnityEngine
 			return method == null ? null : Invoke(behaviour, method, null);
 		}
 
-		internal static void SendMessage(GameObject go, string methodName, object value, SendMessageOptions options)
+		internal static void SendMessage(GameObject go, string methodName, object value)
 		{
-			bool received = false;
 			foreach (Component c in go.m_Components.ToArray())
 			{
-				if (c is MonoBehaviour behaviour && !behaviour.m_Destroyed
-					&& (FindMethod(c.GetType(), methodName, 1) != null || FindMethod(c.GetType(), methodName, 0) != null))
+				if (c is MonoBehaviour behaviour && !behaviour.m_Destroyed)
 				{
-					received = true;
 					CallMethod(behaviour, methodName, value);
 				}
-			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 			}
 		}
 
@@ -545,7 +533,7 @@ namespace UnityEngine
 
 		internal static void Destroy(Object obj, float t)
 		{
-			if ((object)obj == null || obj.m_Destroyed)
+			if (obj == null)
 			{
 				return;
 			}
@@ -572,7 +560,7 @@ namespace UnityEngine
 
 		internal static void DestroyNow(Object obj)
 		{
-			if ((object)obj == null || obj.m_Destroyed)
+			if (obj == null)
 			{
 				return;
 			}
@@ -672,13 +660,15 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The GameObject itself, or the one the component is on.</summary>
+		internal static GameObject GameObjectOf(Object obj)
+		{
+			return obj is Component component ? component.m_GameObject : obj as GameObject;
+		}
+
 		internal static void DontDestroyOnLoad(Object target)
 		{
-			GameObject go = target as GameObject;
-			if (go == null && target is Component component)
-			{
-				go = component.m_GameObject;
-			}
+			GameObject go = GameObjectOf(target);
 			if (go != null)
 			{
 				go.m_DontDestroyOnLoad = true;

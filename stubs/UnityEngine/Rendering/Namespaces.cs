@@ -15,6 +15,6 @@ namespace UnityEngine.Audio
 {
 }
 
-namespace UnityEngine.Experimental.PlayerLoop
+namespace UnityEngine.Serialization
 {
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
 		public Material[] sharedMaterials
 		{
 			get { return (Material[])m_Materials.Clone(); }
-			set { m_Materials = (Material[])value.Clone(); }
 		}
 
 		/// <summary>The first material, copied for this renderer on first use, as the engine does.</summary>
@@ -39,7 +38,6 @@ namespace UnityEngine
 				}
 				return result;
 			}
-			set { sharedMaterials = value; }
 		}
 
 		/// <summary>The material at the index, replaced by this renderer's own copy unless it is one already (a clone's renderer makes its own).</summary>
