@@ -274,7 +274,7 @@ public class FortressCollapseScene : EndingSceneBase
     private IEnumerator RoutineNextSceneDelay()
     {
         yield return new WaitForSeconds(0.5f);
-        SceneManager.LoadScene((int)Scene.Credits_Scene);
+        SceneManager.LoadScene(Constants.Scenes.Credits);
     }
 
     private class FortressPipe

@@ -125,7 +125,7 @@ public class Hern : Character
 				break;
 		}
 
-		// Spreads the shots over a range of 100: Easy gives 100 / 6 ≈ 16.7 per shot and Medium or
+		// Spreads the shots over a range of 100: Easy gives 100 / 6 ≈ 16.7 per shot and Normal or
 		// Hard gives 100 / 8 = 12.5. The angles are then shifted down by 20.
 		float interval = scale / shotCount;
 

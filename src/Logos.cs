@@ -136,7 +136,7 @@ public class Logos : Stage
 
         yield return new WaitForSeconds(0.25f);
 
-        SceneManager.LoadScene((int)Scene.Title_Scene);
+        SceneManager.LoadScene(Constants.Scenes.Title);
     }
 
     [Serializable]

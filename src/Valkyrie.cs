@@ -741,7 +741,7 @@ public class Valkyrie : EliteGuardDuo
                 EliteGuardManager.ValkyrieDamaged(this);
                 DamageCounter = 0;
             }
-            // Shielded, Direct or no-damage hits cannot break a heal cast.
+            // Shielded, Direct or weak hits cannot break a heal cast.
             if (IsInterruptible == true && damageData.ImpactLevel > ImpactLevelType.Weak && damageData.AttackType != AttackType.Direct && ShieldRemainingHP == 0)
             {
                 Interrupt();

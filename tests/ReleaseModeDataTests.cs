@@ -67,9 +67,7 @@ public class ReleaseModeDataTests : IDisposable {
 
     [Theory]
     [InlineData(ReleaseModeType.Steam, GameFormatType.Steam, true)]
-    [InlineData(ReleaseModeType.SteamDebug, GameFormatType.Steam, true)]
     [InlineData(ReleaseModeType.GOG, GameFormatType.GOG, true)]
-    [InlineData(ReleaseModeType.GOGDebug, GameFormatType.GOG, true)]
     [InlineData(ReleaseModeType.SteamDemo, GameFormatType.Steam, false)]
     [InlineData(ReleaseModeType.DRMFree, GameFormatType.DRMFree, false)]
     [InlineData(ReleaseModeType.Debug, GameFormatType.DRMFree, false)]

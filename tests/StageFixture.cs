@@ -71,7 +71,7 @@ public sealed class StageFixture : IDisposable {
         return child;
     }
 
-    /// <summary>A serialized field that only the editor sets.</summary>
+    /// <summary>A non-public field, set as the scene or the editor sets it.</summary>
     public static void Set(object target, string fieldName, object value) {
         for (Type type = target.GetType(); type != null; type = type.BaseType) {
             FieldInfo field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);

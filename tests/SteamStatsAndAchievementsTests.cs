@@ -23,7 +23,7 @@ public class SteamStatsAndAchievementsTests : IDisposable {
         Persistence persistence = persistenceObj.AddComponent<Persistence>();
         persistence.ReleaseModeData = new ReleaseModeData(ReleaseModeType.Steam);
         AchievementManager achievementManager = persistenceObj.AddComponent<AchievementManager>();
-        UITestScene.SetField(achievementManager, "Persistence", persistence);
+        StageFixture.Set(achievementManager, "Persistence", persistence);
         achievementManager.Initiate();
 
         achievementManager.UnlockAchievement(AchievementType.FIRST_WEAPON);

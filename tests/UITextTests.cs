@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -31,11 +30,11 @@ internal sealed class UITestScene {
         UISystem = uiObj.AddComponent<UISystem>();
         UISystem.Stage = NewStage<Stage>(Persistence);
         UISystem.TextManager = uiObj.AddComponent<TextManager>();
-        SetField(UISystem.TextManager, "TextColourRed", new[] { Color.red, Color.red });
-        SetField(UISystem.TextManager, "TextColourWhite", new[] { Color.white, Color.white });
-        SetField(UISystem.TextManager, "TextColourOrange", Orange);
-        SetField(UISystem.TextManager, "TextColourGreen", new[] { Color.green, Color.green });
-        SetField(UISystem.TextManager, "TextColourGrey", Grey);
+        StageFixture.Set(UISystem.TextManager, "TextColourRed", new[] { Color.red, Color.red });
+        StageFixture.Set(UISystem.TextManager, "TextColourWhite", new[] { Color.white, Color.white });
+        StageFixture.Set(UISystem.TextManager, "TextColourOrange", Orange);
+        StageFixture.Set(UISystem.TextManager, "TextColourGreen", new[] { Color.green, Color.green });
+        StageFixture.Set(UISystem.TextManager, "TextColourGrey", Grey);
         UISystem.TextObj = NewTextPrefab<UIText>("Text");
         UISystem.TimeDisplayObj = NewTextPrefab<UITime>("Time Display");
 
@@ -50,13 +49,8 @@ internal sealed class UITestScene {
 
     public static T NewStage<T>(Persistence persistence) where T : Stage {
         T stage = NewInactive("Stage").AddComponent<T>();
-        typeof(Stage).GetField("_Persistence", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(stage, persistence);
+        StageFixture.Set(stage, "_Persistence", persistence);
         return stage;
-    }
-
-    /// <summary>A serialized field, set as the scene or prefab would.</summary>
-    public static void SetField(object target, string name, object value) {
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 
     private static GameObject NewTextPrefab<T>(string name) where T : UIText {
