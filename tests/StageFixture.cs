@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -73,14 +72,7 @@ public sealed class StageFixture : IDisposable {
 
     /// <summary>A non-public field, set as the scene or the editor sets it.</summary>
     public static void Set(object target, string fieldName, object value) {
-        for (Type type = target.GetType(); type != null; type = type.BaseType) {
-            FieldInfo field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null) {
-                field.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, fieldName);
+        Program.Set(target, fieldName, value);
     }
 
     /// <summary>The pool the stage fills when it starts: its enemies made from the prefab, inactive.</summary>
