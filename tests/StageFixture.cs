@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The least of a running stage that Entity and Character read, set as the scene would set it: a
-/// RunnerStage with its CurrentGameData, ScreenController, main route, SoundPlayer, enemy holder
+/// The least of a running stage that Entity and Character read, set as the scene would set it, over
+/// the host's prefabs and a data folder of its own: a RunnerStage with its CurrentGameData, ScreenController, main route, SoundPlayer, enemy holder
 /// and ObjectPool, and a Bat prefab. Stage objects stay inactive, so their Awake (which builds the
 /// whole game) doesn't run.
 /// </summary>
@@ -12,13 +12,12 @@ public sealed class StageFixture : IDisposable {
     public readonly RunnerStage RunnerStage;
     public readonly CurrentGameData CurrentGameData;
     public readonly GameObject BatPrefab;
+    private readonly string DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "stage-" + Guid.NewGuid().ToString("N"));
 
     public StageFixture() {
-        // The stage finds no Persistence in the scene and makes it from this prefab.
-        GameObject persistenceObj = StandInEngine.NewAsset("Persistence");
-        persistenceObj.SetActive(false);
-        persistenceObj.AddComponent<Persistence>().CurrentGameData = persistenceObj.AddComponent<CurrentGameData>();
-        StandInEngine.RegisterResource(ResourcePath.ForUIPrefab("Persistence"), persistenceObj);
+        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", DataPath);
+        // The stage finds no Persistence in the scene and makes it from the host's prefabs.
+        Program.RegisterPrefabs();
 
         GameObject stageObj = new GameObject("Stage");
         stageObj.SetActive(false);
@@ -62,6 +61,10 @@ public sealed class StageFixture : IDisposable {
     public void Dispose() {
         Stage.CanUpdate = false;
         StandInEngine.Reset();
+        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", null);
+        if (System.IO.Directory.Exists(DataPath)) {
+            System.IO.Directory.Delete(DataPath, true);
+        }
     }
 
     public static GameObject Child(GameObject parent, string name) {
