@@ -75,4 +75,25 @@ public class HostStartTests : IDisposable {
         Assert.True(Program.Enter("Cancel"));
         Assert.Equal("Controls", Program.OpenMenu());
     }
+
+    [Fact]
+    public void AKeyTypedOnMoveLeftIsShownThereAndStillAfterAnotherStart() {
+        string[] toKeyboardControls = { "1", "Confirm", "1", "Confirm", "2", "MoveVertical -1", "Confirm", "MoveVertical -1", "Confirm", "Confirm" };
+        Program.Start();
+        foreach (string line in toKeyboardControls.Concat(new[] { "MoveVertical -1", "Confirm", "key A" })) {
+            Assert.True(Program.Enter(line));
+        }
+        List<string> texts = Program.VisibleTexts();
+        Assert.Equal("<color=#ffe71c>A</color>", texts[texts.IndexOf("Move Left") + 1]);
+
+        // Leaving the menu saves the controls; the next start reads them from the same data folder.
+        Assert.True(Program.Enter("Cancel"));
+        StandInEngine.Reset();
+        Program.Start();
+        foreach (string line in toKeyboardControls) {
+            Assert.True(Program.Enter(line));
+        }
+        texts = Program.VisibleTexts();
+        Assert.Equal("<color=#ffe71c>A</color>", texts[texts.IndexOf("Move Left") + 1]);
+    }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Rewired: Controller (keyboard, mouse, joystick), its elements named as the library names them, fed by the host or a test.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Rewired
 {
@@ -94,6 +95,20 @@ namespace Rewired
 	{
 		internal Keyboard() : base(0, "Keyboard", ControllerType.Keyboard)
 		{
+		}
+
+		/// <summary>True only in the frame the key went down, named here as KeyCode names it but with spaces ("Keypad 1" for Keypad1).</summary>
+		internal bool GetKeyDown(KeyCode key)
+		{
+			string elementName;
+			for (int elementIdentifierId = 0; (elementName = GetElementName(elementIdentifierId)) != null; elementIdentifierId++)
+			{
+				if (elementName.Replace(" ", string.Empty) == key.ToString())
+				{
+					return IsHeld(elementIdentifierId, Time.frameCount) && !IsHeld(elementIdentifierId, Time.frameCount - 1);
+				}
+			}
+			return false;
 		}
 	}
 

@@ -111,6 +111,11 @@ namespace Rewired
 				get { return ReInput.Keyboard; }
 			}
 
+			public Mouse Mouse
+			{
+				get { return ReInput.Mouse; }
+			}
+
 			public IList<Joystick> Joysticks
 			{
 				get { return m_Joysticks; }

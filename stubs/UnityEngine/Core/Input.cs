@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.Input and KeyCode, a keyboard on which no key is pressed.
+// Stand-in for the Unity engine: UnityEngine.Input and KeyCode, the keys of the Rewired stand-in's keyboard.
 namespace UnityEngine
 {
 	public enum KeyCode
@@ -36,10 +36,10 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		/// <summary>No key goes down here: the game's input comes through Rewired.</summary>
+		/// <summary>True only in the frame the key went down on the keyboard that Rewired reads, which the host or a test feeds.</summary>
 		public static bool GetKeyDown(KeyCode key)
 		{
-			return false;
+			return Rewired.ReInput.players.GetPlayer(0).controllers.Keyboard.GetKeyDown(key);
 		}
 	}
 }
