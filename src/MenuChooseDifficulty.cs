@@ -183,7 +183,7 @@ public class MenuChooseDifficulty : MenuBase
         // the first level loads directly.
         if (ReleaseModeData.LimitedStageMode == LimitedStageType.Off || (ReleaseModeData.LimitedStageMode == LimitedStageType.CanChooseFromLimitedSelection && CurrentGameData.InitialDemoLevel == StageType.Space))
         {
-            Stage.JumpToScene(Constants.Scenes.Space);
+            Stage.JumpToScene(Constants.Scenes.Intro);
         }
         else
         {
@@ -196,6 +196,6 @@ public class MenuChooseDifficulty : MenuBase
 
     void FinishedClosingStartNewGame()
     {
-        Stage.JumpToScene(Constants.Scenes.Space);
+        Stage.JumpToScene(Constants.Scenes.Intro);
     }
 }

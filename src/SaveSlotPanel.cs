@@ -68,8 +68,8 @@ public class SaveSlotPanel
 		this.GameComplete = false;
 		GameData gameData;
 		XMLReader xmlreader = this.UISystem.XMLReader;
-		// Tutorial and Descent saves show as an empty New Game slot.
-		if (this.GameSaver.CheckGameData(slot, out gameData) && gameData.StageType != StageType.Tutorial && gameData.StageType != StageType.Descent)
+		// Tutorial saves and erased slots (StageType None) show as an empty New Game slot.
+		if (this.GameSaver.CheckGameData(slot, out gameData) && gameData.StageType != StageType.Tutorial && gameData.StageType != StageType.None)
 		{
 			// Sprite index: Easy 0, Normal 1, Hard 2, Hard one-hit 3; other difficulties fall back
 			// to 0.

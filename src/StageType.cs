@@ -21,6 +21,5 @@ public enum StageType
     Cathedral = 8, 
     ThroneRoom = 9, 
     BossRush = 10, 
-    Finished = 11,
-    Descent = 12
+    Finished = 11  
 }
