@@ -314,16 +314,14 @@ public class RunnerStage : Stage
         ProjectileScaleNormal = new Vector3(1f, 1f, 1f);
         ProjectileScaleYInverted = new Vector3(1f, -1f, 1f);
         ExtraActiveViewSize = new Vector2(1.5f, 1.5f);
-        // Tutorials skip the new-stage game data reset and the start-type saving logic.
-        if (this.StageType != StageType.Tutorial)
-        {
-            this.CurrentGameData.NewStage(this);
-            RunStartOfStageStartTypeAction();
+        // The tutorial runs these too: NewStage has its own Tutorial branch, and TutorialStage
+        // overrides the start-type action.
+        this.CurrentGameData.NewStage(this);
+        RunStartOfStageStartTypeAction();
 
-            if (this.StageType == StageType.Space)
-            {
-                IsZeroGravityStage = true;
-            }
+        if (this.StageType == StageType.Space)
+        {
+            IsZeroGravityStage = true;
         }
         if (this.EliteGuardManager != null)
         {
