@@ -29,10 +29,13 @@ namespace Galaxy.Api
     public static class GalaxyInstance
     {
         /// <summary>
-        /// What the SDK throws when a call fails; the stand-in's calls don't fail.
+        /// What the SDK throws when a call fails; the stand-in's stats calls throw it while the user is not signed in.
         /// </summary>
         public class Error : Exception
         {
+            public Error(string message) : base(message)
+            {
+            }
         }
 
         private static readonly IUser user = new IUser();
@@ -109,6 +112,7 @@ namespace Galaxy.Api
 
     /// <summary>
     /// Keeps the unlocked achievements, by API name, with their unlock time in seconds since 1970.
+    /// Each call throws GalaxyInstance.Error while the user is not signed in.
     /// </summary>
     public class IStats
     {
@@ -121,31 +125,43 @@ namespace Galaxy.Api
 
         public void RequestUserStatsAndAchievements()
         {
+            RequireSignIn();
         }
 
         public void GetAchievement(string name, ref bool unlocked, ref uint unlockTime)
         {
+            RequireSignIn();
             unlocked = unlockTimes.TryGetValue(name, out unlockTime);
         }
 
         public void SetAchievement(string name)
         {
+            RequireSignIn();
             unlockTimes[name] = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
 
         public void ClearAchievement(string name)
         {
+            RequireSignIn();
             unlockTimes.Remove(name);
         }
 
         public void StoreStatsAndAchievements()
         {
+            RequireSignIn();
         }
 
         public string GetAchievementDisplayName(string name)
         {
+            RequireSignIn();
             string displayName;
             return AchievementDisplayNames.TryGetValue(name, out displayName) ? displayName : "";
+        }
+
+        private static void RequireSignIn()
+        {
+            if (!GalaxyInstance.User().SignedIn())
+                throw new GalaxyInstance.Error("the user is not signed in");
         }
     }
 }
