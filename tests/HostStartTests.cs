@@ -75,4 +75,37 @@ public class HostStartTests : IDisposable {
         Assert.True(Program.Enter("Cancel"));
         Assert.Equal("Controls", Program.OpenMenu());
     }
+
+    [Fact]
+    public void SetResolutionAppliesTheChosenSizeAndASecondStartShowsTheSizeModeAndQualityChosenInTheFirst() {
+        string[] toDisplayMenu = { "1", "Confirm", "1", "Confirm", "2", "MoveVertical -1", "Confirm", "MoveVertical -1", "MoveVertical -1", "Confirm" };
+        Program.Start();
+        // Exclusive full screen, then the resolution arrow from 1920x1080 round to the second size.
+        Enter(toDisplayMenu);
+        Enter("MoveHorizontal 1", "MoveVertical -1", "MoveHorizontal 1");
+        Assert.Contains("1280x720 (16:9)", Program.VisibleTexts());
+        Enter("MoveHorizontal 1");
+        Assert.Contains("1280x800 (8:5)", Program.VisibleTexts());
+        // Set Resolution, then Yes.
+        Enter("MoveVertical -1", "Confirm", "Confirm");
+        Assert.Equal(new Vector2Int(1280, 800), new Vector2Int(Screen.width, Screen.height));
+        // Quality, from Low round to High.
+        Enter("MoveVertical -1", "MoveVertical -1", "MoveVertical -1", "MoveHorizontal -1");
+
+        StandInEngine.Reset();
+        Program.Start();
+        Enter(toDisplayMenu);
+
+        Assert.Equal("Display", Program.OpenMenu());
+        List<string> texts = Program.VisibleTexts();
+        Assert.Equal("Exclusive Full Screen", texts[texts.IndexOf("Full Screen") + 1]);
+        Assert.Equal("1280x800 (8:5)", texts[texts.IndexOf("Resolution") + 1]);
+        Assert.Equal("High", texts[texts.IndexOf("Quality") + 1]);
+    }
+
+    private static void Enter(params string[] lines) {
+        foreach (string line in lines) {
+            Assert.True(Program.Enter(line));
+        }
+    }
 }

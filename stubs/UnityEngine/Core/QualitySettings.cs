@@ -1,20 +1,19 @@
-// Stand-in for the Unity engine: UnityEngine.QualitySettings, keeping the level and vertical sync it is given.
+// Stand-in for the Unity engine: UnityEngine.QualitySettings, keeping the vertical sync it is given, and the level from one start to the next (DisplayFile).
 namespace UnityEngine
 {
 	public static class QualitySettings
 	{
-		private static int s_Level;
-
 		public static int vSyncCount { get; set; } = 1;
 
 		public static int GetQualityLevel()
 		{
-			return s_Level;
+			return DisplayFile.Kept.QualityLevel;
 		}
 
 		public static void SetQualityLevel(int index)
 		{
-			s_Level = index;
+			DisplayFile.Kept.QualityLevel = index;
+			DisplayFile.Kept.Save();
 		}
 	}
 }

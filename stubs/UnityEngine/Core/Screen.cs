@@ -1,13 +1,38 @@
-// Stand-in for the Unity engine: UnityEngine.Screen, a display that keeps the size and mode it is given.
+// Stand-in for the Unity engine: UnityEngine.Screen, a display that keeps the size and mode it is given, from one start to the next (DisplayFile).
 namespace UnityEngine
 {
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1920;
+		/// <summary>The sizes the display offers, smallest first: the usual 16:9 and 16:10 ones up to its own, 1920x1080.</summary>
+		private static readonly Resolution[] s_Resolutions = new Resolution[]
+		{
+			new Resolution { width = 1280, height = 720 },
+			new Resolution { width = 1280, height = 800 },
+			new Resolution { width = 1440, height = 900 },
+			new Resolution { width = 1600, height = 900 },
+			new Resolution { width = 1680, height = 1050 },
+			new Resolution { width = 1920, height = 1080 }
+		};
 
-		public static int height { get; private set; } = 1080;
+		public static int width
+		{
+			get { return DisplayFile.Kept.Width; }
+		}
 
-		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+		public static int height
+		{
+			get { return DisplayFile.Kept.Height; }
+		}
+
+		public static FullScreenMode fullScreenMode
+		{
+			get { return DisplayFile.Kept.Mode; }
+			set
+			{
+				DisplayFile.Kept.Mode = value;
+				DisplayFile.Kept.Save();
+			}
+		}
 
 		public static bool fullScreen
 		{
@@ -15,23 +40,22 @@ namespace UnityEngine
 			set { fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
 		}
 
-		/// <summary>The sizes the display offers: here the one it has.</summary>
 		public static Resolution[] resolutions
 		{
-			get { return new Resolution[] { new Resolution { width = width, height = height } }; }
+			get { return (Resolution[])s_Resolutions.Clone(); }
 		}
 
 		public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
 		{
-			Screen.width = width;
-			Screen.height = height;
+			DisplayFile.Kept.Width = width;
+			DisplayFile.Kept.Height = height;
 			fullScreenMode = fullscreenMode;
 		}
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
-			Screen.width = width;
-			Screen.height = height;
+			DisplayFile.Kept.Width = width;
+			DisplayFile.Kept.Height = height;
 			fullScreen = fullscreen;
 		}
 	}

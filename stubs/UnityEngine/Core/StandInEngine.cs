@@ -89,7 +89,7 @@ namespace UnityEngine
 			s_Scenes[buildIndex] = new SceneEntry { Name = name, Build = build };
 		}
 
-		/// <summary>Destroys every object and clears every registry and the time.</summary>
+		/// <summary>Destroys every object and clears every registry and the time; the next start reads the display file again.</summary>
 		public static void Reset()
 		{
 			foreach (GameObject go in s_Objects.ToArray())
@@ -124,6 +124,7 @@ namespace UnityEngine
 			s_ActiveScene = new UnityEngine.SceneManagement.Scene(-1, string.Empty);
 			QuitRequested = false;
 			Time.Reset();
+			DisplayFile.Reset();
 		}
 
 		internal static void List(GameObject go)
