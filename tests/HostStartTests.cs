@@ -75,4 +75,35 @@ public class HostStartTests : IDisposable {
         Assert.True(Program.Enter("Cancel"));
         Assert.Equal("Controls", Program.OpenMenu());
     }
+
+    [Fact]
+    public void BeginOverAFinishedGameShowsTheUnlockThenTheNewGameMenuAndViewStatsListsTheRun() {
+        // Slot 0 saved as the end of the game saves it, then the game started again.
+        Program.Start();
+        UnityEngine.Object.FindObjectsOfType<Stage>().Single().RunGameCompletionEvent();
+        StandInEngine.Reset();
+        Program.Start();
+
+        foreach (string line in new[] { "1", "Confirm", "1", "Confirm", "2", "Confirm" }) {
+            Assert.True(Program.Enter(line));
+        }
+        Assert.Equal("Unlock", Program.OpenMenu());
+        Assert.Contains("New Game Plus is unlocked.\n\nBegin a new journey with your equipment.", Program.VisibleTexts());
+
+        foreach (string line in new[] { "3", "Confirm" }) {
+            Assert.True(Program.Enter(line));
+        }
+        Assert.Equal("NewGame", Program.OpenMenu());
+        Assert.Contains("~ Game Clear ~", Program.VisibleTexts());
+
+        foreach (string line in new[] { "Confirm", "MoveVertical -1", "Confirm", "4" }) {
+            Assert.True(Program.Enter(line));
+        }
+        Assert.Equal("CompletionStats", Program.OpenMenu());
+        List<string> texts = Program.VisibleTexts();
+        Assert.Contains("Journey: 1", texts);
+        Assert.Equal("Normal", texts[texts.IndexOf("Difficulty") + 1]);
+        Assert.Equal("0:00:00", texts[texts.IndexOf("Game Time") + 1]);
+        Assert.Equal("Back", texts.Last());
+    }
 }
