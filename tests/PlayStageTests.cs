@@ -1,0 +1,52 @@
+using System;
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Playing a stage: the player flies where the stick holds it and the camera follows, the boost
+/// spends its fuel, and with manual turning Turn turns the player round.
+/// </summary>
+[Collection("StandInEngine")]
+public class PlayStageTests : IDisposable {
+    private readonly StageFixture S = new StageFixture();
+    private readonly Rewired.Player Input = ReInput.players.GetPlayer(0);
+
+    public void Dispose() {
+        Stage.ManualTurnOn = false;
+        S.Dispose();
+    }
+
+    private static void Run(int frames) {
+        for (int i = 0; i < frames; i++) {
+            StandInEngine.RunFrame(0.02f);
+        }
+    }
+
+    [Fact]
+    public void AHeldMoveFliesThePlayerAlongTheRouteTheCameraFollowsAndBoostAndTurnAct() {
+        Player player = S.SpawnPlayer(true);
+        Run(2);
+        Vector3 playerStart = player.transform.position, cameraStart = S.RunnerStage.CamStage.transform.position;
+
+        Input.SetAxis(Constants.Input.ActionId.MoveHorizontal, 1f);
+        Run(50);
+        Input.SetAxis(Constants.Input.ActionId.MoveHorizontal, 0f);
+
+        Assert.True(player.transform.position.x > playerStart.x + 5f, "player " + playerStart + " -> " + player.transform.position);
+        Assert.True(S.RunnerStage.CamStage.transform.position.x > cameraStart.x + 1f, "camera " + cameraStart + " -> " + S.RunnerStage.CamStage.transform.position);
+
+        Assert.Equal(1, player.FacingDir);
+        Input.SetButton(Constants.Input.ActionId.Turn, true);
+        Run(1);
+        Input.SetButton(Constants.Input.ActionId.Turn, false);
+        Run(20);
+        Assert.Equal(-1, player.FacingDir);
+
+        Assert.Equal(player.FuelMax, player.Fuel);
+        Input.SetButton(Constants.Input.ActionId.Boost, true);
+        Run(1);
+        Input.SetButton(Constants.Input.ActionId.Boost, false);
+        Assert.Equal(player.FuelMax - 500, player.Fuel);
+    }
+}

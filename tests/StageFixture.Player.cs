@@ -1,0 +1,267 @@
+using System.Collections.Generic;
+using Prototype.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The player on the stage, as RunnerStage.Awake spawns it from ReferenceHolder.PlayerObj: the
+/// game's Player with its control, weapon, module and buff managers, effects and orbiters, the
+/// HUD and the stage camera that follow it, and the stage pieces that they read. The player runs
+/// with the frames (its PlayerControl updates); the stage object stays inactive.
+/// </summary>
+public sealed partial class StageFixture {
+    /// <summary>
+    /// The player spawned at the start of the level, as SpawnPlayer leaves it, with the options'
+    /// manual turning on or off.
+    /// </summary>
+    public Player SpawnPlayer(bool manualTurnOn = false) {
+        Stage.ManualTurnOn = manualTurnOn;
+        // What Stage.Awake sets.
+        RunnerStage.InputManager = RunnerStage.Persistence.InputManager;
+        RunnerStage.YieldFixedUpdate = new WaitForFixedUpdate();
+        RunnerStage.PTFXHolder = new GameObject("PTFX");
+        RunnerStage.StageCanvas = Object.Instantiate(RunnerStage.ReferenceHolder.StageCanvasObj).GetComponent<Canvas>();
+        RunnerStage.UISystem = Object.Instantiate(RunnerStage.ReferenceHolder.UISystemObj).GetComponent<UISystem>();
+        RunnerStage.UISystem.Initiate(RunnerStage);
+        Stage.CanUpdate = true;
+
+        // The area's first route, which the traveller is on, and its camera data, with room for
+        // the screen to follow the player ahead and behind.
+        RunnerStage.MainRouteTraveller.RouteCurrent = new GameObject("Route").AddComponent<RouteSpline>();
+        RunnerStage.MainRouteTraveller.CamRouteData = new CamRouteData(Vector3.zero, Vector2.zero, 2f, Quaternion.identity, Quaternion.identity,
+            10f, 40f, 2f, 2f, 4f, 4f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
+
+        ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
+        referenceHolder.SoundLooperObj = SoundLooperPrefab();
+        referenceHolder.PlayerHUDObj = PlayerHUDPrefab();
+        referenceHolder.PlayerObj = PlayerPrefab();
+        SetupWeapons();
+
+        CamStage camStage = CameraObject();
+        RunnerStage.CamBase = camStage;
+        RunnerStage.CamStage = camStage;
+
+        // What RunnerStage.SpawnPlayer and Awake do.
+        RunnerStage.PlayerHUD = Object.Instantiate(referenceHolder.PlayerHUDObj).GetComponent<PlayerHUD>();
+        RunnerStage.PlayerHUD.Initiate(RunnerStage);
+        RunnerStage.PlayerControl = Object.Instantiate(referenceHolder.PlayerObj, Vector3.zero, Quaternion.identity).GetComponent<PlayerControl>();
+        RunnerStage.Player = RunnerStage.PlayerControl.Player;
+        RunnerStage.PlayerControl.Initiate(RunnerStage);
+        RunnerStage.SetupPlayerForStartOfLevel(false);
+        RunnerStage.CamStage.Initiate(RunnerStage.Player);
+        return RunnerStage.Player;
+    }
+
+    /// <summary>
+    /// The new game's weapons (Hellwraith, Bathoryn, homing swords) as the Reference Holder's
+    /// weapon data hold them, and the projectile pools that the Object Pool prefab holds for them.
+    /// </summary>
+    private void SetupWeapons() {
+        ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
+        WeaponBaseData hellwraith = WeaponBaseData(RunnerStage.CurrentGameData.DestroyerWeapons[DestroyerType.Hellwraith]);
+        DestroyerWeapon destroyer = StandInEngine.NewAsset("Hellwraith").AddComponent<DestroyerWeapon>();
+        destroyer.HoldPoint = Child(destroyer.gameObject, "Hold Point").transform;
+        destroyer.TurretTrans = Child(destroyer.gameObject, "Turret").transform;
+        destroyer.TurretTrans.localPosition = new Vector3(0f, 0f, 1.5f);
+        destroyer.RotatingPartTrans = Child(destroyer.gameObject, "Barrel").transform;
+        hellwraith.WeaponObj = destroyer.gameObject;
+        GameObject shieldObj = StandInEngine.NewAsset("Boost Shield");
+        DamageCollider shieldDamage = shieldObj.AddComponent<DamageCollider>();
+        shieldDamage.DamageAmountType = DamageAmountType.Custom;
+        shieldDamage.Damage = 40;
+        shieldDamage.AttackType = AttackType.Thrust;
+        Set(shieldObj.AddComponent<BoostShield>(), "DamageCollider", shieldDamage);
+        hellwraith.BoostShieldObj = shieldObj;
+        BoostStream stream = StandInEngine.NewAsset("Boost Stream").AddComponent<BoostStream>();
+        Set(stream, "PTFX", stream.gameObject.AddComponent<ParticleSystem>());
+        FlickeringLight streamLight = stream.gameObject.AddComponent<FlickeringLight>();
+        streamLight.Light = stream.gameObject.AddComponent<Light>();
+        Set(stream, "Light", streamLight);
+        hellwraith.BoostStreamObj = stream.gameObject;
+
+        WeaponBaseData bathoryn = WeaponBaseData(RunnerStage.CurrentGameData.MeleeWeapons[MeleeType.Bathoryn]);
+        MeleeWeapon sword = StandInEngine.NewAsset("Bathoryn").AddComponent<MeleeWeapon>();
+        sword.HoldPoint = Child(sword.gameObject, "Hold Point").transform;
+        Set(sword, "DamageCollider", sword.gameObject.AddComponent<DamageCollider>());
+        // No clash colliders: the stand-in's physics finds no clashes.
+        sword.MaximumContactPoints = 0;
+        bathoryn.ObjArray = new GameObject[] { sword.gameObject, sword.gameObject, sword.gameObject, sword.gameObject };
+        PooledPTFX impact = StandInEngine.NewAsset("Slash Impact").AddComponent<PooledPTFX>();
+        bathoryn.PTFXPoolArray = new PTFXPool[4];
+        for (int i = 0; i < 4; i++) {
+            bathoryn.PTFXPoolArray[i] = new PTFXPool { PTFXObj = impact.gameObject };
+        }
+
+        WeaponBaseData(RunnerStage.CurrentGameData.AuxiliaryWeapons[AuxiliaryType.HomingSwords]);
+        referenceHolder.WorldCanvasObj = StandInEngine.NewAsset("World Canvas");
+        referenceHolder.WorldCanvasObj.AddComponent<WorldCanvas>();
+        TargetingRing ring = Program.NewElement<TargetingRing>("Targeting Ring", null);
+        Set(ring, "OuterRing", new UISpriteFlicker[0]);
+        Set(ring, "InnerRing", new UISpriteFlicker[0]);
+        RunnerStage.UISystem.TargetingRingObj = ring.gameObject;
+        referenceHolder.TargetMarkerObj = Program.NewElement<TargetMarker>("Target Marker", null).gameObject;
+
+        ObjectPoolManager pool = RunnerStage.ObjectPool;
+        pool.ProjectilePoolDictionary = new Dictionary<PooledProjectileType, ProjectilePool>();
+        pool.ProjectilePoolObjDictionary = new Dictionary<PooledProjectileType, GameObject>();
+        // As InitiateStage leaves them.
+        SetProperty(pool, "RunnerStage", RunnerStage);
+        SetProperty(pool, "PoolHolder", new GameObject("POOL HOLDER"));
+        pool.ProjectilePoolObjDictionary[PooledProjectileType.Hellwraith1] = ProjectilePoolPrefab("Hellwraith 1", 2);
+        foreach (PooledProjectileType type in new[] { PooledProjectileType.GuardShot, PooledProjectileType.HellwraithWeak, PooledProjectileType.HomingSword1 }) {
+            pool.ProjectilePoolObjDictionary[type] = ProjectilePoolPrefab(type.ToString(), 0);
+        }
+    }
+
+    private static void SetProperty(object target, string name, object value) {
+        target.GetType().GetProperty(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    /// <summary>The weapon's data asset, which the Reference Holder hands to the game data.</summary>
+    private static WeaponBaseData WeaponBaseData(WeaponData weaponData) {
+        weaponData.BaseData = StandInEngine.NewAsset("Weapon Data").AddComponent<WeaponBaseData>();
+        return weaponData.BaseData;
+    }
+
+    /// <summary>A pool of straight shots that hit enemies for 10 HP.</summary>
+    private static GameObject ProjectilePoolPrefab(string name, int total) {
+        GameObject shotObj = StandInEngine.NewAsset(name);
+        ProjectileRaycast shot = shotObj.AddComponent<ProjectileRaycast>();
+        shot.RB = shotObj.AddComponent<Rigidbody>();
+        shot.HitViewSize = new Vector2(1f, 1f);
+        Set(shot, "IsConstrainedToCamera", false);
+        Set(shot, "RayHitOriginTrans", shotObj.transform);
+        shot.DamageCollider = shotObj.AddComponent<DamageCollider>();
+        shot.DamageCollider.DamageAmountType = DamageAmountType.Custom;
+        shot.DamageCollider.Damage = 10;
+        shot.DamageCollider.AttackType = AttackType.Projectile;
+        ProjectilePool projectilePool = StandInEngine.NewAsset(name + " Pool").AddComponent<ProjectilePool>();
+        projectilePool.ProjectileObj = shotObj;
+        projectilePool.ProjectileTotal = total;
+        return projectilePool.gameObject;
+    }
+
+    private static GameObject SoundLooperPrefab() {
+        GameObject obj = StandInEngine.NewAsset("Sound Looper");
+        SoundLooper looper = obj.AddComponent<SoundLooper>();
+        Set(looper, "SoundAudioSource", obj.AddComponent<SoundAudioSource>());
+        obj.AddComponent<AudioSource>();
+        return obj;
+    }
+
+    /// <summary>
+    /// The HUD prefab with the bars that it makes (health and energy, blood metal, the energy bar
+    /// over the player), and the UI system's invisible panel and boost bar.
+    /// </summary>
+    private GameObject PlayerHUDPrefab() {
+        UISystem uiSystem = RunnerStage.UISystem;
+        uiSystem.InvisiblePanelObj = Program.NewElement<UIElement>("Invisible Panel", null).gameObject;
+        UIBoostBar boostBar = Program.NewElement<UIBoostBar>("Boost Bar", null);
+        Set(boostBar, "BackgroundSprite", Program.NewImage(Program.NewUI("Background", boostBar.transform)));
+        Set(boostBar, "FillSprite", Program.NewImage(Program.NewUI("Fill", boostBar.transform)));
+        uiSystem.BoostBarObj = boostBar.gameObject;
+
+        GameObject obj = StandInEngine.NewAsset("Player HUD");
+        PlayerHUD hud = obj.AddComponent<PlayerHUD>();
+        UIHealthEnergyContainer container = Program.NewElement<UIHealthEnergyContainer>("Health Energy Container", null);
+        Set(container, "ContainerSpriteRect", (RectTransform)Program.NewUI("Container", container.transform).transform);
+        Set(container, "PowerUpGlowImage", Program.NewImage(Program.NewUI("Power Up Glow", container.transform)));
+        Image[] blips = new Image[5], blipBackgrounds = new Image[5];
+        for (int i = 0; i < blips.Length; i++) {
+            blips[i] = Program.NewImage(Program.NewUI("Health Blip", container.transform));
+            blipBackgrounds[i] = Program.NewImage(Program.NewUI("Health Blip Background", container.transform));
+        }
+        Set(container, "HealthBlipArray", blips);
+        Set(container, "HealthBlipBackgroundArray", blipBackgrounds);
+        container.EnergyBar = Bar(Program.NewElement<ProgressBar>("Energy Bar", container.transform));
+        Set(hud, "HealthEnergyContainerObj", container.gameObject);
+        BloodMetalBar bloodMetalBar = Bar(Program.NewElement<BloodMetalBar>("Blood Metal Bar", null));
+        Set(bloodMetalBar, "BloodMetalText", Program.NewElement<UIText>("Blood Metal Text", bloodMetalBar.transform));
+        Set(bloodMetalBar, "ColorArray", new Color[] { Color.white, Color.yellow, Color.yellow, Color.red, Color.red });
+        Set(hud, "BloodMetalBarObj", bloodMetalBar.gameObject);
+        PersonalEnergyBar personalEnergyBar = Bar(Program.NewElement<PersonalEnergyBar>("Personal Energy Bar", null));
+        Set(personalEnergyBar, "ZeroEnergyCross", Program.NewElement<UIImage>("Zero Energy Cross", personalEnergyBar.transform));
+        Set(personalEnergyBar, "ZeroEnergySound", Program.Sound("Zero Energy", obj.transform));
+        Set(hud, "PersonalEnergyBarObj", personalEnergyBar.gameObject);
+        return obj;
+    }
+
+    /// <summary>A progress bar with its bar and container images.</summary>
+    private static T Bar<T>(T bar) where T : ProgressBar {
+        Image barImage = Program.NewImage(Program.NewUI("Bar", bar.transform));
+        Image containerImage = Program.NewImage(Program.NewUI("Bar Container", bar.transform));
+        Set(bar, "Bar", barImage.rectTransform);
+        Set(bar, "BarImage", barImage);
+        bar.BarContainer = containerImage.rectTransform;
+        Set(bar, "BarContainerImage", containerImage);
+        return bar;
+    }
+
+    private static CamStage CameraObject() {
+        GameObject obj = new GameObject("Main Camera");
+        obj.tag = "MainCamera";
+        CamStage cam = obj.AddComponent<CamStage>();
+        cam.RB = obj.AddComponent<Rigidbody>();
+        cam.Cam = obj.AddComponent<Camera>();
+        cam.Shaker = obj.AddComponent<Shaker>();
+        GameObject distanceObj = Child(obj, "Cam Distance");
+        CamDistance camDistance = distanceObj.AddComponent<CamDistance>();
+        Set(camDistance, "RB", distanceObj.AddComponent<Rigidbody>());
+        camDistance.Cam = distanceObj.AddComponent<Camera>();
+        Set(cam, "CamDistance", camDistance);
+        return cam;
+    }
+
+    private static GameObject PlayerPrefab() {
+        GameObject obj = StandInEngine.NewAsset("Player");
+        PlayerControl control = obj.AddComponent<PlayerControl>();
+        Player player = obj.AddComponent<Player>();
+        control.Player = player;
+        player.PlayerControl = control;
+        control.PlayerDeath = obj.AddComponent<PlayerDeath>();
+        Set(control.PlayerDeath, "Player", player);
+        PlayerWeaponManager weaponManager = obj.AddComponent<PlayerWeaponManager>();
+        Set(control, "WeaponManager", weaponManager);
+        player.WeaponManager = weaponManager;
+        Set(weaponManager, "Player", player);
+        weaponManager.BoostAction = obj.AddComponent<WA_Boost>();
+        Set(weaponManager.BoostAction, "EngineCentreTrans", Child(obj, "Engine Centre").transform);
+        player.ModuleManager = obj.AddComponent<PlayerModuleManager>();
+        control.ModuleManager = player.ModuleManager;
+        Set(player.ModuleManager, "Player", player);
+        Set(player.ModuleManager, "RevengeBurstPool", new PTFXPool());
+        player.ModuleManager.CrashWavePool = new PTFXPool();
+        player.ModuleManager.TitanSlashPool = new PTFXPool();
+        player.BuffManager = obj.AddComponent<PlayerBuffManager>();
+        Set(player.BuffManager, "Player", player);
+        player.PlayerFX = obj.AddComponent<PlayerFX>();
+        Set(player.PlayerFX, "Player", player);
+        Set(player.PlayerFX, "PlayerControl", control);
+        LightControl mainLight = obj.AddComponent<LightControl>();
+        mainLight.Light = obj.AddComponent<Light>();
+        Set(player.PlayerFX, "MainLight", mainLight);
+        Set(player.PlayerFX, "EngineNormalPTFX", obj.AddComponent<ParticleSystem>());
+        Set(player.PlayerFX, "EngineHighSpeedOnPTFX", obj.AddComponent<ParticleSystem>());
+        Set(player.PlayerFX, "FootJetsPTFX", new ParticleSystem[0]);
+        player.OrbiterController = obj.AddComponent<PlayerOrbiterController>();
+        Set(player.OrbiterController, "Player", player);
+        player.RB = obj.AddComponent<Rigidbody>();
+        player.Animator = obj.AddComponent<Animator>();
+        player.TurnModule = obj.AddComponent<TurnModule>();
+        Set(player.TurnModule, "Parent", player);
+        CapsuleCollider capsule = obj.AddComponent<CapsuleCollider>();
+        capsule.radius = 0.5f;
+        capsule.height = 2f;
+        Set(player, "CapsuleCollider", capsule);
+        Set(player, "TestOrb", Child(obj, "Test Orb"));
+        GameObject body = Child(obj, "Body");
+        HitCollider hitCollider = body.AddComponent<HitCollider>();
+        hitCollider.Collider = body.AddComponent<CapsuleCollider>();
+        player.HitColliders = new List<HitCollider> { hitCollider };
+        player.HPBase = 3;
+        player.EnergyMax = 1000;
+        player.FuelMax = 1000;
+        player.HitViewSize = new Vector2(2f, 2f);
+        return obj;
+    }
+}
