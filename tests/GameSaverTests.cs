@@ -92,7 +92,7 @@ public class GameSaverTests : IDisposable {
     }
 
     /// <summary>Saves of a slot are made in a stage, which hands itself to GameSaver.NewStage.</summary>
-    private static Persistence NewPersistenceInStage() {
+    internal static Persistence NewPersistenceInStage() {
         Persistence persistence = NewPersistence();
         GameObject stageObj = new GameObject("Stage");
         stageObj.SetActive(false);
