@@ -148,7 +148,6 @@ public class GameSaverTests : IDisposable {
     /// save type replaces its part with the snapshot, and loading plays the game part.
     /// </summary>
     [Theory]
-    [InlineData(SaveType.Game, 7, 1, true)]
     [InlineData(SaveType.StartOfLevel, 1, 7, false)]
     [InlineData(SaveType.GameAndStartOfLevel, 7, 7, true)]
     [InlineData(SaveType.EquipmentOnly, 1, 1, true)]

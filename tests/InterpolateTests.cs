@@ -8,14 +8,16 @@ public class InterpolateTests : IDisposable {
         StandInEngine.Reset();
     }
 
+    /// <summary>
+    /// A route samples a Catmull-Rom curve through its points, BetweenNodeCount samples between
+    /// two; the first point carries the camera node that the samples start from.
+    /// </summary>
     [Fact]
-    public void ACatmullRomCurvePassesThroughEveryNodeAndAnOpenOneEndsOnItsLastNode() {
+    public void ARouteCurvesThroughEachPointEndingOnItsLastOrLoopingBackToItsFirst() {
         Vector3[] p = { new Vector3(0f, 0f, 0f), new Vector3(4f, 1f, 0f), new Vector3(6f, 5f, 2f), new Vector3(3f, 9f, 4f) };
-        Transform[] nodes = NewNodes(p);
 
-        // Open, as a route or the flamethrower's bones: (nodes - 1) × (slices + 1) + 1 points, the
-        // end nodes standing in for the neighbours they lack.
-        Vector3[] open = Interpolate.NewCatmullRom(nodes, 1, false).ToArray();
+        // Open: the end points stand in for the neighbours they lack.
+        Vector3[] open = NewRoute(p, false).NodeArray.Select(node => node.Position).ToArray();
         Assert.Equal(3 * 2 + 1, open.Length);
         for (int i = 0; i < p.Length; i++) {
             AssertAt(p[i], open[i * 2]);
@@ -24,13 +26,27 @@ public class InterpolateTests : IDisposable {
         AssertAt((p[1] * 9f + p[2] * 9f - p[0] - p[3]) / 16f, open[3]);
         AssertAt((p[2] * 9f + p[3] * 8f - p[1]) / 16f, open[5]);
 
-        // Looped: on past the last node and back to the first, which the route sampling stops at.
-        Vector3[] looped = Interpolate.NewCatmullRom(nodes, 1, true).Take(4 * 2 + 2).ToArray();
+        // Looped: on past the last point and back to the first, where the sampling stops.
+        Vector3[] looped = NewRoute(p, true).NodeArray.Select(node => node.Position).ToArray();
+        Assert.Equal(4 * 2 + 1, looped.Length);
         AssertAt((p[0] * 9f + p[1] * 9f - p[3] - p[2]) / 16f, looped[1]);
         AssertAt(p[3], looped[6]);
         AssertAt((p[3] * 9f + p[0] * 9f - p[2] - p[1]) / 16f, looped[7]);
         AssertAt(p[0], looped[8]);
-        AssertAt(looped[1], looped[9]);
+    }
+
+    private static RouteSpline NewRoute(Vector3[] points, bool loop) {
+        RouteSpline route = new GameObject("Route").AddComponent<RouteSpline>();
+        route.Loop = loop;
+        route.BetweenNodeCount = 1;
+        foreach (Vector3 position in points) {
+            Transform point = new GameObject("Point").transform;
+            point.SetParent(route.transform, false);
+            point.position = position;
+        }
+        route.transform.GetChild(0).gameObject.AddComponent<RouteSplineCameraNode>();
+        route.CalculatePath(0f);
+        return route;
     }
 
     private static void AssertAt(Vector3 expected, Vector3 actual) {
@@ -50,13 +66,5 @@ public class InterpolateTests : IDisposable {
 
         Assert.Equal(3f, Calculations.GetEaseValue(2f, 4f, 3f, 6f, EaseType.EaseInQuad), 4);
         Assert.Equal(6f, Calculations.GetEaseValue(2f, 4f, 9f, 6f, EaseType.EaseOutExpo), 4);
-    }
-
-    private static Transform[] NewNodes(params Vector3[] positions) {
-        return positions.Select(p => {
-            Transform node = new GameObject("Node").transform;
-            node.position = p;
-            return node;
-        }).ToArray();
     }
 }

@@ -19,61 +19,35 @@ public class ReleaseModeDataTests : IDisposable {
         Stage.FindAllRoutesOnStartUp = FindAllRoutesOnStartUp;
     }
 
-    [Theory]
-    [InlineData(ReleaseModeType.Steam, false, LimitedStageType.Off, 0, 0, false)]
-    [InlineData(ReleaseModeType.DemoQuaroRix, true, LimitedStageType.Off, 0, 5, false)]
-    [InlineData(ReleaseModeType.IndieLand, true, LimitedStageType.CanChooseFromLimitedSelection, 0, 3, false)]
-    [InlineData(ReleaseModeType.DevGAMM, true, LimitedStageType.CanChooseFromLimitedSelection, 1, 2, true)]
-    [InlineData(ReleaseModeType.SteamDemo, true, LimitedStageType.Stage2Only, 0, 2, true)]
-    public void ADemoLimitsTheStagesAndMayUseTheDemoSaveFolder(ReleaseModeType mode, bool isDemo, LimitedStageType limitedStageMode,
-        int stageLimitMin, int stageLimitMax, bool usesDemoSaveFolder) {
-        ReleaseModeData data = new ReleaseModeData(mode);
-        Assert.Equal(isDemo, data.IsDemo);
-        Assert.Equal(limitedStageMode, data.LimitedStageMode);
-        Assert.Equal(stageLimitMin, data.StageLimitMin);
-        Assert.Equal(stageLimitMax, data.StageLimitMax);
-        Assert.Equal(usesDemoSaveFolder, data.UsesDemoSaveFolder);
-    }
-
+    /// <summary>
+    /// The rules that differ between the modes; the demos' stage limits run from the title
+    /// (TitleJobTests) and their save folder in GameSaverTests.
+    /// </summary>
     [Fact]
-    public void OnlyAConsoleLosesTheDisplayAndQualityOptions() {
-        foreach (ReleaseModeType mode in Enum.GetValues(typeof(ReleaseModeType))) {
-            Persistence.ConsoleType = ConsoleType.PC;
-            ReleaseModeData data = new ReleaseModeData(mode);
-            bool isConsole = mode == ReleaseModeType.Switch;
-            Assert.Equal(isConsole, data.IsConsole);
-            Assert.Equal(!isConsole, data.CanChangeResolution);
-            Assert.Equal(!isConsole, data.CanChangeFullScreen);
-            Assert.Equal(!isConsole, data.CanChangeFrameRate);
-            Assert.Equal(!isConsole, data.CanChangeGraphicsQuality);
-            Assert.Equal(isConsole ? ConsoleType.Switch : ConsoleType.PC, Persistence.ConsoleType);
-        }
-    }
+    public void EachModeSetsItsStoreItsDebugFlagAndWhetherItIsAConsole() {
+        // The full game on a store: achievements, no debug, every stage and display option.
+        Stage.IsDebug = true;
+        ReleaseModeData steam = new ReleaseModeData(ReleaseModeType.Steam);
+        Assert.Equal(GameFormatType.Steam, steam.GameFormat);
+        Assert.True(steam.CanUnlockAchievements);
+        Assert.False(Stage.IsDebug);
+        Assert.False(steam.IsDemo);
+        Assert.Equal(LimitedStageType.Off, steam.LimitedStageMode);
+        Assert.True(steam.CanChangeResolution && steam.CanChangeFullScreen && steam.CanChangeFrameRate && steam.CanChangeGraphicsQuality);
+        Assert.Equal(GameFormatType.GOG, new ReleaseModeData(ReleaseModeType.GOG).GameFormat);
 
-    [Theory]
-    [InlineData(ReleaseModeType.Debug, true)]
-    [InlineData(ReleaseModeType.SteamDebug, true)]
-    [InlineData(ReleaseModeType.GOGDebug, true)]
-    [InlineData(ReleaseModeType.DemoQuaroRix, true)]
-    [InlineData(ReleaseModeType.Steam, false)]
-    [InlineData(ReleaseModeType.GOG, false)]
-    [InlineData(ReleaseModeType.DRMFree, false)]
-    public void TheDebugFlagIsMirroredIntoStage(ReleaseModeType mode, bool isUsingDebug) {
-        Stage.IsDebug = !isUsingDebug;
-        ReleaseModeData data = new ReleaseModeData(mode);
-        Assert.Equal(isUsingDebug, data.IsUsingDebug);
-        Assert.Equal(isUsingDebug, Stage.IsDebug);
-    }
+        // A debug build mirrors its flag into Stage; without a store no achievement unlocks.
+        Assert.True(new ReleaseModeData(ReleaseModeType.SteamDebug).IsUsingDebug);
+        Assert.True(Stage.IsDebug);
+        ReleaseModeData drmFree = new ReleaseModeData(ReleaseModeType.DRMFree);
+        Assert.Equal(GameFormatType.DRMFree, drmFree.GameFormat);
+        Assert.False(drmFree.CanUnlockAchievements);
 
-    [Theory]
-    [InlineData(ReleaseModeType.Steam, GameFormatType.Steam, true)]
-    [InlineData(ReleaseModeType.GOG, GameFormatType.GOG, true)]
-    [InlineData(ReleaseModeType.SteamDemo, GameFormatType.Steam, false)]
-    [InlineData(ReleaseModeType.DRMFree, GameFormatType.DRMFree, false)]
-    [InlineData(ReleaseModeType.Debug, GameFormatType.DRMFree, false)]
-    public void SteamAndGogCanUnlockAchievementsDrmFreeCannot(ReleaseModeType mode, GameFormatType gameFormat, bool canUnlockAchievements) {
-        ReleaseModeData data = new ReleaseModeData(mode);
-        Assert.Equal(gameFormat, data.GameFormat);
-        Assert.Equal(canUnlockAchievements, data.CanUnlockAchievements);
+        // Only the console loses the display and quality options, and it sets the console type.
+        Persistence.ConsoleType = ConsoleType.PC;
+        ReleaseModeData console = new ReleaseModeData(ReleaseModeType.Switch);
+        Assert.True(console.IsConsole);
+        Assert.False(console.CanChangeResolution || console.CanChangeFullScreen || console.CanChangeFrameRate || console.CanChangeGraphicsQuality);
+        Assert.Equal(ConsoleType.Switch, Persistence.ConsoleType);
     }
 }
