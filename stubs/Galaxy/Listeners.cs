@@ -7,11 +7,6 @@ namespace Galaxy.Api
     {
         public ulong RealID;
 
-        public GalaxyID(ulong realID)
-        {
-            RealID = realID;
-        }
-
         public override string ToString()
         {
             return RealID.ToString();
@@ -22,8 +17,6 @@ namespace Galaxy.Api
     {
         public enum FailureReason
         {
-            Undefined,
-            ConnectionFailure
         }
 
         public abstract void OnUserStatsAndAchievementsRetrieveSuccess(GalaxyID userID);

@@ -24,12 +24,6 @@ namespace TMPro
 			set { m_text = value; }
 		}
 
-		public Color color
-		{
-			get { return m_fontColor; }
-			set { m_fontColor = value; }
-		}
-
 		/// <summary>The alpha of the colour.</summary>
 		public float alpha
 		{

@@ -71,7 +71,6 @@ namespace UnityEngine
 	{
 		ExclusiveFullScreen,
 		FullScreenWindow,
-		MaximizedWindow,
 		Windowed
 	}
 }

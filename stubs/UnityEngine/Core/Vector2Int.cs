@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
 	[Serializable]
-	public struct Vector2Int : IEquatable<Vector2Int>
+	public struct Vector2Int
 	{
 		public int x;
 		public int y;
@@ -28,11 +28,6 @@ namespace UnityEngine
 		public static bool operator !=(Vector2Int a, Vector2Int b)
 		{
 			return !(a == b);
-		}
-
-		public bool Equals(Vector2Int other)
-		{
-			return this == other;
 		}
 
 		public override bool Equals(object other)

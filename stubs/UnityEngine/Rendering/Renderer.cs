@@ -79,11 +79,6 @@ namespace UnityEngine
 	public class TrailRenderer : Renderer
 	{
 		public bool emitting { get; set; } = true;
-
-		/// <summary>Removes the trail's points: none are made.</summary>
-		public void Clear()
-		{
-		}
 	}
 
 	public class MeshFilter : Component
