@@ -445,7 +445,8 @@ public class Character : Entity {
 
     protected override void RunDeathAction(DamageData damageData) {
         base.RunDeathAction(damageData);
-        if (AddsToKillCount) {
+        // Every enemy counts; AddsToKillCount also counts a boss or objective with no EnemyControl.
+        if (AddsToKillCount || EnemyControl != null) {
             CurrentGameData.KillCount++;
         }
         // Keeps the token from spawning it again when its room is entered again.

@@ -8,7 +8,7 @@ using UnityEngine;
 /// and ObjectPool, and a Bat prefab. Stage objects stay inactive, so their Awake (which builds the
 /// whole game) doesn't run.
 /// </summary>
-public sealed class StageFixture : IDisposable {
+public sealed partial class StageFixture : IDisposable {
     public readonly RunnerStage RunnerStage;
     public readonly CurrentGameData CurrentGameData;
     public readonly GameObject BatPrefab;
