@@ -226,6 +226,20 @@ public class XylaMech : Character
         }
     }
 
+    public override void TurnModuleUpdate(float turnAngle)
+    {
+        SwivelTrans.localEulerAngles = new Vector3(0f, -turnAngle, 0f);
+    }
+
+    /// <summary>
+    /// Faces dir with the swivel turned there at once.
+    /// </summary>
+    public override void ForceFacingDir(int dir)
+    {
+        base.ForceFacingDir(dir);
+        TurnModuleUpdate(GetSwivelAngleTargetFromFacingDir(dir, true));
+    }
+
     /// <summary>
     /// A grabbing enemy moves the mech from here on, so its own movement stops.
     /// </summary>

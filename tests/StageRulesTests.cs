@@ -25,4 +25,24 @@ public class StageRulesTests : IDisposable {
         Assert.False(kykris.IsAlive);
         Assert.Equal(3, S.CurrentGameData.KillCount);
     }
+
+    [Fact]
+    public void XylasMechTurnsItsSwivelWithItsFacing() {
+        ResistanceFighterManager manager = S.AddResistanceFighterManager();
+        Stage.CanUpdate = true;
+        manager.ET_SpawnXyla(new EventMessage { Quantity = 1 });
+        Transform swivel = manager.XylaMech.SwivelTrans;
+
+        // Flown to a point with a turn to the left, the mech turns its swivel round on the way.
+        manager.ET_XylaFlyTo(new EventMessage { Quantity = 2, Object2 = new GameObject("Point") });
+        StandInEngine.RunFrame(0.1f);
+        Assert.InRange(swivel.localEulerAngles.y, 1f, 179f);
+        StandInEngine.RunFrame(0.2f);
+        Assert.Equal(-1, manager.XylaMech.FacingDir);
+        Assert.Equal(180f, swivel.localEulerAngles.y, 0.01f);
+
+        // Set to its flight point again, it faces right at once.
+        manager.ET_SpawnXyla(new EventMessage { Quantity = 1 });
+        Assert.Equal(0f, swivel.localEulerAngles.y, 0.01f);
+    }
 }
