@@ -87,8 +87,9 @@ public class TextManager : MonoBehaviour
         this.SpeakerSpriteDictionary[SpeakerType.Xyla] = this.XylaIcon;
         this.SpeakerSpriteDictionary[SpeakerType.Garrex] = this.GarrexIcon;
         this.SpeakerSpriteDictionary[SpeakerType.Zharn] = this.ZharnIcon;
-        // ResistanceFighter has no portrait of its own and is shown with EmptyIcon.
+        // ResistanceFighter and None have no portrait of their own and are shown with EmptyIcon.
         this.SpeakerSpriteDictionary[SpeakerType.ResistanceFighter] = this.EmptyIcon;
+        this.SpeakerSpriteDictionary[SpeakerType.None] = this.EmptyIcon;
         this.SpeakerSpriteDictionary[SpeakerType.Vroll] = this.VrollIcon;
         this.SpeakerSpriteDictionary[SpeakerType.AngelOfDestruction] = this.AngelIcon;
         this.SpeakerSpriteDictionary[SpeakerType.Herrick] = this.HerrickIcon;

@@ -45,4 +45,19 @@ public class StageRulesTests : IDisposable {
         manager.ET_SpawnXyla(new EventMessage { Quantity = 1 });
         Assert.Equal(0f, swivel.localEulerAngles.y, 0.01f);
     }
+
+    [Fact]
+    public void ALineWithNoNamedSpeakerShowsItsTextBoxAndItsTriggerFinishes() {
+        S.AddUISystem();
+        Stage.CanUpdate = true;
+        TextTrigger trigger = new GameObject("Text Trigger").AddComponent<TextTrigger>();
+        trigger.TextEventList.Add(new TextEventItem { Instruction = TextEventInstruction.TimedTextBox, Speaker = SpeakerType.None, TextCode = "TUT_Boost", TimeType = TextTimeType.Quick });
+
+        Assert.True(trigger.Trigger(S.RunnerStage));
+        Program.Run(0.5f);
+        Assert.Contains("Boost", Program.VisibleTexts());
+        Program.Run(2f);
+        Assert.True(trigger.IsCompletelyFinished);
+        Assert.DoesNotContain("Boost", Program.VisibleTexts());
+    }
 }
