@@ -21,6 +21,8 @@ public sealed partial class StageFixture {
         RunnerStage.CamBase = Child(RunnerStage.gameObject, "Main Camera").AddComponent<CamBase>();
         RunnerStage.PlayerHUD = Child(RunnerStage.gameObject, "Player HUD").AddComponent<PlayerHUD>();
         RunnerStage.Player = Child(RunnerStage.gameObject, "Player").AddComponent<Player>();
+        // A timed text box reads the player's control.
+        RunnerStage.Player.PlayerControl = RunnerStage.Player.gameObject.AddComponent<PlayerControl>();
         RunnerStage.SecretAreaArray = new AreaTriggerBase[0];
         RunnerStage.LandingPadTokenArray = new LandingPadToken[0];
         RunnerStage.PausingIsAllowed = true;
