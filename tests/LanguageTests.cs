@@ -53,6 +53,8 @@ public class LanguageTests : IDisposable {
     public void EveryLanguageFileHoldsExactlyTheIdsOfEnglish() {
         string[] files = typeof(Program).Assembly.GetManifestResourceNames();
         Assert.Contains("English.xml", files);
+        // English and the twelve other languages that XMLReader.Initiate registers.
+        Assert.Equal(13, files.Length);
         List<string> english = Ids("English.xml");
         foreach (string file in files) {
             Assert.True(english.SequenceEqual(Ids(file)), file + " holds other ids than English.xml: " + string.Join(", ", english.Except(Ids(file)).Concat(Ids(file).Except(english))));
