@@ -33,7 +33,7 @@ public class NewGameTests : IDisposable {
     }
 
     /// <summary>The intro's least: its camera, and a stage whose UI system holds the menu that CutsceneStage opens at its end.</summary>
-    private static void BuildIntroScene() {
+    internal static void BuildIntroScene() {
         GameObject cameraObj = new GameObject("Main Camera");
         cameraObj.tag = "MainCamera";
         cameraObj.AddComponent<CamBase>().Cam = cameraObj.AddComponent<Camera>();
