@@ -111,6 +111,10 @@ public sealed partial class StageFixture {
         foreach (PooledProjectileType type in new[] { PooledProjectileType.GuardShot, PooledProjectileType.HellwraithWeak, PooledProjectileType.HomingSword1 }) {
             pool.ProjectilePoolObjDictionary[type] = ProjectilePoolPrefab(type.ToString(), 0);
         }
+        // The energy orbs that hits spawn: none left in the pool.
+        ItemPool energyOrbs = new ItemPool();
+        energyOrbs.Initiate();
+        pool.ItemDictionary = new Dictionary<PooledItemType, ItemPool> { { PooledItemType.Energy, energyOrbs } };
     }
 
     private static void SetProperty(object target, string name, object value) {
@@ -129,6 +133,7 @@ public sealed partial class StageFixture {
         ProjectileRaycast shot = shotObj.AddComponent<ProjectileRaycast>();
         shot.RB = shotObj.AddComponent<Rigidbody>();
         shot.HitViewSize = new Vector2(1f, 1f);
+        shot.HitColliders = new List<HitCollider>();
         Set(shot, "IsConstrainedToCamera", false);
         Set(shot, "RayHitOriginTrans", shotObj.transform);
         shot.DamageCollider = shotObj.AddComponent<DamageCollider>();
@@ -163,6 +168,7 @@ public sealed partial class StageFixture {
 
         GameObject obj = StandInEngine.NewAsset("Player HUD");
         PlayerHUD hud = obj.AddComponent<PlayerHUD>();
+        Set(hud, "HeartbeatSound", Loop("Heartbeat", obj.transform));
         UIHealthEnergyContainer container = Program.NewElement<UIHealthEnergyContainer>("Health Energy Container", null);
         Set(container, "ContainerSpriteRect", (RectTransform)Program.NewUI("Container", container.transform).transform);
         Set(container, "PowerUpGlowImage", Program.NewImage(Program.NewUI("Power Up Glow", container.transform)));
@@ -184,6 +190,19 @@ public sealed partial class StageFixture {
         Set(personalEnergyBar, "ZeroEnergySound", Program.Sound("Zero Energy", obj.transform));
         Set(hud, "PersonalEnergyBarObj", personalEnergyBar.gameObject);
         return obj;
+    }
+
+    private static Lightning Lightning(GameObject parent, string name) {
+        GameObject obj = Child(parent, name);
+        Lightning lightning = obj.AddComponent<Lightning>();
+        Set(lightning, "LightningMesh", obj.AddComponent<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScript>());
+        return lightning;
+    }
+
+    private static SoundData Loop(string name, Transform parent) {
+        SoundData sound = Program.Sound(name, parent);
+        sound.Loops = true;
+        return sound;
     }
 
     /// <summary>A progress bar with its bar and container images.</summary>
@@ -224,8 +243,13 @@ public sealed partial class StageFixture {
         Set(control, "WeaponManager", weaponManager);
         player.WeaponManager = weaponManager;
         Set(weaponManager, "Player", player);
+        weaponManager.DestroyerHandTransform = Child(obj, "Destroyer Hand").transform;
+        weaponManager.DestroyerHandTransform.localPosition = new Vector3(0.6f, 1f, 0f);
+        Set(weaponManager, "SwordHandTransform", Child(obj, "Sword Hand").transform);
+        Set(weaponManager, "DestroyerArmBoneArray", new[] { Child(obj, "Upper Arm").transform, Child(obj, "Forearm").transform });
         weaponManager.BoostAction = obj.AddComponent<WA_Boost>();
         Set(weaponManager.BoostAction, "EngineCentreTrans", Child(obj, "Engine Centre").transform);
+        weaponManager.BoostAction.BoostSound = Program.Sound("Boost", obj.transform);
         player.ModuleManager = obj.AddComponent<PlayerModuleManager>();
         control.ModuleManager = player.ModuleManager;
         Set(player.ModuleManager, "Player", player);
@@ -243,10 +267,16 @@ public sealed partial class StageFixture {
         Set(player.PlayerFX, "EngineNormalPTFX", obj.AddComponent<ParticleSystem>());
         Set(player.PlayerFX, "EngineHighSpeedOnPTFX", obj.AddComponent<ParticleSystem>());
         Set(player.PlayerFX, "FootJetsPTFX", new ParticleSystem[0]);
+        Set(player.PlayerFX, "EngineBoostLoopSound", Loop("Engine Boost Loop", obj.transform));
+        player.PlayerFX.AfterBoostLightning = Lightning(obj, "After Boost Lightning");
+        player.PlayerFX.DamageLightning = Lightning(obj, "Damage Lightning");
         player.OrbiterController = obj.AddComponent<PlayerOrbiterController>();
         Set(player.OrbiterController, "Player", player);
         player.RB = obj.AddComponent<Rigidbody>();
         player.Animator = obj.AddComponent<Animator>();
+        player.MeshFX = obj.AddComponent<MeshFX>();
+        player.MeshFX.MeshList = new List<MeshData>();
+        player.MeshFX.ShakeParent = Child(obj, "Mesh").transform;
         player.TurnModule = obj.AddComponent<TurnModule>();
         Set(player.TurnModule, "Parent", player);
         CapsuleCollider capsule = obj.AddComponent<CapsuleCollider>();

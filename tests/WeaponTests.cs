@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The player's weapons on a stage: the destroyer's shot and the boost shield, with the hits that
+/// the engine's physics would report called as it calls them.
+/// </summary>
+[Collection("StandInEngine")]
+public class WeaponTests : IDisposable {
+    private readonly StageFixture S = new StageFixture();
+    private readonly Rewired.Player Input = ReInput.players.GetPlayer(0);
+
+    public void Dispose() {
+        S.Dispose();
+    }
+
+    private static void Run(int frames) {
+        for (int i = 0; i < frames; i++) {
+            StandInEngine.RunFrame(0.02f);
+        }
+    }
+
+    private void Press(int actionId) {
+        Input.SetButton(actionId, true);
+        Run(1);
+        Input.SetButton(actionId, false);
+    }
+
+    [Fact]
+    public void TheDestroyerFiresFromItsTurretAndItsShotHurtsAnEnemyAndGoesBackToItsPool() {
+        Player player = S.SpawnPlayer();
+        Bat bat = S.SpawnBat();
+        Run(2);
+        ProjectilePool pool = S.RunnerStage.ProjectilePoolDictionary[PooledProjectileType.Hellwraith1];
+        Vector3 turretPoint = player.WeaponManager.DestroyerWeapon.TurretPoint;
+
+        // Pressed in one frame's update, fired in the next physics step.
+        Press(Constants.Input.ActionId.Destroyer);
+        Run(1);
+
+        Projectile shot = Assert.Single(pool.AllProjectileList, projectile => projectile.IsAlive);
+        // Fired from the turret point, ahead of the player, and one physics step along its way.
+        Vector3 offset = shot.transform.position - turretPoint;
+        Assert.InRange(offset.x, 0.1f, 1f);
+        Assert.InRange(Mathf.Abs(offset.y) + Mathf.Abs(offset.z), 0f, 0.05f);
+
+        object hit = typeof(Projectile).GetMethod("HitTarget", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(shot, new object[] { bat.HitColliders[0], bat.CentralPoint, Vector3.right, Vector3.zero });
+        Assert.Equal(true, hit);
+        Assert.Equal(90, bat.HP);
+
+        Assert.False(shot.IsAlive);
+
+        // Back in the pool after its return delay: both shots can be pulled again.
+        Run(30);
+        Assert.Contains(shot, new[] { pool.PullProjectile(), pool.PullProjectile() });
+    }
+
+    [Fact]
+    public void TheBoostShieldStrikesAnEnemyOncePerTouch() {
+        S.SpawnPlayer();
+        Bat bat = S.SpawnBat();
+        Run(2);
+        Press(Constants.Input.ActionId.Boost);
+        BoostShield shield = Assert.Single(S.RunnerStage.Player.GetComponentsInChildren<BoostShield>());
+        Assert.True(shield.gameObject.activeSelf);
+
+        // The engine reports the touch, then the stay, of the enemy's collider.
+        Collider body = bat.HitColliders[0].Collider;
+        typeof(BoostShield).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(shield, new object[] { body });
+        Assert.Equal(60, bat.HP);
+        typeof(BoostShield).GetMethod("OnTriggerStay", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(shield, new object[] { body });
+        Assert.Equal(60, bat.HP);
+    }
+}
