@@ -16,14 +16,24 @@ public sealed partial class StageFixture {
     /// </summary>
     public Player SpawnPlayer(bool manualTurnOn = false) {
         Stage.ManualTurnOn = manualTurnOn;
-        // What Stage.Awake sets.
+        // What the scene holds (its camera) and Stage.Awake sets.
+        CamStage camStage = CameraObject();
+        RunnerStage.CamBase = camStage;
+        RunnerStage.CamStage = camStage;
+        Stage.IsPaused = false;
+        RunnerStage.SoundPlayer = RunnerStage.Persistence.SoundPlayer;
+        RunnerStage.SoundPlayer.NewStage(RunnerStage);
         RunnerStage.InputManager = RunnerStage.Persistence.InputManager;
+        RunnerStage.Persistence.RenderTextureManager.NewStage(RunnerStage);
         RunnerStage.YieldFixedUpdate = new WaitForFixedUpdate();
         RunnerStage.PTFXHolder = new GameObject("PTFX");
         RunnerStage.StageCanvas = Object.Instantiate(RunnerStage.ReferenceHolder.StageCanvasObj).GetComponent<Canvas>();
         RunnerStage.UISystem = Object.Instantiate(RunnerStage.ReferenceHolder.UISystemObj).GetComponent<UISystem>();
         RunnerStage.UISystem.Initiate(RunnerStage);
         Stage.CanUpdate = true;
+        // What RunnerStage.Awake does first: the game data's start of the stage.
+        SetProperty(RunnerStage, "StageTimerList", new List<StageTimer>());
+        RunnerStage.CurrentGameData.NewStage(RunnerStage);
 
         // The area's first route, which the traveller is on, and its camera data, with room for
         // the screen to follow the player ahead and behind.
@@ -36,10 +46,7 @@ public sealed partial class StageFixture {
         referenceHolder.PlayerHUDObj = PlayerHUDPrefab();
         referenceHolder.PlayerObj = PlayerPrefab();
         SetupWeapons();
-
-        CamStage camStage = CameraObject();
-        RunnerStage.CamBase = camStage;
-        RunnerStage.CamStage = camStage;
+        SetupModuleItems();
 
         // What RunnerStage.SpawnPlayer and Awake do.
         RunnerStage.PlayerHUD = Object.Instantiate(referenceHolder.PlayerHUDObj).GetComponent<PlayerHUD>();
@@ -115,6 +122,35 @@ public sealed partial class StageFixture {
         ItemPool energyOrbs = new ItemPool();
         energyOrbs.Initiate();
         pool.ItemDictionary = new Dictionary<PooledItemType, ItemPool> { { PooledItemType.Energy, energyOrbs } };
+    }
+
+    /// <summary>
+    /// A pickup as the item prefabs hold one: the collider that the player touches, and its
+    /// collect sound.
+    /// </summary>
+    public static T ItemPrefab<T>(string name) where T : ItemPickup {
+        GameObject obj = StandInEngine.NewAsset(name);
+        T item = obj.AddComponent<T>();
+        item.CollectCollider = obj.AddComponent<SphereCollider>();
+        item.CollectSound = Program.Sound("Collect", obj.transform);
+        return item;
+    }
+
+    /// <summary>The module find that SpawnModuleItem makes, and the display of each module that it shows.</summary>
+    private void SetupModuleItems() {
+        RunnerStage.SoundPlayer.CommonSounds.UINewModule = Program.Sound("UI New Module", RunnerStage.SoundPlayer.transform);
+        RunnerStage.UISystem.GlowObj = Program.NewElement<UIImage>("Glow", null).gameObject;
+        // The camera that films a module for the menus' pictures of it.
+        RenderTextureCam renderTextureCam = StandInEngine.NewAsset("Render Texture Cam").AddComponent<RenderTextureCam>();
+        Set(renderTextureCam, "Cam", renderTextureCam.gameObject.AddComponent<Camera>());
+        Set(renderTextureCam, "Light", renderTextureCam.gameObject.AddComponent<Light>());
+        Set(RunnerStage.Persistence.RenderTextureManager, "RenderTextureCamObj", renderTextureCam.gameObject);
+        RunnerStage.ReferenceHolder.ItemModuleObj = ItemPrefab<ItemModule>("Item Module").gameObject;
+        foreach (ModuleData module in RunnerStage.CurrentGameData.Modules.Values) {
+            WeaponDisplay display = StandInEngine.NewAsset("Module Display").AddComponent<WeaponDisplay>();
+            display.RotationPointTrans = Child(display.gameObject, "Rotation Point").transform;
+            module.BaseData.ModuleItemObj = display.gameObject;
+        }
     }
 
     private static void SetProperty(object target, string name, object value) {
@@ -288,7 +324,6 @@ public sealed partial class StageFixture {
         HitCollider hitCollider = body.AddComponent<HitCollider>();
         hitCollider.Collider = body.AddComponent<CapsuleCollider>();
         player.HitColliders = new List<HitCollider> { hitCollider };
-        player.HPBase = 3;
         player.EnergyMax = 1000;
         player.FuelMax = 1000;
         player.HitViewSize = new Vector2(2f, 2f);

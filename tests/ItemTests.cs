@@ -1,0 +1,61 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Items and upgrades on a stage: blood metal, a module find and a weapon upgrade, with the
+/// player's touch of an item called as the engine's physics would call it.
+/// </summary>
+[Collection("StandInEngine")]
+public class ItemTests : IDisposable {
+    private readonly StageFixture S = new StageFixture();
+
+    public void Dispose() {
+        // The new-module menu pauses the stage.
+        Stage.IsPaused = false;
+        S.Dispose();
+    }
+
+    private static void Run(int frames) {
+        for (int i = 0; i < frames; i++) {
+            StandInEngine.RunFrame(0.02f);
+        }
+    }
+
+    /// <summary>The player's trigger touching the item's collect collider.</summary>
+    private static void Touch(Player player, ItemPickup item) {
+        typeof(Player).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(player, new object[] { item.CollectCollider });
+    }
+
+    [Fact]
+    public void BloodMetalIsPickedUpOnce() {
+        Player player = S.SpawnPlayer();
+        // As an item token on the route puts its item on the stage (RunnerStage.NewRoute).
+        ItemBloodMetal bloodMetal = UnityEngine.Object.Instantiate(StageFixture.ItemPrefab<ItemBloodMetal>("Blood Metal").gameObject, new Vector3(1f, 0f, 0f), Quaternion.identity).GetComponent<ItemBloodMetal>();
+        bloodMetal.Initiate(null, S.RunnerStage);
+        bloodMetal.Go(bloodMetal.transform.position, Quaternion.identity, Vector3.zero, null, false, FindScreenType.Off);
+        Run(1);
+
+        Touch(player, bloodMetal);
+        Touch(player, bloodMetal);
+
+        Assert.Equal(1, S.CurrentGameData.TrueBloodMetal);
+    }
+
+    [Fact]
+    public void AModuleFindOpensTheNewModuleMenu() {
+        Player player = S.SpawnPlayer();
+        S.RunnerStage.SpawnModuleItem(ModuleType.ItemMagnet, new Vector3(1f, 0f, 0f), Vector3.zero, 0f, WeaponDropMovementMode.Static, null);
+        ItemModule item = Assert.Single(UnityEngine.Object.FindObjectsOfType<ItemModule>());
+        Run(1);
+
+        Touch(player, item);
+        Run(60);
+
+        Assert.True(S.CurrentGameData.Modules[ModuleType.ItemMagnet].Owned);
+        UISystem uiSystem = S.RunnerStage.UISystem;
+        Assert.Same(uiSystem.MenuDictionary[MenuType.NewModule], uiSystem.MenuCurrent);
+        Assert.Same(S.CurrentGameData.Modules[ModuleType.ItemMagnet], ((MenuNewModule)uiSystem.MenuCurrent).ModuleData);
+    }
+}
