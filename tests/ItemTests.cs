@@ -58,4 +58,23 @@ public class ItemTests : IDisposable {
         Assert.Same(uiSystem.MenuDictionary[MenuType.NewModule], uiSystem.MenuCurrent);
         Assert.Same(S.CurrentGameData.Modules[ModuleType.ItemMagnet], ((MenuNewModule)uiSystem.MenuCurrent).ModuleData);
     }
+
+    [Fact]
+    public void AnUpgradeOnTheLandingPadSpendsItsBloodMetal() {
+        // The first stage, where a weapon can be upgraded once.
+        S.RunnerStage.StageType = StageType.Space;
+        S.SpawnPlayer();
+        S.CurrentGameData.AddToBloodMetalValue(5000, false);
+        WeaponData swords = S.CurrentGameData.AuxiliaryWeapons[AuxiliaryType.HomingSwords];
+        S.RunnerStage.UISystem.OpenMenu(MenuType.LandingPad);
+        Run(60);
+
+        // The auxiliary weapon, Upgrade, Yes.
+        foreach (string line in new[] { "MoveHorizontal -1", "Confirm", "MoveVertical -1", "Confirm", "Confirm" }) {
+            Program.Enter(line);
+        }
+
+        Assert.Equal(1, swords.Rank);
+        Assert.Equal(50 - swords.UpgradeCostArray[0][0].Amount, S.CurrentGameData.TrueBloodMetal);
+    }
 }

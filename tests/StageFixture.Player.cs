@@ -30,6 +30,7 @@ public sealed partial class StageFixture {
         RunnerStage.StageCanvas = Object.Instantiate(RunnerStage.ReferenceHolder.StageCanvasObj).GetComponent<Canvas>();
         RunnerStage.UISystem = Object.Instantiate(RunnerStage.ReferenceHolder.UISystemObj).GetComponent<UISystem>();
         RunnerStage.UISystem.Initiate(RunnerStage);
+        SetupStageMenus();
         Stage.CanUpdate = true;
         // What RunnerStage.Awake does first: the game data's start of the stage.
         SetProperty(RunnerStage, "StageTimerList", new List<StageTimer>());
@@ -66,8 +67,9 @@ public sealed partial class StageFixture {
     private void SetupWeapons() {
         ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
         WeaponBaseData hellwraith = WeaponBaseData(RunnerStage.CurrentGameData.DestroyerWeapons[DestroyerType.Hellwraith]);
-        DestroyerWeapon destroyer = StandInEngine.NewAsset("Hellwraith").AddComponent<DestroyerWeapon>();
+        DestroyerWeapon destroyer = Display<DestroyerWeapon>("Hellwraith");
         destroyer.HoldPoint = Child(destroyer.gameObject, "Hold Point").transform;
+        destroyer.CentralPointTrans = destroyer.transform;
         destroyer.TurretTrans = Child(destroyer.gameObject, "Turret").transform;
         destroyer.TurretTrans.localPosition = new Vector3(0f, 0f, 1.5f);
         destroyer.RotatingPartTrans = Child(destroyer.gameObject, "Barrel").transform;
@@ -87,8 +89,9 @@ public sealed partial class StageFixture {
         hellwraith.BoostStreamObj = stream.gameObject;
 
         WeaponBaseData bathoryn = WeaponBaseData(RunnerStage.CurrentGameData.MeleeWeapons[MeleeType.Bathoryn]);
-        MeleeWeapon sword = StandInEngine.NewAsset("Bathoryn").AddComponent<MeleeWeapon>();
+        MeleeWeapon sword = Display<MeleeWeapon>("Bathoryn");
         sword.HoldPoint = Child(sword.gameObject, "Hold Point").transform;
+        sword.CentralPointTrans = sword.transform;
         Set(sword, "DamageCollider", sword.gameObject.AddComponent<DamageCollider>());
         // No clash colliders: the stand-in's physics finds no clashes.
         sword.MaximumContactPoints = 0;
@@ -99,7 +102,10 @@ public sealed partial class StageFixture {
             bathoryn.PTFXPoolArray[i] = new PTFXPool { PTFXObj = impact.gameObject };
         }
 
-        WeaponBaseData(RunnerStage.CurrentGameData.AuxiliaryWeapons[AuxiliaryType.HomingSwords]);
+        WeaponBaseData homingSwords = WeaponBaseData(RunnerStage.CurrentGameData.AuxiliaryWeapons[AuxiliaryType.HomingSwords]);
+        homingSwords.DisplayObj = Display<WeaponDisplay>("Homing Swords").gameObject;
+        // The effects that the landing pad lists for each upgrade: none here.
+        homingSwords.UpgradeEffectArray1 = homingSwords.UpgradeEffectArray2 = homingSwords.UpgradeEffectArray3 = new string[0];
         referenceHolder.WorldCanvasObj = StandInEngine.NewAsset("World Canvas");
         referenceHolder.WorldCanvasObj.AddComponent<WorldCanvas>();
         TargetingRing ring = Program.NewElement<TargetingRing>("Targeting Ring", null);
@@ -115,7 +121,7 @@ public sealed partial class StageFixture {
         SetProperty(pool, "RunnerStage", RunnerStage);
         SetProperty(pool, "PoolHolder", new GameObject("POOL HOLDER"));
         pool.ProjectilePoolObjDictionary[PooledProjectileType.Hellwraith1] = ProjectilePoolPrefab("Hellwraith 1", 2);
-        foreach (PooledProjectileType type in new[] { PooledProjectileType.GuardShot, PooledProjectileType.HellwraithWeak, PooledProjectileType.HomingSword1 }) {
+        foreach (PooledProjectileType type in new[] { PooledProjectileType.GuardShot, PooledProjectileType.HellwraithWeak, PooledProjectileType.HomingSword1, PooledProjectileType.HomingSword2 }) {
             pool.ProjectilePoolObjDictionary[type] = ProjectilePoolPrefab(type.ToString(), 0);
         }
         // The energy orbs that hits spawn: none left in the pool.
@@ -136,10 +142,27 @@ public sealed partial class StageFixture {
         return item;
     }
 
+    /// <summary>
+    /// The UI system's elements that the stage's menus make (the landing pad's lines, options and
+    /// weapon panels), which the host's UI system prefab doesn't hold.
+    /// </summary>
+    private void SetupStageMenus() {
+        UISystem uiSystem = RunnerStage.UISystem;
+        uiSystem.LineObj = Program.NewElement<UILine>("Line", null).gameObject;
+        uiSystem.GlowObj = Program.NewElement<UIImage>("Glow", null).gameObject;
+        MenuOption circularOption = Program.NewElement<MenuOption>("Circular Option", null);
+        circularOption.Text = Program.NewElement<UIText>("Text", circularOption.transform);
+        Set(circularOption, "HighlightBar", Program.NewElement<UIImage>("Highlight Bar", circularOption.transform));
+        Set(circularOption, "HighlightIcon", Program.NewImage(Program.NewUI("Highlight Icon", circularOption.transform)));
+        uiSystem.CircularOptionObj = circularOption.gameObject;
+        RunnerStage.ReferenceHolder.RankIconObj = Program.NewElement<RankIcon>("Rank Icon", null).gameObject;
+        RunnerStage.ReferenceHolder.UpgradeSequenceObj = StandInEngine.NewAsset("Upgrade Sequence");
+        RunnerStage.ReferenceHolder.UpgradeSequenceObj.AddComponent<UpgradeSequence>();
+    }
+
     /// <summary>The module find that SpawnModuleItem makes, and the display of each module that it shows.</summary>
     private void SetupModuleItems() {
         RunnerStage.SoundPlayer.CommonSounds.UINewModule = Program.Sound("UI New Module", RunnerStage.SoundPlayer.transform);
-        RunnerStage.UISystem.GlowObj = Program.NewElement<UIImage>("Glow", null).gameObject;
         // The camera that films a module for the menus' pictures of it.
         RenderTextureCam renderTextureCam = StandInEngine.NewAsset("Render Texture Cam").AddComponent<RenderTextureCam>();
         Set(renderTextureCam, "Cam", renderTextureCam.gameObject.AddComponent<Camera>());
@@ -147,10 +170,15 @@ public sealed partial class StageFixture {
         Set(RunnerStage.Persistence.RenderTextureManager, "RenderTextureCamObj", renderTextureCam.gameObject);
         RunnerStage.ReferenceHolder.ItemModuleObj = ItemPrefab<ItemModule>("Item Module").gameObject;
         foreach (ModuleData module in RunnerStage.CurrentGameData.Modules.Values) {
-            WeaponDisplay display = StandInEngine.NewAsset("Module Display").AddComponent<WeaponDisplay>();
-            display.RotationPointTrans = Child(display.gameObject, "Rotation Point").transform;
-            module.BaseData.ModuleItemObj = display.gameObject;
+            module.BaseData.ModuleItemObj = Display<WeaponDisplay>("Module Display").gameObject;
         }
+    }
+
+    /// <summary>A weapon or module model, with the point that the menus and item finds turn it about.</summary>
+    private static T Display<T>(string name) where T : WeaponDisplay {
+        T display = StandInEngine.NewAsset(name).AddComponent<T>();
+        display.RotationPointTrans = Child(display.gameObject, "Rotation Point").transform;
+        return display;
     }
 
     private static void SetProperty(object target, string name, object value) {
@@ -327,6 +355,8 @@ public sealed partial class StageFixture {
         player.EnergyMax = 1000;
         player.FuelMax = 1000;
         player.HitViewSize = new Vector2(2f, 2f);
+        player.CentralPointTrans = Child(obj, "Central Point").transform;
+        player.CentralPointTrans.localPosition = new Vector3(0f, 1f, 0f);
         return obj;
     }
 }
