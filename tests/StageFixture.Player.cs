@@ -31,6 +31,7 @@ public sealed partial class StageFixture {
         RunnerStage.UISystem = Object.Instantiate(RunnerStage.ReferenceHolder.UISystemObj).GetComponent<UISystem>();
         RunnerStage.UISystem.Initiate(RunnerStage);
         SetupStageMenus();
+        // As the running stage's Update leaves it.
         Stage.CanUpdate = true;
         // What RunnerStage.Awake does first: the game data's start of the stage.
         SetProperty(RunnerStage, "StageTimerList", new List<StageTimer>());
@@ -42,6 +43,8 @@ public sealed partial class StageFixture {
         RunnerStage.MainRouteTraveller.CamRouteData = new CamRouteData(Vector3.zero, Vector2.zero, 2f, Quaternion.identity, Quaternion.identity,
             10f, 40f, 2f, 2f, 4f, 4f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
 
+        // The mech's voice when it is hurt, which the Sound Player prefab holds.
+        RunnerStage.SoundPlayer.CommonSounds.MechVocalHurtSounds = new[] { Program.Sound("Mech Hurt", RunnerStage.SoundPlayer.transform) };
         ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
         referenceHolder.SoundLooperObj = SoundLooperPrefab();
         referenceHolder.PlayerHUDObj = PlayerHUDPrefab();
@@ -214,7 +217,6 @@ public sealed partial class StageFixture {
         GameObject obj = StandInEngine.NewAsset("Sound Looper");
         SoundLooper looper = obj.AddComponent<SoundLooper>();
         Set(looper, "SoundAudioSource", obj.AddComponent<SoundAudioSource>());
-        obj.AddComponent<AudioSource>();
         return obj;
     }
 
@@ -334,6 +336,10 @@ public sealed partial class StageFixture {
         Set(player.PlayerFX, "EngineBoostLoopSound", Loop("Engine Boost Loop", obj.transform));
         player.PlayerFX.AfterBoostLightning = Lightning(obj, "After Boost Lightning");
         player.PlayerFX.DamageLightning = Lightning(obj, "Damage Lightning");
+        player.PlayerFX.DamagePTFX = Child(obj, "Damage PTFX").AddComponent<PooledPTFX>();
+        player.PlayerFX.FirstWallCollisionPTFX = Child(obj, "First Wall Collision PTFX").AddComponent<PooledPTFX>();
+        Set(player.PlayerFX, "BoostReadyPTFX", Child(obj, "Boost Ready PTFX").AddComponent<PooledPTFX>());
+        Set(player.PlayerFX, "BoostReadySound", Program.Sound("Boost Ready", obj.transform));
         player.OrbiterController = obj.AddComponent<PlayerOrbiterController>();
         Set(player.OrbiterController, "Player", player);
         player.RB = obj.AddComponent<Rigidbody>();
@@ -349,8 +355,12 @@ public sealed partial class StageFixture {
         Set(player, "CapsuleCollider", capsule);
         Set(player, "TestOrb", Child(obj, "Test Orb"));
         GameObject body = Child(obj, "Body");
+        // A layer that enemies' attacks hit (ReferenceHolder.PlayerHitLayers).
+        body.layer = 10;
         HitCollider hitCollider = body.AddComponent<HitCollider>();
         hitCollider.Collider = body.AddComponent<CapsuleCollider>();
+        // As for the fixture's Bat: no blood spray nor impact effect, so no effect pool is needed.
+        hitCollider.BodyType = BodyType.Stone;
         player.HitColliders = new List<HitCollider> { hitCollider };
         player.EnergyMax = 1000;
         player.FuelMax = 1000;
