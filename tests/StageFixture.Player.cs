@@ -16,14 +16,26 @@ public sealed partial class StageFixture {
     /// </summary>
     public Player SpawnPlayer(bool manualTurnOn = false) {
         Stage.ManualTurnOn = manualTurnOn;
-        // What Stage.Awake sets.
+        // What the scene holds (its camera) and Stage.Awake sets.
+        CamStage camStage = CameraObject();
+        RunnerStage.CamBase = camStage;
+        RunnerStage.CamStage = camStage;
+        Stage.IsPaused = false;
+        RunnerStage.SoundPlayer = RunnerStage.Persistence.SoundPlayer;
+        RunnerStage.SoundPlayer.NewStage(RunnerStage);
         RunnerStage.InputManager = RunnerStage.Persistence.InputManager;
+        RunnerStage.Persistence.RenderTextureManager.NewStage(RunnerStage);
         RunnerStage.YieldFixedUpdate = new WaitForFixedUpdate();
         RunnerStage.PTFXHolder = new GameObject("PTFX");
         RunnerStage.StageCanvas = Object.Instantiate(RunnerStage.ReferenceHolder.StageCanvasObj).GetComponent<Canvas>();
         RunnerStage.UISystem = Object.Instantiate(RunnerStage.ReferenceHolder.UISystemObj).GetComponent<UISystem>();
         RunnerStage.UISystem.Initiate(RunnerStage);
+        SetupStageMenus();
+        // As the running stage's Update leaves it.
         Stage.CanUpdate = true;
+        // What RunnerStage.Awake does first: the game data's start of the stage.
+        SetProperty(RunnerStage, "StageTimerList", new List<StageTimer>());
+        RunnerStage.CurrentGameData.NewStage(RunnerStage);
 
         // The area's first route, which the traveller is on, and its camera data, with room for
         // the screen to follow the player ahead and behind.
@@ -31,15 +43,14 @@ public sealed partial class StageFixture {
         RunnerStage.MainRouteTraveller.CamRouteData = new CamRouteData(Vector3.zero, Vector2.zero, 2f, Quaternion.identity, Quaternion.identity,
             10f, 40f, 2f, 2f, 4f, 4f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
 
+        // The mech's voice when it is hurt, which the Sound Player prefab holds.
+        RunnerStage.SoundPlayer.CommonSounds.MechVocalHurtSounds = new[] { Program.Sound("Mech Hurt", RunnerStage.SoundPlayer.transform) };
         ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
         referenceHolder.SoundLooperObj = SoundLooperPrefab();
         referenceHolder.PlayerHUDObj = PlayerHUDPrefab();
         referenceHolder.PlayerObj = PlayerPrefab();
         SetupWeapons();
-
-        CamStage camStage = CameraObject();
-        RunnerStage.CamBase = camStage;
-        RunnerStage.CamStage = camStage;
+        SetupModuleItems();
 
         // What RunnerStage.SpawnPlayer and Awake do.
         RunnerStage.PlayerHUD = Object.Instantiate(referenceHolder.PlayerHUDObj).GetComponent<PlayerHUD>();
@@ -59,8 +70,9 @@ public sealed partial class StageFixture {
     private void SetupWeapons() {
         ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
         WeaponBaseData hellwraith = WeaponBaseData(RunnerStage.CurrentGameData.DestroyerWeapons[DestroyerType.Hellwraith]);
-        DestroyerWeapon destroyer = StandInEngine.NewAsset("Hellwraith").AddComponent<DestroyerWeapon>();
+        DestroyerWeapon destroyer = Display<DestroyerWeapon>("Hellwraith");
         destroyer.HoldPoint = Child(destroyer.gameObject, "Hold Point").transform;
+        destroyer.CentralPointTrans = destroyer.transform;
         destroyer.TurretTrans = Child(destroyer.gameObject, "Turret").transform;
         destroyer.TurretTrans.localPosition = new Vector3(0f, 0f, 1.5f);
         destroyer.RotatingPartTrans = Child(destroyer.gameObject, "Barrel").transform;
@@ -80,8 +92,9 @@ public sealed partial class StageFixture {
         hellwraith.BoostStreamObj = stream.gameObject;
 
         WeaponBaseData bathoryn = WeaponBaseData(RunnerStage.CurrentGameData.MeleeWeapons[MeleeType.Bathoryn]);
-        MeleeWeapon sword = StandInEngine.NewAsset("Bathoryn").AddComponent<MeleeWeapon>();
+        MeleeWeapon sword = Display<MeleeWeapon>("Bathoryn");
         sword.HoldPoint = Child(sword.gameObject, "Hold Point").transform;
+        sword.CentralPointTrans = sword.transform;
         Set(sword, "DamageCollider", sword.gameObject.AddComponent<DamageCollider>());
         // No clash colliders: the stand-in's physics finds no clashes.
         sword.MaximumContactPoints = 0;
@@ -92,7 +105,10 @@ public sealed partial class StageFixture {
             bathoryn.PTFXPoolArray[i] = new PTFXPool { PTFXObj = impact.gameObject };
         }
 
-        WeaponBaseData(RunnerStage.CurrentGameData.AuxiliaryWeapons[AuxiliaryType.HomingSwords]);
+        WeaponBaseData homingSwords = WeaponBaseData(RunnerStage.CurrentGameData.AuxiliaryWeapons[AuxiliaryType.HomingSwords]);
+        homingSwords.DisplayObj = Display<WeaponDisplay>("Homing Swords").gameObject;
+        // The effects that the landing pad lists for each upgrade: none here.
+        homingSwords.UpgradeEffectArray1 = homingSwords.UpgradeEffectArray2 = homingSwords.UpgradeEffectArray3 = new string[0];
         referenceHolder.WorldCanvasObj = StandInEngine.NewAsset("World Canvas");
         referenceHolder.WorldCanvasObj.AddComponent<WorldCanvas>();
         TargetingRing ring = Program.NewElement<TargetingRing>("Targeting Ring", null);
@@ -108,9 +124,64 @@ public sealed partial class StageFixture {
         SetProperty(pool, "RunnerStage", RunnerStage);
         SetProperty(pool, "PoolHolder", new GameObject("POOL HOLDER"));
         pool.ProjectilePoolObjDictionary[PooledProjectileType.Hellwraith1] = ProjectilePoolPrefab("Hellwraith 1", 2);
-        foreach (PooledProjectileType type in new[] { PooledProjectileType.GuardShot, PooledProjectileType.HellwraithWeak, PooledProjectileType.HomingSword1 }) {
+        foreach (PooledProjectileType type in new[] { PooledProjectileType.GuardShot, PooledProjectileType.HellwraithWeak, PooledProjectileType.HomingSword1, PooledProjectileType.HomingSword2 }) {
             pool.ProjectilePoolObjDictionary[type] = ProjectilePoolPrefab(type.ToString(), 0);
         }
+        // The energy orbs that hits spawn: none left in the pool.
+        ItemPool energyOrbs = new ItemPool();
+        energyOrbs.Initiate();
+        pool.ItemDictionary = new Dictionary<PooledItemType, ItemPool> { { PooledItemType.Energy, energyOrbs } };
+    }
+
+    /// <summary>
+    /// A pickup as the item prefabs hold one: the collider that the player touches, and its
+    /// collect sound.
+    /// </summary>
+    public static T ItemPrefab<T>(string name) where T : ItemPickup {
+        GameObject obj = StandInEngine.NewAsset(name);
+        T item = obj.AddComponent<T>();
+        item.CollectCollider = obj.AddComponent<SphereCollider>();
+        item.CollectSound = Program.Sound("Collect", obj.transform);
+        return item;
+    }
+
+    /// <summary>
+    /// The UI system's elements that the stage's menus make (the landing pad's lines, options and
+    /// weapon panels), which the host's UI system prefab doesn't hold.
+    /// </summary>
+    private void SetupStageMenus() {
+        UISystem uiSystem = RunnerStage.UISystem;
+        uiSystem.LineObj = Program.NewElement<UILine>("Line", null).gameObject;
+        uiSystem.GlowObj = Program.NewElement<UIImage>("Glow", null).gameObject;
+        MenuOption circularOption = Program.NewElement<MenuOption>("Circular Option", null);
+        circularOption.Text = Program.NewElement<UIText>("Text", circularOption.transform);
+        Set(circularOption, "HighlightBar", Program.NewElement<UIImage>("Highlight Bar", circularOption.transform));
+        Set(circularOption, "HighlightIcon", Program.NewImage(Program.NewUI("Highlight Icon", circularOption.transform)));
+        uiSystem.CircularOptionObj = circularOption.gameObject;
+        RunnerStage.ReferenceHolder.RankIconObj = Program.NewElement<RankIcon>("Rank Icon", null).gameObject;
+        RunnerStage.ReferenceHolder.UpgradeSequenceObj = StandInEngine.NewAsset("Upgrade Sequence");
+        RunnerStage.ReferenceHolder.UpgradeSequenceObj.AddComponent<UpgradeSequence>();
+    }
+
+    /// <summary>The module find that SpawnModuleItem makes, and the display of each module that it shows.</summary>
+    private void SetupModuleItems() {
+        RunnerStage.SoundPlayer.CommonSounds.UINewModule = Program.Sound("UI New Module", RunnerStage.SoundPlayer.transform);
+        // The camera that films a module for the menus' pictures of it.
+        RenderTextureCam renderTextureCam = StandInEngine.NewAsset("Render Texture Cam").AddComponent<RenderTextureCam>();
+        Set(renderTextureCam, "Cam", renderTextureCam.gameObject.AddComponent<Camera>());
+        Set(renderTextureCam, "Light", renderTextureCam.gameObject.AddComponent<Light>());
+        Set(RunnerStage.Persistence.RenderTextureManager, "RenderTextureCamObj", renderTextureCam.gameObject);
+        RunnerStage.ReferenceHolder.ItemModuleObj = ItemPrefab<ItemModule>("Item Module").gameObject;
+        foreach (ModuleData module in RunnerStage.CurrentGameData.Modules.Values) {
+            module.BaseData.ModuleItemObj = Display<WeaponDisplay>("Module Display").gameObject;
+        }
+    }
+
+    /// <summary>A weapon or module model, with the point that the menus and item finds turn it about.</summary>
+    private static T Display<T>(string name) where T : WeaponDisplay {
+        T display = StandInEngine.NewAsset(name).AddComponent<T>();
+        display.RotationPointTrans = Child(display.gameObject, "Rotation Point").transform;
+        return display;
     }
 
     private static void SetProperty(object target, string name, object value) {
@@ -129,6 +200,7 @@ public sealed partial class StageFixture {
         ProjectileRaycast shot = shotObj.AddComponent<ProjectileRaycast>();
         shot.RB = shotObj.AddComponent<Rigidbody>();
         shot.HitViewSize = new Vector2(1f, 1f);
+        shot.HitColliders = new List<HitCollider>();
         Set(shot, "IsConstrainedToCamera", false);
         Set(shot, "RayHitOriginTrans", shotObj.transform);
         shot.DamageCollider = shotObj.AddComponent<DamageCollider>();
@@ -145,7 +217,6 @@ public sealed partial class StageFixture {
         GameObject obj = StandInEngine.NewAsset("Sound Looper");
         SoundLooper looper = obj.AddComponent<SoundLooper>();
         Set(looper, "SoundAudioSource", obj.AddComponent<SoundAudioSource>());
-        obj.AddComponent<AudioSource>();
         return obj;
     }
 
@@ -163,6 +234,7 @@ public sealed partial class StageFixture {
 
         GameObject obj = StandInEngine.NewAsset("Player HUD");
         PlayerHUD hud = obj.AddComponent<PlayerHUD>();
+        Set(hud, "HeartbeatSound", Loop("Heartbeat", obj.transform));
         UIHealthEnergyContainer container = Program.NewElement<UIHealthEnergyContainer>("Health Energy Container", null);
         Set(container, "ContainerSpriteRect", (RectTransform)Program.NewUI("Container", container.transform).transform);
         Set(container, "PowerUpGlowImage", Program.NewImage(Program.NewUI("Power Up Glow", container.transform)));
@@ -184,6 +256,19 @@ public sealed partial class StageFixture {
         Set(personalEnergyBar, "ZeroEnergySound", Program.Sound("Zero Energy", obj.transform));
         Set(hud, "PersonalEnergyBarObj", personalEnergyBar.gameObject);
         return obj;
+    }
+
+    private static Lightning Lightning(GameObject parent, string name) {
+        GameObject obj = Child(parent, name);
+        Lightning lightning = obj.AddComponent<Lightning>();
+        Set(lightning, "LightningMesh", obj.AddComponent<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScript>());
+        return lightning;
+    }
+
+    private static SoundData Loop(string name, Transform parent) {
+        SoundData sound = Program.Sound(name, parent);
+        sound.Loops = true;
+        return sound;
     }
 
     /// <summary>A progress bar with its bar and container images.</summary>
@@ -224,8 +309,13 @@ public sealed partial class StageFixture {
         Set(control, "WeaponManager", weaponManager);
         player.WeaponManager = weaponManager;
         Set(weaponManager, "Player", player);
+        weaponManager.DestroyerHandTransform = Child(obj, "Destroyer Hand").transform;
+        weaponManager.DestroyerHandTransform.localPosition = new Vector3(0.6f, 1f, 0f);
+        Set(weaponManager, "SwordHandTransform", Child(obj, "Sword Hand").transform);
+        Set(weaponManager, "DestroyerArmBoneArray", new[] { Child(obj, "Upper Arm").transform, Child(obj, "Forearm").transform });
         weaponManager.BoostAction = obj.AddComponent<WA_Boost>();
         Set(weaponManager.BoostAction, "EngineCentreTrans", Child(obj, "Engine Centre").transform);
+        weaponManager.BoostAction.BoostSound = Program.Sound("Boost", obj.transform);
         player.ModuleManager = obj.AddComponent<PlayerModuleManager>();
         control.ModuleManager = player.ModuleManager;
         Set(player.ModuleManager, "Player", player);
@@ -243,10 +333,20 @@ public sealed partial class StageFixture {
         Set(player.PlayerFX, "EngineNormalPTFX", obj.AddComponent<ParticleSystem>());
         Set(player.PlayerFX, "EngineHighSpeedOnPTFX", obj.AddComponent<ParticleSystem>());
         Set(player.PlayerFX, "FootJetsPTFX", new ParticleSystem[0]);
+        Set(player.PlayerFX, "EngineBoostLoopSound", Loop("Engine Boost Loop", obj.transform));
+        player.PlayerFX.AfterBoostLightning = Lightning(obj, "After Boost Lightning");
+        player.PlayerFX.DamageLightning = Lightning(obj, "Damage Lightning");
+        player.PlayerFX.DamagePTFX = Child(obj, "Damage PTFX").AddComponent<PooledPTFX>();
+        player.PlayerFX.FirstWallCollisionPTFX = Child(obj, "First Wall Collision PTFX").AddComponent<PooledPTFX>();
+        Set(player.PlayerFX, "BoostReadyPTFX", Child(obj, "Boost Ready PTFX").AddComponent<PooledPTFX>());
+        Set(player.PlayerFX, "BoostReadySound", Program.Sound("Boost Ready", obj.transform));
         player.OrbiterController = obj.AddComponent<PlayerOrbiterController>();
         Set(player.OrbiterController, "Player", player);
         player.RB = obj.AddComponent<Rigidbody>();
         player.Animator = obj.AddComponent<Animator>();
+        player.MeshFX = obj.AddComponent<MeshFX>();
+        player.MeshFX.MeshList = new List<MeshData>();
+        player.MeshFX.ShakeParent = Child(obj, "Mesh").transform;
         player.TurnModule = obj.AddComponent<TurnModule>();
         Set(player.TurnModule, "Parent", player);
         CapsuleCollider capsule = obj.AddComponent<CapsuleCollider>();
@@ -255,13 +355,18 @@ public sealed partial class StageFixture {
         Set(player, "CapsuleCollider", capsule);
         Set(player, "TestOrb", Child(obj, "Test Orb"));
         GameObject body = Child(obj, "Body");
+        // A layer that enemies' attacks hit (ReferenceHolder.PlayerHitLayers).
+        body.layer = 10;
         HitCollider hitCollider = body.AddComponent<HitCollider>();
         hitCollider.Collider = body.AddComponent<CapsuleCollider>();
+        // As for the fixture's Bat: no blood spray nor impact effect, so no effect pool is needed.
+        hitCollider.BodyType = BodyType.Stone;
         player.HitColliders = new List<HitCollider> { hitCollider };
-        player.HPBase = 3;
         player.EnergyMax = 1000;
         player.FuelMax = 1000;
         player.HitViewSize = new Vector2(2f, 2f);
+        player.CentralPointTrans = Child(obj, "Central Point").transform;
+        player.CentralPointTrans.localPosition = new Vector3(0f, 1f, 0f);
         return obj;
     }
 }
