@@ -145,19 +145,8 @@ public sealed partial class StageFixture {
         return item;
     }
 
-    /// <summary>
-    /// The UI system's elements that the stage's menus make (the landing pad's lines, options and
-    /// weapon panels), which the host's UI system prefab doesn't hold.
-    /// </summary>
+    /// <summary>The stage prefabs that the landing pad's menu makes: the rank icons and the upgrade sequence.</summary>
     private void SetupStageMenus() {
-        UISystem uiSystem = RunnerStage.UISystem;
-        uiSystem.LineObj = Program.NewElement<UILine>("Line", null).gameObject;
-        uiSystem.GlowObj = Program.NewElement<UIImage>("Glow", null).gameObject;
-        MenuOption circularOption = Program.NewElement<MenuOption>("Circular Option", null);
-        circularOption.Text = Program.NewElement<UIText>("Text", circularOption.transform);
-        Set(circularOption, "HighlightBar", Program.NewElement<UIImage>("Highlight Bar", circularOption.transform));
-        Set(circularOption, "HighlightIcon", Program.NewImage(Program.NewUI("Highlight Icon", circularOption.transform)));
-        uiSystem.CircularOptionObj = circularOption.gameObject;
         RunnerStage.ReferenceHolder.RankIconObj = Program.NewElement<RankIcon>("Rank Icon", null).gameObject;
         RunnerStage.ReferenceHolder.UpgradeSequenceObj = StandInEngine.NewAsset("Upgrade Sequence");
         RunnerStage.ReferenceHolder.UpgradeSequenceObj.AddComponent<UpgradeSequence>();
@@ -165,7 +154,6 @@ public sealed partial class StageFixture {
 
     /// <summary>The module find that SpawnModuleItem makes, and the display of each module that it shows.</summary>
     private void SetupModuleItems() {
-        RunnerStage.SoundPlayer.CommonSounds.UINewModule = Program.Sound("UI New Module", RunnerStage.SoundPlayer.transform);
         // The camera that films a module for the menus' pictures of it.
         RenderTextureCam renderTextureCam = StandInEngine.NewAsset("Render Texture Cam").AddComponent<RenderTextureCam>();
         Set(renderTextureCam, "Cam", renderTextureCam.gameObject.AddComponent<Camera>());
@@ -222,11 +210,10 @@ public sealed partial class StageFixture {
 
     /// <summary>
     /// The HUD prefab with the bars that it makes (health and energy, blood metal, the energy bar
-    /// over the player), and the UI system's invisible panel and boost bar.
+    /// over the player), and the UI system's boost bar.
     /// </summary>
     private GameObject PlayerHUDPrefab() {
         UISystem uiSystem = RunnerStage.UISystem;
-        uiSystem.InvisiblePanelObj = Program.NewElement<UIElement>("Invisible Panel", null).gameObject;
         UIBoostBar boostBar = Program.NewElement<UIBoostBar>("Boost Bar", null);
         Set(boostBar, "BackgroundSprite", Program.NewImage(Program.NewUI("Background", boostBar.transform)));
         Set(boostBar, "FillSprite", Program.NewImage(Program.NewUI("Fill", boostBar.transform)));
