@@ -11,8 +11,7 @@ using Xunit;
 /// fresh Persistence, as the next start of the game would.
 /// </summary>
 [Collection("StandInEngine")]
-public class GameSaverTests : IDisposable {
-    private readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-saver-" + Guid.NewGuid().ToString("N"));
+public class GameSaverTests : DataFolderTests {
     private readonly ReleaseModeType ReleaseMode = Persistence.ReleaseMode;
     private readonly ConsoleType ConsoleType = Persistence.ConsoleType;
     private readonly bool IsDebug = Stage.IsDebug;
@@ -22,12 +21,7 @@ public class GameSaverTests : IDisposable {
     private readonly bool VSyncOn = StaticGameData.VSyncOn;
     private readonly int FrameRateLimit = StaticGameData.FrameRateLimit;
 
-    public GameSaverTests() {
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", DataPath);
-    }
-
-    public void Dispose() {
-        StandInEngine.Reset();
+    public override void Dispose() {
         Persistence.ReleaseMode = ReleaseMode;
         Persistence.ConsoleType = ConsoleType;
         Stage.IsDebug = IsDebug;
@@ -38,10 +32,7 @@ public class GameSaverTests : IDisposable {
         StaticGameData.VolumeMusic = Volumes[2];
         StaticGameData.VSyncOn = VSyncOn;
         StaticGameData.FrameRateLimit = FrameRateLimit;
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(DataPath)) {
-            Directory.Delete(DataPath, true);
-        }
+        base.Dispose();
     }
 
     /// <summary>

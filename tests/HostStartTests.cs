@@ -9,20 +9,7 @@ using Xunit;
 /// The host's start: scene 0 with the logos, Confirm presses, then the title scene and its menu.
 /// </summary>
 [Collection("StandInEngine")]
-public class HostStartTests : IDisposable {
-    private readonly string DataPath = Path.Combine(Path.GetTempPath(), "host-start-" + Guid.NewGuid().ToString("N"));
-
-    public HostStartTests() {
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", DataPath);
-    }
-
-    public void Dispose() {
-        StandInEngine.Reset();
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(DataPath)) {
-            Directory.Delete(DataPath, true);
-        }
-    }
+public class HostStartTests : DataFolderTests {
 
     [Fact]
     public void ConfirmPassesTheLogosAndTheTitleMenuOffersBeginOptionsAndQuit() {
@@ -122,12 +109,6 @@ public class HostStartTests : IDisposable {
         Assert.Equal("Exclusive Full Screen", texts[texts.IndexOf("Full Screen") + 1]);
         Assert.Equal("1280x800 (8:5)", texts[texts.IndexOf("Resolution") + 1]);
         Assert.Equal("High", texts[texts.IndexOf("Quality") + 1]);
-    }
-
-    private static void Enter(params string[] lines) {
-        foreach (string line in lines) {
-            Assert.True(Program.Enter(line));
-        }
     }
 
     [Fact]

@@ -12,20 +12,7 @@ using Xunit;
 /// that the host embeds from src/Text; the texts of the current language, by id.
 /// </summary>
 [Collection("StandInEngine")]
-public class LanguageTests : IDisposable {
-    private readonly string DataPath = Path.Combine(Path.GetTempPath(), "language-" + Guid.NewGuid().ToString("N"));
-
-    public LanguageTests() {
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", DataPath);
-    }
-
-    public void Dispose() {
-        StandInEngine.Reset();
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(DataPath)) {
-            Directory.Delete(DataPath, true);
-        }
-    }
+public class LanguageTests : DataFolderTests {
 
     [Fact]
     public void OptionsLanguageDeutschShowsTheOptionsMenuInGermanAndTheNextStartStartsInGerman() {

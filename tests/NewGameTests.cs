@@ -11,26 +11,7 @@ using Xunit;
 /// starts the game in them; an erased slot starts a new game.
 /// </summary>
 [Collection("StandInEngine")]
-public class NewGameTests : IDisposable {
-    private readonly string DataPath = Path.Combine(Path.GetTempPath(), "new-game-" + Guid.NewGuid().ToString("N"));
-
-    public NewGameTests() {
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", DataPath);
-    }
-
-    public void Dispose() {
-        StandInEngine.Reset();
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(DataPath)) {
-            Directory.Delete(DataPath, true);
-        }
-    }
-
-    private static void Enter(params string[] lines) {
-        foreach (string line in lines) {
-            Assert.True(Program.Enter(line));
-        }
-    }
+public class NewGameTests : DataFolderTests {
 
     /// <summary>The intro's least: its camera, and a stage whose UI system holds the menu that CutsceneStage opens at its end.</summary>
     internal static void BuildIntroScene() {

@@ -9,38 +9,23 @@ using Xunit;
 /// The jobs that start at the title, from Program.Start with the host's typed lines.
 /// </summary>
 [Collection("StandInEngine")]
-public class TitleJobTests : IDisposable {
+public class TitleJobTests : DataFolderTests {
     /// <summary>Past the two logos to the title menu, with Begin highlighted.</summary>
     private static readonly string[] ToTitle = { "1", "Confirm", "1", "Confirm", "2" };
 
-    private readonly string DataPath = Path.Combine(Path.GetTempPath(), "title-" + Guid.NewGuid().ToString("N"));
     private readonly ReleaseModeType ReleaseMode = Persistence.ReleaseMode;
     private readonly bool IsDebug = Stage.IsDebug;
     private readonly bool FindAllRoutesOnStartUp = Stage.FindAllRoutesOnStartUp;
     private readonly int[] Volumes = { StaticGameData.VolumeMaster, StaticGameData.VolumeSFX, StaticGameData.VolumeMusic };
 
-    public TitleJobTests() {
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", DataPath);
-    }
-
-    public void Dispose() {
-        StandInEngine.Reset();
+    public override void Dispose() {
         Persistence.ReleaseMode = ReleaseMode;
         Stage.IsDebug = IsDebug;
         Stage.FindAllRoutesOnStartUp = FindAllRoutesOnStartUp;
         StaticGameData.VolumeMaster = Volumes[0];
         StaticGameData.VolumeSFX = Volumes[1];
         StaticGameData.VolumeMusic = Volumes[2];
-        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(DataPath)) {
-            Directory.Delete(DataPath, true);
-        }
-    }
-
-    private static void Enter(params string[] lines) {
-        foreach (string line in lines) {
-            Assert.True(Program.Enter(line), line);
-        }
+        base.Dispose();
     }
 
     private static void StartToTitle() {

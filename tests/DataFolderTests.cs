@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// What the tests that start the game share: a data folder of their own for
+/// Application.persistentDataPath, the host's typed lines, and the engine's world reset at the end.
+/// </summary>
+public abstract class DataFolderTests : IDisposable {
+    protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-data-" + Guid.NewGuid().ToString("N"));
+
+    protected DataFolderTests() {
+        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", DataPath);
+    }
+
+    public virtual void Dispose() {
+        StandInEngine.Reset();
+        Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", null);
+        if (Directory.Exists(DataPath)) {
+            Directory.Delete(DataPath, true);
+        }
+    }
+
+    /// <summary>Typed lines, as the host takes them.</summary>
+    protected static void Enter(params string[] lines) {
+        foreach (string line in lines) {
+            Assert.True(Program.Enter(line), line);
+        }
+    }
+}
