@@ -38,6 +38,7 @@ namespace UnityEngine
 				}
 				return result;
 			}
+			set { m_Materials = (Material[])value.Clone(); }
 		}
 
 		/// <summary>The material at the index, replaced by this renderer's own copy unless it is one already (a clone's renderer makes its own).</summary>

@@ -1,0 +1,33 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Checkpoints, death and respawn: a pad passed is activated and saved, landing on it opens the
+/// landing-pad menu, and a defeat reloads the stage at the checkpoint.
+/// </summary>
+[Collection("StandInEngine")]
+public class CheckpointTests : IDisposable {
+    private readonly StageFixture S = new StageFixture();
+
+    public void Dispose() {
+        S.Dispose();
+    }
+
+    [Fact]
+    public void APadPassedIsActivatedAndSaved() {
+        Player player = S.SpawnPlayer();
+        // The pad lies just under the player.
+        LandingPadToken token = S.LandingPadToken(2, new Vector3(0f, -2f, 0f));
+        S.EnterRoute(token);
+        player.HP = 1;
+
+        Program.Run(0.2f);
+
+        Assert.Equal(LandingPadState.Active, token.LandingPad.LPState);
+        Assert.Equal(player.HPMax, player.HP);
+        Assert.Equal(2, S.CurrentGameData.CheckpointCurrent);
+        Assert.True(S.RunnerStage.GameSaver.CheckGameData(S.CurrentGameData.SaveSlot, out GameData saved));
+        Assert.Equal(2, saved.CheckpointCurrent);
+    }
+}
