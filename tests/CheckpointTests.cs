@@ -17,8 +17,8 @@ public class CheckpointTests : IDisposable {
     [Fact]
     public void APadPassedIsActivatedAndSaved() {
         Player player = S.SpawnPlayer();
-        // The pad lies just under the player.
-        LandingPadToken token = S.LandingPadToken(2, new Vector3(0f, -2f, 0f));
+        // The pad lies just under the player, who starts the level at x -3.5.
+        LandingPadToken token = S.LandingPadToken(2, new Vector3(-3.5f, -2f, 0f));
         S.EnterRoute(token);
         player.HP = 1;
 
@@ -29,5 +29,22 @@ public class CheckpointTests : IDisposable {
         Assert.Equal(2, S.CurrentGameData.CheckpointCurrent);
         Assert.True(S.RunnerStage.GameSaver.CheckGameData(S.CurrentGameData.SaveSlot, out GameData saved));
         Assert.Equal(2, saved.CheckpointCurrent);
+    }
+
+    [Fact]
+    public void LandingOnAnActivatedPadOpensTheLandingPadMenu() {
+        S.SpawnPlayer();
+        LandingPadToken token = S.LandingPadToken(2, new Vector3(-3.5f, -2f, 0f));
+        S.EnterRoute(token);
+        Program.Run(0.2f);
+
+        Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+        input.SetButton(Constants.Input.ActionId.Checkpoint, true);
+        Program.Run(0.02f);
+        input.SetButton(Constants.Input.ActionId.Checkpoint, false);
+        Program.Run(3f);
+
+        Assert.Equal("LandingPad", Program.OpenMenu());
+        Assert.Equal("Launch", Program.VisibleTexts()[^1]);
     }
 }

@@ -2,9 +2,9 @@ using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 
 /// <summary>
-/// A checkpoint as the scene places it: a landing pad token with its pad prefab, holding the
-/// parts that the pad's activation and landing use, and the stage camera's bloom that flashes when
-/// a pad is activated.
+/// A checkpoint as the scene places it: a landing pad token with its pad prefab, and what the
+/// pad's activation and landing read of the stage: the camera's bloom, the player's landing parts
+/// and the landing-pad menu's art (the rank icon and weapon previews), blank.
 /// </summary>
 public sealed partial class StageFixture {
     public LandingPadToken LandingPadToken(int id, Vector3 position) {
@@ -18,6 +18,44 @@ public sealed partial class StageFixture {
         camFX.PostProcessVolume.profile = new PostProcessProfile();
         camFX.PostProcessVolume.profile.settings.Add(new Bloom());
         RunnerStage.CamStage.CamFX = camFX;
+
+        // What Stage.Awake sets: the saver's icon, the input's key names, the menus' sounds and the
+        // weapon previews come from this stage and the Persistence.
+        RunnerStage.GameSaver.NewStage(RunnerStage);
+        RunnerStage.InputManager.NewStage(RunnerStage);
+        RunnerStage.SoundPlayer = RunnerStage.Persistence.SoundPlayer;
+        RunnerStage.SoundPlayer.NewStage(RunnerStage);
+        RunnerStage.Persistence.RenderTextureManager.NewStage(RunnerStage);
+
+        // The player's parts that landing reads.
+        Player player = RunnerStage.Player;
+        player.PlayerFX.DamageLightning = player.gameObject.AddComponent<Lightning>();
+        player.PlayerFX.AfterBoostLightning = player.gameObject.AddComponent<Lightning>();
+        player.MeshFX = player.gameObject.AddComponent<MeshFX>();
+        player.MeshFX.MeshList = new System.Collections.Generic.List<MeshData>();
+        PlayerAutoMovement autoMovement = player.gameObject.AddComponent<PlayerAutoMovement>();
+        Set(autoMovement, "Player", player);
+        Set(autoMovement, "PlayerControl", RunnerStage.PlayerControl);
+        Set(autoMovement, "LandedPTFX", player.gameObject.AddComponent<PooledPTFX>());
+        RunnerStage.PlayerControl.PlayerAutoMovement = autoMovement;
+
+        // The landing-pad menu's art, blank.
+        RunnerStage.ReferenceHolder.RankIconObj = Program.NewElement<RankIcon>("Rank Icon", null).gameObject;
+        GameObject camObj = StandInEngine.NewAsset("Render Texture Cam");
+        RenderTextureCam renderTextureCam = camObj.AddComponent<RenderTextureCam>();
+        Set(renderTextureCam, "Cam", camObj.AddComponent<Camera>());
+        Set(renderTextureCam, "Light", camObj.AddComponent<Light>());
+        Set(RunnerStage.Persistence.RenderTextureManager, "RenderTextureCamObj", camObj);
+        CurrentGameData data = RunnerStage.CurrentGameData;
+        data.DestroyerWeapons[data.EquippedDestroyer].BaseData.DisplayObj = WeaponDisplayPrefab();
+        data.AuxiliaryWeapons[data.EquippedAuxiliary].BaseData.DisplayObj = WeaponDisplayPrefab();
+        WeaponData melee = data.MeleeWeapons[data.EquippedMelee];
+        GameObject sword = melee.BaseData.ObjArray[melee.Rank];
+        sword.GetComponent<WeaponDisplay>().RotationPointTrans = Child(sword, "Rotation Point").transform;
+        // The points that the menu draws its lines to, as the prefabs hold them.
+        player.CentralPointTrans = player.transform;
+        player.WeaponManager.DestroyerWeapon.CentralPointTrans = player.WeaponManager.DestroyerWeapon.transform;
+        player.WeaponManager.MeleeWeapon.CentralPointTrans = player.WeaponManager.MeleeWeapon.transform;
         return token;
     }
 
@@ -47,5 +85,11 @@ public sealed partial class StageFixture {
         hitCollider.Collider = body.AddComponent<BoxCollider>();
         pad.HitColliders = new System.Collections.Generic.List<HitCollider> { hitCollider };
         return obj;
+    }
+
+    private static GameObject WeaponDisplayPrefab() {
+        WeaponDisplay display = StandInEngine.NewAsset("Weapon Display").AddComponent<WeaponDisplay>();
+        display.RotationPointTrans = Child(display.gameObject, "Rotation Point").transform;
+        return display.gameObject;
     }
 }
