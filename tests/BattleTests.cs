@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -20,7 +21,7 @@ public class BattleTests : IDisposable {
         // The scene's battle: three priests from two tokens, two at a time, then an elite group of
         // one; its finish trigger opens the way on.
         S.SpawnPlayer();
-        S.RunnerStage.SoundPlayer = S.RunnerStage.Persistence.SoundPlayer;
+        S.JoinPersistence();
         S.AddPool(PooledEnemyType.Bat, S.BatPrefab, 2);
         CathedralLockInBattle battle = new GameObject("Battle").AddComponent<CathedralLockInBattle>();
         StageFixture.Set(battle, "RunnerStage", S.RunnerStage);
@@ -60,5 +61,78 @@ public class BattleTests : IDisposable {
         Assert.True(wayOn.activeSelf);
         Assert.Equal(4, kills);
         Assert.True(elite.HasBeenDefeated);
+    }
+
+    [Fact]
+    public void TheLastBosssEndRunsTheGameCompletionEvent() {
+        S.SpawnPlayer();
+        S.JoinPersistence();
+        S.AddBloom();
+        S.AddBossBars();
+        S.AddEffectPools(PooledPTFXType.CriticalSlashHit);
+        Mood[] moods = S.AddMoods("Space", "Vroll Explode");
+        // Bathoryn spins away from Vroll's end about its rotation point.
+        MeleeWeapon bathoryn = S.RunnerStage.Player.WeaponManager.MeleeWeapon;
+        bathoryn.RotationPointTrans = StageFixture.Child(bathoryn.gameObject, "Rotation Point").transform;
+        GameObject battleObj = new GameObject("Dragon Battle");
+        battleObj.SetActive(false);
+        DragonBattleManager battle = battleObj.AddComponent<DragonBattleManager>();
+        StageFixture.Set(battle, "RunnerStage", S.RunnerStage);
+        StageFixture.Set(battle, "SpaceMood", moods[0]);
+        battle.VrollExplodeMood = moods[1];
+        battleObj.SetActive(true);
+        Stage.CanUpdate = true;
+
+        // As the battle brings Lord Vroll out, impales him and stabs him to death, then pushes him
+        // away.
+        LordVroll vroll = UnityEngine.Object.Instantiate(VrollPrefab()).GetComponent<LordVroll>();
+        vroll.EnemyControl.InitiateEnemyControl(S.RunnerStage);
+        vroll.BurstFromShip(battle, Vector3.zero, Vector3.zero);
+        vroll.Impaled();
+        DamageCollider stab = new GameObject("Stab").AddComponent<DamageCollider>();
+        stab.DamageAmountType = DamageAmountType.Custom;
+        stab.Damage = 500;
+        vroll.StabHit(stab);
+        Assert.False(vroll.IsAlive);
+        vroll.PushAway();
+        Program.Run(6f);
+
+        Assert.Equal(StageType.Finished, S.CurrentGameData.StageType);
+        Assert.Equal(1, S.CurrentGameData.UnlockProgress);
+    }
+
+    /// <summary>Lord Vroll, with the effects, sounds and meshes of his end.</summary>
+    private static GameObject VrollPrefab() {
+        GameObject obj = StandInEngine.NewAsset("Lord Vroll");
+        LordVroll vroll = obj.AddComponent<LordVroll>();
+        vroll.RB = obj.AddComponent<Rigidbody>();
+        vroll.Animator = obj.AddComponent<Animator>();
+        vroll.EnemyControl = obj.AddComponent<EnemyControl>();
+        vroll.EnemyControl.Character = vroll;
+        vroll.HPBase = 100;
+        GameObject body = StageFixture.Child(obj, "Body");
+        HitCollider hitCollider = body.AddComponent<HitCollider>();
+        hitCollider.Collider = body.AddComponent<SphereCollider>();
+        hitCollider.BodyType = BodyType.Stone;
+        vroll.HitColliders = new List<HitCollider> { hitCollider };
+        StageFixture.Set(vroll, "StabPointTrans", StageFixture.Child(obj, "Stab Point").transform);
+        StageFixture.Set(vroll, "VrollVoiceArray", Enumerable.Range(0, 5).Select(i => obj.AddComponent<SoundData>()).ToArray());
+        StageFixture.Set(vroll, "GushingBloodSound", obj.AddComponent<SoundData>());
+        StageFixture.Set(vroll, "FlyOutOfShipSmokeArray", new ParticleSystem[0]);
+        StageFixture.Set(vroll, "StabImpactPTFX", Effect(obj));
+        StageFixture.Set(vroll, "BackBloodBurst", Effect(obj));
+        StageFixture.Set(vroll, "BloodSprayPTFXArray", new[] { Effect(obj), Effect(obj) });
+        StageFixture.Set(vroll, "DeathExplosion", new[] { Effect(obj), Effect(obj), Effect(obj) });
+        StageFixture.Set(vroll, "DeathDissolveMaterial", new Material((Shader)null));
+        vroll.MeshFX = obj.AddComponent<MeshFX>();
+        vroll.MeshFX.MeshList = new List<MeshData>();
+        vroll.MeshFX.ShakeParent = StageFixture.Child(obj, "Mesh").transform;
+        vroll.MeshFX.Dissolver = obj.AddComponent<MeshDissolver>();
+        StageFixture.Set(vroll.MeshFX.Dissolver, "MeshFX", vroll.MeshFX);
+        return obj;
+    }
+
+    private static PooledPTFX Effect(GameObject parent) {
+        return StageFixture.Child(parent, "Effect").AddComponent<PooledPTFX>();
     }
 }

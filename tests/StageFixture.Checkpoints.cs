@@ -13,19 +13,9 @@ public sealed partial class StageFixture {
         token.transform.position = position;
         token.SpawnObj = LandingPadPrefab();
 
-        CamFX camFX = RunnerStage.CamStage.gameObject.AddComponent<CamFX>();
-        camFX.PostProcessVolume = camFX.gameObject.AddComponent<PostProcessVolume>();
-        camFX.PostProcessVolume.profile = new PostProcessProfile();
-        camFX.PostProcessVolume.profile.settings.Add(new Bloom());
-        RunnerStage.CamStage.CamFX = camFX;
+        AddBloom();
 
-        // What Stage.Awake sets: the saver's icon, the input's key names, the menus' sounds and the
-        // weapon previews come from this stage and the Persistence.
-        RunnerStage.GameSaver.NewStage(RunnerStage);
-        RunnerStage.InputManager.NewStage(RunnerStage);
-        RunnerStage.SoundPlayer = RunnerStage.Persistence.SoundPlayer;
-        RunnerStage.SoundPlayer.NewStage(RunnerStage);
-        RunnerStage.Persistence.RenderTextureManager.NewStage(RunnerStage);
+        JoinPersistence();
 
         // The player's parts that landing reads.
         Player player = RunnerStage.Player;
@@ -91,5 +81,26 @@ public sealed partial class StageFixture {
         WeaponDisplay display = StandInEngine.NewAsset("Weapon Display").AddComponent<WeaponDisplay>();
         display.RotationPointTrans = Child(display.gameObject, "Rotation Point").transform;
         return display.gameObject;
+    }
+
+    /// <summary>The stage camera's effects, with the bloom that flashes on an activation or a boss's end.</summary>
+    public void AddBloom() {
+        CamFX camFX = RunnerStage.CamStage.gameObject.AddComponent<CamFX>();
+        camFX.PostProcessVolume = camFX.gameObject.AddComponent<PostProcessVolume>();
+        camFX.PostProcessVolume.profile = new PostProcessProfile();
+        camFX.PostProcessVolume.profile.settings.Add(new Bloom());
+        RunnerStage.CamStage.CamFX = camFX;
+    }
+
+    /// <summary>
+    /// What Stage.Awake sets: the Persistence's saver (and its icon), input (and its key names),
+    /// sound player and weapon previews work for this stage.
+    /// </summary>
+    public void JoinPersistence() {
+        RunnerStage.GameSaver.NewStage(RunnerStage);
+        RunnerStage.InputManager.NewStage(RunnerStage);
+        RunnerStage.SoundPlayer = RunnerStage.Persistence.SoundPlayer;
+        RunnerStage.SoundPlayer.NewStage(RunnerStage);
+        RunnerStage.Persistence.RenderTextureManager.NewStage(RunnerStage);
     }
 }
