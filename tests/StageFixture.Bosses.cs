@@ -2,10 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// What a boss's health bar reads of the stage: the boss slots that Stage.Awake makes, and the UI
-/// system's boss health bar, blank.
+/// What a boss's fight and end read of the stage, blank: the boss health bars, the effect pools
+/// and the moods.
 /// </summary>
 public sealed partial class StageFixture {
+    /// <summary>The boss slots that Stage.Awake makes, and the UI system's boss health bar.</summary>
     public void AddBossBars() {
         RunnerStage.BossModuleArray = new BossModule[3];
         RunnerStage.UISystem.BossHealthBarObj = Bar(Program.NewElement<ProgressBar>("Boss Health Bar", null)).gameObject;
