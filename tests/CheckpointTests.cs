@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
@@ -46,5 +47,42 @@ public class CheckpointTests : IDisposable {
 
         Assert.Equal("LandingPad", Program.OpenMenu());
         Assert.Equal("Launch", Program.VisibleTexts()[^1]);
+    }
+
+    [Fact]
+    public void ADefeatReloadsTheStagesSceneToRestartAtTheCheckpoint() {
+        int scene = Constants.Scenes.GetStageSceneNumber(StageType.Ruins);
+        int builds = 0;
+        RunnerStage stage = null;
+        LandingPadToken token = null;
+        StageStartType? reloadedWith = null;
+        int reloadedAt = -2;
+        StandInEngine.RegisterScene(scene, "Ruins", () => {
+            if (++builds == 1) {
+                stage = S.StartStage<RunnerStage>(StageType.Ruins);
+                // Under the player's start, at x -3.5.
+                token = S.StageLandingPadToken(2, new Vector3(-3.5f, -2f, 0f));
+                S.PlayerDeathParts();
+            } else {
+                // What the reloaded stage's Awake reads: the start type that the first Awake left
+                // for any reload, and the checkpoint that the pad set.
+                reloadedWith = S.CurrentGameData.StageStartType;
+                reloadedAt = S.CurrentGameData.CheckpointCurrent;
+            }
+        });
+        SceneManager.LoadScene(scene);
+        Program.Run(Program.FrameTime);
+        S.AddBloom();
+        Program.Run(0.2f);
+        Assert.Equal(LandingPadState.Active, token.LandingPad.LPState);
+
+        Player player = stage.Player;
+        player.HP = 1;
+        StageFixture.Hit(player, 1);
+        Program.Run(3f);
+
+        Assert.Equal(2, builds);
+        Assert.Equal(StageStartType.RestartFromCheckpoint, reloadedWith);
+        Assert.Equal(2, reloadedAt);
     }
 }
