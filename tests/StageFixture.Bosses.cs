@@ -6,10 +6,9 @@ using UnityEngine;
 /// and the moods.
 /// </summary>
 public sealed partial class StageFixture {
-    /// <summary>The boss slots that Stage.Awake makes, and the UI system's boss health bar.</summary>
+    /// <summary>The boss slots that Stage.Awake makes.</summary>
     public void AddBossBars() {
         RunnerStage.BossModuleArray = new BossModule[3];
-        RunnerStage.UISystem.BossHealthBarObj = Bar(Program.NewElement<ProgressBar>("Boss Health Bar", null)).gameObject;
     }
 
     /// <summary>The stage's pools of the effects, empty, as the stage adds them at its start.</summary>

@@ -31,11 +31,6 @@ public sealed partial class StageFixture {
 
         // The landing-pad menu's art, blank.
         RunnerStage.ReferenceHolder.RankIconObj = Program.NewElement<RankIcon>("Rank Icon", null).gameObject;
-        GameObject camObj = StandInEngine.NewAsset("Render Texture Cam");
-        RenderTextureCam renderTextureCam = camObj.AddComponent<RenderTextureCam>();
-        Set(renderTextureCam, "Cam", camObj.AddComponent<Camera>());
-        Set(renderTextureCam, "Light", camObj.AddComponent<Light>());
-        Set(RunnerStage.Persistence.RenderTextureManager, "RenderTextureCamObj", camObj);
         CurrentGameData data = RunnerStage.CurrentGameData;
         data.DestroyerWeapons[data.EquippedDestroyer].BaseData.DisplayObj = WeaponDisplayPrefab();
         data.AuxiliaryWeapons[data.EquippedAuxiliary].BaseData.DisplayObj = WeaponDisplayPrefab();

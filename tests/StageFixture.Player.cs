@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Prototype.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -43,14 +42,13 @@ public sealed partial class StageFixture {
         RunnerStage.MainRouteTraveller.CamRouteData = new CamRouteData(Vector3.zero, Vector2.zero, 2f, Quaternion.identity, Quaternion.identity,
             10f, 40f, 2f, 2f, 4f, 4f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
 
-        // The mech's voice when it is hurt, which the Sound Player prefab holds.
-        RunnerStage.SoundPlayer.CommonSounds.MechVocalHurtSounds = new[] { Program.Sound("Mech Hurt", RunnerStage.SoundPlayer.transform) };
         ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
         referenceHolder.SoundLooperObj = SoundLooperPrefab();
         referenceHolder.PlayerHUDObj = PlayerHUDPrefab();
         referenceHolder.PlayerObj = PlayerPrefab();
         SetupWeapons();
-        SetupModuleItems();
+        // The module find that SpawnModuleItem makes.
+        referenceHolder.ItemModuleObj = ItemPrefab<ItemModule>("Item Module").gameObject;
 
         // What RunnerStage.SpawnPlayer and Awake do.
         RunnerStage.PlayerHUD = Object.Instantiate(referenceHolder.PlayerHUDObj).GetComponent<PlayerHUD>();
@@ -70,7 +68,7 @@ public sealed partial class StageFixture {
     private void SetupWeapons() {
         ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
         WeaponBaseData hellwraith = WeaponBaseData(RunnerStage.CurrentGameData.DestroyerWeapons[DestroyerType.Hellwraith]);
-        DestroyerWeapon destroyer = Display<DestroyerWeapon>("Hellwraith");
+        DestroyerWeapon destroyer = Program.Display<DestroyerWeapon>("Hellwraith");
         destroyer.HoldPoint = Child(destroyer.gameObject, "Hold Point").transform;
         destroyer.CentralPointTrans = destroyer.transform;
         destroyer.TurretTrans = Child(destroyer.gameObject, "Turret").transform;
@@ -92,7 +90,7 @@ public sealed partial class StageFixture {
         hellwraith.BoostStreamObj = stream.gameObject;
 
         WeaponBaseData bathoryn = WeaponBaseData(RunnerStage.CurrentGameData.MeleeWeapons[MeleeType.Bathoryn]);
-        MeleeWeapon sword = Display<MeleeWeapon>("Bathoryn");
+        MeleeWeapon sword = Program.Display<MeleeWeapon>("Bathoryn");
         sword.HoldPoint = Child(sword.gameObject, "Hold Point").transform;
         sword.CentralPointTrans = sword.transform;
         Set(sword, "DamageCollider", sword.gameObject.AddComponent<DamageCollider>());
@@ -106,15 +104,11 @@ public sealed partial class StageFixture {
         }
 
         WeaponBaseData homingSwords = WeaponBaseData(RunnerStage.CurrentGameData.AuxiliaryWeapons[AuxiliaryType.HomingSwords]);
-        homingSwords.DisplayObj = Display<WeaponDisplay>("Homing Swords").gameObject;
+        homingSwords.DisplayObj = Program.Display<WeaponDisplay>("Homing Swords").gameObject;
         // The effects that the landing pad lists for each upgrade: none here.
         homingSwords.UpgradeEffectArray1 = homingSwords.UpgradeEffectArray2 = homingSwords.UpgradeEffectArray3 = new string[0];
         referenceHolder.WorldCanvasObj = StandInEngine.NewAsset("World Canvas");
         referenceHolder.WorldCanvasObj.AddComponent<WorldCanvas>();
-        TargetingRing ring = Program.NewElement<TargetingRing>("Targeting Ring", null);
-        Set(ring, "OuterRing", new UISpriteFlicker[0]);
-        Set(ring, "InnerRing", new UISpriteFlicker[0]);
-        RunnerStage.UISystem.TargetingRingObj = ring.gameObject;
         referenceHolder.TargetMarkerObj = Program.NewElement<TargetMarker>("Target Marker", null).gameObject;
 
         ObjectPoolManager pool = RunnerStage.ObjectPool;
@@ -152,25 +146,6 @@ public sealed partial class StageFixture {
         RunnerStage.ReferenceHolder.UpgradeSequenceObj.AddComponent<UpgradeSequence>();
     }
 
-    /// <summary>The module find that SpawnModuleItem makes, and the display of each module that it shows.</summary>
-    private void SetupModuleItems() {
-        // The camera that films a module for the menus' pictures of it.
-        RenderTextureCam renderTextureCam = StandInEngine.NewAsset("Render Texture Cam").AddComponent<RenderTextureCam>();
-        Set(renderTextureCam, "Cam", renderTextureCam.gameObject.AddComponent<Camera>());
-        Set(renderTextureCam, "Light", renderTextureCam.gameObject.AddComponent<Light>());
-        Set(RunnerStage.Persistence.RenderTextureManager, "RenderTextureCamObj", renderTextureCam.gameObject);
-        RunnerStage.ReferenceHolder.ItemModuleObj = ItemPrefab<ItemModule>("Item Module").gameObject;
-        foreach (ModuleData module in RunnerStage.CurrentGameData.Modules.Values) {
-            module.BaseData.ModuleItemObj = Display<WeaponDisplay>("Module Display").gameObject;
-        }
-    }
-
-    /// <summary>A weapon or module model, with the point that the menus and item finds turn it about.</summary>
-    private static T Display<T>(string name) where T : WeaponDisplay {
-        T display = StandInEngine.NewAsset(name).AddComponent<T>();
-        display.RotationPointTrans = Child(display.gameObject, "Rotation Point").transform;
-        return display;
-    }
 
     private static void SetProperty(object target, string name, object value) {
         target.GetType().GetProperty(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
@@ -210,18 +185,12 @@ public sealed partial class StageFixture {
 
     /// <summary>
     /// The HUD prefab with the bars that it makes (health and energy, blood metal, the energy bar
-    /// over the player), and the UI system's boost bar.
+    /// over the player).
     /// </summary>
-    private GameObject PlayerHUDPrefab() {
-        UISystem uiSystem = RunnerStage.UISystem;
-        UIBoostBar boostBar = Program.NewElement<UIBoostBar>("Boost Bar", null);
-        Set(boostBar, "BackgroundSprite", Program.NewImage(Program.NewUI("Background", boostBar.transform)));
-        Set(boostBar, "FillSprite", Program.NewImage(Program.NewUI("Fill", boostBar.transform)));
-        uiSystem.BoostBarObj = boostBar.gameObject;
-
+    private static GameObject PlayerHUDPrefab() {
         GameObject obj = StandInEngine.NewAsset("Player HUD");
         PlayerHUD hud = obj.AddComponent<PlayerHUD>();
-        Set(hud, "HeartbeatSound", Loop("Heartbeat", obj.transform));
+        Set(hud, "HeartbeatSound", Program.Loop("Heartbeat", obj.transform));
         UIHealthEnergyContainer container = Program.NewElement<UIHealthEnergyContainer>("Health Energy Container", null);
         Set(container, "ContainerSpriteRect", (RectTransform)Program.NewUI("Container", container.transform).transform);
         Set(container, "PowerUpGlowImage", Program.NewImage(Program.NewUI("Power Up Glow", container.transform)));
@@ -232,13 +201,13 @@ public sealed partial class StageFixture {
         }
         Set(container, "HealthBlipArray", blips);
         Set(container, "HealthBlipBackgroundArray", blipBackgrounds);
-        container.EnergyBar = Bar(Program.NewElement<ProgressBar>("Energy Bar", container.transform));
+        container.EnergyBar = Program.Bar(Program.NewElement<ProgressBar>("Energy Bar", container.transform));
         Set(hud, "HealthEnergyContainerObj", container.gameObject);
-        BloodMetalBar bloodMetalBar = Bar(Program.NewElement<BloodMetalBar>("Blood Metal Bar", null));
+        BloodMetalBar bloodMetalBar = Program.Bar(Program.NewElement<BloodMetalBar>("Blood Metal Bar", null));
         Set(bloodMetalBar, "BloodMetalText", Program.NewElement<UIText>("Blood Metal Text", bloodMetalBar.transform));
         Set(bloodMetalBar, "ColorArray", new Color[] { Color.white, Color.yellow, Color.yellow, Color.red, Color.red });
         Set(hud, "BloodMetalBarObj", bloodMetalBar.gameObject);
-        PersonalEnergyBar personalEnergyBar = Bar(Program.NewElement<PersonalEnergyBar>("Personal Energy Bar", null));
+        PersonalEnergyBar personalEnergyBar = Program.Bar(Program.NewElement<PersonalEnergyBar>("Personal Energy Bar", null));
         Set(personalEnergyBar, "ZeroEnergyCross", Program.NewElement<UIImage>("Zero Energy Cross", personalEnergyBar.transform));
         Set(personalEnergyBar, "ZeroEnergySound", Program.Sound("Zero Energy", obj.transform));
         Set(hud, "PersonalEnergyBarObj", personalEnergyBar.gameObject);
@@ -250,23 +219,6 @@ public sealed partial class StageFixture {
         Lightning lightning = obj.AddComponent<Lightning>();
         Set(lightning, "LightningMesh", obj.AddComponent<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScript>());
         return lightning;
-    }
-
-    private static SoundData Loop(string name, Transform parent) {
-        SoundData sound = Program.Sound(name, parent);
-        sound.Loops = true;
-        return sound;
-    }
-
-    /// <summary>A progress bar with its bar and container images.</summary>
-    private static T Bar<T>(T bar) where T : ProgressBar {
-        Image barImage = Program.NewImage(Program.NewUI("Bar", bar.transform));
-        Image containerImage = Program.NewImage(Program.NewUI("Bar Container", bar.transform));
-        Set(bar, "Bar", barImage.rectTransform);
-        Set(bar, "BarImage", barImage);
-        bar.BarContainer = containerImage.rectTransform;
-        Set(bar, "BarContainerImage", containerImage);
-        return bar;
     }
 
     private static CamStage CameraObject() {
@@ -320,7 +272,7 @@ public sealed partial class StageFixture {
         Set(player.PlayerFX, "EngineNormalPTFX", obj.AddComponent<ParticleSystem>());
         Set(player.PlayerFX, "EngineHighSpeedOnPTFX", obj.AddComponent<ParticleSystem>());
         Set(player.PlayerFX, "FootJetsPTFX", new ParticleSystem[0]);
-        Set(player.PlayerFX, "EngineBoostLoopSound", Loop("Engine Boost Loop", obj.transform));
+        Set(player.PlayerFX, "EngineBoostLoopSound", Program.Loop("Engine Boost Loop", obj.transform));
         player.PlayerFX.AfterBoostLightning = Lightning(obj, "After Boost Lightning");
         player.PlayerFX.DamageLightning = Lightning(obj, "Damage Lightning");
         player.PlayerFX.DamagePTFX = Child(obj, "Damage PTFX").AddComponent<PooledPTFX>();

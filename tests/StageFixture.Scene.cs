@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Prototype.UI;
 using UnityEngine;
 using VolumetricFogAndMist;
 
@@ -39,7 +38,6 @@ public sealed partial class StageFixture {
         // The loops that the stage fades out when it leaves.
         Set(referenceHolder.PlayerHUDObj.GetComponent<PlayerHUD>(), "HeartbeatSound", Program.Sound("Heartbeat", referenceHolder.PlayerHUDObj.transform));
         Set(referenceHolder.PlayerObj.GetComponent<PlayerFX>(), "EngineBoostLoopSound", Program.Sound("Engine Boost", referenceHolder.PlayerObj.transform));
-        Set(stage.UISystem.TargetingRingObj.GetComponent<TargetingRing>(), "ExpandSoundLoop", Program.Sound("Expand", stage.UISystem.TargetingRingObj.transform));
         BlankPools(stage.ObjectPool);
         referenceHolder.CameraPlaneObj = StandInEngine.NewAsset("Camera Plane");
         referenceHolder.CameraPlaneObj.AddComponent<Rigidbody>();
@@ -91,6 +89,5 @@ public sealed partial class StageFixture {
             }
         }
         pool.SurfaceFireDictionary[SurfaceFireType.Normal] = new SurfaceFirePool { SurfaceFireObj = StandInEngine.NewAsset("Surface Fire"), SurfaceFireTotal = 0 };
-        pool.MiniHealthBarObj = Bar(Program.NewElement<ProgressBar>("Mini Health Bar", null)).gameObject;
     }
 }
