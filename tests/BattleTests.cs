@@ -21,7 +21,6 @@ public class BattleTests : IDisposable {
         // The scene's battle: three priests from two tokens, two at a time, then an elite group of
         // one; its finish trigger opens the way on.
         S.SpawnPlayer();
-        S.JoinPersistence();
         S.AddPool(PooledEnemyType.Bat, S.BatPrefab, 2);
         CathedralLockInBattle battle = new GameObject("Battle").AddComponent<CathedralLockInBattle>();
         StageFixture.Set(battle, "RunnerStage", S.RunnerStage);
@@ -66,14 +65,10 @@ public class BattleTests : IDisposable {
     [Fact]
     public void TheLastBosssEndRunsTheGameCompletionEvent() {
         S.SpawnPlayer();
-        S.JoinPersistence();
         S.AddBloom();
         S.AddBossBars();
         S.AddEffectPools(PooledPTFXType.CriticalSlashHit);
         Mood[] moods = S.AddMoods("Space", "Vroll Explode");
-        // Bathoryn spins away from Vroll's end about its rotation point.
-        MeleeWeapon bathoryn = S.RunnerStage.Player.WeaponManager.MeleeWeapon;
-        bathoryn.RotationPointTrans = StageFixture.Child(bathoryn.gameObject, "Rotation Point").transform;
         GameObject battleObj = new GameObject("Dragon Battle");
         battleObj.SetActive(false);
         DragonBattleManager battle = battleObj.AddComponent<DragonBattleManager>();

@@ -2,9 +2,8 @@ using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 
 /// <summary>
-/// A checkpoint as the scene places it: a landing pad token with its pad prefab, and what the
-/// pad's activation and landing read of the stage: the camera's bloom, the player's landing parts
-/// and the landing-pad menu's art (the rank icon and weapon previews), blank.
+/// A checkpoint as the scene places it, on the stage of SpawnPlayer: a landing pad token with its
+/// pad prefab, and the camera's bloom that the pad's activation flashes.
 /// </summary>
 public sealed partial class StageFixture {
     public LandingPadToken LandingPadToken(int id, Vector3 position) {
@@ -14,33 +13,6 @@ public sealed partial class StageFixture {
         token.SpawnObj = LandingPadPrefab();
 
         AddBloom();
-
-        JoinPersistence();
-
-        // The player's parts that landing reads.
-        Player player = RunnerStage.Player;
-        player.PlayerFX.DamageLightning = player.gameObject.AddComponent<Lightning>();
-        player.PlayerFX.AfterBoostLightning = player.gameObject.AddComponent<Lightning>();
-        player.MeshFX = player.gameObject.AddComponent<MeshFX>();
-        player.MeshFX.MeshList = new System.Collections.Generic.List<MeshData>();
-        PlayerAutoMovement autoMovement = player.gameObject.AddComponent<PlayerAutoMovement>();
-        Set(autoMovement, "Player", player);
-        Set(autoMovement, "PlayerControl", RunnerStage.PlayerControl);
-        Set(autoMovement, "LandedPTFX", player.gameObject.AddComponent<PooledPTFX>());
-        RunnerStage.PlayerControl.PlayerAutoMovement = autoMovement;
-
-        // The landing-pad menu's art, blank.
-        RunnerStage.ReferenceHolder.RankIconObj = Program.NewElement<RankIcon>("Rank Icon", null).gameObject;
-        CurrentGameData data = RunnerStage.CurrentGameData;
-        data.DestroyerWeapons[data.EquippedDestroyer].BaseData.DisplayObj = WeaponDisplayPrefab();
-        data.AuxiliaryWeapons[data.EquippedAuxiliary].BaseData.DisplayObj = WeaponDisplayPrefab();
-        WeaponData melee = data.MeleeWeapons[data.EquippedMelee];
-        GameObject sword = melee.BaseData.ObjArray[melee.Rank];
-        sword.GetComponent<WeaponDisplay>().RotationPointTrans = Child(sword, "Rotation Point").transform;
-        // The points that the menu draws its lines to, as the prefabs hold them.
-        player.CentralPointTrans = player.transform;
-        player.WeaponManager.DestroyerWeapon.CentralPointTrans = player.WeaponManager.DestroyerWeapon.transform;
-        player.WeaponManager.MeleeWeapon.CentralPointTrans = player.WeaponManager.MeleeWeapon.transform;
         return token;
     }
 
@@ -72,12 +44,6 @@ public sealed partial class StageFixture {
         return obj;
     }
 
-    private static GameObject WeaponDisplayPrefab() {
-        WeaponDisplay display = StandInEngine.NewAsset("Weapon Display").AddComponent<WeaponDisplay>();
-        display.RotationPointTrans = Child(display.gameObject, "Rotation Point").transform;
-        return display.gameObject;
-    }
-
     /// <summary>The stage camera's effects, with the bloom that flashes on an activation or a boss's end.</summary>
     public void AddBloom() {
         CamFX camFX = RunnerStage.CamStage.gameObject.AddComponent<CamFX>();
@@ -85,17 +51,5 @@ public sealed partial class StageFixture {
         camFX.PostProcessVolume.profile = new PostProcessProfile();
         camFX.PostProcessVolume.profile.settings.Add(new Bloom());
         RunnerStage.CamStage.CamFX = camFX;
-    }
-
-    /// <summary>
-    /// What Stage.Awake sets: the Persistence's saver (and its icon), input (and its key names),
-    /// sound player and weapon previews work for this stage.
-    /// </summary>
-    public void JoinPersistence() {
-        RunnerStage.GameSaver.NewStage(RunnerStage);
-        RunnerStage.InputManager.NewStage(RunnerStage);
-        RunnerStage.SoundPlayer = RunnerStage.Persistence.SoundPlayer;
-        RunnerStage.SoundPlayer.NewStage(RunnerStage);
-        RunnerStage.Persistence.RenderTextureManager.NewStage(RunnerStage);
     }
 }

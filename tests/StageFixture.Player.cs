@@ -20,21 +20,11 @@ public sealed partial class StageFixture {
         RunnerStage.CamBase = camStage;
         RunnerStage.CamStage = camStage;
         Stage.IsPaused = false;
-        RunnerStage.SoundPlayer = RunnerStage.Persistence.SoundPlayer;
-        RunnerStage.SoundPlayer.NewStage(RunnerStage);
-        RunnerStage.InputManager = RunnerStage.Persistence.InputManager;
-        RunnerStage.Persistence.RenderTextureManager.NewStage(RunnerStage);
         RunnerStage.YieldFixedUpdate = new WaitForFixedUpdate();
         RunnerStage.PTFXHolder = new GameObject("PTFX");
-        RunnerStage.StageCanvas = Object.Instantiate(RunnerStage.ReferenceHolder.StageCanvasObj).GetComponent<Canvas>();
-        RunnerStage.UISystem = Object.Instantiate(RunnerStage.ReferenceHolder.UISystemObj).GetComponent<UISystem>();
-        RunnerStage.UISystem.Initiate(RunnerStage);
-        SetupStageMenus();
+        AwakeStage();
         // As the running stage's Update leaves it.
         Stage.CanUpdate = true;
-        // What RunnerStage.Awake does first: the game data's start of the stage.
-        SetProperty(RunnerStage, "StageTimerList", new List<StageTimer>());
-        RunnerStage.CurrentGameData.NewStage(RunnerStage);
 
         // The area's first route, which the traveller is on, and its camera data, with room for
         // the screen to follow the player ahead and behind.
@@ -42,13 +32,7 @@ public sealed partial class StageFixture {
         RunnerStage.MainRouteTraveller.CamRouteData = new CamRouteData(Vector3.zero, Vector2.zero, 2f, Quaternion.identity, Quaternion.identity,
             10f, 40f, 2f, 2f, 4f, 4f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
 
-        ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
-        referenceHolder.SoundLooperObj = SoundLooperPrefab();
-        referenceHolder.PlayerHUDObj = PlayerHUDPrefab();
-        referenceHolder.PlayerObj = PlayerPrefab();
-        SetupWeapons();
-        // The module find that SpawnModuleItem makes.
-        referenceHolder.ItemModuleObj = ItemPrefab<ItemModule>("Item Module").gameObject;
+        ReferenceHolder referenceHolder = SetupStagePrefabs();
 
         // What RunnerStage.SpawnPlayer and Awake do.
         RunnerStage.PlayerHUD = Object.Instantiate(referenceHolder.PlayerHUDObj).GetComponent<PlayerHUD>();
@@ -62,11 +46,31 @@ public sealed partial class StageFixture {
     }
 
     /// <summary>
+    /// The Reference Holder's stage prefabs that the player reads: the player, its HUD and sound
+    /// looper, the world canvas and target marker, the module find that SpawnModuleItem makes, the
+    /// landing pad menu's rank icons and upgrade sequence, and the weapons.
+    /// </summary>
+    private ReferenceHolder SetupStagePrefabs() {
+        ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
+        referenceHolder.SoundLooperObj = SoundLooperPrefab();
+        referenceHolder.PlayerHUDObj = PlayerHUDPrefab();
+        referenceHolder.PlayerObj = PlayerPrefab();
+        referenceHolder.WorldCanvasObj = StandInEngine.NewAsset("World Canvas");
+        referenceHolder.WorldCanvasObj.AddComponent<WorldCanvas>();
+        referenceHolder.TargetMarkerObj = Program.NewElement<TargetMarker>("Target Marker", null).gameObject;
+        referenceHolder.ItemModuleObj = ItemPrefab<ItemModule>("Item Module").gameObject;
+        referenceHolder.RankIconObj = Program.NewElement<RankIcon>("Rank Icon", null).gameObject;
+        referenceHolder.UpgradeSequenceObj = StandInEngine.NewAsset("Upgrade Sequence");
+        referenceHolder.UpgradeSequenceObj.AddComponent<UpgradeSequence>();
+        SetupWeapons();
+        return referenceHolder;
+    }
+
+    /// <summary>
     /// The new game's weapons (Hellwraith, Bathoryn, homing swords) as the Reference Holder's
     /// weapon data hold them, and the projectile pools that the Object Pool prefab holds for them.
     /// </summary>
     private void SetupWeapons() {
-        ReferenceHolder referenceHolder = RunnerStage.ReferenceHolder;
         WeaponBaseData hellwraith = WeaponBaseData(RunnerStage.CurrentGameData.DestroyerWeapons[DestroyerType.Hellwraith]);
         DestroyerWeapon destroyer = Program.Display<DestroyerWeapon>("Hellwraith");
         destroyer.HoldPoint = Child(destroyer.gameObject, "Hold Point").transform;
@@ -107,9 +111,6 @@ public sealed partial class StageFixture {
         homingSwords.DisplayObj = Program.Display<WeaponDisplay>("Homing Swords").gameObject;
         // The effects that the landing pad lists for each upgrade: none here.
         homingSwords.UpgradeEffectArray1 = homingSwords.UpgradeEffectArray2 = homingSwords.UpgradeEffectArray3 = new string[0];
-        referenceHolder.WorldCanvasObj = StandInEngine.NewAsset("World Canvas");
-        referenceHolder.WorldCanvasObj.AddComponent<WorldCanvas>();
-        referenceHolder.TargetMarkerObj = Program.NewElement<TargetMarker>("Target Marker", null).gameObject;
 
         ObjectPoolManager pool = RunnerStage.ObjectPool;
         pool.ProjectilePoolDictionary = new Dictionary<PooledProjectileType, ProjectilePool>();
@@ -137,13 +138,6 @@ public sealed partial class StageFixture {
         item.CollectCollider = obj.AddComponent<SphereCollider>();
         item.CollectSound = Program.Sound("Collect", obj.transform);
         return item;
-    }
-
-    /// <summary>The stage prefabs that the landing pad's menu makes: the rank icons and the upgrade sequence.</summary>
-    private void SetupStageMenus() {
-        RunnerStage.ReferenceHolder.RankIconObj = Program.NewElement<RankIcon>("Rank Icon", null).gameObject;
-        RunnerStage.ReferenceHolder.UpgradeSequenceObj = StandInEngine.NewAsset("Upgrade Sequence");
-        RunnerStage.ReferenceHolder.UpgradeSequenceObj.AddComponent<UpgradeSequence>();
     }
 
 
@@ -279,6 +273,10 @@ public sealed partial class StageFixture {
         player.PlayerFX.FirstWallCollisionPTFX = Child(obj, "First Wall Collision PTFX").AddComponent<PooledPTFX>();
         Set(player.PlayerFX, "BoostReadyPTFX", Child(obj, "Boost Ready PTFX").AddComponent<PooledPTFX>());
         Set(player.PlayerFX, "BoostReadySound", Program.Sound("Boost Ready", obj.transform));
+        control.PlayerAutoMovement = obj.AddComponent<PlayerAutoMovement>();
+        Set(control.PlayerAutoMovement, "Player", player);
+        Set(control.PlayerAutoMovement, "PlayerControl", control);
+        Set(control.PlayerAutoMovement, "LandedPTFX", Child(obj, "Landed PTFX").AddComponent<PooledPTFX>());
         player.OrbiterController = obj.AddComponent<PlayerOrbiterController>();
         Set(player.OrbiterController, "Player", player);
         player.RB = obj.AddComponent<Rigidbody>();

@@ -30,14 +30,7 @@ public sealed partial class StageFixture {
         stage.SecretAreaArray = new AreaTriggerBase[0];
         stage.PlayerStart = Child(stageObj, "Player Start").AddComponent<PlayerToken>();
 
-        ReferenceHolder referenceHolder = stage.ReferenceHolder;
-        referenceHolder.SoundLooperObj = SoundLooperPrefab();
-        referenceHolder.PlayerHUDObj = PlayerHUDPrefab();
-        referenceHolder.PlayerObj = PlayerPrefab();
-        SetupWeapons();
-        // The loops that the stage fades out when it leaves.
-        Set(referenceHolder.PlayerHUDObj.GetComponent<PlayerHUD>(), "HeartbeatSound", Program.Sound("Heartbeat", referenceHolder.PlayerHUDObj.transform));
-        Set(referenceHolder.PlayerObj.GetComponent<PlayerFX>(), "EngineBoostLoopSound", Program.Sound("Engine Boost", referenceHolder.PlayerObj.transform));
+        ReferenceHolder referenceHolder = SetupStagePrefabs();
         BlankPools(stage.ObjectPool);
         referenceHolder.CameraPlaneObj = StandInEngine.NewAsset("Camera Plane");
         referenceHolder.CameraPlaneObj.AddComponent<Rigidbody>();
