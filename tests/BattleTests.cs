@@ -99,17 +99,8 @@ public class BattleTests : IDisposable {
     /// <summary>Lord Vroll, with the effects, sounds and meshes of his end.</summary>
     private static GameObject VrollPrefab() {
         GameObject obj = StandInEngine.NewAsset("Lord Vroll");
-        LordVroll vroll = obj.AddComponent<LordVroll>();
-        vroll.RB = obj.AddComponent<Rigidbody>();
+        LordVroll vroll = StageFixture.NewCharacter<LordVroll>(obj);
         vroll.Animator = obj.AddComponent<Animator>();
-        vroll.EnemyControl = obj.AddComponent<EnemyControl>();
-        vroll.EnemyControl.Character = vroll;
-        vroll.HPBase = 100;
-        GameObject body = StageFixture.Child(obj, "Body");
-        HitCollider hitCollider = body.AddComponent<HitCollider>();
-        hitCollider.Collider = body.AddComponent<SphereCollider>();
-        hitCollider.BodyType = BodyType.Stone;
-        vroll.HitColliders = new List<HitCollider> { hitCollider };
         StageFixture.Set(vroll, "StabPointTrans", StageFixture.Child(obj, "Stab Point").transform);
         StageFixture.Set(vroll, "VrollVoiceArray", Enumerable.Range(0, 5).Select(i => obj.AddComponent<SoundData>()).ToArray());
         StageFixture.Set(vroll, "GushingBloodSound", obj.AddComponent<SoundData>());

@@ -130,17 +130,8 @@ public class CharacterTests : IDisposable {
     /// <summary>A Spider prefab: it plays out its death and then returns itself to its pool.</summary>
     private static GameObject SpiderPrefab() {
         GameObject obj = StandInEngine.NewAsset("Spider");
-        Spider spider = obj.AddComponent<Spider>();
-        spider.RB = obj.AddComponent<Rigidbody>();
-        spider.EnemyControl = obj.AddComponent<EnemyControl>();
-        spider.EnemyControl.Character = spider;
-        spider.HPBase = 100;
+        Spider spider = StageFixture.NewCharacter<Spider>(obj);
         spider.SwivelTrans = StageFixture.Child(obj, "Swivel").transform;
-        GameObject body = StageFixture.Child(obj, "Body");
-        HitCollider hitCollider = body.AddComponent<HitCollider>();
-        hitCollider.Collider = body.AddComponent<SphereCollider>();
-        hitCollider.BodyType = BodyType.Stone;
-        spider.HitColliders = new List<HitCollider> { hitCollider };
         StageFixture.Set(spider, "TerrainCollider", StageFixture.Child(obj, "Terrain").AddComponent<SphereCollider>());
         StageFixture.Set(spider, "DeathSoundArray", new[] { obj.AddComponent<SoundData>() });
         StageFixture.Set(spider, "PooledExplosionPTFX", obj.AddComponent<PooledPTFXReference>());

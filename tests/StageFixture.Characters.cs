@@ -2,23 +2,33 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Characters beside the Bat: a boss that counts as a kill of its own, and Xyla's mech with the
-/// fighter manager whose events fly it.
+/// The characters' common parts (the Bat's, the player's body, the tests' enemies), and characters
+/// beside the Bat: a boss that counts as a kill of its own, and Xyla's mech with the fighter
+/// manager whose events fly it.
 /// </summary>
 public sealed partial class StageFixture {
-    /// <summary>A character with its rigidbody, its EnemyControl and one stone hit collider.</summary>
-    private static T NewCharacter<T>(GameObject obj) where T : Character {
+    /// <summary>A character of 100 HP with its rigidbody, its EnemyControl and a stone body on the layer.</summary>
+    public static T NewCharacter<T>(GameObject obj, int layer = 0) where T : Character {
         T character = obj.AddComponent<T>();
         character.RB = obj.AddComponent<Rigidbody>();
         character.EnemyControl = obj.AddComponent<EnemyControl>();
         character.EnemyControl.Character = character;
         character.HPBase = 100;
-        GameObject body = Child(obj, "Body");
-        HitCollider hitCollider = body.AddComponent<HitCollider>();
-        hitCollider.Collider = body.AddComponent<SphereCollider>();
-        hitCollider.BodyType = BodyType.Stone;
-        character.HitColliders = new List<HitCollider> { hitCollider };
+        character.HitColliders = StoneBody<SphereCollider>(obj, layer);
         return character;
+    }
+
+    /// <summary>
+    /// The body's hit collider on the layer, of stone: stone asks for no blood spray nor impact
+    /// effect, so no effect pool is needed.
+    /// </summary>
+    private static List<HitCollider> StoneBody<T>(GameObject obj, int layer) where T : Collider {
+        GameObject body = Child(obj, "Body");
+        body.layer = layer;
+        HitCollider hitCollider = body.AddComponent<HitCollider>();
+        hitCollider.Collider = body.AddComponent<T>();
+        hitCollider.BodyType = BodyType.Stone;
+        return new List<HitCollider> { hitCollider };
     }
 
     /// <summary>The boss placed in the scene with a loose EnemyControl, initiated as the stage initiates those.</summary>

@@ -291,14 +291,8 @@ public sealed partial class StageFixture {
         capsule.height = 2f;
         Set(player, "CapsuleCollider", capsule);
         Set(player, "TestOrb", Child(obj, "Test Orb"));
-        GameObject body = Child(obj, "Body");
-        // A layer that enemies' attacks hit (ReferenceHolder.PlayerHitLayers).
-        body.layer = 10;
-        HitCollider hitCollider = body.AddComponent<HitCollider>();
-        hitCollider.Collider = body.AddComponent<CapsuleCollider>();
-        // As for the fixture's Bat: no blood spray nor impact effect, so no effect pool is needed.
-        hitCollider.BodyType = BodyType.Stone;
-        player.HitColliders = new List<HitCollider> { hitCollider };
+        // On a layer that enemies' attacks hit (ReferenceHolder.PlayerHitLayers).
+        player.HitColliders = StoneBody<CapsuleCollider>(obj, 10);
         player.EnergyMax = 1000;
         player.FuelMax = 1000;
         player.HitViewSize = new Vector2(2f, 2f);

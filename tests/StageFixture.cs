@@ -35,11 +35,8 @@ public sealed partial class StageFixture : IDisposable {
         CurrentGameData = RunnerStage.CurrentGameData;
 
         BatPrefab = StandInEngine.NewAsset("Bat");
-        Bat bat = BatPrefab.AddComponent<Bat>();
-        bat.RB = BatPrefab.AddComponent<Rigidbody>();
-        bat.EnemyControl = BatPrefab.AddComponent<EnemyControl>();
-        bat.EnemyControl.Character = bat;
-        bat.HPBase = 100;
+        // On the enemies' layer.
+        Bat bat = NewCharacter<Bat>(BatPrefab, 11);
         bat.HitViewSize = new Vector2(2f, 2f);
         bat.DeathSound = BatPrefab.AddComponent<SoundData>();
         Set(bat, "BloodMetalValue", 50);
@@ -49,13 +46,6 @@ public sealed partial class StageFixture : IDisposable {
         bat.MeshFX.ShakeParent = Child(BatPrefab, "Mesh").transform;
         bat.TurnModule = BatPrefab.AddComponent<TurnModule>();
         Set(bat.TurnModule, "Parent", bat);
-        GameObject body = Child(BatPrefab, "Body");
-        body.layer = 11;
-        HitCollider hitCollider = body.AddComponent<HitCollider>();
-        hitCollider.Collider = body.AddComponent<SphereCollider>();
-        // Stone asks for no blood spray nor impact effect, so no effect pool is needed.
-        hitCollider.BodyType = BodyType.Stone;
-        bat.HitColliders = new List<HitCollider> { hitCollider };
     }
 
     public void Dispose() {
