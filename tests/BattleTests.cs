@@ -110,10 +110,7 @@ public class BattleTests : IDisposable {
         StageFixture.Set(vroll, "BloodSprayPTFXArray", new[] { Effect(obj), Effect(obj) });
         StageFixture.Set(vroll, "DeathExplosion", new[] { Effect(obj), Effect(obj), Effect(obj) });
         StageFixture.Set(vroll, "DeathDissolveMaterial", new Material((Shader)null));
-        vroll.MeshFX = obj.AddComponent<MeshFX>();
-        vroll.MeshFX.MeshList = new List<MeshData>();
-        vroll.MeshFX.ShakeParent = StageFixture.Child(obj, "Mesh").transform;
-        vroll.MeshFX.Dissolver = obj.AddComponent<MeshDissolver>();
+        StageFixture.AddMeshFX(vroll).Dissolver = obj.AddComponent<MeshDissolver>();
         StageFixture.Set(vroll.MeshFX.Dissolver, "MeshFX", vroll.MeshFX);
         return obj;
     }

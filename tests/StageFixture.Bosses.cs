@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -26,20 +27,29 @@ public sealed partial class StageFixture {
     /// started in the first, as the stage starts its area's mood.
     /// </summary>
     public Mood[] AddMoods(params string[] names) {
-        MoodManager moodManager = new GameObject("Mood Manager").AddComponent<MoodManager>();
-        moodManager.MainLight = moodManager.gameObject.AddComponent<Light>();
-        Set(moodManager, "CamFX", RunnerStage.CamStage.CamFX);
-        RunnerStage.CamStage.CamFX.VolumetricFog = RunnerStage.CamStage.gameObject.AddComponent<VolumetricFogAndMist.VolumetricFog>();
-        moodManager.MoodList = new List<Mood>();
-        foreach (string name in names) {
-            Mood mood = new GameObject(name).AddComponent<Mood>();
-            mood.AmbientSound = Program.Sound(name + " Ambience", mood.transform);
-            mood.MoodElementList = new List<MoodElement>();
-            moodManager.MoodList.Add(mood);
-        }
+        List<Mood> moods = names.Select(name => NewMood(new GameObject(name))).ToList();
+        MoodManager moodManager = NewMoodManager(new GameObject("Mood Manager"), RunnerStage.CamStage.CamFX, moods);
         RunnerStage.MoodManager = moodManager;
         moodManager.InitiateMoodManager(RunnerStage);
-        moodManager.SetInitialMood(moodManager.MoodList[0]);
-        return moodManager.MoodList.ToArray();
+        moodManager.SetInitialMood(moods[0]);
+        return moods.ToArray();
+    }
+
+    /// <summary>A mood, blank: an ambient sound, no fog nor skybox.</summary>
+    private static Mood NewMood(GameObject obj) {
+        Mood mood = obj.AddComponent<Mood>();
+        mood.AmbientSound = Program.Sound(obj.name + " Ambience", obj.transform);
+        mood.MoodElementList = new List<MoodElement>();
+        return mood;
+    }
+
+    /// <summary>The stage's mood manager, with its main light, the camera's effects and their fog, and the moods.</summary>
+    private static MoodManager NewMoodManager(GameObject obj, CamFX camFX, List<Mood> moods) {
+        MoodManager moodManager = obj.AddComponent<MoodManager>();
+        moodManager.MainLight = obj.AddComponent<Light>();
+        camFX.VolumetricFog = camFX.gameObject.AddComponent<VolumetricFogAndMist.VolumetricFog>();
+        Set(moodManager, "CamFX", camFX);
+        moodManager.MoodList = moods;
+        return moodManager;
     }
 }

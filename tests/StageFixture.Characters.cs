@@ -18,6 +18,20 @@ public sealed partial class StageFixture {
         return character;
     }
 
+    /// <summary>The character's mesh effects, with no meshes and the part that they shake.</summary>
+    public static MeshFX AddMeshFX(Character character) {
+        character.MeshFX = character.gameObject.AddComponent<MeshFX>();
+        character.MeshFX.MeshList = new List<MeshData>();
+        character.MeshFX.ShakeParent = Child(character.gameObject, "Mesh").transform;
+        return character.MeshFX;
+    }
+
+    /// <summary>The module that turns the character about.</summary>
+    private static void AddTurnModule(Character character) {
+        character.TurnModule = character.gameObject.AddComponent<TurnModule>();
+        Set(character.TurnModule, "Parent", character);
+    }
+
     /// <summary>
     /// The body's hit collider on the layer, of stone: stone asks for no blood spray nor impact
     /// effect, so no effect pool is needed.
@@ -50,8 +64,7 @@ public sealed partial class StageFixture {
         GameObject xylaObj = StandInEngine.NewAsset("Xyla Mech");
         XylaMech xyla = NewCharacter<XylaMech>(xylaObj);
         xyla.SwivelTrans = Child(xylaObj, "Swivel").transform;
-        xyla.TurnModule = xylaObj.AddComponent<TurnModule>();
-        Set(xyla.TurnModule, "Parent", xyla);
+        AddTurnModule(xyla);
 
         ResistanceFighterManager manager = RunnerStage.gameObject.AddComponent<ResistanceFighterManager>();
         Set(manager, "RunnerStage", RunnerStage);

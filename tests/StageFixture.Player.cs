@@ -281,11 +281,8 @@ public sealed partial class StageFixture {
         Set(player.OrbiterController, "Player", player);
         player.RB = obj.AddComponent<Rigidbody>();
         player.Animator = obj.AddComponent<Animator>();
-        player.MeshFX = obj.AddComponent<MeshFX>();
-        player.MeshFX.MeshList = new List<MeshData>();
-        player.MeshFX.ShakeParent = Child(obj, "Mesh").transform;
-        player.TurnModule = obj.AddComponent<TurnModule>();
-        Set(player.TurnModule, "Parent", player);
+        AddMeshFX(player);
+        AddTurnModule(player);
         CapsuleCollider capsule = obj.AddComponent<CapsuleCollider>();
         capsule.radius = 0.5f;
         capsule.height = 2f;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using VolumetricFogAndMist;
 
 /// <summary>
 /// A stage that starts as its scene starts it: its own Awake (RunnerStage's, or a subclass's) runs
@@ -36,22 +35,14 @@ public sealed partial class StageFixture {
         referenceHolder.CameraPlaneObj.AddComponent<Rigidbody>();
         SwordLockManager swordLockManager = StandInEngine.NewAsset("Sword Lock Manager").AddComponent<SwordLockManager>();
         Set(swordLockManager, "SwordLockAreaFX", Child(swordLockManager.gameObject, "Sword Lock Area FX").AddComponent<PooledPTFX>());
-        Mood swordLockMood = Child(swordLockManager.gameObject, "Sword Lock Mood").AddComponent<Mood>();
-        swordLockMood.AmbientSound = Program.Sound("Sword Lock Ambience", swordLockMood.transform);
-        Set(swordLockManager, "SwordLockMood", swordLockMood);
+        Set(swordLockManager, "SwordLockMood", NewMood(Child(swordLockManager.gameObject, "Sword Lock Mood")));
         referenceHolder.SwordLockManagerObj = swordLockManager.gameObject;
         CameraObject();
 
-        stage.MoodManager = Child(stageObj, "Mood Manager").AddComponent<MoodManager>();
-        stage.MoodManager.MainLight = stage.MoodManager.gameObject.AddComponent<Light>();
-        CamFX camFX = stage.MoodManager.gameObject.AddComponent<CamFX>();
-        camFX.VolumetricFog = stage.MoodManager.gameObject.AddComponent<VolumetricFog>();
-        Set(stage.MoodManager, "CamFX", camFX);
         Area area = Child(stageObj, "Area").AddComponent<Area>();
-        area.Mood = Child(area.gameObject, "Mood").AddComponent<Mood>();
-        area.Mood.AmbientSound = Program.Sound("Ambience", area.Mood.transform);
-        area.Mood.MoodElementList = new List<MoodElement>();
-        stage.MoodManager.MoodList = new List<Mood> { area.Mood };
+        area.Mood = NewMood(Child(area.gameObject, "Mood"));
+        GameObject moodManagerObj = Child(stageObj, "Mood Manager");
+        stage.MoodManager = NewMoodManager(moodManagerObj, moodManagerObj.AddComponent<CamFX>(), new List<Mood> { area.Mood });
         area.InitialRouteSpline = Child(area.gameObject, "Route").AddComponent<RouteSpline>();
         area.InitialRouteSpline.Area = area;
         Child(area.InitialRouteSpline.gameObject, "Point 0").AddComponent<RouteSplineCameraNode>();

@@ -41,11 +41,8 @@ public sealed partial class StageFixture : IDisposable {
         bat.DeathSound = BatPrefab.AddComponent<SoundData>();
         Set(bat, "BloodMetalValue", 50);
         Set(bat, "PooledDeathPTFX", BatPrefab.AddComponent<PooledPTFXReference>());
-        bat.MeshFX = BatPrefab.AddComponent<MeshFX>();
-        bat.MeshFX.MeshList = new List<MeshData>();
-        bat.MeshFX.ShakeParent = Child(BatPrefab, "Mesh").transform;
-        bat.TurnModule = BatPrefab.AddComponent<TurnModule>();
-        Set(bat.TurnModule, "Parent", bat);
+        AddMeshFX(bat);
+        AddTurnModule(bat);
     }
 
     public void Dispose() {
