@@ -5,16 +5,27 @@ using Xunit;
 
 /// <summary>
 /// What the tests that start the game share: a data folder of their own for
-/// Application.persistentDataPath, the host's typed lines, and the engine's world reset at the end.
+/// Application.persistentDataPath, the host's typed lines, and the engine's world reset at the end,
+/// with the statics that a start or a test sets (release mode, debug flags, volumes) as they were.
 /// </summary>
 public abstract class DataFolderTests : IDisposable {
     protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-data-" + Guid.NewGuid().ToString("N"));
+    private readonly ReleaseModeType ReleaseMode = Persistence.ReleaseMode;
+    private readonly bool IsDebug = Stage.IsDebug;
+    private readonly bool FindAllRoutesOnStartUp = Stage.FindAllRoutesOnStartUp;
+    private readonly int[] Volumes = { StaticGameData.VolumeMaster, StaticGameData.VolumeSFX, StaticGameData.VolumeMusic };
 
     protected DataFolderTests() {
         Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", DataPath);
     }
 
     public virtual void Dispose() {
+        Persistence.ReleaseMode = ReleaseMode;
+        Stage.IsDebug = IsDebug;
+        Stage.FindAllRoutesOnStartUp = FindAllRoutesOnStartUp;
+        StaticGameData.VolumeMaster = Volumes[0];
+        StaticGameData.VolumeSFX = Volumes[1];
+        StaticGameData.VolumeMusic = Volumes[2];
         StandInEngine.Reset();
         Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", null);
         if (Directory.Exists(DataPath)) {

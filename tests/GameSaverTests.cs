@@ -12,24 +12,14 @@ using Xunit;
 /// </summary>
 [Collection("StandInEngine")]
 public class GameSaverTests : DataFolderTests {
-    private readonly ReleaseModeType ReleaseMode = Persistence.ReleaseMode;
     private readonly ConsoleType ConsoleType = Persistence.ConsoleType;
-    private readonly bool IsDebug = Stage.IsDebug;
-    private readonly bool FindAllRoutesOnStartUp = Stage.FindAllRoutesOnStartUp;
     private readonly bool ManualTurnOn = Stage.ManualTurnOn;
-    private readonly int[] Volumes = { StaticGameData.VolumeMaster, StaticGameData.VolumeSFX, StaticGameData.VolumeMusic };
     private readonly bool VSyncOn = StaticGameData.VSyncOn;
     private readonly int FrameRateLimit = StaticGameData.FrameRateLimit;
 
     public override void Dispose() {
-        Persistence.ReleaseMode = ReleaseMode;
         Persistence.ConsoleType = ConsoleType;
-        Stage.IsDebug = IsDebug;
-        Stage.FindAllRoutesOnStartUp = FindAllRoutesOnStartUp;
         Stage.ManualTurnOn = ManualTurnOn;
-        StaticGameData.VolumeMaster = Volumes[0];
-        StaticGameData.VolumeSFX = Volumes[1];
-        StaticGameData.VolumeMusic = Volumes[2];
         StaticGameData.VSyncOn = VSyncOn;
         StaticGameData.FrameRateLimit = FrameRateLimit;
         base.Dispose();

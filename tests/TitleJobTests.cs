@@ -13,21 +13,6 @@ public class TitleJobTests : DataFolderTests {
     /// <summary>Past the two logos to the title menu, with Begin highlighted.</summary>
     private static readonly string[] ToTitle = { "1", "Confirm", "1", "Confirm", "2" };
 
-    private readonly ReleaseModeType ReleaseMode = Persistence.ReleaseMode;
-    private readonly bool IsDebug = Stage.IsDebug;
-    private readonly bool FindAllRoutesOnStartUp = Stage.FindAllRoutesOnStartUp;
-    private readonly int[] Volumes = { StaticGameData.VolumeMaster, StaticGameData.VolumeSFX, StaticGameData.VolumeMusic };
-
-    public override void Dispose() {
-        Persistence.ReleaseMode = ReleaseMode;
-        Stage.IsDebug = IsDebug;
-        Stage.FindAllRoutesOnStartUp = FindAllRoutesOnStartUp;
-        StaticGameData.VolumeMaster = Volumes[0];
-        StaticGameData.VolumeSFX = Volumes[1];
-        StaticGameData.VolumeMusic = Volumes[2];
-        base.Dispose();
-    }
-
     private static void StartToTitle() {
         Program.Start();
         Enter(ToTitle);
