@@ -80,11 +80,7 @@ public sealed partial class StageFixture {
         destroyer.RotatingPartTrans = Child(destroyer.gameObject, "Barrel").transform;
         hellwraith.WeaponObj = destroyer.gameObject;
         GameObject shieldObj = StandInEngine.NewAsset("Boost Shield");
-        DamageCollider shieldDamage = shieldObj.AddComponent<DamageCollider>();
-        shieldDamage.DamageAmountType = DamageAmountType.Custom;
-        shieldDamage.Damage = 40;
-        shieldDamage.AttackType = AttackType.Thrust;
-        Set(shieldObj.AddComponent<BoostShield>(), "DamageCollider", shieldDamage);
+        Set(shieldObj.AddComponent<BoostShield>(), "DamageCollider", CustomDamage(shieldObj, 40, AttackType.Thrust));
         hellwraith.BoostShieldObj = shieldObj;
         BoostStream stream = StandInEngine.NewAsset("Boost Stream").AddComponent<BoostStream>();
         Set(stream, "PTFX", stream.gameObject.AddComponent<ParticleSystem>());
@@ -140,7 +136,6 @@ public sealed partial class StageFixture {
         return item;
     }
 
-
     private static void SetProperty(object target, string name, object value) {
         target.GetType().GetProperty(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
     }
@@ -160,10 +155,7 @@ public sealed partial class StageFixture {
         shot.HitColliders = new List<HitCollider>();
         Set(shot, "IsConstrainedToCamera", false);
         Set(shot, "RayHitOriginTrans", shotObj.transform);
-        shot.DamageCollider = shotObj.AddComponent<DamageCollider>();
-        shot.DamageCollider.DamageAmountType = DamageAmountType.Custom;
-        shot.DamageCollider.Damage = 10;
-        shot.DamageCollider.AttackType = AttackType.Projectile;
+        shot.DamageCollider = CustomDamage(shotObj, 10, AttackType.Projectile);
         ProjectilePool projectilePool = StandInEngine.NewAsset(name + " Pool").AddComponent<ProjectilePool>();
         projectilePool.ProjectileObj = shotObj;
         projectilePool.ProjectileTotal = total;

@@ -96,10 +96,15 @@ public sealed partial class StageFixture : IDisposable {
 
     /// <summary>A shot's collision with the entity's first hit collider.</summary>
     public static HitResultType Hit(Entity entity, int damage, AttackType attackType = AttackType.Projectile) {
-        DamageCollider shot = new GameObject("Shot").AddComponent<DamageCollider>();
-        shot.DamageAmountType = DamageAmountType.Custom;
-        shot.Damage = damage;
-        shot.AttackType = attackType;
-        return shot.Collision(entity.HitColliders[0], entity.CentralPoint, Vector3.right);
+        return CustomDamage(new GameObject("Shot"), damage, attackType).Collision(entity.HitColliders[0], entity.CentralPoint, Vector3.right);
+    }
+
+    /// <summary>A damage collider that deals its own amount of damage of the attack type.</summary>
+    private static DamageCollider CustomDamage(GameObject obj, int damage, AttackType attackType) {
+        DamageCollider damageCollider = obj.AddComponent<DamageCollider>();
+        damageCollider.DamageAmountType = DamageAmountType.Custom;
+        damageCollider.Damage = damage;
+        damageCollider.AttackType = attackType;
+        return damageCollider;
     }
 }
