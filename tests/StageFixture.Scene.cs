@@ -20,8 +20,7 @@ public sealed partial class StageFixture {
         // The fixture's pieces below are made for RunnerStage.
         UnityEngine.Object.Destroy(RunnerStage.gameObject);
         Set(this, nameof(RunnerStage), stage);
-        // The scene's UI system, which Stage.Awake initiates, and the Persistence's pool, which RunnerStage.Awake takes.
-        stage.UISystem = UnityEngine.Object.Instantiate(stage.ReferenceHolder.UISystemObj).GetComponent<UISystem>();
+        // The Persistence's pool, which RunnerStage.Awake takes.
         stage.ObjectPool = stage.Persistence.ObjectPool;
         stage.ScreenController = stageObj.AddComponent<ScreenController>();
         stage.MainRouteTraveller = stageObj.AddComponent<CamRouteTraveller>();
