@@ -21,7 +21,6 @@ public class BattleTests : IDisposable {
         // The scene's battle: three priests from two tokens, two at a time, then an elite group of
         // one; its finish trigger opens the way on.
         S.SpawnPlayer();
-        S.JoinPersistence();
         S.AddPool(PooledEnemyType.Bat, S.BatPrefab, 2);
         CathedralLockInBattle battle = new GameObject("Battle").AddComponent<CathedralLockInBattle>();
         StageFixture.Set(battle, "RunnerStage", S.RunnerStage);
@@ -66,14 +65,10 @@ public class BattleTests : IDisposable {
     [Fact]
     public void TheLastBosssEndRunsTheGameCompletionEvent() {
         S.SpawnPlayer();
-        S.JoinPersistence();
         S.AddBloom();
         S.AddBossBars();
         S.AddEffectPools(PooledPTFXType.CriticalSlashHit);
         Mood[] moods = S.AddMoods("Space", "Vroll Explode");
-        // Bathoryn spins away from Vroll's end about its rotation point.
-        MeleeWeapon bathoryn = S.RunnerStage.Player.WeaponManager.MeleeWeapon;
-        bathoryn.RotationPointTrans = StageFixture.Child(bathoryn.gameObject, "Rotation Point").transform;
         GameObject battleObj = new GameObject("Dragon Battle");
         battleObj.SetActive(false);
         DragonBattleManager battle = battleObj.AddComponent<DragonBattleManager>();
@@ -104,17 +99,8 @@ public class BattleTests : IDisposable {
     /// <summary>Lord Vroll, with the effects, sounds and meshes of his end.</summary>
     private static GameObject VrollPrefab() {
         GameObject obj = StandInEngine.NewAsset("Lord Vroll");
-        LordVroll vroll = obj.AddComponent<LordVroll>();
-        vroll.RB = obj.AddComponent<Rigidbody>();
+        LordVroll vroll = StageFixture.NewCharacter<LordVroll>(obj);
         vroll.Animator = obj.AddComponent<Animator>();
-        vroll.EnemyControl = obj.AddComponent<EnemyControl>();
-        vroll.EnemyControl.Character = vroll;
-        vroll.HPBase = 100;
-        GameObject body = StageFixture.Child(obj, "Body");
-        HitCollider hitCollider = body.AddComponent<HitCollider>();
-        hitCollider.Collider = body.AddComponent<SphereCollider>();
-        hitCollider.BodyType = BodyType.Stone;
-        vroll.HitColliders = new List<HitCollider> { hitCollider };
         StageFixture.Set(vroll, "StabPointTrans", StageFixture.Child(obj, "Stab Point").transform);
         StageFixture.Set(vroll, "VrollVoiceArray", Enumerable.Range(0, 5).Select(i => obj.AddComponent<SoundData>()).ToArray());
         StageFixture.Set(vroll, "GushingBloodSound", obj.AddComponent<SoundData>());
@@ -124,10 +110,7 @@ public class BattleTests : IDisposable {
         StageFixture.Set(vroll, "BloodSprayPTFXArray", new[] { Effect(obj), Effect(obj) });
         StageFixture.Set(vroll, "DeathExplosion", new[] { Effect(obj), Effect(obj), Effect(obj) });
         StageFixture.Set(vroll, "DeathDissolveMaterial", new Material((Shader)null));
-        vroll.MeshFX = obj.AddComponent<MeshFX>();
-        vroll.MeshFX.MeshList = new List<MeshData>();
-        vroll.MeshFX.ShakeParent = StageFixture.Child(obj, "Mesh").transform;
-        vroll.MeshFX.Dissolver = obj.AddComponent<MeshDissolver>();
+        StageFixture.AddMeshFX(vroll).Dissolver = obj.AddComponent<MeshDissolver>();
         StageFixture.Set(vroll.MeshFX.Dissolver, "MeshFX", vroll.MeshFX);
         return obj;
     }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Prototype.UI;
 using UnityEngine;
-using VolumetricFogAndMist;
 
 /// <summary>
 /// A stage that starts as its scene starts it: its own Awake (RunnerStage's, or a subclass's) runs
@@ -22,8 +20,7 @@ public sealed partial class StageFixture {
         // The fixture's pieces below are made for RunnerStage.
         UnityEngine.Object.Destroy(RunnerStage.gameObject);
         Set(this, nameof(RunnerStage), stage);
-        // The scene's UI system, which Stage.Awake initiates, and the Persistence's pool, which RunnerStage.Awake takes.
-        stage.UISystem = UnityEngine.Object.Instantiate(stage.ReferenceHolder.UISystemObj).GetComponent<UISystem>();
+        // The Persistence's pool, which RunnerStage.Awake takes.
         stage.ObjectPool = stage.Persistence.ObjectPool;
         stage.ScreenController = stageObj.AddComponent<ScreenController>();
         stage.MainRouteTraveller = stageObj.AddComponent<CamRouteTraveller>();
@@ -31,36 +28,20 @@ public sealed partial class StageFixture {
         stage.SecretAreaArray = new AreaTriggerBase[0];
         stage.PlayerStart = Child(stageObj, "Player Start").AddComponent<PlayerToken>();
 
-        ReferenceHolder referenceHolder = stage.ReferenceHolder;
-        referenceHolder.SoundLooperObj = SoundLooperPrefab();
-        referenceHolder.PlayerHUDObj = PlayerHUDPrefab();
-        referenceHolder.PlayerObj = PlayerPrefab();
-        SetupWeapons();
-        // The loops that the stage fades out when it leaves.
-        Set(referenceHolder.PlayerHUDObj.GetComponent<PlayerHUD>(), "HeartbeatSound", Program.Sound("Heartbeat", referenceHolder.PlayerHUDObj.transform));
-        Set(referenceHolder.PlayerObj.GetComponent<PlayerFX>(), "EngineBoostLoopSound", Program.Sound("Engine Boost", referenceHolder.PlayerObj.transform));
-        Set(stage.UISystem.TargetingRingObj.GetComponent<TargetingRing>(), "ExpandSoundLoop", Program.Sound("Expand", stage.UISystem.TargetingRingObj.transform));
+        ReferenceHolder referenceHolder = SetupStagePrefabs();
         BlankPools(stage.ObjectPool);
         referenceHolder.CameraPlaneObj = StandInEngine.NewAsset("Camera Plane");
         referenceHolder.CameraPlaneObj.AddComponent<Rigidbody>();
         SwordLockManager swordLockManager = StandInEngine.NewAsset("Sword Lock Manager").AddComponent<SwordLockManager>();
         Set(swordLockManager, "SwordLockAreaFX", Child(swordLockManager.gameObject, "Sword Lock Area FX").AddComponent<PooledPTFX>());
-        Mood swordLockMood = Child(swordLockManager.gameObject, "Sword Lock Mood").AddComponent<Mood>();
-        swordLockMood.AmbientSound = Program.Sound("Sword Lock Ambience", swordLockMood.transform);
-        Set(swordLockManager, "SwordLockMood", swordLockMood);
+        Set(swordLockManager, "SwordLockMood", NewMood(Child(swordLockManager.gameObject, "Sword Lock Mood")));
         referenceHolder.SwordLockManagerObj = swordLockManager.gameObject;
         CameraObject();
 
-        stage.MoodManager = Child(stageObj, "Mood Manager").AddComponent<MoodManager>();
-        stage.MoodManager.MainLight = stage.MoodManager.gameObject.AddComponent<Light>();
-        CamFX camFX = stage.MoodManager.gameObject.AddComponent<CamFX>();
-        camFX.VolumetricFog = stage.MoodManager.gameObject.AddComponent<VolumetricFog>();
-        Set(stage.MoodManager, "CamFX", camFX);
         Area area = Child(stageObj, "Area").AddComponent<Area>();
-        area.Mood = Child(area.gameObject, "Mood").AddComponent<Mood>();
-        area.Mood.AmbientSound = Program.Sound("Ambience", area.Mood.transform);
-        area.Mood.MoodElementList = new List<MoodElement>();
-        stage.MoodManager.MoodList = new List<Mood> { area.Mood };
+        area.Mood = NewMood(Child(area.gameObject, "Mood"));
+        GameObject moodManagerObj = Child(stageObj, "Mood Manager");
+        stage.MoodManager = NewMoodManager(moodManagerObj, moodManagerObj.AddComponent<CamFX>(), new List<Mood> { area.Mood });
         area.InitialRouteSpline = Child(area.gameObject, "Route").AddComponent<RouteSpline>();
         area.InitialRouteSpline.Area = area;
         Child(area.InitialRouteSpline.gameObject, "Point 0").AddComponent<RouteSplineCameraNode>();
@@ -91,6 +72,5 @@ public sealed partial class StageFixture {
             }
         }
         pool.SurfaceFireDictionary[SurfaceFireType.Normal] = new SurfaceFirePool { SurfaceFireObj = StandInEngine.NewAsset("Surface Fire"), SurfaceFireTotal = 0 };
-        pool.MiniHealthBarObj = Bar(Program.NewElement<ProgressBar>("Mini Health Bar", null)).gameObject;
     }
 }

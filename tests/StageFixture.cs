@@ -35,27 +35,14 @@ public sealed partial class StageFixture : IDisposable {
         CurrentGameData = RunnerStage.CurrentGameData;
 
         BatPrefab = StandInEngine.NewAsset("Bat");
-        Bat bat = BatPrefab.AddComponent<Bat>();
-        bat.RB = BatPrefab.AddComponent<Rigidbody>();
-        bat.EnemyControl = BatPrefab.AddComponent<EnemyControl>();
-        bat.EnemyControl.Character = bat;
-        bat.HPBase = 100;
+        // On the enemies' layer.
+        Bat bat = NewCharacter<Bat>(BatPrefab, 11);
         bat.HitViewSize = new Vector2(2f, 2f);
         bat.DeathSound = BatPrefab.AddComponent<SoundData>();
         Set(bat, "BloodMetalValue", 50);
         Set(bat, "PooledDeathPTFX", BatPrefab.AddComponent<PooledPTFXReference>());
-        bat.MeshFX = BatPrefab.AddComponent<MeshFX>();
-        bat.MeshFX.MeshList = new List<MeshData>();
-        bat.MeshFX.ShakeParent = Child(BatPrefab, "Mesh").transform;
-        bat.TurnModule = BatPrefab.AddComponent<TurnModule>();
-        Set(bat.TurnModule, "Parent", bat);
-        GameObject body = Child(BatPrefab, "Body");
-        body.layer = 11;
-        HitCollider hitCollider = body.AddComponent<HitCollider>();
-        hitCollider.Collider = body.AddComponent<SphereCollider>();
-        // Stone asks for no blood spray nor impact effect, so no effect pool is needed.
-        hitCollider.BodyType = BodyType.Stone;
-        bat.HitColliders = new List<HitCollider> { hitCollider };
+        AddMeshFX(bat);
+        AddTurnModule(bat);
     }
 
     public void Dispose() {
@@ -109,10 +96,15 @@ public sealed partial class StageFixture : IDisposable {
 
     /// <summary>A shot's collision with the entity's first hit collider.</summary>
     public static HitResultType Hit(Entity entity, int damage, AttackType attackType = AttackType.Projectile) {
-        DamageCollider shot = new GameObject("Shot").AddComponent<DamageCollider>();
-        shot.DamageAmountType = DamageAmountType.Custom;
-        shot.Damage = damage;
-        shot.AttackType = attackType;
-        return shot.Collision(entity.HitColliders[0], entity.CentralPoint, Vector3.right);
+        return CustomDamage(new GameObject("Shot"), damage, attackType).Collision(entity.HitColliders[0], entity.CentralPoint, Vector3.right);
+    }
+
+    /// <summary>A damage collider that deals its own amount of damage of the attack type.</summary>
+    private static DamageCollider CustomDamage(GameObject obj, int damage, AttackType attackType) {
+        DamageCollider damageCollider = obj.AddComponent<DamageCollider>();
+        damageCollider.DamageAmountType = DamageAmountType.Custom;
+        damageCollider.Damage = damage;
+        damageCollider.AttackType = attackType;
+        return damageCollider;
     }
 }
