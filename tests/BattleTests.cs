@@ -84,10 +84,7 @@ public class BattleTests : IDisposable {
         vroll.EnemyControl.InitiateEnemyControl(S.RunnerStage);
         vroll.BurstFromShip(battle, Vector3.zero, Vector3.zero);
         vroll.Impaled();
-        DamageCollider stab = new GameObject("Stab").AddComponent<DamageCollider>();
-        stab.DamageAmountType = DamageAmountType.Custom;
-        stab.Damage = 500;
-        vroll.StabHit(stab);
+        vroll.StabHit(StageFixture.CustomDamage(new GameObject("Stab"), 500, AttackType.Projectile));
         Assert.False(vroll.IsAlive);
         vroll.PushAway();
         Program.Run(6f);

@@ -17,12 +17,6 @@ public class ItemTests : IDisposable {
         S.Dispose();
     }
 
-    private static void Run(int frames) {
-        for (int i = 0; i < frames; i++) {
-            StandInEngine.RunFrame(0.02f);
-        }
-    }
-
     /// <summary>The player's trigger touching the item's collect collider.</summary>
     private static void Touch(Player player, ItemPickup item) {
         typeof(Player).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(player, new object[] { item.CollectCollider });
@@ -35,7 +29,7 @@ public class ItemTests : IDisposable {
         ItemBloodMetal bloodMetal = UnityEngine.Object.Instantiate(StageFixture.ItemPrefab<ItemBloodMetal>("Blood Metal").gameObject, new Vector3(1f, 0f, 0f), Quaternion.identity).GetComponent<ItemBloodMetal>();
         bloodMetal.Initiate(null, S.RunnerStage);
         bloodMetal.Go(bloodMetal.transform.position, Quaternion.identity, Vector3.zero, null, false, FindScreenType.Off);
-        Run(1);
+        StageFixture.RunFrames(1);
 
         Touch(player, bloodMetal);
         Touch(player, bloodMetal);
@@ -48,10 +42,10 @@ public class ItemTests : IDisposable {
         Player player = S.SpawnPlayer();
         S.RunnerStage.SpawnModuleItem(ModuleType.ItemMagnet, new Vector3(1f, 0f, 0f), Vector3.zero, 0f, WeaponDropMovementMode.Static, null);
         ItemModule item = Assert.Single(UnityEngine.Object.FindObjectsOfType<ItemModule>());
-        Run(1);
+        StageFixture.RunFrames(1);
 
         Touch(player, item);
-        Run(60);
+        StageFixture.RunFrames(60);
 
         Assert.True(S.CurrentGameData.Modules[ModuleType.ItemMagnet].Owned);
         UISystem uiSystem = S.RunnerStage.UISystem;
@@ -67,7 +61,7 @@ public class ItemTests : IDisposable {
         S.CurrentGameData.AddToBloodMetalValue(5000, false);
         WeaponData swords = S.CurrentGameData.AuxiliaryWeapons[AuxiliaryType.HomingSwords];
         S.RunnerStage.UISystem.OpenMenu(MenuType.LandingPad);
-        Run(60);
+        StageFixture.RunFrames(60);
 
         // The auxiliary weapon, Upgrade, Yes.
         foreach (string line in new[] { "MoveHorizontal -1", "Confirm", "MoveVertical -1", "Confirm", "Confirm" }) {

@@ -17,20 +17,14 @@ public class PlayStageTests : IDisposable {
         S.Dispose();
     }
 
-    private static void Run(int frames) {
-        for (int i = 0; i < frames; i++) {
-            StandInEngine.RunFrame(0.02f);
-        }
-    }
-
     [Fact]
     public void AHeldMoveFliesThePlayerAlongTheRouteTheCameraFollowsAndBoostAndTurnAct() {
         Player player = S.SpawnPlayer(true);
-        Run(2);
+        StageFixture.RunFrames(2);
         Vector3 playerStart = player.transform.position, cameraStart = S.RunnerStage.CamStage.transform.position;
 
         Input.SetAxis(Constants.Input.ActionId.MoveHorizontal, 1f);
-        Run(50);
+        StageFixture.RunFrames(50);
         Input.SetAxis(Constants.Input.ActionId.MoveHorizontal, 0f);
 
         Assert.True(player.transform.position.x > playerStart.x + 5f, "player " + playerStart + " -> " + player.transform.position);
@@ -38,14 +32,14 @@ public class PlayStageTests : IDisposable {
 
         Assert.Equal(1, player.FacingDir);
         Input.SetButton(Constants.Input.ActionId.Turn, true);
-        Run(1);
+        StageFixture.RunFrames(1);
         Input.SetButton(Constants.Input.ActionId.Turn, false);
-        Run(20);
+        StageFixture.RunFrames(20);
         Assert.Equal(-1, player.FacingDir);
 
         Assert.Equal(player.FuelMax, player.Fuel);
         Input.SetButton(Constants.Input.ActionId.Boost, true);
-        Run(1);
+        StageFixture.RunFrames(1);
         Input.SetButton(Constants.Input.ActionId.Boost, false);
         Assert.Equal(player.FuelMax - 500, player.Fuel);
     }

@@ -7,12 +7,17 @@ using UnityEngine.Rendering.PostProcessing;
 /// </summary>
 public sealed partial class StageFixture {
     public LandingPadToken LandingPadToken(int id, Vector3 position) {
+        LandingPadToken token = PadToken(id, position);
+        AddBloom();
+        return token;
+    }
+
+    /// <summary>A landing pad token at the position, which spawns the pad prefab.</summary>
+    private static LandingPadToken PadToken(int id, Vector3 position) {
         LandingPadToken token = new GameObject("Landing Pad Token").AddComponent<LandingPadToken>();
         token.Id = id;
         token.transform.position = position;
         token.SpawnObj = LandingPadPrefab();
-
-        AddBloom();
         return token;
     }
 

@@ -13,10 +13,7 @@ public sealed partial class StageFixture {
     /// </summary>
     public LandingPadToken StageLandingPadToken(int id, Vector3 position) {
         RouteSpline route = RunnerStage.AreaManager.AreaList[0].InitialRouteSpline;
-        LandingPadToken token = new GameObject("Landing Pad Token").AddComponent<LandingPadToken>();
-        token.Id = id;
-        token.transform.position = position;
-        token.SpawnObj = LandingPadPrefab();
+        LandingPadToken token = PadToken(id, position);
         token.RouteSpline = route;
         token.ConnectedRouteList = new List<RouteSpline> { route };
         token.RouteTraveller = token.gameObject.AddComponent<RouteTraveller>();

@@ -94,13 +94,20 @@ public sealed partial class StageFixture : IDisposable {
         return (Bat)RunnerStage.SpawnEnemy(BatPrefab).Character;
     }
 
+    /// <summary>Runs frames of 0.02 s, the engine's fixed step.</summary>
+    public static void RunFrames(int frames) {
+        for (int i = 0; i < frames; i++) {
+            StandInEngine.RunFrame(0.02f);
+        }
+    }
+
     /// <summary>A shot's collision with the entity's first hit collider.</summary>
     public static HitResultType Hit(Entity entity, int damage, AttackType attackType = AttackType.Projectile) {
         return CustomDamage(new GameObject("Shot"), damage, attackType).Collision(entity.HitColliders[0], entity.CentralPoint, Vector3.right);
     }
 
     /// <summary>A damage collider that deals its own amount of damage of the attack type.</summary>
-    private static DamageCollider CustomDamage(GameObject obj, int damage, AttackType attackType) {
+    public static DamageCollider CustomDamage(GameObject obj, int damage, AttackType attackType) {
         DamageCollider damageCollider = obj.AddComponent<DamageCollider>();
         damageCollider.DamageAmountType = DamageAmountType.Custom;
         damageCollider.Damage = damage;

@@ -18,15 +18,9 @@ public class WeaponTests : IDisposable {
         S.Dispose();
     }
 
-    private static void Run(int frames) {
-        for (int i = 0; i < frames; i++) {
-            StandInEngine.RunFrame(0.02f);
-        }
-    }
-
     private void Press(int actionId) {
         Input.SetButton(actionId, true);
-        Run(1);
+        StageFixture.RunFrames(1);
         Input.SetButton(actionId, false);
     }
 
@@ -34,13 +28,13 @@ public class WeaponTests : IDisposable {
     public void TheDestroyerFiresFromItsTurretAndItsShotHurtsAnEnemyAndGoesBackToItsPool() {
         Player player = S.SpawnPlayer();
         Bat bat = S.SpawnBat();
-        Run(2);
+        StageFixture.RunFrames(2);
         ProjectilePool pool = S.RunnerStage.ProjectilePoolDictionary[PooledProjectileType.Hellwraith1];
         Vector3 turretPoint = player.WeaponManager.DestroyerWeapon.TurretPoint;
 
         // Pressed in one frame's update, fired in the next physics step.
         Press(Constants.Input.ActionId.Destroyer);
-        Run(1);
+        StageFixture.RunFrames(1);
 
         Projectile shot = Assert.Single(pool.AllProjectileList, projectile => projectile.IsAlive);
         // Fired from the turret point, ahead of the player, and one physics step along its way.
@@ -56,7 +50,7 @@ public class WeaponTests : IDisposable {
         Assert.False(shot.IsAlive);
 
         // Back in the pool after its return delay: both shots can be pulled again.
-        Run(30);
+        StageFixture.RunFrames(30);
         Assert.Contains(shot, new[] { pool.PullProjectile(), pool.PullProjectile() });
     }
 
@@ -64,7 +58,7 @@ public class WeaponTests : IDisposable {
     public void TheBoostShieldStrikesAnEnemyOncePerTouch() {
         S.SpawnPlayer();
         Bat bat = S.SpawnBat();
-        Run(2);
+        StageFixture.RunFrames(2);
         Press(Constants.Input.ActionId.Boost);
         BoostShield shield = Assert.Single(S.RunnerStage.Player.GetComponentsInChildren<BoostShield>());
         Assert.True(shield.gameObject.activeSelf);
