@@ -56,19 +56,16 @@ public class CheckpointTests : IDisposable {
         RunnerStage stage = null;
         LandingPadToken token = null;
         StageStartType? reloadedWith = null;
-        int reloadedAt = -2;
+        // The stage's scene, built again by the reload.
         StandInEngine.RegisterScene(scene, "Ruins", () => {
-            if (++builds == 1) {
-                stage = S.StartStage<RunnerStage>(StageType.Ruins);
-                // Under the player's start, at x -3.5.
-                token = S.StageLandingPadToken(2, new Vector3(-3.5f, -2f, 0f));
-                S.PlayerDeathParts();
-            } else {
-                // What the reloaded stage's Awake reads: the start type that the first Awake left
-                // for any reload, and the checkpoint that the pad set.
+            if (++builds == 2) {
+                // The start type that the first Awake left for any reload.
                 reloadedWith = S.CurrentGameData.StageStartType;
-                reloadedAt = S.CurrentGameData.CheckpointCurrent;
             }
+            stage = S.StartStage<RunnerStage>(StageType.Ruins);
+            // Under the player's start, at x -3.5.
+            token = S.StageLandingPadToken(2, new Vector3(-3.5f, -2f, 0f));
+            S.PlayerDeathParts();
         });
         SceneManager.LoadScene(scene);
         Program.Run(Program.FrameTime);
@@ -83,6 +80,8 @@ public class CheckpointTests : IDisposable {
 
         Assert.Equal(2, builds);
         Assert.Equal(StageStartType.RestartFromCheckpoint, reloadedWith);
-        Assert.Equal(2, reloadedAt);
+        // The player stands on the pad of the checkpoint.
+        Assert.Same(token, stage.LandingPadCurrent);
+        Assert.Equal(token.LandingPad.transform.position + Vector3.up * 1.7f, stage.Player.transform.position);
     }
 }

@@ -14,6 +14,10 @@ public sealed partial class StageFixture {
     public LandingPadToken StageLandingPadToken(int id, Vector3 position) {
         RouteSpline route = RunnerStage.AreaManager.AreaList[0].InitialRouteSpline;
         LandingPadToken token = PadToken(id, position);
+        token.Area = route.Area;
+        token.Mood = route.Area.Mood;
+        // The camera's place on the route where the pad lies under the player's start: the route's start.
+        token.DistanceAlongRoute = 0f;
         token.RouteSpline = route;
         token.ConnectedRouteList = new List<RouteSpline> { route };
         token.RouteTraveller = token.gameObject.AddComponent<RouteTraveller>();
