@@ -280,7 +280,7 @@ public class CurrentGameData : MonoBehaviour
 			// for example with +2 from 665, does not trigger it.
 			if (value == 666)
 			{
-				RunnerStage.AchievementManager.UnlockAchievement(AchievementType.KILL_666);
+				Persistence.AchievementManager.UnlockAchievement(AchievementType.KILL_666);
 			}
 		}
 	}

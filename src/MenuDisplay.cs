@@ -451,7 +451,7 @@ public class MenuDisplay : MenuBase
 		// not revert.
 		if (timeSeconds == 0)
 		{
-			BackButtonPressed();
+			NewResolutionCancelled();
 		}
 	}
 

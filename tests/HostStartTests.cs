@@ -90,6 +90,10 @@ public class HostStartTests : DataFolderTests {
         Program.Start();
         // Exclusive full screen, then the resolution arrow from 1920x1080 round to the second size.
         Enter(toDisplayMenu);
+        // First a size set with no answer: when the 6 s run out the old size comes back; the arrow back, up to Full Screen.
+        Enter("MoveVertical -1", "MoveHorizontal -1", "MoveVertical -1", "Confirm", "7");
+        Assert.Equal(new Vector2Int(1920, 1080), new Vector2Int(Screen.width, Screen.height));
+        Enter("MoveVertical 1", "MoveHorizontal 1", "MoveVertical 1");
         Enter("MoveHorizontal 1", "MoveVertical -1", "MoveHorizontal 1");
         Assert.Contains("1280x720 (16:9)", Program.VisibleTexts());
         Enter("MoveHorizontal 1");

@@ -30,7 +30,10 @@ public class TitleJobTests : DataFolderTests {
         saved.CurrentGameData.SaveSlot = 1;
         saved.CurrentGameData.StageType = StageType.Ruins;
         saved.CurrentGameData.DifficultyLevel = DifficultyType.Hard;
-        saved.GameSaver.SaveGame(SaveType.Game);
+        // 666 kills, the count that unlocks KILL_666 as the slot is read back.
+        GameData slot = saved.GameSaver.GetGameDataSnapshot(false);
+        slot.KillCount = 666;
+        saved.GameSaver.SavePreparedGameData(slot);
         StandInEngine.Reset();
         // The stage scenes are engine data: an empty scene stands in for the one asked for.
         StandInEngine.RegisterScene(Constants.Scenes.Ruins, "Ruins", () => { });
