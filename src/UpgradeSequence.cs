@@ -4,8 +4,9 @@ using UnityEngine;
 public class UpgradeSequence : MonoBehaviour
 {
     /// <summary>
-    /// Pays the cost row of the weapon's current rank, raises the rank by one and re-equips the
-    /// weapon so the player uses the new rank. The save happens when the landing pad is left.
+    /// Pays the cost row of the weapon's current rank, raises the rank by one, unlocks
+    /// UPGRADE_WEAPON (and at RankMax the FULLY_UPGRADE_ of its type) and re-equips the weapon so
+    /// the player uses the new rank. The save happens when the landing pad is left.
     /// </summary>
     public void Go(RunnerStage runnerStage, Function sequenceFinishFunction, WeaponData weaponData)
     {
@@ -27,18 +28,22 @@ public class UpgradeSequence : MonoBehaviour
         }
 
         weaponData.Rank++;
+        runnerStage.AchievementManager.UnlockAchievement(AchievementType.UPGRADE_WEAPON);
 
         PlayerWeaponManager weaponManager = runnerStage.Player.WeaponManager;
         switch (weaponData.BaseWeaponType)
         {
             case BaseWeaponType.Destroyer:
                 weaponManager.SetDestroyer(weaponData.DestroyerType);
+                if (weaponData.Rank == weaponData.RankMax) runnerStage.AchievementManager.UnlockAchievement(AchievementType.FULLY_UPGRADE_DESTROYER);
                 break;
             case BaseWeaponType.Melee:
                 weaponManager.SetMelee(weaponData.MeleeType);
+                if (weaponData.Rank == weaponData.RankMax) runnerStage.AchievementManager.UnlockAchievement(AchievementType.FULLY_UPGRADE_MELEE);
                 break;
             case BaseWeaponType.Auxiliary:
                 weaponManager.SetAuxiliary(weaponData.AuxiliaryType);
+                if (weaponData.Rank == weaponData.RankMax) runnerStage.AchievementManager.UnlockAchievement(AchievementType.FULLY_UPGRADE_AUX);
                 break;
         }
         runnerStage.LandingPadExitTaggedForSaving = true;

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using Steamworks;
 using UnityEngine;
 using Xunit;
 
@@ -14,6 +15,7 @@ public class ItemTests : IDisposable {
     public void Dispose() {
         // The new-module menu pauses the stage.
         Stage.IsPaused = false;
+        SteamManager.Initialized = false;
         S.Dispose();
     }
 
@@ -54,9 +56,11 @@ public class ItemTests : IDisposable {
     }
 
     [Fact]
-    public void AnUpgradeOnTheLandingPadSpendsItsBloodMetal() {
+    public void AnUpgradeOnTheLandingPadSpendsItsBloodMetalAndUnlocksItsAchievements() {
         // The first stage, where a weapon can be upgraded once.
         S.RunnerStage.StageType = StageType.Space;
+        // Steam running, so that the achievements reach it.
+        SteamManager.Initialized = true;
         S.SpawnPlayer();
         S.CurrentGameData.AddToBloodMetalValue(5000, false);
         WeaponData swords = S.CurrentGameData.AuxiliaryWeapons[AuxiliaryType.HomingSwords];
@@ -70,5 +74,26 @@ public class ItemTests : IDisposable {
 
         Assert.Equal(1, swords.Rank);
         Assert.Equal(50 - swords.UpgradeCostArray[0][0].Amount, S.CurrentGameData.TrueBloodMetal);
+        Assert.True(IsAchieved(AchievementType.UPGRADE_WEAPON));
+        Assert.False(IsAchieved(AchievementType.FULLY_UPGRADE_AUX));
+
+        // The last rank, as a later stage allows it: once the menu is back, Upgrade (highlighted
+        // again), Yes.
+        S.CurrentGameData.MaxUpgradeLevel = swords.RankMax;
+        swords.Rank = swords.RankMax - 1;
+        S.CurrentGameData.AddToBloodMetalValue(5000, false);
+        S.CurrentGameData.BloodOfValfaris = 10;
+        Program.Enter("1");
+        // The cost panel's heading, above costs that are met.
+        Assert.Contains("Resources Required", Program.VisibleTexts());
+        Program.Enter("Confirm");
+        Program.Enter("Confirm");
+        Assert.Equal(swords.RankMax, swords.Rank);
+        Assert.True(IsAchieved(AchievementType.FULLY_UPGRADE_AUX));
+    }
+
+    private static bool IsAchieved(AchievementType achievementType) {
+        SteamUserStats.GetAchievement(achievementType.ToString(), out bool achieved);
+        return achieved;
     }
 }

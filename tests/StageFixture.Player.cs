@@ -115,7 +115,7 @@ public sealed partial class StageFixture {
         SetProperty(pool, "RunnerStage", RunnerStage);
         SetProperty(pool, "PoolHolder", new GameObject("POOL HOLDER"));
         pool.ProjectilePoolObjDictionary[PooledProjectileType.Hellwraith1] = ProjectilePoolPrefab("Hellwraith 1", 2);
-        foreach (PooledProjectileType type in new[] { PooledProjectileType.GuardShot, PooledProjectileType.HellwraithWeak, PooledProjectileType.HomingSword1, PooledProjectileType.HomingSword2 }) {
+        foreach (PooledProjectileType type in new[] { PooledProjectileType.GuardShot, PooledProjectileType.HellwraithWeak, PooledProjectileType.HomingSword1, PooledProjectileType.HomingSword2, PooledProjectileType.HomingSword4 }) {
             pool.ProjectilePoolObjDictionary[type] = ProjectilePoolPrefab(type.ToString(), 0);
         }
         // The energy orbs that hits spawn: none left in the pool.
