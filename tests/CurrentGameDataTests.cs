@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -8,13 +7,7 @@ using Xunit;
 /// player has gathered.
 /// </summary>
 [Collection("StandInEngine")]
-public class CurrentGameDataTests : IDisposable {
-    private readonly bool IsDebug = Stage.IsDebug;
-
-    public void Dispose() {
-        StandInEngine.Reset();
-        Stage.IsDebug = IsDebug;
-    }
+public class CurrentGameDataTests : DataFolderTests {
 
     /// <summary>Game data after a played campaign: everything found, ranked up and counted.</summary>
     private static CurrentGameData PlayedGame() {

@@ -33,6 +33,15 @@ public abstract class DataFolderTests : IDisposable {
         }
     }
 
+    /// <summary>Past the two logos to the title menu, with Begin highlighted.</summary>
+    protected static readonly string[] ToTitle = { "1", "Confirm", "1", "Confirm", "2" };
+
+    /// <summary>The game started and past the logos to the title menu.</summary>
+    protected static void StartToTitle() {
+        Program.Start();
+        Enter(ToTitle);
+    }
+
     /// <summary>Typed lines, as the host takes them.</summary>
     protected static void Enter(params string[] lines) {
         foreach (string line in lines) {

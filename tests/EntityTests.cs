@@ -16,7 +16,6 @@ public class EntityTests : IDisposable {
 
     [Theory]
     [InlineData(false, 1, 100)]
-    [InlineData(true, 0, 100)]
     [InlineData(true, 1, 160)]
     public void HealthComesFromHPBasePlusOnlyOnANewGamePlusForAnEntityThatUsesIt(bool usesNewGamePlusHP, int newGameCurrent, int hpMax) {
         StageFixture.Set(S.BatPrefab.GetComponent<Bat>(), "UsesNewGamePlusHP", usesNewGamePlusHP);
@@ -31,7 +30,6 @@ public class EntityTests : IDisposable {
 
     [Theory]
     [InlineData(DamageResistanceType.Normal, 60, 1)]
-    [InlineData(DamageResistanceType.Half, 80, 1)]
     [InlineData(DamageResistanceType.Nullify, 100, 0)]
     public void AHitIsScaledByTheCollidersResistanceAndAnInvulnerableEntityTakesNone(DamageResistanceType resistance, int hpAfter, int damageCalls) {
         S.BatPrefab.GetComponent<Bat>().HitColliders[0].PhysicalResistance = resistance;

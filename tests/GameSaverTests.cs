@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Rewired;
 using UnityEngine;
@@ -26,50 +27,14 @@ public class GameSaverTests : DataFolderTests {
     }
 
     /// <summary>
-    /// The Persistence prefab's parts that saving and loading use, set up by the calls of
-    /// Persistence.Awake in its order, for the release mode in Persistence.ReleaseMode.
+    /// The Persistence of a start of the game in the engine's world afresh: the host's prefabs
+    /// registered and the Persistence prefab made as the game makes it, for the release mode in
+    /// Persistence.ReleaseMode.
     /// </summary>
     internal static Persistence NewPersistence() {
-        GameObject obj = new GameObject("Persistence");
-        obj.SetActive(false);
-        Persistence persistence = obj.AddComponent<Persistence>();
-        persistence.CurrentGameData = obj.AddComponent<CurrentGameData>();
-        persistence.CurrentGameData.GameClearStatsList = new List<GameClearStatsData>();
-        persistence.GameSaver = obj.AddComponent<GameSaver>();
-        persistence.GameSaver.Persistence = persistence;
-        persistence.XMLReader = obj.AddComponent<XMLReader>();
-        persistence.XMLReader.CurrentGameData = persistence.CurrentGameData;
-        persistence.XMLReader.English = new TextAsset("<language><OP_Yes>Yes</OP_Yes></language>");
-        persistence.XMLReader.German = new TextAsset("<language><OP_Yes>Ja</OP_Yes></language>");
-
-        persistence.InputManager = obj.AddComponent<PlayerInputManager>();
-        persistence.InputManager.Initiate(persistence);
-        persistence.GameSaver.Initiate(persistence);
-        persistence.ReleaseModeData = new ReleaseModeData(Persistence.ReleaseMode);
-        persistence.XMLReader.Initiate(persistence);
-
-        ReferenceHolder referenceHolder = obj.AddComponent<ReferenceHolder>();
-        referenceHolder.CrashBurstMD = Module(obj, ModuleType.CrashBurst);
-        referenceHolder.ReaperMD = Module(obj, ModuleType.Reaper);
-        referenceHolder.ItemMagnetMD = Module(obj, ModuleType.ItemMagnet);
-        referenceHolder.RevengeBurstMD = Module(obj, ModuleType.RevengeBurst);
-        referenceHolder.ReflectorMD = Module(obj, ModuleType.Reflector);
-        referenceHolder.LocatorMD = Module(obj, ModuleType.Locator);
-        referenceHolder.EnergyRefineryMD = Module(obj, ModuleType.Energiser);
-        referenceHolder.HeartOfXylaMD = Module(obj, ModuleType.HeartOfXyla);
-        referenceHolder.EnergyConverterMD = Module(obj, ModuleType.EnergyConverter);
-        referenceHolder.SoulOfTheTitanMD = Module(obj, ModuleType.SoulOfTheTitan);
-        referenceHolder.SoulOfTheBansheeMD = Module(obj, ModuleType.SoulOfTheBanshee);
-        referenceHolder.RallyMD = Module(obj, ModuleType.Rally);
-        persistence.ReferenceHolder = referenceHolder;
-        persistence.CurrentGameData.Initiate(referenceHolder, persistence);
-        return persistence;
-    }
-
-    private static ModuleBaseData Module(GameObject obj, ModuleType moduleType) {
-        ModuleBaseData module = obj.AddComponent<ModuleBaseData>();
-        module.ModuleType = moduleType;
-        return module;
+        StandInEngine.Reset();
+        Program.RegisterPrefabs();
+        return GameObjectFactory.CreatePrefab(ResourcePath.ForUIPrefab("Persistence")).GetComponent<Persistence>();
     }
 
     /// <summary>Saves of a slot are made in a stage, which hands itself to GameSaver.NewStage.</summary>
@@ -234,24 +199,21 @@ public class GameSaverTests : DataFolderTests {
         const int Cancel = Constants.Input.ActionId.Cancel;
         Persistence saved = NewPersistence();
         Rewired.Player player = saved.InputManager.RewiredPlayer;
-        ReInput.mapping.AddDefaultElementMap(ControllerType.Keyboard, "Space", Confirm, Pole.Positive);
-        ReInput.mapping.AddDefaultElementMap(ControllerType.Joystick, "A", Confirm, Pole.Positive);
-        ControllerMap padMap = player.controllers.maps.GetMap(ReInput.ConnectJoystick("Pad"), 0, 0);
-        ActionElementMap padButton = padMap.GetElementMapsWithAction(Confirm)[0];
-        padMap.ReplaceOrCreateElementMap(ElementAssignment.CompleteAssignment(ElementAssignmentType.Button, padButton.elementIdentifierId,
-            AxisRange.Positive, KeyCode.None, default(ModifierKeyFlags), Cancel, Pole.Positive, false, padButton.id));
+        // Enter and the pad's A moved from Confirm to Cancel.
+        foreach (ControllerMap map in new[] { player.controllers.maps.GetMap(player.controllers.Keyboard, 0, 0), player.controllers.maps.GetMap(ReInput.ConnectJoystick("Pad"), 0, 0) }) {
+            ActionElementMap button = map.GetElementMapsWithAction(Confirm)[0];
+            map.ReplaceOrCreateElementMap(ElementAssignment.CompleteAssignment(ElementAssignmentType.Button, button.elementIdentifierId,
+                AxisRange.Positive, KeyCode.None, default(ModifierKeyFlags), Cancel, Pole.Positive, false, button.id));
+        }
         saved.GameSaver.SaveGame(SaveType.Controls);
 
-        StandInEngine.Reset();
-        Persistence loaded = NewPersistence();
-        player = loaded.InputManager.RewiredPlayer;
+        player = NewPersistence().InputManager.RewiredPlayer;
         ControllerMap keyboardMap = player.controllers.maps.GetMap(player.controllers.Keyboard, 0, 0);
         Assert.Empty(keyboardMap.GetElementMapsWithAction(Confirm));
-        Assert.True(loaded.GameSaver.LoadGame(SaveType.Controls, 0));
-        Assert.Equal("Space", Assert.Single(keyboardMap.GetElementMapsWithAction(Confirm)).elementIdentifierName);
-        padMap = player.controllers.maps.GetMap(ReInput.ConnectJoystick("Pad"), 0, 0);
-        Assert.Equal("A", Assert.Single(padMap.GetElementMapsWithAction(Cancel)).elementIdentifierName);
+        Assert.Contains("Enter", keyboardMap.ElementMapsWithAction(Cancel).Select(button => button.elementIdentifierName));
+        ControllerMap padMap = player.controllers.maps.GetMap(ReInput.ConnectJoystick("Pad"), 0, 0);
         Assert.Empty(padMap.GetElementMapsWithAction(Confirm));
+        Assert.Contains("A", padMap.ElementMapsWithAction(Cancel).Select(button => button.elementIdentifierName));
     }
 
     /// <summary>A missing or damaged file, or settings of another version, leave the game's values as they are.</summary>

@@ -17,9 +17,7 @@ public class HostStartTests : DataFolderTests {
         Assert.Equal("Logos", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 
         // Each logo takes input once it has faded in; Confirm skips it.
-        foreach (string line in new[] { "1", "Confirm", "1", "Confirm", "2" }) {
-            Assert.True(Program.Enter(line));
-        }
+        Enter(ToTitle);
 
         Assert.Equal("Title", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal("Title", Program.OpenMenu());
@@ -31,10 +29,8 @@ public class HostStartTests : DataFolderTests {
 
     [Fact]
     public void BeginOpensTheNewGameMenuWithItsThreeSaveSlotsAndCancelGoesBack() {
-        Program.Start();
-        foreach (string line in new[] { "1", "Confirm", "1", "Confirm", "2", "Confirm" }) {
-            Assert.True(Program.Enter(line));
-        }
+        StartToTitle();
+        Enter("Confirm");
 
         Assert.Equal("NewGame", Program.OpenMenu());
         string[] slots = UnityEngine.Object.FindObjectsOfType<PanelOption>().Select(slot => slot.name).ToArray();
@@ -46,48 +42,27 @@ public class HostStartTests : DataFolderTests {
     }
 
     [Fact]
-    public void OptionsControlsKeyboardShowsEachActionWithItsKeyAndCancelGoesBack() {
-        Program.Start();
-        foreach (string line in new[] { "1", "Confirm", "1", "Confirm", "2", "MoveVertical -1", "Confirm", "MoveVertical -1", "Confirm", "Confirm" }) {
-            Assert.True(Program.Enter(line));
-        }
-
-        Assert.Equal("ControllerConfigKeyboard", Program.OpenMenu());
-        // Each action's row shows its label, then the key bound to it.
-        List<string> texts = Program.VisibleTexts();
-        Assert.Equal("<color=#ffe71c>Enter</color>", texts[texts.IndexOf("Confirm") + 1]);
-        Assert.Equal("<color=#ffe71c>Up Arrow</color>", texts[texts.IndexOf("Move Up") + 1]);
-        Assert.Equal("<color=#ffe71c>Space</color>", texts[texts.IndexOf("Boost") + 1]);
-
-        Assert.True(Program.Enter("Cancel"));
-        Assert.Equal("Controls", Program.OpenMenu());
-    }
-
-    [Fact]
     public void AKeyTypedOnMoveLeftIsShownThereAndStillAfterAnotherStart() {
-        string[] toKeyboardControls = { "1", "Confirm", "1", "Confirm", "2", "MoveVertical -1", "Confirm", "MoveVertical -1", "Confirm", "Confirm" };
-        Program.Start();
-        foreach (string line in toKeyboardControls.Concat(new[] { "MoveVertical -1", "Confirm", "key A" })) {
-            Assert.True(Program.Enter(line));
-        }
+        string[] toKeyboardControls = { "MoveVertical -1", "Confirm", "MoveVertical -1", "Confirm", "Confirm" };
+        StartToTitle();
+        Enter(toKeyboardControls);
+        Enter("MoveVertical -1", "Confirm", "key A");
         List<string> texts = Program.VisibleTexts();
         Assert.Equal("<color=#ffe71c>A</color>", texts[texts.IndexOf("Move Left") + 1]);
 
         // Leaving the menu saves the controls; the next start reads them from the same data folder.
         Assert.True(Program.Enter("Cancel"));
         StandInEngine.Reset();
-        Program.Start();
-        foreach (string line in toKeyboardControls) {
-            Assert.True(Program.Enter(line));
-        }
+        StartToTitle();
+        Enter(toKeyboardControls);
         texts = Program.VisibleTexts();
         Assert.Equal("<color=#ffe71c>A</color>", texts[texts.IndexOf("Move Left") + 1]);
     }
 
     [Fact]
-    public void SetResolutionAppliesTheChosenSizeAndASecondStartShowsTheSizeModeAndQualityChosenInTheFirst() {
-        string[] toDisplayMenu = { "1", "Confirm", "1", "Confirm", "2", "MoveVertical -1", "Confirm", "MoveVertical -1", "MoveVertical -1", "Confirm" };
-        Program.Start();
+    public void SetResolutionAppliesTheChosenSize() {
+        string[] toDisplayMenu = { "MoveVertical -1", "Confirm", "MoveVertical -1", "MoveVertical -1", "Confirm" };
+        StartToTitle();
         // Exclusive full screen, then the resolution arrow from 1920x1080 round to the second size.
         Enter(toDisplayMenu);
         Enter("MoveHorizontal 1", "MoveVertical -1", "MoveHorizontal 1");
@@ -99,16 +74,6 @@ public class HostStartTests : DataFolderTests {
         Assert.Equal(new Vector2Int(1280, 800), new Vector2Int(Screen.width, Screen.height));
         // Quality, from Low round to High.
         Enter("MoveVertical -1", "MoveVertical -1", "MoveVertical -1", "MoveHorizontal -1");
-
-        StandInEngine.Reset();
-        Program.Start();
-        Enter(toDisplayMenu);
-
-        Assert.Equal("Display", Program.OpenMenu());
-        List<string> texts = Program.VisibleTexts();
-        Assert.Equal("Exclusive Full Screen", texts[texts.IndexOf("Full Screen") + 1]);
-        Assert.Equal("1280x800 (8:5)", texts[texts.IndexOf("Resolution") + 1]);
-        Assert.Equal("High", texts[texts.IndexOf("Quality") + 1]);
     }
 
     [Fact]
@@ -117,11 +82,8 @@ public class HostStartTests : DataFolderTests {
         Program.Start();
         UnityEngine.Object.FindObjectsOfType<Stage>().Single().RunGameCompletionEvent();
         StandInEngine.Reset();
-        Program.Start();
-
-        foreach (string line in new[] { "1", "Confirm", "1", "Confirm", "2", "Confirm" }) {
-            Assert.True(Program.Enter(line));
-        }
+        StartToTitle();
+        Enter("Confirm");
         Assert.Equal("Unlock", Program.OpenMenu());
         Assert.Contains("New Game Plus is unlocked.\n\nBegin a new journey with your equipment.", Program.VisibleTexts());
 

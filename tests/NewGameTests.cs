@@ -23,10 +23,10 @@ public class NewGameTests : DataFolderTests {
 
     [Fact]
     public void BeginASlotAndHardGoToTheIntroWhoseEndMenuStartsTheGameInThem() {
-        Program.Start();
+        StartToTitle();
         StandInEngine.RegisterScene(Constants.Scenes.Intro, "Intro", BuildIntroScene);
         StandInEngine.RegisterScene(Constants.Scenes.Space, "Space", () => { });
-        Enter("1", "Confirm", "1", "Confirm", "2", "Confirm", "MoveVertical -1", "MoveVertical -1", "Confirm", "MoveVertical -1", "Confirm", "1");
+        Enter("Confirm", "MoveVertical -1", "MoveVertical -1", "Confirm", "MoveVertical -1", "Confirm", "1");
         Assert.Equal(Constants.Scenes.Intro, SceneManager.GetActiveScene().buildIndex);
 
         UISystem uiSystem = UnityEngine.Object.FindObjectsOfType<Stage>().Single().UISystem;
@@ -43,14 +43,13 @@ public class NewGameTests : DataFolderTests {
 
     [Fact]
     public void AnErasedSlotStartsANewGame() {
-        Program.Start();
+        StartToTitle();
         // A game saved in Space in slot 0.
         SaveSlotData saved = new SaveSlotData();
         saved.GameData.StageType = StageType.Space;
         using (FileStream stream = File.Create(DataPath + Constants.Save.BaseFileName + "Slot_0.dat")) {
             new BinaryFormatter().Serialize(stream, saved);
         }
-        Enter("1", "Confirm", "1", "Confirm", "2");
 
         // Begin, Erase File, slot 0, Yes; then slot 0 again.
         Enter("Confirm", "MoveVertical -1", "MoveVertical -1", "MoveVertical -1", "Confirm", "Confirm", "MoveVertical 1", "Confirm", "1", "Confirm");

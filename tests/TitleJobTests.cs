@@ -10,14 +10,6 @@ using Xunit;
 /// </summary>
 [Collection("StandInEngine")]
 public class TitleJobTests : DataFolderTests {
-    /// <summary>Past the two logos to the title menu, with Begin highlighted.</summary>
-    private static readonly string[] ToTitle = { "1", "Confirm", "1", "Confirm", "2" };
-
-    private static void StartToTitle() {
-        Program.Start();
-        Enter(ToTitle);
-    }
-
     /// <summary>The source that MusicController plays the music on.</summary>
     private static AudioSource MusicSource() {
         return UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(source => source.name == "music");

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,13 +6,14 @@ using Xunit;
 /// The tutorial stage: the turn tutorial's choice of turning mode, and the new game's player.
 /// </summary>
 [Collection("StandInEngine")]
-public class TutorialTests : IDisposable {
+public class TutorialTests : DataFolderTests {
     private readonly StageFixture S = new StageFixture();
 
-    public void Dispose() {
+    public override void Dispose() {
         Stage.ManualTurnOn = false;
         Stage.InvulnerabilityOn = false;
         S.Dispose();
+        base.Dispose();
     }
 
     [Fact]
@@ -46,14 +46,12 @@ public class TutorialTests : IDisposable {
 
     [Fact]
     public void ATutorialStageStartedFromANewGameGivesThePlayerItsBaseHP() {
-        Program.Start();
+        StartToTitle();
         TutorialStage stage = null;
         StandInEngine.RegisterScene(Constants.Scenes.Intro, "Intro", NewGameTests.BuildIntroScene);
         StandInEngine.RegisterScene(Constants.Scenes.Tutorial, "Tutorial", () => stage = S.StartStage<TutorialStage>(StageType.Tutorial));
         // Begin, slot 1, Normal; then at the intro's end, the tutorial.
-        foreach (string line in new[] { "1", "Confirm", "1", "Confirm", "2", "Confirm", "Confirm", "Confirm", "1" }) {
-            Assert.True(Program.Enter(line));
-        }
+        Enter("Confirm", "Confirm", "Confirm", "1");
         UISystem uiSystem = UnityEngine.Object.FindObjectsOfType<Stage>().Single().UISystem;
         uiSystem.MenuDictionary[MenuType.StartTutorial].GetComponent<MenuStartTutorial>().IsAtTheEndOfCutscene = true;
         uiSystem.OpenMenu(MenuType.StartTutorial);

@@ -1,44 +1,27 @@
 using System;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// What a stage scene holds for its UI: the stage with its Persistence (its XMLReader's fonts and
-/// its ReferenceHolder), the UISystem with its TextManager's colours, the text prefabs and the
-/// canvas the elements go on.
+/// What a stage scene holds for its UI, from the host's prefabs: a stage with the Persistence that
+/// it makes, the UISystem made from the Reference Holder's prefab, and the stage canvas the
+/// elements go on. The stage stays inactive, so its Awake (which builds the whole game) doesn't run.
 /// </summary>
 internal sealed class UITestScene {
-    public static readonly Color[] Orange = { new Color(1f, 0.5f, 0f, 1f), new Color(1f, 0.7f, 0.2f, 1f) };
-    public static readonly Color[] Grey = { new Color(0.4f, 0.4f, 0.4f, 1f), new Color(0.6f, 0.6f, 0.6f, 1f) };
-
     public readonly Persistence Persistence;
     public readonly UISystem UISystem;
     public readonly Transform Canvas;
 
     public UITestScene() {
-        // Persistence's own Awake builds every manager of the game, so its object stays inactive
-        // and the stage is handed it as the one it would find by name.
-        GameObject persistenceObj = NewInactive("Persistence");
-        Persistence = persistenceObj.AddComponent<Persistence>();
-        Persistence.XMLReader = persistenceObj.AddComponent<XMLReader>();
-        Persistence.XMLReader.FontLatin = new TMP_FontAsset { name = "Latin" };
-        Persistence.XMLReader.FontCurrent = new TMP_FontAsset { name = "Japanese" };
-        Persistence.ReferenceHolder = persistenceObj.AddComponent<ReferenceHolder>();
-
-        GameObject uiObj = NewInactive("UI System");
-        UISystem = uiObj.AddComponent<UISystem>();
-        UISystem.Stage = NewStage<Stage>(Persistence);
-        UISystem.TextManager = uiObj.AddComponent<TextManager>();
-        StageFixture.Set(UISystem.TextManager, "TextColourRed", new[] { Color.red, Color.red });
-        StageFixture.Set(UISystem.TextManager, "TextColourWhite", new[] { Color.white, Color.white });
-        StageFixture.Set(UISystem.TextManager, "TextColourOrange", Orange);
-        StageFixture.Set(UISystem.TextManager, "TextColourGreen", new[] { Color.green, Color.green });
-        StageFixture.Set(UISystem.TextManager, "TextColourGrey", Grey);
-        UISystem.TextObj = NewTextPrefab<UIText>("Text");
-        UISystem.TimeDisplayObj = NewTextPrefab<UITime>("Time Display");
-
-        Canvas = new GameObject("Stage Canvas").AddComponent<RectTransform>();
+        Program.RegisterPrefabs();
+        Stage stage = NewInactive("Stage").AddComponent<Stage>();
+        Persistence = stage.Persistence;
+        stage.StageCanvas = UnityEngine.Object.Instantiate(Persistence.ReferenceHolder.StageCanvasObj).GetComponent<Canvas>();
+        Canvas = stage.StageCanvas.transform;
+        UISystem = UnityEngine.Object.Instantiate(Persistence.ReferenceHolder.UISystemObj).GetComponent<UISystem>();
+        UISystem.Initiate(stage);
     }
 
     public static GameObject NewInactive(string name) {
@@ -53,15 +36,6 @@ internal sealed class UITestScene {
         return stage;
     }
 
-    private static GameObject NewTextPrefab<T>(string name) where T : UIText {
-        GameObject prefab = StandInEngine.NewAsset(name);
-        RectTransform rect = prefab.AddComponent<RectTransform>();
-        T text = prefab.AddComponent<T>();
-        text.RectTransform = rect;
-        text.TextMesh = prefab.AddComponent<TextMeshProUGUI>();
-        return prefab;
-    }
-
     /// <summary>A text element as the menus make one: from the prefab, then its string.</summary>
     public UIText CreateText(string str) {
         UIText text = UISystem.CreateUIElement(UISystem.TextObj, Canvas, Vector2.zero, new Vector2(0.5f, 0.5f)).GetComponent<UIText>();
@@ -70,17 +44,19 @@ internal sealed class UITestScene {
     }
 }
 
-public class UITextTests : IDisposable {
+[Collection("StandInEngine")]
+public class UITextTests : DataFolderTests {
     private readonly bool CanUpdateBefore = Stage.CanUpdate;
-    private readonly UITestScene Scene = new UITestScene();
+    private readonly UITestScene Scene;
 
     public UITextTests() {
         Stage.CanUpdate = false;
+        Scene = new UITestScene();
     }
 
-    public void Dispose() {
+    public override void Dispose() {
         Stage.CanUpdate = CanUpdateBefore;
-        StandInEngine.Reset();
+        base.Dispose();
     }
 
     [Fact]
@@ -167,16 +143,18 @@ public class UITextTests : IDisposable {
         UIText text = Scene.CreateText("Option");
 
         text.SetColour(TextColourType.Orange, true);
-        AssertGradient(UITestScene.Orange, text.TextMesh.colorGradient);
+        AssertGradient("TextColourOrange", text.TextMesh.colorGradient);
 
         text.SetGreyedOut();
-        AssertGradient(UITestScene.Grey, text.TextMesh.colorGradient);
+        AssertGradient("TextColourGrey", text.TextMesh.colorGradient);
 
         text.RestoreColour();
-        AssertGradient(UITestScene.Orange, text.TextMesh.colorGradient);
+        AssertGradient("TextColourOrange", text.TextMesh.colorGradient);
     }
 
-    private static void AssertGradient(Color[] pair, VertexGradient gradient) {
+    /// <summary>The gradient runs left to right in the pair of colours that the UI system's TextManager holds in the field.</summary>
+    private void AssertGradient(string colourField, VertexGradient gradient) {
+        Color[] pair = (Color[])typeof(TextManager).GetField(colourField, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Scene.UISystem.TextManager);
         Assert.Equal(new[] { pair[0], pair[0], pair[1], pair[1] },
             new[] { gradient.topLeft, gradient.topRight, gradient.bottomLeft, gradient.bottomRight });
     }

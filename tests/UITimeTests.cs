@@ -1,16 +1,14 @@
-using System;
 using TMPro;
 using UnityEngine;
 using Xunit;
 
-public class UITimeTests : IDisposable {
-    public void Dispose() {
-        StandInEngine.Reset();
-    }
+[Collection("StandInEngine")]
+public class UITimeTests : DataFolderTests {
 
     [Fact]
     public void SetTimeShowsWholeSecondsAsHoursMinutesAndSecondsInTheLatinFont() {
         UITestScene scene = new UITestScene();
+        scene.Persistence.XMLReader.SetLanguage(LanguageType.Japanese);
         UITime time = scene.UISystem.CreateUIElement(scene.UISystem.TimeDisplayObj, scene.Canvas, new Vector2(30, 0), new Vector2(0.5f, 0.5f)).GetComponent<UITime>();
         time.InitiateUITime(TextColourType.White, TimeDisplayAlignment.Left);
 

@@ -1,8 +1,8 @@
-using System;
 using UnityEngine;
 using Xunit;
 
-public class WorldCanvasTests : IDisposable {
+[Collection("StandInEngine")]
+public class WorldCanvasTests : DataFolderTests {
     private readonly RunnerStage RunnerStage;
     private readonly CamRouteTraveller Traveller;
 
@@ -16,10 +16,6 @@ public class WorldCanvasTests : IDisposable {
         Traveller = UITestScene.NewInactive("Cam Route Traveller").AddComponent<CamRouteTraveller>();
         RunnerStage.MainRouteTraveller = Traveller;
         Traveller.RouteData = new RouteData(new Vector3(10f, 0f, 5f), Vector3.forward, Quaternion.Euler(0f, 30f, 0f), 0f);
-    }
-
-    public void Dispose() {
-        StandInEngine.Reset();
     }
 
     [Fact]
