@@ -61,23 +61,20 @@ public class HostStartTests : DataFolderTests {
 
     [Fact]
     public void SetResolutionAppliesTheChosenSize() {
-        string[] toDisplayMenu = { "MoveVertical -1", "Confirm", "MoveVertical -1", "MoveVertical -1", "Confirm" };
         StartToTitle();
-        // Exclusive full screen, then the resolution arrow from 1920x1080 round to the second size.
-        Enter(toDisplayMenu);
-        // First a size set with no answer: when the 6 s run out the old size comes back; the arrow back, up to Full Screen.
-        Enter("MoveVertical -1", "MoveHorizontal -1", "MoveVertical -1", "Confirm", "7");
-        Assert.Equal(new Vector2Int(1920, 1080), new Vector2Int(Screen.width, Screen.height));
-        Enter("MoveVertical 1", "MoveHorizontal 1", "MoveVertical 1");
-        Enter("MoveHorizontal 1", "MoveVertical -1", "MoveHorizontal 1");
+        // Options > Display.
+        Enter("MoveVertical -1", "Confirm", "MoveVertical -1", "MoveVertical -1", "Confirm");
+        // The resolution arrow from 1920x1080 round to the second size, Set Resolution and no answer:
+        // when the 6 s run out the old size comes back.
+        Enter("MoveVertical -1", "MoveHorizontal 1");
         Assert.Contains("1280x720 (16:9)", Program.VisibleTexts());
-        Enter("MoveHorizontal 1");
+        Enter("MoveVertical -1", "Confirm", "7");
+        Assert.Equal(new Vector2Int(1920, 1080), new Vector2Int(Screen.width, Screen.height));
+        // The arrow on to the third size, Set Resolution, then Yes.
+        Enter("MoveVertical 1", "MoveHorizontal 1");
         Assert.Contains("1280x800 (8:5)", Program.VisibleTexts());
-        // Set Resolution, then Yes.
         Enter("MoveVertical -1", "Confirm", "Confirm");
         Assert.Equal(new Vector2Int(1280, 800), new Vector2Int(Screen.width, Screen.height));
-        // Quality, from Low round to High.
-        Enter("MoveVertical -1", "MoveVertical -1", "MoveVertical -1", "MoveHorizontal -1");
     }
 
     [Fact]
