@@ -72,7 +72,7 @@ public class CharacterTests : IDisposable {
         Assert.Equal(bat.HPMax, bat.HP);
         Assert.Equal(50, bat.BloodMetalValueCurrent);
         Assert.True(bat.IsVisible);
-        Assert.Equal(11, bat.HitColliders[0].gameObject.layer);
+        Assert.Equal(Constants.Layers.EnemyHit, bat.HitColliders[0].gameObject.layer);
         Assert.Equal(new Vector3(3f, 2f, 0f), bat.transform.position);
         Assert.True(bat.EnemyControl.enabled);
     }

@@ -33,7 +33,7 @@ public class CheckpointTests : IDisposable {
     }
 
     [Fact]
-    public void LandingOnAnActivatedPadOpensTheLandingPadMenu() {
+    public void LandingOnAnActivatedPadOpensTheLandingPadMenuWhoseLaunchTakesOff() {
         S.SpawnPlayer();
         LandingPadToken token = S.LandingPadToken(2, new Vector3(-3.5f, -2f, 0f));
         S.EnterRoute(token);
@@ -47,6 +47,14 @@ public class CheckpointTests : IDisposable {
 
         Assert.Equal("LandingPad", Program.OpenMenu());
         Assert.Equal("Launch", Program.VisibleTexts()[^1]);
+
+        // Launch, held until its ring fills, takes the player off the pad.
+        input.SetButton(Constants.Input.ActionId.Confirm, true);
+        Program.Run(3f);
+        input.SetButton(Constants.Input.ActionId.Confirm, false);
+        Program.Run(3f);
+        Assert.Null(Program.OpenMenu());
+        Assert.Equal(AutoMovmentMode.Off, S.RunnerStage.PlayerControl.AutoMovementMode);
     }
 
     [Fact]

@@ -5,7 +5,8 @@ using Xunit;
 
 /// <summary>
 /// Playing a stage: the player flies where the stick holds it and the camera follows, the boost
-/// spends its fuel, and with manual turning Turn turns the player round.
+/// spends its fuel until it runs out and the fuel comes back, and with manual turning Turn turns
+/// the player round.
 /// </summary>
 [Collection("StandInEngine")]
 public class PlayStageTests : IDisposable {
@@ -40,7 +41,22 @@ public class PlayStageTests : IDisposable {
         Assert.Equal(player.FuelMax, player.Fuel);
         Input.SetButton(Constants.Input.ActionId.Boost, true);
         StageFixture.RunFrames(1);
-        Input.SetButton(Constants.Input.ActionId.Boost, false);
         Assert.Equal(player.FuelMax - 500, player.Fuel);
+        // Held on, the boost burns the rest of its fuel, ends and lets the fuel come back.
+        StageFixture.RunFrames(250);
+        Input.SetButton(Constants.Input.ActionId.Boost, false);
+        Assert.Equal(BoostStateType.Off, player.WeaponManager.BoostAction.BoostState);
+        Assert.InRange(player.Fuel, 1, 499);
+    }
+
+    [Fact]
+    public void EnergyDroppingBelowHalfShowsTheEnergyBarOverThePlayer() {
+        Player player = S.SpawnPlayer();
+        StageFixture.RunFrames(2);
+        PersonalEnergyBar bar = S.RunnerStage.PlayerHUD.PersonalEnergyBar;
+        Assert.False(bar.IsVisible);
+
+        player.Energy = 300;
+        Assert.True(bar.IsVisible);
     }
 }

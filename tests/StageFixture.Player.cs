@@ -62,6 +62,9 @@ public sealed partial class StageFixture {
         referenceHolder.RankIconObj = Program.NewElement<RankIcon>("Rank Icon", null).gameObject;
         referenceHolder.UpgradeSequenceObj = StandInEngine.NewAsset("Upgrade Sequence");
         referenceHolder.UpgradeSequenceObj.AddComponent<UpgradeSequence>();
+        SwordClasher clasher = StandInEngine.NewAsset("Sword Clash Collider").AddComponent<SwordClasher>();
+        Set(clasher, "Collider", clasher.gameObject.AddComponent<CapsuleCollider>());
+        referenceHolder.SwordClashColliderObj = clasher.gameObject;
         SetupWeapons();
         return referenceHolder;
     }
@@ -94,8 +97,8 @@ public sealed partial class StageFixture {
         sword.HoldPoint = Child(sword.gameObject, "Hold Point").transform;
         sword.CentralPointTrans = sword.transform;
         Set(sword, "DamageCollider", sword.gameObject.AddComponent<DamageCollider>());
-        // No clash colliders: the stand-in's physics finds no clashes.
-        sword.MaximumContactPoints = 0;
+        sword.Trail = sword.gameObject.AddComponent<Ara.AraTrail>();
+        sword.HitSound = Program.Sound("Sword Hit", sword.transform);
         bathoryn.ObjArray = new GameObject[] { sword.gameObject, sword.gameObject, sword.gameObject, sword.gameObject };
         PooledPTFX impact = StandInEngine.NewAsset("Slash Impact").AddComponent<PooledPTFX>();
         bathoryn.PTFXPoolArray = new PTFXPool[4];
@@ -241,6 +244,8 @@ public sealed partial class StageFixture {
         weaponManager.BoostAction = obj.AddComponent<WA_Boost>();
         Set(weaponManager.BoostAction, "EngineCentreTrans", Child(obj, "Engine Centre").transform);
         weaponManager.BoostAction.BoostSound = Program.Sound("Boost", obj.transform);
+        Set(weaponManager.BoostAction, "FuelExhaustedSound", Program.Sound("Fuel Exhausted", obj.transform));
+        Set(weaponManager.BoostAction, "FuelExhaustedPTFX", Child(obj, "Fuel Exhausted PTFX").AddComponent<ParticleSystem>());
         player.ModuleManager = obj.AddComponent<PlayerModuleManager>();
         control.ModuleManager = player.ModuleManager;
         Set(player.ModuleManager, "Player", player);
@@ -258,6 +263,8 @@ public sealed partial class StageFixture {
         Set(player.PlayerFX, "EngineNormalPTFX", obj.AddComponent<ParticleSystem>());
         Set(player.PlayerFX, "EngineHighSpeedOnPTFX", obj.AddComponent<ParticleSystem>());
         Set(player.PlayerFX, "FootJetsPTFX", new ParticleSystem[0]);
+        Set(player.PlayerFX, "FootJetsTakeOffPTFX", new ParticleSystem[0]);
+        Set(player.PlayerFX, "TakeOffSound", Program.Sound("Take Off", obj.transform));
         Set(player.PlayerFX, "EngineBoostLoopSound", Program.Loop("Engine Boost Loop", obj.transform));
         player.PlayerFX.AfterBoostLightning = Lightning(obj, "After Boost Lightning");
         player.PlayerFX.DamageLightning = Lightning(obj, "Damage Lightning");
@@ -287,6 +294,7 @@ public sealed partial class StageFixture {
         player.HitViewSize = new Vector2(2f, 2f);
         player.CentralPointTrans = Child(obj, "Central Point").transform;
         player.CentralPointTrans.localPosition = new Vector3(0f, 1f, 0f);
+        player.PersonalEnergyBarPointTrans = Child(obj, "Personal Energy Bar Point").transform;
         return obj;
     }
 }

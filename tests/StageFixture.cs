@@ -35,8 +35,8 @@ public sealed partial class StageFixture : IDisposable {
         CurrentGameData = RunnerStage.CurrentGameData;
 
         BatPrefab = StandInEngine.NewAsset("Bat");
-        // On the enemies' layer.
-        Bat bat = NewCharacter<Bat>(BatPrefab, 11);
+        // On the enemies' hit layer, which the player's attacks hit and homing swords lock on.
+        Bat bat = NewCharacter<Bat>(BatPrefab, Constants.Layers.EnemyHit);
         bat.HitViewSize = new Vector2(2f, 2f);
         bat.DeathSound = BatPrefab.AddComponent<SoundData>();
         Set(bat, "BloodMetalValue", 50);

@@ -4,7 +4,7 @@ using Xunit;
 
 /// <summary>
 /// Rules of a running stage that several jobs rest on: what counts as a kill, how Xyla's mech
-/// turns, and the text box of a line with no named speaker.
+/// turns, the text box of a line with no named speaker, and the prompt to mash Melee.
 /// </summary>
 [Collection("StandInEngine")]
 public class StageRulesTests : IDisposable {
@@ -59,5 +59,19 @@ public class StageRulesTests : IDisposable {
         Program.Run(2f);
         Assert.True(trigger.IsCompletelyFinished);
         Assert.DoesNotContain("Boost", Program.VisibleTexts());
+    }
+
+    [Fact]
+    public void TheMashPromptShowsUntilItIsCancelled() {
+        S.AddUISystem();
+        Stage.CanUpdate = true;
+        TextManager textManager = S.RunnerStage.UISystem.TextManager;
+        // As a boss's stab (Lord Vroll's) asks for Melee again and again, then ends.
+        textManager.ShowHitAttackRepeatedly();
+        Program.Run(0.1f);
+        Assert.Contains(Program.VisibleTexts(), text => text.StartsWith("Press "));
+        textManager.CancelHitAttackRepeatedly();
+        Program.Run(0.1f);
+        Assert.DoesNotContain(Program.VisibleTexts(), text => text.StartsWith("Press "));
     }
 }

@@ -6,8 +6,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The player's weapons on a stage: the destroyer's shot and the boost shield, with the hits that
-/// the engine's physics would report called as it calls them.
+/// The player's weapons on a stage: the destroyer's shot, the sword's combo and the boost shield,
+/// with the hits that the engine's physics would report and the events that the player's
+/// animations would send called as the engine calls them.
 /// </summary>
 [Collection("StandInEngine")]
 public class WeaponTests : IDisposable {
@@ -52,6 +53,36 @@ public class WeaponTests : IDisposable {
         // Back in the pool after its return delay: both shots can be pulled again.
         StageFixture.RunFrames(30);
         Assert.Contains(shot, new[] { pool.PullProjectile(), pool.PullProjectile() });
+    }
+
+    [Fact]
+    public void AMeleePressSlashesAnEnemyAndAPressDuringTheSlashChainsTheSecondSlash() {
+        Player player = S.SpawnPlayer();
+        Bat bat = S.SpawnBat();
+        StageFixture.RunFrames(2);
+        MeleeWeapon sword = player.WeaponManager.MeleeWeapon;
+        // Seeded, as the stage's Awake seeds it, here so that the first press's cry plays.
+        UnityEngine.Random.InitState(2);
+
+        for (int slash = 0; slash < 2; slash++) {
+            Press(Constants.Input.ActionId.Melee);
+            StageFixture.RunFrames(1);
+            if (slash == 1) {
+                // The first slash's animation ends as the second one blends in.
+                player.AE_AttackFinished(0);
+            }
+            player.AE_SlashStart(slash);
+            Assert.True(sword.IsSwinging);
+            sword.DamageCollider.Collision(bat.HitColliders[0], bat.CentralPoint, Vector3.right);
+            player.AE_ReadyForNextAttack(slash);
+        }
+        Assert.Equal(80, bat.HP);
+
+        player.AE_SlashFinish(1);
+        player.AE_AttackFinished(1);
+        StageFixture.RunFrames(2);
+        Assert.False(sword.IsSwinging);
+        Assert.Equal(WeaponActionState.Off, player.WeaponManager.MeleeAction.ActionState);
     }
 
     [Fact]
