@@ -41,9 +41,9 @@ public class AxisDictionary : MonoBehaviour
         {
             case AxisConstraintType.Left_And_Right:
                 dirCount = 2;
-                // With two slots of 180° each, centred on 90 and 270, the ranges are (0, 180) and
-                // (180, 360). The first slot still uses the wrapping OR test.
-                startAngle = 90;
+                // With two slots of 180° each, centred on 90 and 270, the ranges are (360, 180) and
+                // (180, 360). The first slot still uses the wrapping OR test, so it covers 0 to 180.
+                startAngle = 450;
                 endAngle = 90;
                 positiveDir = new Vector2Int[] { new Vector2Int(1, 0), new Vector2Int(-1, 0) };
                 aimingInputDir = new int[2];
