@@ -60,7 +60,7 @@ public class BeamRailBase : RouteDependant
         IsActive = activate;
         IsInActiveView = activate;
 
-        if (!wasActive)
+        if (!wasActive && activate)
         {
             StartUpBeams();
         }
@@ -137,6 +137,7 @@ public class BeamRailBase : RouteDependant
             }
             yield return null;
         }
+        BeamsHaveStarted = false;
     }
     private IEnumerator RoutineFire()
     {
@@ -215,6 +216,7 @@ public class BeamRailBase : RouteDependant
         }
 
         IsFiring = false;
+        BeamsHaveStarted = false;
         foreach (BeamRailBlaster beam in BeamBlasterList)
         {
             beam.Stop();
