@@ -42,7 +42,7 @@ public class BloodFlea : FloatingEnemy
     {
         base.UpdateNonFixed();
 
-        if (!IsFiring && IsAlive)
+        if ((!IsFiring || IsChampion) && IsAlive)
         {
             CheckCounter += Time.deltaTime;
             AttackCounter += Time.deltaTime;
