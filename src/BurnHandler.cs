@@ -363,6 +363,8 @@ public class BurnHandler : MonoBehaviour
 		{
 			HolyPTFX.transform.SetParent(null);
 			HolyPTFX.Stop(0.2f);
+			HolyPTFX = null;
+			HolyPTFXArray = null;
 		}
 	}
 
@@ -489,13 +491,16 @@ public class BurnHandler : MonoBehaviour
 			BurnBodyData burnBody = BurnBodyList[0];
 			// HolyPTFXArray is only set once the holy effect has spawned, and BurnBodyList must
 			// have at least one entry.
-			foreach (ParticleSystem ptfx in HolyPTFXArray)
+			if (HolyPTFXArray != null)
 			{
-				ParticleSystem.ShapeModule shapeModule = ptfx.shape;
-				shapeModule.scale = burnBody.Size + Parent.RunnerStage.GetStatusParticleScale(BurnHandlerStatusType.Holy, index);
-                ParticleSystem.EmissionModule emissionModule = ptfx.emission;
-                emissionModule.rateOverTime = burnBody.SurfaceArea * HolyPTFXCountArray[index] * HolyBuildUp;
-				index++;
+				foreach (ParticleSystem ptfx in HolyPTFXArray)
+				{
+					ParticleSystem.ShapeModule shapeModule = ptfx.shape;
+					shapeModule.scale = burnBody.Size + Parent.RunnerStage.GetStatusParticleScale(BurnHandlerStatusType.Holy, index);
+					ParticleSystem.EmissionModule emissionModule = ptfx.emission;
+					emissionModule.rateOverTime = burnBody.SurfaceArea * HolyPTFXCountArray[index] * HolyBuildUp;
+					index++;
+				}
 			}
 			
 			if (HolyBuildUp >= HolyTimeLimit)
