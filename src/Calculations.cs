@@ -637,10 +637,10 @@ public class Calculations : MonoBehaviour {
             time = 1 - (time - 1);
         }
 
-        //From [0 , 1] to [-1 , 1]
         //Eased value
+        //From [0 , 1] to [-1 , 1]
+        time = GetEaseValue(time, easeType);
         time = (time - 0.5f) * 2f;
-        time = GetEaseValue(-1, 2, time, 1f, easeType);
 
         return time;
     }
