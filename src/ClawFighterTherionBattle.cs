@@ -62,9 +62,9 @@ using UnityEngine;
 
             this.RB.interpolation = RigidbodyInterpolation.Interpolate;
 
-            // Keeps the fighter's sideways offset: the projection of the spawn point on
-            // battleRight carries over to the destination.
-            float scalar = Vector3.Dot(spawnPos, battleRight);
+            // Keeps the fighter's sideways offset: the projection of the spawn point's offset from
+            // battleCentre on battleRight carries over to the destination.
+            float scalar = Vector3.Dot(spawnPos - battleCentre, battleRight);
             Vector3 destinationPoint = battleCentre + (battleForward * 4.3f) + (Vector3.up * HeightY) + (battleRight * scalar);
             // Backs away 10 units along -battleForward from where it attacked.
             Vector3 flyAwayDestination = destinationPoint - (battleForward * 10f);
