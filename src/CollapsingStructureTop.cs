@@ -38,7 +38,7 @@ public class CollapsingStructureTop : MonoBehaviour
                     hitSomething = true;
                 }
 
-                if(go == this.CollapsingStructure.CollapsedStructureBottom || go == this.TerrainColliderTrans || go == this.CollapsingStructure.BaseStructure)
+                if(go == this.CollapsingStructure.CollapsedStructureBottom || go.transform == this.TerrainColliderTrans || go == this.CollapsingStructure.BaseStructure)
                 {
                     hitSomething = true;
                 }
