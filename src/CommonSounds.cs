@@ -94,9 +94,9 @@ public class CommonSounds : MonoBehaviour
             // Increments before indexing, so the first call returns element 1, not 0.
             AttackCurrent++;
 
-            // The wrap uses ==, so a counter already past this array's length, left by the longer
-            // Therion array, is not caught and indexes out of range.
-            if (AttackCurrent == MechVocalAttackSounds.Length)
+            // The wrap uses >=, so a counter already past this array's length, left by the longer
+            // Therion array, also restarts at zero.
+            if (AttackCurrent >= MechVocalAttackSounds.Length)
             {
                 AttackCurrent = 0;
             }
@@ -111,7 +111,7 @@ public class CommonSounds : MonoBehaviour
         {
             AttackCurrent++;
 
-            if (AttackCurrent == TherionVocalAttackSounds.Length)
+            if (AttackCurrent >= TherionVocalAttackSounds.Length)
             {
                 AttackCurrent = 0;
             }
@@ -128,7 +128,7 @@ public class CommonSounds : MonoBehaviour
         {
             HurtCurrent++;
 
-            if (HurtCurrent == MechVocalHurtSounds.Length)
+            if (HurtCurrent >= MechVocalHurtSounds.Length)
             {
                 HurtCurrent = 0;
             }
@@ -143,7 +143,7 @@ public class CommonSounds : MonoBehaviour
         {
             HurtCurrent++;
 
-            if (HurtCurrent == TherionVocalHurtSounds.Length)
+            if (HurtCurrent >= TherionVocalHurtSounds.Length)
             {
                 HurtCurrent = 0;
             }
