@@ -128,6 +128,11 @@ public class Cutscene : EventTriggerBase
                     break;
             }
         }
+
+        if (FinishedFunction != null)
+        {
+            FinishedFunction();
+        }
     }
 
     void EventFinished()
