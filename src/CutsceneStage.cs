@@ -505,8 +505,8 @@ public class CutsceneStage : Stage
 		// Wait a little bit.
 		yield return new WaitForSeconds(0.5f);
 
-		// Fade out the cockpit noise.
-		CockpitAmbienceLooper.FadeOut(1f);
+		// Fade out the dock noise.
+		DockAmbienceLooper.FadeOut(1f);
 
 		// Trigger the fourth cutscene.
 		UISystem.CreateFader(new FaderData(FaderColour.Black, 0f, 1f, 1f, true, ThirdScreenFadedOut, null, 0, 0f));
