@@ -125,7 +125,7 @@ public class DragonMech : Character
 
     /// <summary>
     /// HP setter floors health at 100 until CanBeDestroyed is set, so ordinary damage can never
-    /// finish the dragon; only the crash-down and the final spine phase enable a true kill.
+    /// finish the dragon; only the final spine phase enables a true kill.
     /// </summary>
     public override int HP
     {
@@ -840,12 +840,10 @@ public class DragonMech : Character
                         timer += UnityEngine.Time.deltaTime;
                         if (timer >= 1f)
                         {
-                            // The fall ends the fight directly: the clamp is lifted, then an
-                            // overwhelming hit drives HP to zero through the normal defeat path.
-                            CanBeDestroyed = true;
-                            // BodyPartDamaged clamps the result to zero, so any value at least as
-                            // large as HP works here.
-                            BodyPartDamaged(99999);
+                            // The fall hands over to the final phase: colliders are switched off
+                            // and the spine-destruction phase begins.
+                            EnableAllColliders(false);
+                            LandedAtFinalPoint();
                             timer = 0f;
                             state++;
                         }
