@@ -331,7 +331,7 @@ public class DroneBase : Character
 				float alignmentDist = Vector3.Distance(item, playerDest);
 				RaycastHit hit;
 
-				if(alignmentDist < closestDist && Physics.SphereCast(Position3D, TerrainRayRadius, Calculations.GetDirBetween2Vectors(Position3D, item), out hit, alignmentDist, ReferenceHolder.LayerMaskTerrain) == false)
+				if(alignmentDist < closestDist && Physics.SphereCast(Position3D, TerrainRayRadius, Calculations.GetDirBetween2Vectors(Position3D, item), out hit, Vector3.Distance(Position3D, item), ReferenceHolder.LayerMaskTerrain) == false)
 				{
 					if(Physics.OverlapSphere(item, 0.25f, ReferenceHolder.LayerMaskEnemyHit).Length == 0)
 					{
