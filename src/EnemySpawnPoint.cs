@@ -86,7 +86,10 @@ public class EnemySpawnPoint : EnemySpawnTriggerBase
             }
         }
         else
+        {
+            EnemyDeathCount.Add(SpawnTotal);
             SpawnEnemy(0.0f, 0f, 1);
+        }
     }
 
     public void Stop()
@@ -155,8 +158,8 @@ public class EnemySpawnPoint : EnemySpawnTriggerBase
 
     IEnumerator RoutineGoEventList()
     {
-        // Every wave's counter is seeded with the summed SpawnTotal of all SpawnWave events, not
-        // that wave's own count. With waves of 3 and 5, each counter starts at 8.
+        // spawnTotal sums the SpawnTotal of all SpawnWave events; each wave's counter is seeded
+        // with that wave's own count. With waves of 3 and 5, the counters start at 3 and 5.
         int spawnTotal = 0;
 
         foreach (var spawnEvent in SpawnEventList)
@@ -165,7 +168,7 @@ public class EnemySpawnPoint : EnemySpawnTriggerBase
                 spawnTotal += spawnEvent.SpawnTotal;
         }
 
-        EnemyDeathCount.Add(spawnTotal);
+        EnemyDeathCount.Add(SpawnEventList[0].SpawnTotal);
 
         bool isFinished = false;
         Vector2 enemySpacing = GetDistanceSpacing;
@@ -246,7 +249,7 @@ public class EnemySpawnPoint : EnemySpawnTriggerBase
                     if (!isFinished)
                     {
                         WaveCurrent++;
-                        EnemyDeathCount.Add(spawnTotal);
+                        EnemyDeathCount.Add(currentEvent.SpawnTotal);
                     }
                 }
             }
