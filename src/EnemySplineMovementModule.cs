@@ -87,7 +87,13 @@ public class EnemySplineMovementModule : MonoBehaviour
     public void UpdateFixed()
     {
         // Advances by speed scaled by the path's local speed multiplier; SplineMover may return an
-        // adjusted distance, which is stored.
+        // adjusted distance, which is stored. Below zero the enemy is still parked: the distance
+        // counts up at plain speed and the mover, which would clamp it to the path's start, waits.
+        if (DistanceAlongPath < 0)
+        {
+            DistanceAlongPath += Speed * Time.deltaTime;
+            return;
+        }
         DistanceAlongPath += Speed * MoverData.SpeedMultiplier * Time.deltaTime;
         DistanceAlongPath = SplineMover.UpdateMovement(DistanceAlongPath);
         UpdatePosition();
