@@ -112,6 +112,7 @@ public class EnemySplineSpawnTrigger : EnemySpawnTriggerBase
             // to world units.
             Vector3 spawnPos = RunnerStage.RoutePosition + RunnerStage.MainRouteData.RightDir * (ScreenEntryX * 9.5f + 3f) + RunnerStage.MainRouteData.UpDir * ScreenEntryY * 5.34375f;
             SpawnChampion(spawnPos, -1);
+            HasFinishedSpawning = true;
         }
         else
         {
@@ -136,7 +137,7 @@ public class EnemySplineSpawnTrigger : EnemySpawnTriggerBase
 
         float distanceAlongPath = 0;
 
-        if (SplinePathObj != null)
+        if (SplinePathObj != null && !UseFormation)
         {
             Quaternion rotation = Quaternion.Euler(0, 270, 0) * RunnerStage.MainRouteData.Rotation;
             splinePath = Instantiate(SplinePathObj, spawnOrigin, rotation).GetComponent<EnemySplinePath>();
@@ -161,8 +162,7 @@ public class EnemySplineSpawnTrigger : EnemySpawnTriggerBase
 
         float extraValueSoLeaderWillStayOnscreen = 2;
 
-        // Formation mode uses leader, which exists only when SplinePathObj is null; with a path
-        // object set this throws.
+        // Formation mode always uses leader, so a path object is not instantiated for it.
         if (!UseFormation)
         {
             if (leader)
