@@ -130,7 +130,7 @@ public class EnemyToken : EntityToken
 
         UpdateAxisPosition();
         
-        while(!inActiveView)
+        while(!inActiveView && this.IsActive)
         {
     		//Pause
     		if(Stage.CanUpdate) 
@@ -148,6 +148,11 @@ public class EnemyToken : EntityToken
             // Checks once per frame until the token overlaps the screen, then spawns exactly once.
             yield return null;
 
+        }
+
+        if(!this.IsActive)
+        {
+            yield break;
         }
 
         //Spawn specific game object
