@@ -599,7 +599,7 @@ public class EventTrigger : EventTriggerBase
                     case EventTriggerInstruction.EnableActions:
                         // ObjectParam1 is read with no null check in this case.
                         enemyToken = eventTriggerItem.ObjectParam1.GetComponent<EnemyToken>();
-                        if (enemyToken)
+                        if (enemyToken && enemyToken.EnemyControl != null)
                         {
                             enemyToken.EnemyControl.EnableActions(eventTriggerItem.BoolParam);
                         }
