@@ -117,6 +117,7 @@ public class ExplodingPart : MonoBehaviour
             MeshTrans.transform.SetParent(PooledMeshParent);
             MeshTrans.transform.localPosition = PooledMeshLocalPosition;
             MeshTrans.transform.localEulerAngles = PooledMeshLocalRotation;
+            MeshTrans.gameObject.SetActive(DefaultMeshActiveState);
             transform.SetParent(ExplodingPartParent);
             transform.localPosition = PooledEXPLocalPosition;
             transform.localEulerAngles = PooledEXPLocalRotation;
