@@ -102,6 +102,6 @@ public class FloatingEnemy : Character
 
     public override void UpdatePosition(float velocityMultiplier = 1)
     {
-        RB.MovePosition(Position3D);
+        RB.MovePosition(BasePosition + CircularPositionOffset);
     }
 }
