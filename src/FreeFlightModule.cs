@@ -543,7 +543,7 @@ public class FreeFlightModule : MonoBehaviour
 
             float frozenMultiplier = SpeedMultiplier * FrozenSpeedMultiplier;
             float minSpeed = MinimumSpeed * frozenMultiplier;
-            float clampSpeed = maximumSpeed * frozenMultiplier;
+            float clampSpeed = MaximumSpeed * frozenMultiplier;
 
             if (Mathf.Approximately(ForcedVelocityWeight, 0.0f))
             {
