@@ -729,7 +729,7 @@ public class GameSaver : MonoBehaviour
 		{
 			if (gameData.ModuleInventory != null)
 			{
-				if (gameData.EquippedModules[j] != 0 && !CurrentGameData.Modules[gameData.EquippedModules[j]].Owned)
+				if (CurrentGameData.EquippedModules[j] != 0 && !CurrentGameData.Modules[CurrentGameData.EquippedModules[j]].Owned)
 				{
 					CurrentGameData.EquippedModules[j] = gameData.EquippedModules[j];
 				}
