@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Counts lock releases and, when the count matches NumberOfLocks, opens the gate on an open check.
+/// Counts lock releases and, when the count reaches NumberOfLocks, opens the gate on an open check.
 /// </summary>
 public class GatewayManager : MonoBehaviour
 {
@@ -52,7 +52,7 @@ public class GatewayManager : MonoBehaviour
 
         if (!this.AlreadyOpened)
         {
-            if ((this.UnlockTotal == this.NumberOfLocks || testUnlocked))
+            if ((this.UnlockTotal >= this.NumberOfLocks || testUnlocked))
             {
                 this.Unlock();
             }
@@ -79,7 +79,7 @@ public class GatewayManager : MonoBehaviour
             {
                 timer += Time.deltaTime;
 
-                if (this.UnlockTotal == this.NumberOfLocks)
+                if (this.UnlockTotal >= this.NumberOfLocks)
                 {
                     this.Unlock();
                 }
