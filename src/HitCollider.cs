@@ -154,7 +154,7 @@ public class HitCollider : MonoBehaviour
 		case DamageResistanceType.Normal:
 			return 1f;
 		case DamageResistanceType.Double:
-			return 1.5f;
+			return 2f;
 		case DamageResistanceType.Half:
 			return 0.5f;
 		case DamageResistanceType.OneFifth:
