@@ -46,7 +46,7 @@ public class JellyAreaSpawner : MonoBehaviour
                 spawnTime += Time.deltaTime;
 
                 // spawn rectangle detection
-                if (spawnTime >= SpawnTimeInterval && Vector3.Dot(transform.forward, RunnerStage.MainRouteData.Position) > followDistance - SpawnDistance)
+                if (spawnTime >= SpawnTimeInterval && Vector3.Dot(transform.forward, RunnerStage.MainRouteData.Position - transform.position) > followDistance - SpawnDistance)
                 {
                     // spawn rectangle detection
                     newPos = spawnPosDecimal * spawnWindow - spawnWindowHalf;
