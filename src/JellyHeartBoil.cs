@@ -109,6 +109,7 @@ public class JellyHeartBoil : Character
             // appeared.
             if (IsAlive && !HasAppearedForFirstTime)
             {
+                HasAppearedForFirstTime = true;
                 StartCoroutine(RoutineShowPointOfInterest());
             }
         }
