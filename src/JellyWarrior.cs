@@ -247,7 +247,7 @@ public class JellyWarrior : Character
 							
 							// A set FlyInDestination is used to choose RestingDestination as the
 							// resting point.
-							if (EnemyToken.FlyInDestination)
+							if (EnemyToken.FlyInDestination && EnemyToken.RestingDestination)
 							{
 								FFM.TargetAxisOffset = EnemyToken.RestingDestination.transform.position;
 							}
