@@ -181,7 +181,7 @@ public class LaserBeam : MonoBehaviour
                 // angleOffset degrees.
                 Rotation = RunnerStage.Player.FacingDirRot * Quaternion.AngleAxis(angleOffset, Vector3.right);
             }
-            else
+            else if (ConnectedTrans != null)
             {
                 Rotation = ConnectedTrans.transform.rotation;
             }
