@@ -128,6 +128,13 @@ public class LightningBeam : MonoBehaviour
 
     private YieldInstruction YieldRestoreFireSound { get; set; }
 
+    private Coroutine FireRoutine;
+
+    private void OnDisable()
+    {
+        FireRoutine = null;
+    }
+
     public void Initiate(Entity parent, Transform turretTrans, RunnerStage runnerStage)
     {
         Parent = parent;
@@ -201,7 +208,10 @@ public class LightningBeam : MonoBehaviour
                 CanPlayFireSound = false;
                 StartCoroutine(RoutineRestoreFireSound());
             }
-            StartCoroutine(RoutineFire());
+            if (FireRoutine == null)
+            {
+                FireRoutine = StartCoroutine(RoutineFire());
+            }
             return true;
         }
         return false;
@@ -388,22 +398,22 @@ public class LightningBeam : MonoBehaviour
                         {
                             targetSlot = 0;
                         }
-                        var impactTarget = ActiveImpacts[targetSlot];
+                        var impactTarget = targetList[targetSlot];
                         Vector3 lightningVector = Vector3.zero;
                         if (targetSlot == 0)
                         {
                             // Hit direction follows the chain: from the muzzle for the first
                             // target, from the previous target for later ones.
-                            lightningVector = Calculations.GetDirBetween2Vectors(transform.position, impactTarget.HitCollider.CentralPoint);
+                            lightningVector = Calculations.GetDirBetween2Vectors(transform.position, impactTarget.CentralPoint);
                         }
                         else
                         {
-                            lightningVector = Calculations.GetDirBetween2Vectors(targetList[targetSlot - 1].CentralPoint, impactTarget.HitCollider.CentralPoint);
+                            lightningVector = Calculations.GetDirBetween2Vectors(targetList[targetSlot - 1].CentralPoint, impactTarget.CentralPoint);
                         }
                         // Longer chains hit harder, e.g. three targets give 1 + 2 × 0.7 = 2.4
                         // times damage.
                         DamageCollider.DamageMultiplier = 1f + (targetList.Count - 1) * 0.7f;
-                        DamageCollider.Collision(impactTarget.HitCollider, impactTarget.HitCollider.CentralPoint, lightningVector);
+                        DamageCollider.Collision(impactTarget, impactTarget.CentralPoint, lightningVector);
                         targetSlot++;
                     }
 
@@ -454,6 +464,7 @@ public class LightningBeam : MonoBehaviour
 
             yield return null;
         }
+        FireRoutine = null;
         ResetImpacts();
         MuzzleFlare.Stop();
         OnSoundLoop.FadeOut(0.225f);
