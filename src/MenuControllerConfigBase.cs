@@ -279,9 +279,12 @@ public class MenuControllerConfigBase : MenuBase
             string textString = null;
             TMP_SpriteAsset inputIconSprite = null;
             // When several elements map to the action, the last one wins.
-            foreach (ActionElementMap elementMap in controllerMap.ElementMapsWithAction(newRow.Action.id))
+            if (controllerMap != null)
             {
-                textString = InputManager.GetStrForInput(elementMap.elementIdentifierName, controller, out inputIconSprite);
+                foreach (ActionElementMap elementMap in controllerMap.ElementMapsWithAction(newRow.Action.id))
+                {
+                    textString = InputManager.GetStrForInput(elementMap.elementIdentifierName, controller, out inputIconSprite);
+                }
             }
             if (textString != null)
             {
