@@ -105,7 +105,8 @@ public class MenuControllerConfigGamepad : MenuControllerConfigBase
         Debug.Log("inpending assignment:  Action:  " + data.assignment.action.descriptiveName);
         // Copies the pending element map, which conflicting actions in the same group then
         // receive.
-        ActionElementMap conflictingMainAction = new ActionElementMap(data.assignment.elementMap);
+        ActionElementMap conflictingMainAction = data.assignment.elementMap != null
+            ? new ActionElementMap(data.assignment.elementMap) : null;
 
         bool replace = true;
         Pole conflictAxisContribution = Pole.Positive;
@@ -146,8 +147,10 @@ public class MenuControllerConfigGamepad : MenuControllerConfigBase
                 {
                     Debug.Log("in different group so reassign");
                     conflictReplacement = data.assignment.elementMap;
+                    if (conflictReplacement == null) { conflictReplacement = conflictInfo.elementMap; }
                 }
 
+                if (conflictReplacement == null) { continue; }
                 Debug.Log("conflict id: " + conflictInfo.action.name + "  replacement element : " + conflictReplacement.elementIdentifierName);
                 conflictInfo.controllerMap.ReplaceOrCreateElementMap(ElementAssignment.CompleteAssignment(
                     ElementAssignmentType.Button, conflictReplacement.elementIdentifierId, 
