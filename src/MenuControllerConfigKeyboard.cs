@@ -205,6 +205,7 @@ public class MenuControllerConfigKeyboard : MenuControllerConfigBase
 
 				data.responseCallback(InputMapper.ConflictResponse.Replace);
 
+				if (restoreActionElementMapMouse != null)
 				foreach (ElementAssignmentConflictInfo kc in data.conflicts)
 				{
 					replaceControllerMapMouse.ReplaceOrCreateElementMap(
