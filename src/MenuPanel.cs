@@ -1036,6 +1036,7 @@ public class MenuPanel : PanelBase
         int currentX	= OptionCurrentSlot2D.x;
         int currentY	= OptionCurrentSlot2D.y;
         bool found		= false;
+        int emptyCells	= 0;
 
         if(axis.y == 0 && axis.x == 0)
         {
@@ -1088,6 +1089,13 @@ public class MenuPanel : PanelBase
                 {
                     axis		= new Vector2Int(0, 0);
                     currentY++;
+
+                    // Every cell of this column is empty, so stay on the current option
+                    emptyCells++;
+                    if(emptyCells >= MenuOptionList2D[currentX].Length)
+                    {
+                        break;
+                    }
                 }
             }
         }
