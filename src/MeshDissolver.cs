@@ -23,9 +23,11 @@ public class MeshDissolver : MonoBehaviour
 
         foreach (var meshData in MeshFX.MeshList)
         {
-            // Setting material replaces only the first slot. The amount is then written to the
-            // slot given by MaterialID.
-            meshData.Renderer.material = DissolveMaterialPrivate;
+            // The dissolve material replaces the slot given by MaterialID, and the amount is
+            // written to that same slot.
+            var materials = meshData.Renderer.materials;
+            materials[meshData.MaterialID] = DissolveMaterialPrivate;
+            meshData.Renderer.materials = materials;
 
             if (dissolve)
             {
