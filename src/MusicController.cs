@@ -30,6 +30,7 @@ public class MusicController : MonoBehaviour
     private string LastPlayedMusic { get; set; }
     private MusicData CurrentlyPlayingMusicData { get; set; }
     private MusicData SavedMusicData { get; set; }
+    private float SavedStartTime { get; set; }
     private bool IsPlaying { get; set; }
     private bool IsFadingOut { get; set; }
     private float MusicVolume { get; set; }
@@ -109,6 +110,7 @@ public class MusicController : MonoBehaviour
                         // Only the newest request is kept; it starts when the running fade out
                         // finishes.
                         SavedMusicData = musicData;
+                        SavedStartTime = timeStamp;
                     }
                 }
                 else
@@ -117,6 +119,7 @@ public class MusicController : MonoBehaviour
                     if(musicData.Id != LastPlayedMusic)
                     {
                         SavedMusicData = musicData;
+                        SavedStartTime = timeStamp;
                         FadeOutMusic(fadeOutDuration);
                     }
                 }
@@ -220,7 +223,7 @@ public class MusicController : MonoBehaviour
 
         if(SavedMusicData != null)
         {
-            StartMusic(SavedMusicData, 0f);
+            StartMusic(SavedMusicData, SavedStartTime);
         }
     }
     public void ResumeMusic()
