@@ -47,7 +47,7 @@ public class MuzzleFlareContinuous : MuzzleFlare {
                 StartFollowingCamera();
             }
 
-            // The first frame after Stop only starts the light fade-out; the counter resumes on
+            // The first frame after Stop only starts the light fade-out; the counter starts on
             // later frames.
             if (IsActiveFollow && !IsActive) {
                 IsActiveFollow = false;
@@ -55,7 +55,7 @@ public class MuzzleFlareContinuous : MuzzleFlare {
                 return;
             }
             
-            Counter += Time.deltaTime;
+            if (!IsActive) Counter += Time.deltaTime;
 
             // Counter is reset only in Go on pooled flares; non-pooled flares are destroyed
             // instead, so they never reuse it.
