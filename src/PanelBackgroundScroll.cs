@@ -182,6 +182,11 @@ public class PanelBackgroundScroll : MonoBehaviour
 	{
 		BackgroundImage.enabled = com;
 		CloudOverlayImage.enabled = com;
+
+		if(HighlightImage != null)
+		{
+			HighlightImage.enabled = com && IsHighlighted;
+		}
 	}
 
 	public void SetSize(Vector2 size)
