@@ -65,6 +65,7 @@ public class PanelBase : UIElement
         }
         // Started by name so ForceClose can stop it; the grow animates to whatever ScaleY already
         // holds.
+        StopCoroutine(ROUTINE_GROW);
         StartCoroutine(ROUTINE_GROW, true);
     }
     /// <summary>
