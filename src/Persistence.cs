@@ -507,10 +507,10 @@ public class ReferenceHolder : MonoBehaviour
 		this.EnemyHitLayers.AddMultiple(13, 14, 26, 16, 17, 18);
 
 		this.PlayerHitLayers = new List<int>();
-		this.PlayerHitLayers.AddMultiple(10, 11, 16, 18);
+		this.PlayerHitLayers.AddMultiple(10, 11, 27, 16, 18);
 
 		this.AllHitLayers = new List<int>();
-		this.AllHitLayers.AddMultiple(10, 11, 13, 14, 26, 16, 17, 18);
+		this.AllHitLayers.AddMultiple(10, 11, 27, 13, 14, 26, 16, 17, 18);
 	}
 
 	/// <summary>
