@@ -1093,6 +1093,7 @@ public class Player : Character
         // Velocity is zeroed only when heading further out, so moving back inward is kept.
         if (Position.x > boundaryXForward)
         {
+            float positionXBeforeClamp = Position.x;
             Position = new Vector2(boundaryXForward, Position.y);
 
             if (Velocity.x >= 0)
@@ -1105,7 +1106,7 @@ public class Player : Character
             if (leftCollision)
             {
                 boundaryXForward += ScreenCollisionWidth;
-                if (Position.x >= boundaryXForward)
+                if (positionXBeforeClamp >= boundaryXForward)
                 {
                     crushedByScreen = true;
                 }
@@ -1157,6 +1158,7 @@ public class Player : Character
         }
         else if (Position.y <= boundaryYLower)
         {
+            float positionYBeforeClamp = Position.y;
             Position = new Vector2(Position.x, boundaryYLower);
 
             if (Velocity.y <= 0)
@@ -1173,7 +1175,7 @@ public class Player : Character
                 else
                 {
                     boundaryYLower -= ScreenCollisionHeight;
-                    if (Position.y >= boundaryYLower)
+                    if (positionYBeforeClamp <= boundaryYLower)
                     {
                         crushedByScreen = true;
                     }
