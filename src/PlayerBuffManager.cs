@@ -12,10 +12,13 @@ public class PlayerBuffManager : MonoBehaviour
 
     public bool UnlimitedEnergyOn { get; set; }
 
+    private int BerserkId { get; set; }
+
     public void PickedUpBerserk(int seconds)
     {
         this.UnlimitedEnergyOn = true;
         this.Player.Energy = this.Player.EnergyMax;
+        this.BerserkId++;
         StartCoroutine(RoutineBerserk(seconds));
         this.TextManager.ShowMessage("MSG_UnlimitedEnergy", true, TextAnchor.MiddleCenter);
     }
@@ -23,6 +26,7 @@ public class PlayerBuffManager : MonoBehaviour
     private IEnumerator RoutineBerserk(int seconds)
     {
         float counter = 0f;
+        int id = this.BerserkId;
 
         // The countdown follows the mech's central point, 1.25 above it, and is removed when the
         // buff ends or the player dies.
@@ -61,7 +65,10 @@ public class PlayerBuffManager : MonoBehaviour
             yield return null;
         }
 
-        this.UnlimitedEnergyOn = false;
+        if (id == this.BerserkId)
+        {
+            this.UnlimitedEnergyOn = false;
+        }
         secondsText.FadeOut(0.15f, true, true);
     }
 
