@@ -139,6 +139,10 @@ public class Projectile : Entity
 
     protected ReflectedStateType ReflectedState { get; set; }
 
+    private DamageAmountType OriginalDamageAmountType { get; set; }
+
+    private int OriginalDamage { get; set; }
+
     public override void Initiate(RunnerStage runnerStage)
     {
         base.Initiate(runnerStage);
@@ -220,6 +224,12 @@ public class Projectile : Entity
         }
 
         SetupAttackLayers(AttackerType);
+
+        if (DamageCollider)
+        {
+            OriginalDamageAmountType = DamageCollider.DamageAmountType;
+            OriginalDamage = DamageCollider.Damage;
+        }
 
         enabled = false;
     }
@@ -464,8 +474,7 @@ public class Projectile : Entity
         // but before interpolation and the trail are turned on.
         RunLaunchEvents(speed);
 
-        // The trail is switched on only for live shots, so a non-pooled shot whose IsAlive was
-        // never set does not draw a trail.
+        // The trail is switched on only for live shots.
         if (IsAlive)
         {
             EnableTrail(true);
@@ -556,12 +565,12 @@ public class Projectile : Entity
     }
 
     /// <summary>
-    /// Leaving the active view counts as a kill with empty damage data. That does no damage, so no
-    /// explosion comes from the death action.
+    /// With DestroyOffScreen set, leaving the active view counts as a kill with empty damage data.
+    /// That does no damage, so no explosion comes from the death action.
     /// </summary>
     protected override void SetInActiveView(bool inView)
     {
-        if (!inView)
+        if (!inView && DestroyOffScreen)
         {
             Kill(new DamageData());
         }
@@ -810,6 +819,13 @@ public class Projectile : Entity
                 reflectDir = Quaternion.AngleAxis(180.0f, RunnerStage.MainRouteData.UpDir) * reflectDir;
             }
 
+            if (!IsPooled)
+            {
+                IsAlive = true;
+                HP = HPMax;
+                EnableAllColliders(true);
+            }
+
             // Reflected shots always fly at speed 20, belong to the player, and play no sound.
             Fire(transform.position, reflectDir, ForwardDir, null, AttackerType.Player, 20, false);
         }
@@ -824,6 +840,11 @@ public class Projectile : Entity
         yield return YieldReturnToPoolWait;
 
         ReflectedState = ReflectedStateType.Off;
+        if (DamageCollider)
+        {
+            DamageCollider.DamageAmountType = OriginalDamageAmountType;
+            DamageCollider.Damage = OriginalDamage;
+        }
 
         EmitTrail(false);
         EnableTrail(false);
