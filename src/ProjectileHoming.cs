@@ -260,7 +260,7 @@ public class ProjectileHoming : ProjectilePhysics
 		
 		if (IsAlive && Stage.CanUpdate)
 		{
-			if (CanHomeIn)
+			if (CanHomeIn && !IsBeingReflected)
 			{
 				UpdateHoming();
 			}
