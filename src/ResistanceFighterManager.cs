@@ -233,7 +233,12 @@ public class ResistanceFighterManager : MonoBehaviour {
     private IEnumerator RoutineFlyAway() {
 
         // Staggered 0.4 seconds apart so they peel off one by one.
-        foreach (ResistanceFighter fighter in FighterList) {
+        foreach (ResistanceFighter fighter in new List<ResistanceFighter>(FighterList)) {
+
+            if (FighterList.Contains(fighter) == false) {
+                continue;
+            }
+
             fighter.FlyAway();
 
             yield return new WaitForSeconds(0.4f);
