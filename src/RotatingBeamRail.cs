@@ -19,7 +19,7 @@ public class RotatingBeamRail : BeamRailBase
             {
                 float angle = MovementTimer.GetCounterFromOffset(RotationTimeOffset) * fullAngle;
                 // Applied on top of the rail's own rotation, so a tilted rail keeps its tilt.
-                BlasterRB.MoveRotation(transform.rotation * Quaternion.AngleAxis(angle, transform.forward));
+                BlasterRB.MoveRotation(transform.rotation * Quaternion.AngleAxis(angle, Vector3.forward));
             }
             yield return RunnerStage.YieldFixedUpdate;
         }
