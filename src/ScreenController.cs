@@ -77,9 +77,9 @@ public class ScreenController : MonoBehaviour {
         ScreenSize = ScreenSizeBase + new Vector2(CamExtensionData.MovementAreaExtensionForward + CamExtensionData.MovementAreaExtensionBackward, CamExtensionData.MovementAreaExtensionUpper + CamExtensionData.MovementAreaExtensionLower);
         ScreenSizeHalf = ScreenSize * 0.5f;
 
-        // The offset is the difference between opposite extensions, so equal extensions on both
+        // The offset is half the difference between opposite extensions, so equal extensions on both
         // sides leave the area centred.
-        MovementAreaCentralOffset = new Vector2(CamExtensionData.MovementAreaExtensionForward - CamExtensionData.MovementAreaExtensionBackward, CamExtensionData.MovementAreaExtensionUpper - CamExtensionData.MovementAreaExtensionLower);
+        MovementAreaCentralOffset = new Vector2(CamExtensionData.MovementAreaExtensionForward - CamExtensionData.MovementAreaExtensionBackward, CamExtensionData.MovementAreaExtensionUpper - CamExtensionData.MovementAreaExtensionLower) * 0.5f;
 
         ScreenSizeOuter = ScreenSize + OuterAreaExtension;
         ScreenSizeOuterHalf = ScreenSizeOuter * 0.5f;
