@@ -62,6 +62,7 @@ public class ShockWave : MonoBehaviour
 			}
 
 			Collider = this.DamageCollider.GetComponent<CircleCollider2D>();
+			Collider.gameObject.SetActive(true);
 			// The disable delay is Duration × DisableColliderTime in scaled time, even with
 			// UseUnscaledTime: 0.6 × 0.6 gives 0.36 s.
 			StartCoroutine(RoutineDisableCollider());
