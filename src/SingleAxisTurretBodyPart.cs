@@ -176,15 +176,15 @@ public class SingleAxisTurretBodyPart : BodyPart
                     posBase.x = 0;
                     lookDir = posBase;
 
-                    // The clamp angle depends on whether the target is above or below; a negative
-                    // lower limit makes RotateTowards turn away from the target.
+                    // The clamp angle depends on whether the target is above or below; the lower
+                    // limit is used by magnitude so RotateTowards always turns toward the target.
                     if (posBase.y >= 0)//Upper
                     {
                         lookDir = Vector3.RotateTowards(Vector3.forward, posBase, Mathf.Deg2Rad * AimUpperLimit, float.MaxValue);
                     }
                     else//Lower
                     {
-                        lookDir = Vector3.RotateTowards(Vector3.forward, posBase, Mathf.Deg2Rad * AimLowerLimit, float.MaxValue);
+                        lookDir = Vector3.RotateTowards(Vector3.forward, posBase, Mathf.Deg2Rad * Mathf.Abs(AimLowerLimit), float.MaxValue);
                     }
 
                     BarrelRotationGoal = Quaternion.LookRotation(lookDir);
