@@ -123,15 +123,16 @@ public class SplineMover : MonoBehaviour
                     }
                     else if (distanceAlongPath < 0)
                     {
-                        NodeCurrent = EndNode;
+                        NodeCurrent = forwards ? FirstNode : EndNode;
                         distanceAlongPath += PathLength;
                     }
 
-                    // AttemptCount is read but not changed here, so this check alone does not stop
-                    // the recursion.
+                    // AttemptCount tracks the depth of this recursion, so this check stops it.
                     if (AttemptCount < 10)
                     {
+                        AttemptCount++;
                         UpdateMovement(distanceAlongPath, forwards);
+                        AttemptCount--;
                     }
                     else
                     {
