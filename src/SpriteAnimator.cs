@@ -181,8 +181,9 @@ public class SpriteAnimator : MonoBehaviour
 			{
 				if (IsLooping)
 				{
-					this.FrameF = 0;
-					this.Frame = 0;
+					this.FrameF = this.AnimCurrent.StartFrame;
+					this.Frame = this.AnimCurrent.StartFrame;
+					DrawFrame();
 				}
 				else
 				{
