@@ -21,6 +21,7 @@ public class Swarmer : Character
 	public override Vector3 PersonalRight { get; set; }
 
 	private const float AlignSelfDotMinimum = 0.05f;
+	private float? BaseOrbitSpeed = null;
 
     /// <summary>
     /// Starts kinematic with the terrain collider off; the sac connection turns movement on and
@@ -61,9 +62,13 @@ public class Swarmer : Character
 		RB.collisionDetectionMode = CollisionDetectionMode.ContinuousSpeculative;
 		RB.isKinematic = true;
 		// Sign of orbitDir sets the orbit direction; the 0.8 to 1.2 spread keeps a swarm from
-		// moving in lockstep. This multiplies the serialized field, so it compounds on each call
-		// for the same instance.
-		OrbitSpeed *= Random.Range(0.8f, 1.2f) * orbitDir;
+		// moving in lockstep. The serialized value is kept as the base, so it does not compound
+		// across calls for the same instance.
+		if (!BaseOrbitSpeed.HasValue)
+		{
+			BaseOrbitSpeed = OrbitSpeed;
+		}
+		OrbitSpeed = BaseOrbitSpeed.Value * Random.Range(0.8f, 1.2f) * orbitDir;
 		ParentIsInView = true;
 		Parent = parent;
 		OrbitCentre = Parent.CentralPoint + centralPointOffset;
