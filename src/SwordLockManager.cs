@@ -135,7 +135,7 @@ public class SwordLockManager : MonoBehaviour
                     RightDir * posDirLeft * -swordLockBoxLengthOffsetRight, 
                     RightDir * posDirLeft, 
                     Vector3.right * posDirLeft, 
-                    swordLocker1.Parent.CollisionRadius * swordLockBoxLengthRight - swordLockBoxPaddingRight + swordLockBoxLengthOffsetRight, 
+                    swordLocker2.Parent.CollisionRadius * swordLockBoxLengthRight - swordLockBoxPaddingRight + swordLockBoxLengthOffsetRight, 
                     new Vector3(swordLocker2.Parent.CollisionRadius, swordLockBoxHeight, swordLockBoxDepthRight) * 0.5f)
         };
         
