@@ -495,9 +495,9 @@ public class TankBase : GroundedEnemy
             if (Physics.Raycast(BasePos + rayOrigins[i], -SurfaceNormal, out RaycastHit hit, l, ReferenceHolder.LayerMaskTerrain, QueryTriggerInteraction.Collide))
             {
                 Vector3 hitNormal = RunnerStage.GetFlattenedZDir(hit.normal, PersonalForward);
-                // The angle is taken from the current SurfaceNormal, not from this hit's normal,
-                // so both rays add the same value.
-                float angle = Vector3.SignedAngle(Vector3.up, SurfaceNormal, PersonalForward);
+                // The angle is taken from this hit's flattened normal, so each ray adds its own
+                // value.
+                float angle = Vector3.SignedAngle(Vector3.up, hitNormal, PersonalForward);
                 float angleDiff = Mathf.Abs(Mathf.DeltaAngle(SurfaceAngle, angle));
 
                 // only accept hit if the difference in angle is below surfaceAngleDifferenceLimit, OR is the first ever time this function is called
