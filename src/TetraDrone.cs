@@ -328,7 +328,7 @@ public class TetraDrone : Character
             foreach (TetraLaserSight tetraLaser in TetraLaserSightList)
             {
                 //stop all other laser sights
-                if (laserSight != tetraLaser.LaserSight)
+                if (laserSight != tetraLaser.LaserSight && tetraLaser.LaserSight != null)
                 {
                     tetraLaser.LaserSight.Stop();
                 }
