@@ -28,6 +28,7 @@ public class TextTrigger : EventTriggerBase
             // check to make sure it hasn't triggered before or can trigger multiple times
             if (!AlreadyTriggered || CanTriggerMultipleTimes)
             {
+                IsCompletelyFinished = false;
                 StartCoroutine(RoutineTrigger(stage));
                 AlreadyTriggered = true;
                 return true;
