@@ -148,7 +148,7 @@ public class TiamatTherionBattle : TiamatShipBase
 		float timer = 0f;
 		float duration = Vector3.Distance(startPos, targetPos) / speed;
 		bool reachedHalfway = false;
-		while (timer < 1f)
+		while (timer < 1f && this.IsAlive)
 		{
 			if (Stage.CanUpdate)
 			{
