@@ -53,7 +53,7 @@ public class TurnModule : MonoBehaviour
 
                 // The coroutine was started by name, so only the name-based StopCoroutine can stop
                 // it.
-                if (forced == true && IsTurning == true) {
+                if (forced == true && (IsTurning == true || IsAfterTurn == true)) {
                     HasQueuedTurn = false;
                     StopCoroutine (ROUTINE_TURN);
                 }
