@@ -358,7 +358,10 @@ public class TurretBase : Character
                         if (timer >= ChargeUpDuration)
                         {						
 							CanAim = false;
-                            ChargeUp.Stop();
+                            if (ChargeUp != null)
+                            {
+                                ChargeUp.Stop();
+                            }
                             Fire();
                             timer = 0f;
                             state++;
@@ -378,12 +381,15 @@ public class TurretBase : Character
         }
 
         // Stopped again here because death ends the loop before stage 0 gets to stop it.
-        ChargeUp.Stop();
+        if (ChargeUp != null)
+        {
+            ChargeUp.Stop();
+        }
         IsMidFiring = false;
 
         // Timer-driven turrets are restarted by their wrap detection, so only the normal interval
         // routine chains itself here.
-        if (InActiveView && AutomaticallyFires && IsAlive && !UsesUniversalTimer)
+        if (InActiveView && AutomaticallyFires && IsAlive && !UsesUniversalTimer && ShotTimer == null)
         {
 			StartCoroutine(RoutineAimNormal());
         }
