@@ -454,6 +454,8 @@ public class Tycrid : TycridBase {
     if (IsAlive) {
       yield return new WaitForSeconds(1.5f);
       FinishAction();
+    } else {
+      FinishAction();
     }
   }
 
