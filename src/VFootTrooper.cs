@@ -113,6 +113,7 @@ public class VFootTrooper : Character
 			case TrooperSpawnType.FallFromCeiling:
 			{
 				GroundedState = GroundedStateType.DroppingDown;
+				TargetPos = trooperPositionData.TargetPoint + Vector3.up * GroundOffsetY;
 				// Starts the drop already at terminal speed, so in DroppingDown the speed is only
 				// held at -8, not built up.
 				Velocity = new Vector3(0, TerminalVelocityY, 0);
