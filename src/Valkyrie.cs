@@ -593,7 +593,7 @@ public class Valkyrie : EliteGuardDuo
     {
         SoundPlayer.PlaySound(TeleportSound);
         System.Collections.Generic.List<Vector3> tempList = new System.Collections.Generic.List<Vector3>(EnemyToken.DroneArea.NodeList);
-        Vector3 availablePos = Vector3.zero;
+        Vector3 availablePos = transform.position;
         float bestPosAvailableDistance = 7f;
         float minDistance = Mathf.Infinity;
         Vector3 currentPos = transform.position;
@@ -639,7 +639,7 @@ public class Valkyrie : EliteGuardDuo
             TurnModule.ForceTurn(1);
         }
 
-        // With no valid node, availablePos stays Vector3.zero and it is moved there.
+        // With no valid node, availablePos stays at the current position and it stays put.
         transform.position = availablePos;
     }
 
