@@ -290,6 +290,7 @@ public class WA_WrathOfKykris : WeaponAction
 		if (LockOnState != TargetingState.Off)
 		{
 			Deactivate();
+			LockOnState = TargetingState.Off;
 		}
 	}
 	private void Deactivate()
