@@ -213,7 +213,7 @@ public class WallGuard : Character
         int sideSlot = 0;
 
         // Picks at random whether the ground or the wall gets the first stalk. After that the
-        // sides alternate.
+        // sides alternate until one side has its share.
         if (Random.value >= 0.5f)
         {
             sideSlot = 1;
@@ -249,6 +249,11 @@ public class WallGuard : Character
 
         for (int n = 0; n < spawnTotal; n++)
         {
+            if (spawnCount[sideSlot] == spawnTotalArray[sideSlot])
+            {
+                sideSlot = 1 - sideSlot;
+            }
+
             Transform[] posArray;
 
             if (sideSlot == 0)
