@@ -31,8 +31,8 @@ public class WeaponDisplay : MonoBehaviour
             trans[i].gameObject.layer = 31;
         }
 
-        // Every lightning bolt under this object is pointed at the preview camera.
-        foreach (var bolt in GetComponentsInChildren<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScriptBase>())
+        // Every lightning bolt under the rotation point is pointed at the preview camera.
+        foreach (var bolt in RotationPointTrans.GetComponentsInChildren<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScriptBase>())
         {
             bolt.Camera = cam;
         }
