@@ -167,7 +167,7 @@ public class Wolfship : MonoBehaviour
 
         // State 0 lerps at light speed to slowDownPoint, state 1 eases into targetPos, and the
         // loop ends when state reaches 2 after state 1.
-        while (state < 3)
+        while (state < 2)
         {
             if (Stage.CanUpdate)
             {
