@@ -113,7 +113,7 @@ public class particleAttractorSelf : MonoBehaviour {
 
 		for (int i = 0; i < numParticlesAlive; i++)
 		{
-			int next = Mathf.Min(i + 1, m_Particles.Length - 1);
+			int next = Mathf.Min(i + 1, numParticlesAlive - 1);
 			m_Particles[i].position = Vector3.SlerpUnclamped(m_Particles[i].position, m_Particles[next].position, step);
 		}
 		ps.SetParticles(m_Particles, numParticlesAlive);
