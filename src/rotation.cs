@@ -16,7 +16,8 @@ public class rotation : MonoBehaviour
 	}
 
 	public void clickOn() {
-		InvokeRepeating ("rotate", 0, 0.0167f);
+		if (!IsInvoking ("rotate"))
+			InvokeRepeating ("rotate", 0, 0.0167f);
 	}
 
 	public void clickOff() {

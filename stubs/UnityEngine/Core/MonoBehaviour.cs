@@ -40,6 +40,11 @@ namespace UnityEngine
 			StandInEngine.InvokeRepeating(this, methodName, time, repeatRate);
 		}
 
+		public bool IsInvoking(string methodName)
+		{
+			return StandInEngine.IsInvoking(this, methodName);
+		}
+
 		public void CancelInvoke()
 		{
 			StandInEngine.CancelInvoke(this);

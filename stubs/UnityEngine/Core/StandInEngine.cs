@@ -509,6 +509,11 @@ namespace UnityEngine
 			s_Invokes.Add(new InvokeCall { Target = target, MethodName = methodName, Time = Time.time + time, RepeatRate = repeatRate });
 		}
 
+		internal static bool IsInvoking(MonoBehaviour target, string methodName)
+		{
+			return s_Invokes.Exists(i => i.Target == (object)target && i.MethodName == methodName);
+		}
+
 		internal static void CancelInvoke(MonoBehaviour target)
 		{
 			s_Invokes.RemoveAll(i => i.Target == (object)target);
