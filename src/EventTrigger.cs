@@ -874,6 +874,11 @@ public class EventTrigger : EventTriggerBase
                 }
             }
         }
+
+        if(FinishedFunction != null)
+        {
+            FinishedFunction();
+        }
     }
     #endregion
 }
