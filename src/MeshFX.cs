@@ -334,7 +334,9 @@ public class MeshFX : MonoBehaviour
 	{
 		foreach( MeshData meshData in MeshList )
 		{
-			meshData.Renderer.material = meshData.BaseMaterial;
+			Material[] materials = meshData.Renderer.materials;
+			materials[ meshData.MaterialID ] = meshData.BaseMaterial;
+			meshData.Renderer.materials = materials;
 		}
 	}
 
