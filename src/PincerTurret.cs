@@ -152,8 +152,9 @@ public class PincerTurret : SingleAxisTurret
 
         IsMidFiring = false;
 
-        // Resumes the aiming cycle only while still alive, visible and firing automatically.
-        if (InActiveView && AutomaticallyFires && IsAlive)
+        // Resumes the aiming cycle only while still alive, visible and firing automatically; a
+        // turret driven by its ShotTimer is restarted by its wrap detection instead.
+        if (InActiveView && AutomaticallyFires && IsAlive && ShotTimer == null)
         {
             StartCoroutine(RoutineAimNormal());
         }
