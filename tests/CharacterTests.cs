@@ -127,6 +127,20 @@ public class CharacterTests : IDisposable {
         Assert.False(bat.TurnModule.IsTurning);
     }
 
+    [Fact]
+    public void AForcedTurnInTheCoolDownAfterATurnDropsTheTurnQueuedThere() {
+        Bat bat = S.SpawnBat();
+        Stage.CanUpdate = true;
+        bat.TurnModule.Turn(-1);
+        StageFixture.RunFrames(15);
+
+        // In the cool-down after the turn: a turn back is queued, then a forced turn keeps the facing.
+        bat.TurnModule.Turn(1);
+        bat.TurnModule.Turn(-1, forced: true);
+        StageFixture.RunFrames(60);
+        Assert.Equal(-1, bat.FacingDir);
+    }
+
     /// <summary>A Spider prefab: it plays out its death and then returns itself to its pool.</summary>
     private static GameObject SpiderPrefab() {
         GameObject obj = StandInEngine.NewAsset("Spider");

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// Entity's own rules, on a Bat: health on a new game plus, damage through a hit collider's
-/// resistance, the heavy-impact upgrade of accumulated damage, and the view checks.
+/// resistance, a holy hit's build-up, the heavy-impact upgrade of accumulated damage, and the view
+/// checks.
 /// </summary>
 [Collection("StandInEngine")]
 public class EntityTests : IDisposable {
@@ -46,6 +48,25 @@ public class EntityTests : IDisposable {
         Assert.Equal(HitResultType.Fail, StageFixture.Hit(bat, 40));
         Assert.Equal(hpAfter, bat.HP);
         Assert.True(bat.IsAlive);
+    }
+
+    [Fact]
+    public void AHolyHitLandsWhileEveryHolyEffectOfThePoolIsInUse() {
+        S.SpawnPlayer();
+        Bat prefab = S.BatPrefab.GetComponent<Bat>();
+        prefab.BurnHandler = S.BatPrefab.AddComponent<BurnHandler>();
+        prefab.BurnHandler.HolyBeamType = HolyBeamType.Small;
+        StageFixture.Set(prefab.BurnHandler, "Parent", prefab);
+        StageFixture.Set(prefab.BurnHandler, "BurnBodyList", new List<BurnBodyData> { new BurnBodyData { Parent = S.BatPrefab.transform, Size = Vector3.one, SurfaceArea = 1f } });
+        // The stage's pool of holy effects, none of them free.
+        S.AddEffectPools(PooledPTFXType.Holy);
+        Bat bat = S.SpawnBat();
+        DamageCollider holyShot = StageFixture.CustomDamage(new GameObject("Holy Shot"), 10, AttackType.Projectile);
+        holyShot.StatusEffect = AttackStatusEffect.HolyBeam;
+        holyShot.BurnBuildUp = 20;
+
+        Assert.Equal(HitResultType.Success, holyShot.Collision(bat.HitColliders[0], bat.CentralPoint, Vector3.right));
+        Assert.Equal(90, bat.HP);
     }
 
     [Fact]

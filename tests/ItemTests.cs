@@ -40,6 +40,29 @@ public class ItemTests : IDisposable {
     }
 
     [Fact]
+    public void ABerserkPickedUpDuringAnotherKeepsEnergyUnlimitedUntilItsOwnCountdownEnds() {
+        Player player = S.SpawnPlayer();
+        for (int i = 0; i < 2; i++) {
+            ItemBerserk berserk = UnityEngine.Object.Instantiate(StageFixture.ItemPrefab<ItemBerserk>("Berserk").gameObject, new Vector3(1f, 0f, 0f), Quaternion.identity).GetComponent<ItemBerserk>();
+            berserk.Initiate(null, S.RunnerStage);
+            berserk.Go(berserk.transform.position, Quaternion.identity, Vector3.zero, null, false, FindScreenType.Off);
+            StageFixture.RunFrames(1);
+            Touch(player, berserk);
+            // The second one a second later.
+            StageFixture.RunFrames(49);
+        }
+
+        // The first countdown of 30 seconds has ended, the second one has not.
+        StageFixture.RunFrames(1425);
+        player.Energy -= 100;
+        Assert.Equal(player.EnergyMax, player.Energy);
+
+        StageFixture.RunFrames(50);
+        player.Energy -= 100;
+        Assert.Equal(player.EnergyMax - 100, player.Energy);
+    }
+
+    [Fact]
     public void AModuleFindOpensTheNewModuleMenu() {
         Player player = S.SpawnPlayer();
         S.RunnerStage.SpawnModuleItem(ModuleType.ItemMagnet, new Vector3(1f, 0f, 0f), Vector3.zero, 0f, WeaponDropMovementMode.Static, null);
@@ -90,6 +113,20 @@ public class ItemTests : IDisposable {
         Program.Enter("Confirm");
         Assert.Equal(swords.RankMax, swords.Rank);
         Assert.True(IsAchieved(AchievementType.FULLY_UPGRADE_AUX));
+    }
+
+    [Fact]
+    public void OnAStageWithoutModuleSlotsMovingRightFromLaunchStaysOnLaunch() {
+        // A stage type that sets no module total, so the loadout grid's module column is empty.
+        S.RunnerStage.StageType = StageType.BattleRoom;
+        S.SpawnPlayer();
+        S.RunnerStage.UISystem.OpenMenu(MenuType.LandingPad);
+        StageFixture.RunFrames(60);
+
+        Assert.True(Program.Enter("MoveHorizontal 1"));
+
+        Assert.Equal("LandingPad", Program.OpenMenu());
+        Assert.Equal(new Vector2Int(1, 0), S.RunnerStage.UISystem.MenuCurrent.MenuPanelList[0].OptionCurrentSlot2D);
     }
 
     private static bool IsAchieved(AchievementType achievementType) {

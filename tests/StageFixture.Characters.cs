@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The characters' common parts (the Bat's, the player's body, the tests' enemies), and characters
 /// beside the Bat: a boss that counts as a kill of its own, and Xyla's mech with the fighter
-/// manager whose events fly it.
+/// manager whose events fly it, and its ring of fighters.
 /// </summary>
 public sealed partial class StageFixture {
     /// <summary>A character of 100 HP with its rigidbody, its EnemyControl and a stone body on the layer.</summary>
@@ -58,7 +58,7 @@ public sealed partial class StageFixture {
         return kykris;
     }
 
-    /// <summary>The wall stage's fighter manager, on the stage object, with the mech prefab and its first flight points.</summary>
+    /// <summary>The wall stage's fighter manager, on an object of its own, with the mech prefab and its first flight points.</summary>
     public ResistanceFighterManager AddResistanceFighterManager() {
         RunnerStage.StageType = StageType.Wall;
         GameObject xylaObj = StandInEngine.NewAsset("Xyla Mech");
@@ -66,10 +66,21 @@ public sealed partial class StageFixture {
         xyla.SwivelTrans = Child(xylaObj, "Swivel").transform;
         AddTurnModule(xyla);
 
-        ResistanceFighterManager manager = RunnerStage.gameObject.AddComponent<ResistanceFighterManager>();
+        ResistanceFighterManager manager = new GameObject("Resistance Fighter Manager").AddComponent<ResistanceFighterManager>();
         Set(manager, "RunnerStage", RunnerStage);
         Set(manager, "XylaMechObj", xylaObj);
         Set(manager, "XylaFlightPoint1", new[] { new GameObject("Flight Point 1").transform, new GameObject("Flight Point 2").transform });
         return manager;
+    }
+
+    /// <summary>The manager's ring of fighters: the fighter prefab, their count and their laser pool (after SpawnPlayer).</summary>
+    public void AddResistanceFighters(ResistanceFighterManager manager, int total) {
+        GameObject fighterObj = StandInEngine.NewAsset("Resistance Fighter");
+        ResistanceFighter fighter = NewCharacter<ResistanceFighter>(fighterObj);
+        Set(fighter, "ChargeUp", Child(fighterObj, "Charge Up").AddComponent<ChargeUpFX>());
+        Set(fighter, "JetArray", new ParticleSystem[0]);
+        Set(manager, "FighterObj", fighterObj);
+        Set(manager, "FighterTotal", total);
+        RunnerStage.ObjectPool.ProjectilePoolObjDictionary[PooledProjectileType.ResistanceFighterLaser] = ProjectilePoolPrefab("Resistance Fighter Laser", 0);
     }
 }

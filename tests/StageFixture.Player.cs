@@ -80,6 +80,7 @@ public sealed partial class StageFixture {
         destroyer.CentralPointTrans = destroyer.transform;
         destroyer.TurretTrans = Child(destroyer.gameObject, "Turret").transform;
         destroyer.TurretTrans.localPosition = new Vector3(0f, 0f, 1.5f);
+        destroyer.MissileHangTrans = Child(destroyer.gameObject, "Missile Hang").transform;
         destroyer.RotatingPartTrans = Child(destroyer.gameObject, "Barrel").transform;
         hellwraith.WeaponObj = destroyer.gameObject;
         GameObject shieldObj = StandInEngine.NewAsset("Boost Shield");

@@ -4,7 +4,8 @@ using Xunit;
 
 /// <summary>
 /// Rules of a running stage that several jobs rest on: what counts as a kill, how Xyla's mech
-/// turns, the text box of a line with no named speaker, and the prompt to mash Melee.
+/// turns, how the fighters fly away, the text box of a line with no named speaker, the prompt to
+/// mash Melee, and a gate that opens once its locks are released.
 /// </summary>
 [Collection("StandInEngine")]
 public class StageRulesTests : IDisposable {
@@ -47,6 +48,25 @@ public class StageRulesTests : IDisposable {
     }
 
     [Fact]
+    public void EveryFighterOfTheRingFliesAwayAndGoesEvenWhenOneIsLostMeanwhile() {
+        S.SpawnPlayer();
+        ResistanceFighterManager manager = S.AddResistanceFighterManager();
+        S.AddResistanceFighters(manager, 3);
+        Stage.CanUpdate = true;
+        manager.ET_Go();
+        manager.StopFiring();
+        ResistanceFighter[] fighters = S.RunnerStage.EnemyHolder.GetComponentsInChildren<ResistanceFighter>();
+        Assert.Equal(3, fighters.Length);
+
+        // They peel off 0.4 s apart; the second is lost while the first leaves.
+        manager.FlyAway();
+        StandInEngine.RunFrame(0.2f);
+        fighters[1].RemoveInstantly();
+        Program.Run(9f);
+        Assert.All(fighters, fighter => Assert.False(fighter.IsAlive));
+    }
+
+    [Fact]
     public void ALineWithNoNamedSpeakerShowsItsTextBoxAndItsTriggerFinishes() {
         S.AddUISystem();
         Stage.CanUpdate = true;
@@ -73,5 +93,21 @@ public class StageRulesTests : IDisposable {
         textManager.CancelHitAttackRepeatedly();
         Program.Run(0.1f);
         Assert.DoesNotContain(Program.VisibleTexts(), text => text.StartsWith("Press "));
+    }
+
+    [Fact]
+    public void AGateOpensOnItsCheckAfterALockHasFiredTwice() {
+        GatewayManager gateway = new GameObject("Gateway").AddComponent<GatewayManager>();
+        GameObject gate = new GameObject("Gate");
+        StageFixture.Set(gateway, "RunnerStage", S.RunnerStage);
+        StageFixture.Set(gateway, "DeactivateObjArray", new[] { gate });
+        StageFixture.Set(gateway, "UnlockedTrigger", new GameObject("Unlocked").AddComponent<EventTrigger>());
+
+        // Two locks, as the scene's lock events release them: the first one's fires twice.
+        gateway.ET_Unlock();
+        gateway.ET_Unlock();
+        gateway.ET_Unlock();
+        gateway.ET_OpenCheck();
+        Assert.False(gate.activeSelf);
     }
 }
