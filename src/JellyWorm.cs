@@ -52,9 +52,9 @@ public class JellyWorm : EnemyWormBase
 
         Segments = new List<WormSegment>();
 
-        float f00 = 0f;
+        float distanceAlongPathOffset = 0f;
 
-        GenerateSegment(HeadSegmentObj, path, 1f, ref f00, distanceAlongPathBase);
+        GenerateSegment(HeadSegmentObj, path, 1f, ref distanceAlongPathOffset, distanceAlongPathBase);
 
         // Only the head goes into Segments; the mesh segments are placed directly on the path
         // here.
@@ -89,14 +89,14 @@ public class JellyWorm : EnemyWormBase
 
         // One distance step shared by head and every segment, so spacing along the path stays
         // constant.
-        float f00 = Speed * MoverData.SpeedMultiplier * FrozenSpeedMultiplier * Time.deltaTime;
+        float deltaMovement = Speed * MoverData.SpeedMultiplier * FrozenSpeedMultiplier * Time.deltaTime;
 
-        DistanceAlongPath += f00;
+        DistanceAlongPath += deltaMovement;
         DistanceAlongPath = SplineMover.UpdateMovement(DistanceAlongPath, true);
 
         foreach (MeshWormSegment s in SegmentList)
         {
-            s.DistanceAlongPath += f00;
+            s.DistanceAlongPath += deltaMovement;
 
             // Segments still at a negative distance are not on the path yet and are left where
             // they are.
@@ -110,7 +110,7 @@ public class JellyWorm : EnemyWormBase
 
         if (Segments.Count > 0)
         {
-            HeadSegment.UpdateWormMovement(f00, true);
+            HeadSegment.UpdateWormMovement(deltaMovement, true);
         }
     }
 
@@ -138,20 +138,20 @@ public class JellyWorm : EnemyWormBase
                     timer -= 2f;
                 }
 
-                int f00 = 0;
+                int segmentIndex = 0;
 
                 foreach (MeshWormSegment s in SegmentList)
                 {
                     // Each segment lags the previous by 0.5 units; adding 2 keeps the argument
                     // positive for the first four segments, e.g. segment 3 at timer 0 gets 2 - 1.5
                     // = 0.5.
-                    float f01 = Calculations.GetMotionTimeZeroToOne(timer + 2f - f00 * timeOffsetPerSegment, EaseType.EaseInOutSine);
-                    float f02 = Mathf.Lerp(scaleMin, scaleMax, f01);
+                    float motionTime = Calculations.GetMotionTimeZeroToOne(timer + 2f - segmentIndex * timeOffsetPerSegment, EaseType.EaseInOutSine);
+                    float scale = Mathf.Lerp(scaleMin, scaleMax, motionTime);
 
                     // Z stays 1 so the pulse only widens the segment across the path.
-                    s.Transform.localScale = new Vector3(f02, f02, 1f);
+                    s.Transform.localScale = new Vector3(scale, scale, 1f);
 
-                    f00++;
+                    segmentIndex++;
                 }
             }
             yield return null;
@@ -210,7 +210,7 @@ public class JellyWorm : EnemyWormBase
 
     protected override IEnumerator RoutineChainDestroy(DamageData damageData)
     {
-        WaitForSeconds f00 = new WaitForSeconds(0.09f);
+        WaitForSeconds segmentDelay = new WaitForSeconds(0.09f);
 
         int i = 0;
 
@@ -222,7 +222,7 @@ public class JellyWorm : EnemyWormBase
 
         Segments.Clear();
 
-        yield return f00;
+        yield return segmentDelay;
 
         while (i < SegmentList.Count)
         {
@@ -234,7 +234,7 @@ public class JellyWorm : EnemyWormBase
             // go with it.
             SegmentList[i].Transform.localScale = Vector3.zero;
 
-            yield return f00;
+            yield return segmentDelay;
 
             i++;
         }

@@ -84,11 +84,11 @@ public class LeapingWorm : SegmentedWorm
         }
 
         // Both effect prefabs are instantiated per worm and destroyed in UnregisterEnemy.
-        GameObject f00 = Instantiate(swSurface);
-        SurfaceSplashPTFX = f00.GetComponent<ParticleSystem>();
+        GameObject surfaceSplashObj = Instantiate(swSurface);
+        SurfaceSplashPTFX = surfaceSplashObj.GetComponent<ParticleSystem>();
 
-        GameObject f01 = Instantiate(swUnderground);
-        UndergroundMovementPTFX = f01.GetComponent<ParticleSystem>();
+        GameObject undergroundMovementObj = Instantiate(swUnderground);
+        UndergroundMovementPTFX = undergroundMovementObj.GetComponent<ParticleSystem>();
 
         EventList = eventList;
 
@@ -165,12 +165,12 @@ public class LeapingWorm : SegmentedWorm
         DistanceAlongPath = 0f;
         // Segments are laid back along the path by their scaled lengths, giving negative distances
         // for those not yet out of the ground.
-        float f00 = DistanceAlongPath;
+        float distanceAlongPathOffset = DistanceAlongPath;
 
         foreach (WormSegment s in Segments)
         {
-            s.SetNewPath(leapEvent.SplinePath, f00);
-            f00 -= s.SegmentLength * s.ScaleMultiplier;
+            s.SetNewPath(leapEvent.SplinePath, distanceAlongPathOffset);
+            distanceAlongPathOffset -= s.SegmentLength * s.ScaleMultiplier;
         }
 
         // Distances along the leap path at which the surface effects change: emerge at 2, stop
@@ -190,16 +190,16 @@ public class LeapingWorm : SegmentedWorm
         {
             if (Stage.CanUpdate)
             {
-                float f01 = Speed * MoverData.SpeedMultiplier * Time.deltaTime;
+                float deltaMovement = Speed * MoverData.SpeedMultiplier * Time.deltaTime;
 
-                DistanceAlongPath += f01;
+                DistanceAlongPath += deltaMovement;
                 DistanceAlongPath = SplineMover.UpdateMovement(DistanceAlongPath);
 
                 for (int i = 0; i < Segments.Count; i++)
                 {
                     if (Segments[i] != null)
                     {
-                        Segments[i].UpdateWormMovement(f01);
+                        Segments[i].UpdateWormMovement(deltaMovement);
                     }
                 }
 
@@ -287,48 +287,48 @@ public class LeapingWorm : SegmentedWorm
 
     private IEnumerator RoutineMoveToNextLeap(Vector3 startPoint, Vector3 endPoint)
     {
-        float f00 = Vector3.Distance(startPoint, endPoint);
+        float distance = Vector3.Distance(startPoint, endPoint);
 
-        float f01 = 0f;
+        float timer = 0f;
 
-        float f02 = 0f;
+        float speed = 0f;
 
         switch (CurrentEvent.UndergroundSpeed)
         {
             case LeapingWormUndergroundSpeedType.Normal:
-                f02 = 7f;
+                speed = 7f;
                 break;
 
             case LeapingWormUndergroundSpeedType.Slow:
-                f02 = 3f;
+                speed = 3f;
                 break;
 
             case LeapingWormUndergroundSpeedType.Fast:
-                f02 = 26f;
+                speed = 26f;
                 break;
         }
 
         // Travel time in seconds comes from distance over speed: 21 units at Normal speed 7 takes
         // 3 seconds. If the speed type matches no case, the speed stays 0 and the time becomes
         // infinite.
-        float f03 = f00 / f02;
+        float duration = distance / speed;
 
-        Vector3 f04 = startPoint;
+        Vector3 undergroundPos = startPoint;
 
         UndergroundMovementPTFX.Play();
 
-        while (f01 < 1f)
+        while (timer < 1f)
         {
             if (Stage.CanUpdate)
             {
-                f01 = Mathf.MoveTowards(f01, 1f, Time.deltaTime / f03);
+                timer = Mathf.MoveTowards(timer, 1f, Time.deltaTime / duration);
 
-                float f05 = Calculations.GetEaseValue(f01, EaseType.EaseInOutSine);
+                float easedTimer = Calculations.GetEaseValue(timer, EaseType.EaseInOutSine);
 
-                f04 = Vector3.Lerp(startPoint, endPoint, f05);
+                undergroundPos = Vector3.Lerp(startPoint, endPoint, easedTimer);
 
                 // The underground effect follows the eased point, lowered by the configured depth.
-                UndergroundMovementPTFX.transform.position = f04 - (Vector3.up * UndergroundMovementPTFXDepth);
+                UndergroundMovementPTFX.transform.position = undergroundPos - (Vector3.up * UndergroundMovementPTFXDepth);
             }
             yield return RunnerStage.YieldFixedUpdate;
         }
@@ -347,16 +347,16 @@ public class LeapingWorm : SegmentedWorm
     {
         // Position of the next leap start projected on the route's right axis, compared each frame
         // with the stage's axis position.
-        float f00 = Vector3.Dot(MainRouteRight, NextEvent.LeapFrom.transform.position);
-        float f01 = Mathf.Infinity;
+        float leapFromX = Vector3.Dot(MainRouteRight, NextEvent.LeapFrom.transform.position);
+        float distanceToLeap = Mathf.Infinity;
 
         // Waits until the player is within TriggerDistance of the next leap; RunNextEvent then
         // leaps from that event.
-        while (f01 > CurrentEvent.TriggerDistance)
+        while (distanceToLeap > CurrentEvent.TriggerDistance)
         {
             if (Stage.CanUpdate)
             {
-                f01 = (f00 - RunnerStage.AxisPosition.x);
+                distanceToLeap = (leapFromX - RunnerStage.AxisPosition.x);
             }
             yield return null;
         }

@@ -27,31 +27,31 @@ public class SegmentedWorm : EnemyWormBase
 
         Segments = new System.Collections.Generic.List<WormSegment>();
 
-        float f00 = 0f;
+        float distanceAlongPathOffset = 0f;
 
         // The reference distance accumulates as segments are created, so each is placed behind the
         // one before.
-        GenerateSegment(HeadSegmentObj, path, 1f, ref f00, distanceAlongPathBase);
+        GenerateSegment(HeadSegmentObj, path, 1f, ref distanceAlongPathOffset, distanceAlongPathBase);
 
         // Step between body scales: with 7 segments it is 1/6, so the last segment gets exactly
         // BodySegmentScaleLast. A total of 1 divides by zero, and the lerp clamps the result.
-        float f01 = 1f / (BodySegmentTotal - 1);
+        float scaleStep = 1f / (BodySegmentTotal - 1);
 
         for (int i = 0; i < BodySegmentTotal; i++)
         {
-            float f02 = Mathf.Lerp(BodySegmentScaleFirst, BodySegmentScaleLast, f01 * i);
+            float scale = Mathf.Lerp(BodySegmentScaleFirst, BodySegmentScaleLast, scaleStep * i);
 
-            GenerateSegment(BodySegmentObj, path, f02, ref f00, distanceAlongPathBase);
+            GenerateSegment(BodySegmentObj, path, scale, ref distanceAlongPathOffset, distanceAlongPathBase);
         }
 
-        GenerateSegment(TailSegmentObj, path, 1f, ref f00, distanceAlongPathBase);
+        GenerateSegment(TailSegmentObj, path, 1f, ref distanceAlongPathOffset, distanceAlongPathBase);
     }
 
     // :: Death
 
     protected override IEnumerator RoutineChainDestroy(DamageData damageData)
     {
-        WaitForSeconds f00 = new WaitForSeconds(0.06f);
+        WaitForSeconds segmentDelay = new WaitForSeconds(0.06f);
 
         int i = 0;
 
@@ -60,7 +60,7 @@ public class SegmentedWorm : EnemyWormBase
         {
             Segments[i].Kill(damageData);
 
-            yield return f00;
+            yield return segmentDelay;
 
             i++;
         }

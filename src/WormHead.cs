@@ -69,10 +69,10 @@ public class WormHead : WormSegment
     private IEnumerator RoutinePincerJitter()
     {
         // Jitter swings 3 degrees either side of the open angle at 100 degrees per second.
-        float f00 = PincerOpenAngle + 3f;
-        float f01 = PincerOpenAngle - 3f;
-        float f02 = 100f;
-        bool f03 = true;
+        float jitterAngleUpper = PincerOpenAngle + 3f;
+        float jitterAngleLower = PincerOpenAngle - 3f;
+        float jitterSpeed = 100f;
+        bool isOpening = true;
 
         // Stopped by StopPincerJitter or death; a second StartPincerJitter before a loop ends
         // would run two loops.
@@ -80,20 +80,20 @@ public class WormHead : WormSegment
         {
             if (Stage.CanUpdate)
             {
-                if (f03)
+                if (isOpening)
                 {
-                    PincerAngle = Mathf.MoveTowards(PincerAngle, f00, Time.deltaTime * f02);
-                    if (Mathf.Approximately(PincerAngle, f00))
+                    PincerAngle = Mathf.MoveTowards(PincerAngle, jitterAngleUpper, Time.deltaTime * jitterSpeed);
+                    if (Mathf.Approximately(PincerAngle, jitterAngleUpper))
                     {
-                        f03 = false;
+                        isOpening = false;
                     }
                 }
                 else
                 {
-                    PincerAngle = Mathf.MoveTowards(PincerAngle, f01, Time.deltaTime * f02);
-                    if (Mathf.Approximately(PincerAngle, f01))
+                    PincerAngle = Mathf.MoveTowards(PincerAngle, jitterAngleLower, Time.deltaTime * jitterSpeed);
+                    if (Mathf.Approximately(PincerAngle, jitterAngleLower))
                     {
-                        f03 = true;
+                        isOpening = true;
                     }
                 }
 
@@ -131,18 +131,18 @@ public class WormHead : WormSegment
     {
         // Eases from the current angle, so a new call continues from wherever a previous one
         // stopped.
-        float f00 = PincerAngle;
-        float f01 = 0f;
+        float startAngle = PincerAngle;
+        float timer = 0f;
 
-        while (IsAlive && f01 < 1f)
+        while (IsAlive && timer < 1f)
         {
             if (Stage.CanUpdate)
             {
-                f01 = Mathf.MoveTowards(f01, 1f, Time.deltaTime / duration);
+                timer = Mathf.MoveTowards(timer, 1f, Time.deltaTime / duration);
 
-                float f02 = Calculations.GetEaseValue(f01, easeType);
+                float easedTimer = Calculations.GetEaseValue(timer, easeType);
 
-                PincerAngle = Mathf.Lerp(f00, targetAngle, f02);
+                PincerAngle = Mathf.Lerp(startAngle, targetAngle, easedTimer);
 
                 SetPincersFromAngle();
             }
@@ -156,20 +156,20 @@ public class WormHead : WormSegment
         {
             // AngleMultiplier lets each pincer mirror or scale the shared angle, for example -1
             // for the opposite side.
-            float f00 = PincerAngle * p.AngleMultiplier;
+            float angle = PincerAngle * p.AngleMultiplier;
 
-            Transform f01 = p.PincerTrans;
+            Transform pincerTrans = p.PincerTrans;
 
-            Vector3 f02 = f01.transform.localEulerAngles;
+            Vector3 localEulerAngles = pincerTrans.transform.localEulerAngles;
 
             switch (p.AxisType)
             {
-                case TransformAxisType.X: f02.x = f00; break;
-                case TransformAxisType.Y: f02.y = f00; break;
-                case TransformAxisType.Z: f02.z = f00; break;
+                case TransformAxisType.X: localEulerAngles.x = angle; break;
+                case TransformAxisType.Y: localEulerAngles.y = angle; break;
+                case TransformAxisType.Z: localEulerAngles.z = angle; break;
             }
 
-            f01.transform.localEulerAngles = f02;
+            pincerTrans.transform.localEulerAngles = localEulerAngles;
         }
     }
 

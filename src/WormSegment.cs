@@ -76,11 +76,11 @@ public class WormSegment : Character
     {
         // Behind the head a segment's distance is negative until the worm has travelled far enough
         // to pull it onto the path.
-        float f00 = distanceAlongPathBase + DistanceOffset;
+        float distanceAlongPath = distanceAlongPathBase + DistanceOffset;
 
-        if (f00 > 0f)
+        if (distanceAlongPath > 0f)
         {
-            SplineMovementModule.UpdateDistanceAlongPath(f00, forwards);
+            SplineMovementModule.UpdateDistanceAlongPath(distanceAlongPath, forwards);
         }
     }
 
