@@ -458,15 +458,15 @@ public class Entity : MonoBehaviour {
     }
 
     protected void UpdateActiveViewSizeFromDepthZ(float depthZ) {
-        float f3 = 0f;
+        float depthExtension = 0f;
         // Only positive depth widens the active view, one unit per unit of depth. Example:
         // ActiveViewSize (20, 12) at depthZ 3 gives a true size of (23, 15) and a half size of
         // (11.5, 7.5).
         if (depthZ > 0f) {
-            f3 = depthZ * 1f;
+            depthExtension = depthZ * 1f;
         }
-        UpdateTrueActiveViewSize(ActiveViewSize + new Vector2(f3, f3));
-        ActiveViewSizeTrue = ActiveViewSize + new Vector2(f3, f3);
+        UpdateTrueActiveViewSize(ActiveViewSize + new Vector2(depthExtension, depthExtension));
+        ActiveViewSizeTrue = ActiveViewSize + new Vector2(depthExtension, depthExtension);
     }
 
     protected void SetupCollisionShape() {

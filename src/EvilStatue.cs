@@ -188,10 +188,10 @@ public class EvilStatue : RouteDependant
         foreach (Transform turret in TurretArray)
         {
             Vector3 s = Calculations.GetPointAroundOval(LaserOvalRadius*expansion, LaserAngleTimer.GetCounterFromOffset(AngleOffsetArray[directionIndex] + LaserAngleTimeOffset) * 360,LaserOvalElipse);
-            Vector3 xxx = attackAxis + s;
+            Vector3 axisAttackPos = attackAxis + s;
             // The two beams are pushed apart along the route right axis by BeamSpacingRadius, one
             // on each side. Depth comes from the stage axis position.
-            Vector3 attackPos = xxx.x * PersonalRight + xxx.y * Vector3.up + RunnerStage.AxisPosition.z * PersonalForward + PersonalRight * BeamSpacingRadius * DirInverter[directionIndex];
+            Vector3 attackPos = axisAttackPos.x * PersonalRight + axisAttackPos.y * Vector3.up + RunnerStage.AxisPosition.z * PersonalForward + PersonalRight * BeamSpacingRadius * DirInverter[directionIndex];
             Vector3 there = Calculations.GetDirBetween2Vectors(turret.transform.position, attackPos);
             turret.transform.rotation = Quaternion.LookRotation(there);
             directionIndex += 1;

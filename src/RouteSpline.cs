@@ -244,7 +244,7 @@ public class RouteSpline : MonoBehaviour
         Vector3 lastPos = StartPoint;
         bool hasPlayedOnce = false;
 		int count = 0;
-		int bern = BetweenNodeCount + 1;
+		int samplesPerNode = BetweenNodeCount + 1;
         int nodeNumberTracker = 0;
         int counter = 0;
         // Distances are absolute along the whole journey. They start at StartDistance, so
@@ -274,7 +274,7 @@ public class RouteSpline : MonoBehaviour
             counter++;
 
             // Check for change in node
-            if (count == bern)
+            if (count == samplesPerNode)
             {
                 count = 0;
                 nodeNumberTracker++;
