@@ -175,14 +175,14 @@ public class JellyWorm : EnemyWormBase
         {
             foreach (MeshWormSegment s in SegmentList)
             {
-                s.Transform.gameObject.layer = 12;
+                s.Transform.gameObject.layer = Constants.Layers.EnemyAttack;
             }
         }
         else
         {
             foreach (MeshWormSegment s in SegmentList)
             {
-                s.Transform.gameObject.layer = 0;
+                s.Transform.gameObject.layer = Constants.Layers.Default;
             }
         }
     }
