@@ -597,21 +597,21 @@ public class CurrentGameData : MonoBehaviour
 		MeleesFoundOverall = new List<MeleeType>();
 		AuxiliariesFoundOverall = new List<AuxiliaryType>();
 		ModulesFoundOverall = new List<ModuleType>();
-		UpgradeCostData[] costs = new UpgradeCostData[1]
+		UpgradeCostData[] rank1Costs = new UpgradeCostData[1]
 		{
 			new UpgradeCostData(ResourceItemType.BloodMetal, 20)
 		};
-		UpgradeCostData[] costs2 = new UpgradeCostData[2]
+		UpgradeCostData[] rank2Costs = new UpgradeCostData[2]
 		{
 			new UpgradeCostData(ResourceItemType.BloodMetal, 30),
 			new UpgradeCostData(ResourceItemType.BloodOfValfaris, 1)
 		};
-		UpgradeCostData[] costs3 = new UpgradeCostData[2]
+		UpgradeCostData[] rank3Costs = new UpgradeCostData[2]
 		{
 			new UpgradeCostData(ResourceItemType.BloodMetal, 40),
 			new UpgradeCostData(ResourceItemType.BloodOfValfaris, 3)
 		};
-		UpgradeCostData[][] array = new UpgradeCostData[3][] { costs, costs2, costs3 };
+		UpgradeCostData[][] array = new UpgradeCostData[3][] { rank1Costs, rank2Costs, rank3Costs };
 		// Release-mode flags can unlock everything from the start. The Hellwraith, Bathoryn and
 		// HomingSwords defaults are always owned.
 		bool startWithAllWeapons = persistence.ReleaseModeData.StartWithAllWeapons;
@@ -672,19 +672,19 @@ public class CurrentGameData : MonoBehaviour
 				value.Owned = false;
 				value.Rank = 0;
 			}
-			foreach (WeaponData value2 in MeleeWeapons.Values)
+			foreach (WeaponData value in MeleeWeapons.Values)
 			{
-				value2.Owned = false;
-				value2.Rank = 0;
+				value.Owned = false;
+				value.Rank = 0;
 			}
-			foreach (WeaponData value3 in AuxiliaryWeapons.Values)
+			foreach (WeaponData value in AuxiliaryWeapons.Values)
 			{
-				value3.Owned = false;
-				value3.Rank = 0;
+				value.Owned = false;
+				value.Rank = 0;
 			}
-			foreach (ModuleData value4 in Modules.Values)
+			foreach (ModuleData value in Modules.Values)
 			{
-				value4.Owned = false;
+				value.Owned = false;
 			}
 		}
 		DestroyerWeapons[DestroyerType.Hellwraith].Owned = true;
@@ -733,13 +733,13 @@ public class CurrentGameData : MonoBehaviour
 		{
 			DestroyerWeapons[key].Owned = true;
 		}
-		foreach (MeleeType key2 in MeleeWeapons.Keys)
+		foreach (MeleeType key in MeleeWeapons.Keys)
 		{
-			MeleeWeapons[key2].Owned = true;
+			MeleeWeapons[key].Owned = true;
 		}
-		foreach (AuxiliaryType key3 in AuxiliaryWeapons.Keys)
+		foreach (AuxiliaryType key in AuxiliaryWeapons.Keys)
 		{
-			AuxiliaryWeapons[key3].Owned = true;
+			AuxiliaryWeapons[key].Owned = true;
 		}
 	}
 
@@ -757,13 +757,13 @@ public class CurrentGameData : MonoBehaviour
 		{
 			DestroyerWeapons[key].Rank = rank;
 		}
-		foreach (MeleeType key2 in MeleeWeapons.Keys)
+		foreach (MeleeType key in MeleeWeapons.Keys)
 		{
-			MeleeWeapons[key2].Rank = rank;
+			MeleeWeapons[key].Rank = rank;
 		}
-		foreach (AuxiliaryType key3 in AuxiliaryWeapons.Keys)
+		foreach (AuxiliaryType key in AuxiliaryWeapons.Keys)
 		{
-			AuxiliaryWeapons[key3].Rank = rank;
+			AuxiliaryWeapons[key].Rank = rank;
 		}
 		// SoulEater is excluded from the shared rank and gets rank 1 only at full rank 3, matching
 		// its single upgrade step.
@@ -804,17 +804,17 @@ public class CurrentGameData : MonoBehaviour
 				}
 				array[1]++;
 			}
-			foreach (WeaponData value2 in MeleeWeapons.Values)
+			foreach (WeaponData value in MeleeWeapons.Values)
 			{
-				if (value2.Owned)
+				if (value.Owned)
 				{
 					array[0]++;
 				}
 				array[1]++;
 			}
-			foreach (WeaponData value3 in AuxiliaryWeapons.Values)
+			foreach (WeaponData value in AuxiliaryWeapons.Values)
 			{
-				if (value3.Owned)
+				if (value.Owned)
 				{
 					array[0]++;
 				}
@@ -828,18 +828,18 @@ public class CurrentGameData : MonoBehaviour
 	{
 		get
 		{
-			int num = 0;
-			int num2 = 0;
+			int owned = 0;
+			int total = 0;
 			foreach (ModuleData value in Modules.Values)
 			{
 				if (value.Owned)
 				{
-					num++;
+					owned++;
 				}
-				num2++;
+				total++;
 			}
 			// Returns owned first, then total.
-			return new int[2] { num, num2 };
+			return new int[2] { owned, total };
 		}
 	}
 
@@ -894,16 +894,16 @@ public class CurrentGameData : MonoBehaviour
 				result = false;
 			}
 		}
-		foreach (WeaponData value2 in MeleeWeapons.Values)
+		foreach (WeaponData value in MeleeWeapons.Values)
 		{
-			if (value2.Rank < value2.RankMax)
+			if (value.Rank < value.RankMax)
 			{
 				result = false;
 			}
 		}
-		foreach (WeaponData value3 in AuxiliaryWeapons.Values)
+		foreach (WeaponData value in AuxiliaryWeapons.Values)
 		{
-			if (value3.Rank < value3.RankMax)
+			if (value.Rank < value.RankMax)
 			{
 				result = false;
 			}

@@ -256,42 +256,42 @@ public class GameSaver : MonoBehaviour
 		gameData.TutorialProgress = CurrentGameData.TutorialProgress;
 		gameData.HasCollectedPowerUp = CurrentGameData.HasCollectedPowerUp;
 		gameData.HasSeenPowerUpWindowDescription = CurrentGameData.HasSeenPowerUpWindowDescription;
-		Dictionary<DestroyerType, SavedWeaponData> dictionary = new Dictionary<DestroyerType, SavedWeaponData>();
-		Dictionary<MeleeType, SavedWeaponData> dictionary2 = new Dictionary<MeleeType, SavedWeaponData>();
-		Dictionary<AuxiliaryType, SavedWeaponData> dictionary3 = new Dictionary<AuxiliaryType, SavedWeaponData>();
-		Dictionary<ModuleType, bool> dictionary4 = new Dictionary<ModuleType, bool>();
+		Dictionary<DestroyerType, SavedWeaponData> destroyerInventory = new Dictionary<DestroyerType, SavedWeaponData>();
+		Dictionary<MeleeType, SavedWeaponData> meleeInventory = new Dictionary<MeleeType, SavedWeaponData>();
+		Dictionary<AuxiliaryType, SavedWeaponData> auxiliaryInventory = new Dictionary<AuxiliaryType, SavedWeaponData>();
+		Dictionary<ModuleType, bool> moduleInventory = new Dictionary<ModuleType, bool>();
 		foreach (DestroyerType key in CurrentGameData.DestroyerWeapons.Keys)
 		{
 			if (key != 0)
 			{
-				dictionary[key] = CreateSavedWeaponData(CurrentGameData.DestroyerWeapons[key]);
+				destroyerInventory[key] = CreateSavedWeaponData(CurrentGameData.DestroyerWeapons[key]);
 			}
 		}
-		foreach (MeleeType key2 in CurrentGameData.MeleeWeapons.Keys)
+		foreach (MeleeType key in CurrentGameData.MeleeWeapons.Keys)
 		{
-			if (key2 != 0)
+			if (key != 0)
 			{
-				dictionary2[key2] = CreateSavedWeaponData(CurrentGameData.MeleeWeapons[key2]);
+				meleeInventory[key] = CreateSavedWeaponData(CurrentGameData.MeleeWeapons[key]);
 			}
 		}
-		foreach (AuxiliaryType key3 in CurrentGameData.AuxiliaryWeapons.Keys)
+		foreach (AuxiliaryType key in CurrentGameData.AuxiliaryWeapons.Keys)
 		{
-			if (key3 != 0)
+			if (key != 0)
 			{
-				dictionary3[key3] = CreateSavedWeaponData(CurrentGameData.AuxiliaryWeapons[key3]);
+				auxiliaryInventory[key] = CreateSavedWeaponData(CurrentGameData.AuxiliaryWeapons[key]);
 			}
 		}
-		foreach (ModuleType key4 in CurrentGameData.Modules.Keys)
+		foreach (ModuleType key in CurrentGameData.Modules.Keys)
 		{
-			if (key4 != 0)
+			if (key != 0)
 			{
-				dictionary4[key4] = CurrentGameData.Modules[key4].Owned;
+				moduleInventory[key] = CurrentGameData.Modules[key].Owned;
 			}
 		}
-		gameData.DestroyerInventory = dictionary;
-		gameData.MeleeInventory = dictionary2;
-		gameData.AuxiliaryInventory = dictionary3;
-		gameData.ModuleInventory = dictionary4;
+		gameData.DestroyerInventory = destroyerInventory;
+		gameData.MeleeInventory = meleeInventory;
+		gameData.AuxiliaryInventory = auxiliaryInventory;
+		gameData.ModuleInventory = moduleInventory;
 		return gameData;
 	}
 
@@ -403,9 +403,9 @@ public class GameSaver : MonoBehaviour
 					{
 						saveSlotData = (SaveSlotData)binaryFormatter.Deserialize(fileStream);
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
-						Debug.Log(ex3.Message);
+						Debug.Log(ex.Message);
 						fileStream.Close();
 						return false;
 					}
@@ -422,9 +422,9 @@ public class GameSaver : MonoBehaviour
 					{
 						settingsData = (SettingsData)binaryFormatter.Deserialize(fileStream);
 					}
-					catch (Exception ex2)
+					catch (Exception ex)
 					{
-						Debug.Log(ex2.Message);
+						Debug.Log(ex.Message);
 						fileStream.Close();
 						return false;
 					}
@@ -438,9 +438,9 @@ public class GameSaver : MonoBehaviour
 					{
 						controlsData = (ControlsData)binaryFormatter.Deserialize(fileStream);
 					}
-					catch (Exception ex4)
+					catch (Exception ex)
 					{
-						Debug.Log(ex4.Message);
+						Debug.Log(ex.Message);
 						fileStream.Close();
 						return false;
 					}
@@ -568,22 +568,22 @@ public class GameSaver : MonoBehaviour
 			}
 			if (gameData.MeleeInventory != null)
 			{
-				foreach (MeleeType key2 in CurrentGameData.MeleeWeapons.Keys)
+				foreach (MeleeType key in CurrentGameData.MeleeWeapons.Keys)
 				{
-					if (key2 != 0 && gameData.MeleeInventory.ContainsKey(key2) && gameData.MeleeInventory[key2].Owned && !CurrentGameData.MeleesFoundOverall.Contains(key2))
+					if (key != 0 && gameData.MeleeInventory.ContainsKey(key) && gameData.MeleeInventory[key].Owned && !CurrentGameData.MeleesFoundOverall.Contains(key))
 					{
-						CurrentGameData.MeleesFoundOverall.Add(key2);
+						CurrentGameData.MeleesFoundOverall.Add(key);
 						result = true;
 					}
 				}
 			}
 			if (gameData.AuxiliaryInventory != null)
 			{
-				foreach (AuxiliaryType key3 in CurrentGameData.AuxiliaryWeapons.Keys)
+				foreach (AuxiliaryType key in CurrentGameData.AuxiliaryWeapons.Keys)
 				{
-					if (key3 != 0 && gameData.AuxiliaryInventory.ContainsKey(key3) && gameData.AuxiliaryInventory[key3].Owned && !CurrentGameData.AuxiliariesFoundOverall.Contains(key3))
+					if (key != 0 && gameData.AuxiliaryInventory.ContainsKey(key) && gameData.AuxiliaryInventory[key].Owned && !CurrentGameData.AuxiliariesFoundOverall.Contains(key))
 					{
-						CurrentGameData.AuxiliariesFoundOverall.Add(key3);
+						CurrentGameData.AuxiliariesFoundOverall.Add(key);
 						result = true;
 					}
 				}
@@ -592,11 +592,11 @@ public class GameSaver : MonoBehaviour
 			{
 				continue;
 			}
-			foreach (ModuleType key4 in CurrentGameData.Modules.Keys)
+			foreach (ModuleType key in CurrentGameData.Modules.Keys)
 			{
-				if (key4 != 0 && gameData.ModuleInventory.ContainsKey(key4) && gameData.ModuleInventory[key4] && !CurrentGameData.ModulesFoundOverall.Contains(key4))
+				if (key != 0 && gameData.ModuleInventory.ContainsKey(key) && gameData.ModuleInventory[key] && !CurrentGameData.ModulesFoundOverall.Contains(key))
 				{
-					CurrentGameData.ModulesFoundOverall.Add(key4);
+					CurrentGameData.ModulesFoundOverall.Add(key);
 					result = true;
 				}
 			}
@@ -648,31 +648,31 @@ public class GameSaver : MonoBehaviour
 		}
 		if (gameData.MeleeInventory != null)
 		{
-			foreach (MeleeType key2 in CurrentGameData.MeleeWeapons.Keys)
+			foreach (MeleeType key in CurrentGameData.MeleeWeapons.Keys)
 			{
-				if (key2 != 0 && gameData.MeleeInventory.ContainsKey(key2))
+				if (key != 0 && gameData.MeleeInventory.ContainsKey(key))
 				{
-					CurrentGameData.MeleeWeapons[key2].UpdateFromSaveData(gameData.MeleeInventory[key2]);
+					CurrentGameData.MeleeWeapons[key].UpdateFromSaveData(gameData.MeleeInventory[key]);
 				}
 			}
 		}
 		if (gameData.AuxiliaryInventory != null)
 		{
-			foreach (AuxiliaryType key3 in CurrentGameData.AuxiliaryWeapons.Keys)
+			foreach (AuxiliaryType key in CurrentGameData.AuxiliaryWeapons.Keys)
 			{
-				if (key3 != 0 && gameData.AuxiliaryInventory.ContainsKey(key3))
+				if (key != 0 && gameData.AuxiliaryInventory.ContainsKey(key))
 				{
-					CurrentGameData.AuxiliaryWeapons[key3].UpdateFromSaveData(gameData.AuxiliaryInventory[key3]);
+					CurrentGameData.AuxiliaryWeapons[key].UpdateFromSaveData(gameData.AuxiliaryInventory[key]);
 				}
 			}
 		}
 		if (gameData.ModuleInventory != null)
 		{
-			foreach (ModuleType key4 in CurrentGameData.Modules.Keys)
+			foreach (ModuleType key in CurrentGameData.Modules.Keys)
 			{
-				if (key4 != 0 && gameData.ModuleInventory.ContainsKey(key4))
+				if (key != 0 && gameData.ModuleInventory.ContainsKey(key))
 				{
-					CurrentGameData.Modules[key4].Owned = gameData.ModuleInventory[key4];
+					CurrentGameData.Modules[key].Owned = gameData.ModuleInventory[key];
 				}
 			}
 		}

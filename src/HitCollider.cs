@@ -95,13 +95,13 @@ public class HitCollider : MonoBehaviour
 			damageData.HardnessType = this.HardnessType;
 			// Example: base 10, Half resistance 0.5, both multipliers 1, weak point 1.4 gives 7.
 			// Absorb makes damage negative.
-			float num = (float)damageData.BaseDamage * this.GetMultiplierForDamageType(damageData.DamageType);
-			num = num * this.DamageMultiplier * damageData.DamageMultiplier;
+			float damage = (float)damageData.BaseDamage * this.GetMultiplierForDamageType(damageData.DamageType);
+			damage = damage * this.DamageMultiplier * damageData.DamageMultiplier;
 			if (this.IsWeakPoint)
 			{
-				num *= 1.4f;
+				damage *= 1.4f;
 			}
-			int num2 = Mathf.RoundToInt(num);
+			int num2 = Mathf.RoundToInt(damage);
 			damageData.FinalDamage = num2;
 			// A hit counts as blocked if the parent blocks, the attack level is below
 			// DefenceLevel, or the attack type is not in the vulnerability list when that list is

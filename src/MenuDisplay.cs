@@ -54,12 +54,12 @@ public class MenuDisplay : MenuBase
 	{
 		Resolution[] array = Screen.resolutions;
 		Resolutions = new List<Vector2Int>();
-		int num = 640;
-		int num2 = 0;
+		int minWidth = 640;
+		int minHeight = 0;
 		Resolution[] array2 = array;
 		foreach (Resolution resolution in array2)
 		{
-			if (resolution.width >= num && resolution.height >= num2)
+			if (resolution.width >= minWidth && resolution.height >= minHeight)
 			{
 				Vector2Int vector2Int = new Vector2Int(resolution.width, resolution.height);
 				// Screen.resolutions can list the same size more than once at different refresh
@@ -78,38 +78,38 @@ public class MenuDisplay : MenuBase
 		// Recorded before the options are built so the resolution arrow can start on the size the
 		// window has now.
 		StaticGameData.Resolution = new Vector2Int(Screen.width, Screen.height);
-		float num = 500f;
+		float panelWidth = 500f;
 		switch (CurrentGameData.LanguageCurrent)
 		{
 		case LanguageType.French:
-			num = 540f;
+			panelWidth = 540f;
 			break;
 		case LanguageType.Portuguese:
-			num = 560f;
+			panelWidth = 560f;
 			break;
 		case LanguageType.German:
-			num = 555f;
+			panelWidth = 555f;
 			break;
 		case LanguageType.Spanish:
 		case LanguageType.Italian:
-			num = 515f;
+			panelWidth = 515f;
 			break;
 		case LanguageType.Russian:
-			num = 560f;
+			panelWidth = 560f;
 			break;
 		case LanguageType.Ukrainian:
-			num = 580f;
+			panelWidth = 580f;
 			break;
 		}
 		// The panel width depends on the language, because longer translated labels need more
 		// room; 500 is the default.
-		base.BasePanel = CreateMenuPanel(UISystem.transform, Vector2.zero, AnchorMiddle, becomeActive: true, BackButtonPressed, num);
+		base.BasePanel = CreateMenuPanel(UISystem.transform, Vector2.zero, AnchorMiddle, becomeActive: true, BackButtonPressed, panelWidth);
 		base.BasePanel.AddTitleToPanel("OP_Display", has2Lines: false, 485f);
 		float d = 140f;
 		if (Stage.ReleaseModeData.CanChangeFullScreen)
 		{
 			float width = 110f;
-			float num2 = 0f;
+			float arrowTextOffsetX = 0f;
 			switch (CurrentGameData.LanguageCurrent)
 			{
 			case LanguageType.Japanese:
@@ -119,13 +119,13 @@ public class MenuDisplay : MenuBase
 				break;
 			case LanguageType.Russian:
 			case LanguageType.Ukrainian:
-				num2 = 30f;
+				arrowTextOffsetX = 30f;
 				width = 157f;
 				break;
 			}
 			FullScreenOption = CreateMenuOption("OP_FullScreen", base.BasePanel.transform, Vector2.zero, null);
 			FullScreenOption.ConvertToArrowOption(width, shiftBelowOption: true, canBePushed: false, null, arrowsCanWrapAround: true, 0f);
-			FullScreenOption.ArrowText.SetPosition(new Vector2(d + num2, FullScreenOption.ArrowText.Position.y));
+			FullScreenOption.ArrowText.SetPosition(new Vector2(d + arrowTextOffsetX, FullScreenOption.ArrowText.Position.y));
 			FullScreenOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_Off"), FontSizeType.Normal, ChangeFullScreen));
 			FullScreenOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_FullScreenWindow"), FontSizeType.Normal, ChangeFullScreen));
 			FullScreenOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_FullScreenExclusive"), FontSizeType.Normal, ChangeFullScreen));
@@ -169,20 +169,20 @@ public class MenuDisplay : MenuBase
 		if (Stage.ReleaseModeData.CanChangeFrameRate)
 		{
 			base.BasePanel.AddOptionSpacing(0.7f);
-			float width2 = 45f;
+			float arrowSpacing = 45f;
 			bool assignFullWidth = false;
-			float num3 = 180f;
+			float arrowOffsetX = 180f;
 			switch (CurrentGameData.LanguageCurrent)
 			{
 			case LanguageType.French:
-				width2 = 75f;
+				arrowSpacing = 75f;
 				break;
 			case LanguageType.Spanish:
 				assignFullWidth = true;
 				break;
 			case LanguageType.Russian:
 			case LanguageType.Ukrainian:
-				width2 = 55f;
+				arrowSpacing = 55f;
 				assignFullWidth = true;
 				break;
 			case LanguageType.Polish:
@@ -191,15 +191,15 @@ public class MenuDisplay : MenuBase
 			case LanguageType.Portuguese:
 			case LanguageType.BrazilianPortuguese:
 				assignFullWidth = true;
-				width2 = 75f;
+				arrowSpacing = 75f;
 				break;
 			}
 			if (assignFullWidth)
 			{
-				num3 = 0f;
+				arrowOffsetX = 0f;
 			}
 			VSyncOption = CreateMenuOption("OP_VSync", base.BasePanel.transform, Vector2.zero, null);
-			VSyncOption.ConvertToArrowOption(width2, assignFullWidth, canBePushed: false, null, arrowsCanWrapAround: true, num3);
+			VSyncOption.ConvertToArrowOption(arrowSpacing, assignFullWidth, canBePushed: false, null, arrowsCanWrapAround: true, arrowOffsetX);
 			VSyncOption.name = "V Sync Option";
 			VSyncOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_On"), FontSizeType.Normal, SetVSync));
 			VSyncOption.AddArrowOption(new InnerOptionData(XMLReader.GetText("OP_Off"), FontSizeType.Normal, SetVSync));
@@ -246,22 +246,22 @@ public class MenuDisplay : MenuBase
 	/// </summary>
 	private void RefreshFullScreenOption(bool forced)
 	{
-		int num = 0;
+		int modeIndex = 0;
 		switch (Screen.fullScreenMode)
 		{
 		case FullScreenMode.Windowed:
-			num = 0;
+			modeIndex = 0;
 			break;
 		case FullScreenMode.FullScreenWindow:
-			num = 1;
+			modeIndex = 1;
 			break;
 		case FullScreenMode.ExclusiveFullScreen:
-			num = 2;
+			modeIndex = 2;
 			break;
 		}
-		if (num != FullScreenOption.ArrowCurrent || forced)
+		if (modeIndex != FullScreenOption.ArrowCurrent || forced)
 		{
-			FullScreenOption.SetOptionArrowCurrent(num, performFunction: false);
+			FullScreenOption.SetOptionArrowCurrent(modeIndex, performFunction: false);
 		}
 	}
 
@@ -394,10 +394,10 @@ public class MenuDisplay : MenuBase
 		WaitingForConfirmationCountDownText = UISystem.CreateText("", ConfirmResolutionPanel.transform, Vector2.zero, AnchorTop, TextColourType.Red);
 		ConfirmResolutionPanel.AddTextToPanel(WaitingForConfirmationCountDownText, -35f);
 		ConfirmResolutionPanel.AddOptionSpacing();
-		MenuOption o = CreateMenuOption("OP_Yes", ConfirmResolutionPanel.transform, Vector2.zero, NewResolutionSelected);
-		ConfirmResolutionPanel.AddMenuOptionToPanelAsList(o);
-		MenuOption o2 = CreateMenuOption("OP_No", ConfirmResolutionPanel.transform, Vector2.zero, NewResolutionCancelled);
-		ConfirmResolutionPanel.AddMenuOptionToPanelAsList(o2);
+		MenuOption yesOption = CreateMenuOption("OP_Yes", ConfirmResolutionPanel.transform, Vector2.zero, NewResolutionSelected);
+		ConfirmResolutionPanel.AddMenuOptionToPanelAsList(yesOption);
+		MenuOption noOption = CreateMenuOption("OP_No", ConfirmResolutionPanel.transform, Vector2.zero, NewResolutionCancelled);
+		ConfirmResolutionPanel.AddMenuOptionToPanelAsList(noOption);
 		ConfirmResolutionPanel.Open();
 		StartCoroutine("RoutineResolutionCountDown");
 	}

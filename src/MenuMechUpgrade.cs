@@ -37,12 +37,12 @@ public class MenuMechUpgrade : MenuBase
 		UIElement uiElement = this.UISystem.CreateInvisiblePanel(this.UISystem.transform, new Vector2(0f, 200f), this.AnchorMiddle);
 		Vector2 textPosition = new Vector2(0f, 0f);
 		this.SoundPlayer.PlayUISound(this.SoundPlayer.CommonSounds.UIStageComplete);
-		UIText uitext = this.UISystem.CreateText("MECH_UPGRADE_Results", uiElement.transform, textPosition, this.AnchorMiddle, TextColourType.Orange);
-		uitext.TextMesh.fontStyle = TMPro.FontStyles.SmallCaps;
-		uitext.SetFontSize(FontSizeType.Huge);
-		uitext.FadeIn(TransitionTime, false);
-		uitext.Grow(new Vector2(3f, 1.5f), new Vector2(1f, 1f), TransitionTime, EaseType.EaseInSine, false, null);
-		addedUIText[0] = uitext;
+		UIText resultsText = this.UISystem.CreateText("MECH_UPGRADE_Results", uiElement.transform, textPosition, this.AnchorMiddle, TextColourType.Orange);
+		resultsText.TextMesh.fontStyle = TMPro.FontStyles.SmallCaps;
+		resultsText.SetFontSize(FontSizeType.Huge);
+		resultsText.FadeIn(TransitionTime, false);
+		resultsText.Grow(new Vector2(3f, 1.5f), new Vector2(1f, 1f), TransitionTime, EaseType.EaseInSine, false, null);
+		addedUIText[0] = resultsText;
 		yield return new WaitForSeconds(0.8f);
 		// Upgrade lines start 110 below the title and step down 50 each.
 		textPosition -= new Vector2(0f, 110f);
@@ -55,15 +55,15 @@ public class MenuMechUpgrade : MenuBase
 		int i = 0;
 		while (i < upgrades.Length)
 		{
-			UIText uitext2 = this.UISystem.CreateText(null, uiElement.transform, new Vector2(-280f, textPosition.y), this.AnchorMiddle, TextColourType.White);
-			uitext2.TextMesh.text = "- " + this.XMLReader.GetText(upgrades[i]);
-			uitext2.TextMesh.alignment = TMPro.TextAlignmentOptions.MidlineLeft;
-			uitext2.SetFontSize(FontSizeType.Normal);
-			uitext2.FadeIn(speed, false);
-			uitext2.EntryDir = Vector2.right;
-			uitext2.Enter(speed, 600f);
+			UIText upgradeText = this.UISystem.CreateText(null, uiElement.transform, new Vector2(-280f, textPosition.y), this.AnchorMiddle, TextColourType.White);
+			upgradeText.TextMesh.text = "- " + this.XMLReader.GetText(upgrades[i]);
+			upgradeText.TextMesh.alignment = TMPro.TextAlignmentOptions.MidlineLeft;
+			upgradeText.SetFontSize(FontSizeType.Normal);
+			upgradeText.FadeIn(speed, false);
+			upgradeText.EntryDir = Vector2.right;
+			upgradeText.Enter(speed, 600f);
 			this.SoundPlayer.PlayUISound(this.SoundPlayer.CommonSounds.UIMoveSound2);
-			addedUIText[i + 1] = uitext2;
+			addedUIText[i + 1] = upgradeText;
 			yield return new WaitForSeconds(0.16f);
 			textPosition -= new Vector2(0f, 50f);
 			int num = i;
@@ -82,9 +82,9 @@ public class MenuMechUpgrade : MenuBase
 		yield return new WaitForSeconds(0.075f);
 		this.BasePanel.Close();
 		float fadeTime = 0.4f;
-		foreach (UIText uitext3 in addedUIText)
+		foreach (UIText text in addedUIText)
 		{
-			uitext3.FadeOut(fadeTime, true, false);
+			text.FadeOut(fadeTime, true, false);
 		}
 		this.UISystem.RemoveMenuBackground();
 		yield return new WaitForSeconds(0.4f);

@@ -103,24 +103,24 @@ public class SaveSlotPanel
 				{
 					this.PanelOption.SelectedFunctionInt = new FunctionInt(this.MenuNewGame.ContinueGamePressed);
 				}
-				UIText uitext = this.UISystem.CreateText(Constants.Scenes.GetTextCodeForStage(gameData.StageType), this.PanelOption.transform, new Vector2(-175f, 15f), anchor, TextColourType.Red);
-				uitext.TextMesh.alignment = TMPro.TextAlignmentOptions.MidlineLeft;
-				uitext.SetColour(TextColourType.White, true);
+				UIText stageNameText = this.UISystem.CreateText(Constants.Scenes.GetTextCodeForStage(gameData.StageType), this.PanelOption.transform, new Vector2(-175f, 15f), anchor, TextColourType.Red);
+				stageNameText.TextMesh.alignment = TMPro.TextAlignmentOptions.MidlineLeft;
+				stageNameText.SetColour(TextColourType.White, true);
 				// Smaller font for languages whose stage names run longer.
 				switch (this.UISystem.Stage.CurrentGameData.LanguageCurrent)
 				{
 				case LanguageType.Russian:
 				case LanguageType.Ukrainian:
-					uitext.SetFontSize(FontSizeType.Small);
+					stageNameText.SetFontSize(FontSizeType.Small);
 					break;
 				case LanguageType.Italian:
 				case LanguageType.Polish:
 				case LanguageType.Portuguese:
 				case LanguageType.BrazilianPortuguese:
-					uitext.SetFontSize(FontSizeType.BetweenSmallAndNormal);
+					stageNameText.SetFontSize(FontSizeType.BetweenSmallAndNormal);
 					break;
 				}
-				this.PanelOption.AddElement(uitext);
+				this.PanelOption.AddElement(stageNameText);
 				// A save already past its first run continues as new game plus, overriding the
 				// plain continue action.
 				if (gameData.NewGameCurrent > 0)
@@ -136,10 +136,10 @@ public class SaveSlotPanel
 				uitime.InitiateUITime(TextColourType.White, TimeDisplayAlignment.Right);
 				uitime.SetTime(gameData.TimeSeconds);
 				this.PanelOption.AddElement(uitime);
-				UIText uitext2 = this.UISystem.CreateText("", this.PanelOption.transform, new Vector2(textPosition.x - 140f, textPosition.y), anchor, TextColourType.Orange);
-				uitext2.TextMesh.text = xmlreader.GetText("LABEL_Time") + ":";
-				uitext2.TextMesh.alignment = TMPro.TextAlignmentOptions.MidlineRight;
-				this.PanelOption.AddElement(uitext2);
+				UIText timeLabelText = this.UISystem.CreateText("", this.PanelOption.transform, new Vector2(textPosition.x - 140f, textPosition.y), anchor, TextColourType.Orange);
+				timeLabelText.TextMesh.text = xmlreader.GetText("LABEL_Time") + ":";
+				timeLabelText.TextMesh.alignment = TMPro.TextAlignmentOptions.MidlineRight;
+				this.PanelOption.AddElement(timeLabelText);
 			}
 			else
 			{
@@ -148,12 +148,12 @@ public class SaveSlotPanel
 				{
 					this.PanelOption.SelectedFunctionInt = new FunctionInt(this.MenuNewGame.NewGamePlusPressed);
 				}
-				UIText uitext3 = this.UISystem.CreateText(null, this.PanelOption.transform, new Vector2(0f, 10f), anchor, TextColourType.Red);
-				string text = "~ " + xmlreader.GetText("LABEL_GameClear") + " ~";
-				uitext3.TextMesh.text = text;
-				uitext3.TextMesh.fontStyle = TMPro.FontStyles.UpperCase;
-				uitext3.SetColour(TextColourType.White, true);
-				this.PanelOption.AddElement(uitext3);
+				UIText gameClearText = this.UISystem.CreateText(null, this.PanelOption.transform, new Vector2(0f, 10f), anchor, TextColourType.Red);
+				string gameClearStr = "~ " + xmlreader.GetText("LABEL_GameClear") + " ~";
+				gameClearText.TextMesh.text = gameClearStr;
+				gameClearText.TextMesh.fontStyle = TMPro.FontStyles.UpperCase;
+				gameClearText.SetColour(TextColourType.White, true);
+				this.PanelOption.AddElement(gameClearText);
 				showNewGamePlus = true;
 				this.GameComplete = true;
 			}
@@ -172,13 +172,13 @@ public class SaveSlotPanel
 					alignment = TMPro.TextAlignmentOptions.MidlineLeft;
 				}
 				// Journey count is one-based: NewGameCurrent 0 shows Journey 1, 2 shows Journey 3.
-				string text2 = xmlreader.GetText("LABEL_Journey") + " " + (gameData.NewGameCurrent + 1).ToString();
-				UIText uitext4 = this.UISystem.CreateText(null, this.PanelOption.transform, textPosition2, anchor, TextColourType.Red);
-				uitext4.TextMesh.alignment = alignment;
-				uitext4.TextMesh.text = text2;
-				uitext4.SetFontSize(FontSizeType.Small);
-				uitext4.SetColour(TextColourType.Red, true);
-				this.PanelOption.AddElement(uitext4);
+				string journeyStr = xmlreader.GetText("LABEL_Journey") + " " + (gameData.NewGameCurrent + 1).ToString();
+				UIText journeyText = this.UISystem.CreateText(null, this.PanelOption.transform, textPosition2, anchor, TextColourType.Red);
+				journeyText.TextMesh.alignment = alignment;
+				journeyText.TextMesh.text = journeyStr;
+				journeyText.SetFontSize(FontSizeType.Small);
+				journeyText.SetColour(TextColourType.Red, true);
+				this.PanelOption.AddElement(journeyText);
 				// Returns here only to skip the empty-slot branch below.
 				return;
 			}
@@ -190,12 +190,12 @@ public class SaveSlotPanel
 			{
 				this.PanelOption.SelectedFunctionInt = new FunctionInt(this.MenuNewGame.NewGamePressed);
 			}
-			UIText uitext5 = this.UISystem.CreateText(null, this.PanelOption.transform, Vector2.zero, anchor, TextColourType.Red);
-			string text3 = "~ " + xmlreader.GetText("LABEL_NewGame") + " ~";
-			uitext5.TextMesh.text = text3;
-			uitext5.TextMesh.fontStyle = TMPro.FontStyles.UpperCase;
-			uitext5.SetColour(TextColourType.White, true);
-			this.PanelOption.AddElement(uitext5);
+			UIText newGameText = this.UISystem.CreateText(null, this.PanelOption.transform, Vector2.zero, anchor, TextColourType.Red);
+			string newGameStr = "~ " + xmlreader.GetText("LABEL_NewGame") + " ~";
+			newGameText.TextMesh.text = newGameStr;
+			newGameText.TextMesh.fontStyle = TMPro.FontStyles.UpperCase;
+			newGameText.SetColour(TextColourType.White, true);
+			this.PanelOption.AddElement(newGameText);
 		}
 	}
 

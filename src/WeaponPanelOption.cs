@@ -38,9 +38,9 @@ public class WeaponPanelOption
 		MenuBase = menuBase;
 		BasePosition = pos;
 		Vector2 anchor = new Vector2(0.5f, 0.5f);
-		float num = 0f;
+		float textX = 0f;
 		PanelOption = menuBase.CreatePanelOption("", parentPanel.transform, Vector2.zero, new Vector2(300f, 170f), pressedFunction);
-		PanelOption.Text.SetPosition(new Vector2(num, -30f));
+		PanelOption.Text.SetPosition(new Vector2(textX, -30f));
 		PanelOption.Text.TextMesh.alignment = TextAlignmentOptions.Midline;
 		switch (menuBase.UISystem.Stage.CurrentGameData.LanguageCurrent)
 		{
@@ -51,7 +51,7 @@ public class WeaponPanelOption
 			PanelOption.Text.SetFontSize(FontSizeType.BetweenSmallAndNormal);
 			break;
 		}
-		HeaderText = UISystem.CreateText("", PanelOption.transform, new Vector2(num, 97f), anchor, TextColourType.Red);
+		HeaderText = UISystem.CreateText("", PanelOption.transform, new Vector2(textX, 97f), anchor, TextColourType.Red);
 		HeaderText.SetFontSize(FontSizeType.Small);
 		HeaderText.TextMesh.fontStyle = FontStyles.UpperCase;
 		PanelOption.AddElement(HeaderText);
@@ -65,20 +65,20 @@ public class WeaponPanelOption
 		PanelOption.SetPosition(pos);
 		// Moved last so the name text draws over the weapon image and the glow.
 		PanelOption.Text.transform.SetAsLastSibling();
-		float num2 = -58f;
-		UIText uIText = UISystem.CreateText("LABEL_Rank", PanelOption.transform, new Vector2(-32f, num2), anchor, TextColourType.Red);
+		float rankY = -58f;
+		UIText uIText = UISystem.CreateText("LABEL_Rank", PanelOption.transform, new Vector2(-32f, rankY), anchor, TextColourType.Red);
 		uIText.TextMesh.alignment = TextAlignmentOptions.MidlineRight;
 		uIText.SetFontSize(FontSizeType.Small);
 		RankIconList = new List<RankIcon>();
 		// One icon for each level from 0 to MaxUpgradeLevel. Example: MaxUpgradeLevel 4 gives 5
 		// icons 20 apart, with the first at 55 - 80 = -25 and the last at 55.
-		int num3 = CurrentGameData.MaxUpgradeLevel + 1;
-		float num4 = 20f;
-		float num5 = (float)num3 * num4 * -1f + num4;
-		for (int i = 0; i < num3; i++)
+		int rankIconTotal = CurrentGameData.MaxUpgradeLevel + 1;
+		float rankIconSpacing = 20f;
+		float rankIconStartX = (float)rankIconTotal * rankIconSpacing * -1f + rankIconSpacing;
+		for (int i = 0; i < rankIconTotal; i++)
 		{
-			Vector2 position2 = new Vector2(55f + num5 + (float)i * num4, num2);
-			RankIcon component = UISystem.CreateUIElement(UISystem.Stage.ReferenceHolder.RankIconObj, PanelOption.transform, position2, anchor).GetComponent<RankIcon>();
+			Vector2 rankIconPos = new Vector2(55f + rankIconStartX + (float)i * rankIconSpacing, rankY);
+			RankIcon component = UISystem.CreateUIElement(UISystem.Stage.ReferenceHolder.RankIconObj, PanelOption.transform, rankIconPos, anchor).GetComponent<RankIcon>();
 			RankIconList.Add(component);
 		}
 	}
