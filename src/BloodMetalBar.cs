@@ -22,7 +22,7 @@ public class BloodMetalBar : ProgressBar
             // Keeps only the last two digits' worth of progress, so each 100 fills the bar once.
             // For example, 12345 becomes 2345, then 345, then 45, giving a fill of 0.45. Exact
             // multiples such as 200 stop at 100 and show full.
-            float fillAmount = (float)value;
+            float fillAmount = value;
 
             while(fillAmount > 10000)
             {

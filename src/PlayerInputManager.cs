@@ -75,7 +75,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButtonDown(
-                (int)Constants.Input.ActionId.Checkpoint);
+                Constants.Input.ActionId.Checkpoint);
         }
     }
 
@@ -84,7 +84,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButtonDown(
-                (int)Constants.Input.ActionId.Pause);
+                Constants.Input.ActionId.Pause);
         }
     }
 
@@ -93,7 +93,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButtonDown(
-                (int)Constants.Input.ActionId.Confirm);
+                Constants.Input.ActionId.Confirm);
         }
     }
 
@@ -102,7 +102,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButton(
-                (int)Constants.Input.ActionId.Confirm);
+                Constants.Input.ActionId.Confirm);
         }
     }
 
@@ -128,7 +128,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButtonDown(
-                (int)Constants.Input.ActionId.Cancel);
+                Constants.Input.ActionId.Cancel);
         }
     }
 
@@ -137,7 +137,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButton(
-                (int)Constants.Input.ActionId.Cancel);
+                Constants.Input.ActionId.Cancel);
         }
     }
 
@@ -146,7 +146,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButtonDown(
-                (int)Constants.Input.ActionId.Boost);
+                Constants.Input.ActionId.Boost);
         }
     }
 
@@ -155,7 +155,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButton(
-                (int)Constants.Input.ActionId.Boost);
+                Constants.Input.ActionId.Boost);
         }
     }
 
@@ -164,7 +164,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButtonDown(
-                (int)Constants.Input.ActionId.Destroyer);
+                Constants.Input.ActionId.Destroyer);
         }
     }
 
@@ -173,7 +173,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButtonDown(
-                (int)Constants.Input.ActionId.Melee);
+                Constants.Input.ActionId.Melee);
         }
     }
 
@@ -182,7 +182,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButtonDown(
-                (int)Constants.Input.ActionId.Auxiliary);
+                Constants.Input.ActionId.Auxiliary);
         }
     }
 
@@ -191,7 +191,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButton(
-                (int)Constants.Input.ActionId.Auxiliary);
+                Constants.Input.ActionId.Auxiliary);
         }
     }
 
@@ -200,7 +200,7 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
         get
         {
             return RewiredPlayer.GetButtonDown(
-                (int)Constants.Input.ActionId.Turn);
+                Constants.Input.ActionId.Turn);
         }
     }
 
@@ -242,13 +242,13 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
     public float GetAxisX()
     {
         return RewiredPlayer.GetAxis(
-            (int)Constants.Input.ActionId.MoveHorizontal);
+            Constants.Input.ActionId.MoveHorizontal);
     }
 
     public float GetAxisY()
     {
         return RewiredPlayer.GetAxis(
-            (int)Constants.Input.ActionId.MoveVertical);
+            Constants.Input.ActionId.MoveVertical);
     }
 
     public bool GamepadConnected
@@ -360,10 +360,10 @@ public class PlayerInputManager : UnityEngine.MonoBehaviour
     private string GetKeyboardDirectionalStrInternal(bool leftAndRightOnly = false)
     {
         List<ActionElementMap> keyboardArrowsHorizontal = new List<ActionElementMap>();
-        RewiredPlayer.controllers.maps.GetElementMapsWithAction(ControllerType.Keyboard, (int)Constants.Input.ActionId.MoveHorizontal, true, keyboardArrowsHorizontal);
+        RewiredPlayer.controllers.maps.GetElementMapsWithAction(ControllerType.Keyboard, Constants.Input.ActionId.MoveHorizontal, true, keyboardArrowsHorizontal);
 
         List<ActionElementMap> keyboardArrowsVertical = new List<ActionElementMap>();
-        RewiredPlayer.controllers.maps.GetElementMapsWithAction(ControllerType.Keyboard, (int)Constants.Input.ActionId.MoveVertical, true, keyboardArrowsVertical);
+        RewiredPlayer.controllers.maps.GetElementMapsWithAction(ControllerType.Keyboard, Constants.Input.ActionId.MoveVertical, true, keyboardArrowsVertical);
 
         List<ActionElementMap> mergedElementMaps = new List<ActionElementMap>();
 

@@ -86,7 +86,7 @@ public class TutorialStage : RunnerStage
         //------------------------
         // Fire Destroyer
         //------------------------
-        str = XMLReader.GetText("TUT_FireDestroyer") + ":\n" + XMLReader.GetText("INPUT_HOLD") + " " + InputManager.GetStrForInputOnActiveController((int)Constants.Input.ActionId.Destroyer, out spriteAsset);
+        str = XMLReader.GetText("TUT_FireDestroyer") + ":\n" + XMLReader.GetText("INPUT_HOLD") + " " + InputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Destroyer, out spriteAsset);
         TutorialTextSet destroyerText = UISystem.CreateTutorialText(
                 str,
                 InputTextPos,
@@ -174,7 +174,7 @@ public class TutorialStage : RunnerStage
         //-------------------------------------
         // Enemy Takes Energy, Drop Melee Info
         //-------------------------------------
-        str = XMLReader.GetText("TUT_MeleeAttack") + ":\n" + InputManager.GetStrForInputOnActiveController((int)Constants.Input.ActionId.Melee, out spriteAsset);
+        str = XMLReader.GetText("TUT_MeleeAttack") + ":\n" + InputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Melee, out spriteAsset);
         TutorialTextSet meleeSwingText = UISystem.CreateTutorialText(
                 str,
                 InputTextPos,
@@ -299,7 +299,7 @@ public class TutorialStage : RunnerStage
         string str = "<smallcaps>" + XMLReader.GetText("AUX_HomingSwords") + "</smallcaps>:\n" +
                          XMLReader.GetText("TUT_HomingAttack_0") + ": " +
                          XMLReader.GetText("INPUT_HOLD") + " " +
-                         InputManager.GetStrForInputOnActiveController((int)Constants.Input.ActionId.Auxiliary, out spriteAsset) + "\n" +
+                         InputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Auxiliary, out spriteAsset) + "\n" +
                          XMLReader.GetText("TUT_HomingAttack_1");
         TutorialTextSet homingAttackText = UISystem.CreateTutorialText(
                 str,
@@ -394,7 +394,7 @@ public class TutorialStage : RunnerStage
         //------------------------
         // Boost Attack
         //------------------------
-        string str = XMLReader.GetText("TUT_Boost") + ":\n" + XMLReader.GetText("INPUT_HOLD") + " " + InputManager.GetStrForInputOnActiveController((int)Constants.Input.ActionId.Boost, out spriteAsset);
+        string str = XMLReader.GetText("TUT_Boost") + ":\n" + XMLReader.GetText("INPUT_HOLD") + " " + InputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Boost, out spriteAsset);
         TutorialTextSet boostInputText = UISystem.CreateTutorialText(
                 str,
                 InputTextPos,
@@ -605,7 +605,7 @@ public class TutorialStage : RunnerStage
         if (manualMode)
         {
             TMP_SpriteAsset spriteAsset = null;
-            string str = InputManager.GetStrForInputOnActiveController((int)Constants.Input.ActionId.Turn, out spriteAsset) + ": " +
+            string str = InputManager.GetStrForInputOnActiveController(Constants.Input.ActionId.Turn, out spriteAsset) + ": " +
                                 XMLReader.GetText("ACTION_TURN");
             turnInputText = UISystem.CreateTutorialText(
                     str,
