@@ -329,8 +329,7 @@ public class CurrentGameData : MonoBehaviour
 			int num = 0;
 			// Counts only secrets whose AreaID belongs to the current stage's secret areas, out of
 			// the campaign-wide list.
-			AreaTriggerBase[] secretAreaArray = RunnerStage.SecretAreaArray;
-			foreach (AreaTriggerBase areaTriggerBase in secretAreaArray)
+			foreach (AreaTriggerBase areaTriggerBase in RunnerStage.SecretAreaArray)
 			{
 				if (SecretsDiscovered.Contains(areaTriggerBase.AreaID))
 				{
@@ -398,8 +397,7 @@ public class CurrentGameData : MonoBehaviour
 
 	public bool ModuleIsEquipped(ModuleType type)
 	{
-		ModuleType[] equippedModules = EquippedModules;
-		foreach (ModuleType moduleType in equippedModules)
+		foreach (ModuleType moduleType in EquippedModules)
 		{
 			if (moduleType == type)
 			{
@@ -869,8 +867,7 @@ public class CurrentGameData : MonoBehaviour
 		get
 		{
 			int num = 0;
-			bool[] soulEaterPiecesFoundArray = SoulEaterPiecesFoundArray;
-			foreach (bool flag in soulEaterPiecesFoundArray)
+			foreach (bool flag in SoulEaterPiecesFoundArray)
 			{
 				if (flag)
 				{

@@ -108,20 +108,17 @@ public class GameSaver : MonoBehaviour
 			}
 			case SaveType.Settings:
 			{
-				SettingsData obj = CreateSettingsData();
-				binaryFormatter.Serialize(fileStream, obj);
+				binaryFormatter.Serialize(fileStream, CreateSettingsData());
 				break;
 			}
 			case SaveType.OverallProgress:
 			{
-				OverallProgressData obj2 = CreateOverallProgressData();
-				binaryFormatter.Serialize(fileStream, obj2);
+				binaryFormatter.Serialize(fileStream, CreateOverallProgressData());
 				break;
 			}
 			case SaveType.Controls:
 			{
-				ControlsData obj3 = SaveAllMaps();
-				binaryFormatter.Serialize(fileStream, obj3);
+				binaryFormatter.Serialize(fileStream, SaveAllMaps());
 				break;
 			}
 			}

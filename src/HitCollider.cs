@@ -101,8 +101,7 @@ public class HitCollider : MonoBehaviour
 			{
 				damage *= 1.4f;
 			}
-			int num2 = Mathf.RoundToInt(damage);
-			damageData.FinalDamage = num2;
+			damageData.FinalDamage = Mathf.RoundToInt(damage);
 			// A hit counts as blocked if the parent blocks, the attack level is below
 			// DefenceLevel, or the attack type is not in the vulnerability list when that list is
 			// in use.

@@ -56,8 +56,7 @@ public class MenuDisplay : MenuBase
 		Resolutions = new List<Vector2Int>();
 		int minWidth = 640;
 		int minHeight = 0;
-		Resolution[] array2 = array;
-		foreach (Resolution resolution in array2)
+		foreach (Resolution resolution in array)
 		{
 			if (resolution.width >= minWidth && resolution.height >= minHeight)
 			{

@@ -66,8 +66,7 @@ public class MenuMechUpgrade : MenuBase
 			addedUIText[i + 1] = upgradeText;
 			yield return new WaitForSeconds(0.16f);
 			textPosition -= new Vector2(0f, 50f);
-			int num = i;
-			i = num + 1;
+			i++;
 		}
 		textPosition -= new Vector2(0f, 70f);
 		yield return new WaitForSeconds(1.4f);
