@@ -479,7 +479,7 @@ public class MenuPause : MenuBase
 		else
 		{
 			// Ending.
-			RunnerStage.JumpToScene( 14 );
+			RunnerStage.JumpToScene( Constants.Scenes.FortressCollapse );
 		}
 	}
 
