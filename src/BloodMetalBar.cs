@@ -64,7 +64,7 @@ public class BloodMetalBar : ProgressBar
         BloodMetalCurrent = bloodMetalValue;
 
         // The label is capped at 0..999 to fit three digits, independent of the bar value.
-        int textValue = Mathf.Clamp(CurrentGameData.TrueBloodMetal, 0, 999);
+        int textValue = Mathf.Clamp(CurrentGameData.TrueBloodMetal, 0, Constants.Upgrade.TrueBloodMetalLimit);
 
         BloodMetalText.TextMesh.text = Calculations.GetTripleDigitValue(textValue);
 

@@ -17,7 +17,7 @@ public class BloodShatterSequence : MonoBehaviour
         // The currency is exchanged and saved up front, before any effects play. Each unit becomes
         // 10 Blood Metal, so 3 gives 30.
         currentGameData.BloodOfValfaris -= bovQuantity;
-        currentGameData.GainBloodMetalWithoutThreatIncrease(bovQuantity * 10);
+        currentGameData.GainBloodMetalWithoutThreatIncrease(bovQuantity * Constants.Upgrade.BloodOfValfarisToBloodMetalConversionRate);
 
         runnerStage.GameSaver.SaveGame(SaveType.Game);
 

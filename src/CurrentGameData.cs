@@ -64,8 +64,8 @@ public class CurrentGameData : MonoBehaviour
 			// BloodMetal is stored in hundredths of a whole unit and clamped to 0..999999900, so
 			// negative results become zero. TrueBloodMetal is refreshed here so it always matches,
 			// e.g. 1550 stored gives 15.
-			_BloodMetal = Mathf.Clamp(value, 0, 999999900);
-			TrueBloodMetal = Mathf.FloorToInt((float)_BloodMetal * 0.01f);
+			_BloodMetal = Mathf.Clamp(value, 0, Constants.Upgrade.BloodMetalLimit);
+			TrueBloodMetal = Mathf.FloorToInt((float)_BloodMetal * Constants.Upgrade.BloodMetalFragmentMultiplier);
 			// The HUD is updated only while a stage with a HUD exists, so this setter also works
 			// from menus.
 			if ((bool)RunnerStage && (bool)RunnerStage.PlayerHUD)
@@ -109,7 +109,7 @@ public class CurrentGameData : MonoBehaviour
 	{
 		get
 		{
-			return Mathf.FloorToInt((float)OverallBloodMetal * 0.01f);
+			return Mathf.FloorToInt((float)OverallBloodMetal * Constants.Upgrade.BloodMetalFragmentMultiplier);
 		}
 	}
 
@@ -118,7 +118,7 @@ public class CurrentGameData : MonoBehaviour
 	/// </summary>
 	public int GetTrueBloodMetalFromValue(int bloodMetal)
 	{
-		return Mathf.FloorToInt((float)bloodMetal * 0.01f);
+		return Mathf.FloorToInt((float)bloodMetal * Constants.Upgrade.BloodMetalFragmentMultiplier);
 	}
 
 	public int OrbiterTotal { get; set; }
@@ -166,7 +166,7 @@ public class CurrentGameData : MonoBehaviour
 	/// </summary>
 	public void GainBloodMetalWithoutThreatIncrease(int total = 1)
 	{
-		AddToBloodMetalValue(total * 100, false);
+		AddToBloodMetalValue(total * Constants.Upgrade.BloodMetalFragmentTotal, false);
 	}
 
 	public int TrueBloodMetalGainedCurrentStage
@@ -175,7 +175,7 @@ public class CurrentGameData : MonoBehaviour
 		{
 			// Floors the difference of the raw totals, not the difference of the floored values.
 			// For example, 250 minus 199 gives 0, not 1.
-			return Mathf.FloorToInt((float)(OverallBloodMetal - StartOfStageData.OverallBloodMetal) * 0.01f);
+			return Mathf.FloorToInt((float)(OverallBloodMetal - StartOfStageData.OverallBloodMetal) * Constants.Upgrade.BloodMetalFragmentMultiplier);
 		}
 	}
 
@@ -196,7 +196,7 @@ public class CurrentGameData : MonoBehaviour
 		private set
 		{
 			// Threat is kept within 0..5 whatever value SetThreatLevel receives.
-			_ThreatLevel = Mathf.Clamp(value, 0, 5);
+			_ThreatLevel = Mathf.Clamp(value, 0, Constants.ThreatLevelLimit);
 		}
 	}
 
@@ -278,7 +278,7 @@ public class CurrentGameData : MonoBehaviour
 			_KillCount = value;
 			// The achievement fires only when the count is set to exactly 666. Skipping past it,
 			// for example with +2 from 665, does not trigger it.
-			if (value == 666)
+			if (value == Constants.Achievements.ManyKills)
 			{
 				Persistence.AchievementManager.UnlockAchievement(AchievementType.KILL_666);
 			}
@@ -586,27 +586,27 @@ public class CurrentGameData : MonoBehaviour
 		GameData = new GameData();
 		StartOfStageData = new GameData();
 		SecretsDiscovered = new List<string>();
-		SoulEaterPiecesFoundArray = new bool[3];
+		SoulEaterPiecesFoundArray = new bool[Constants.Upgrade.SoulEaterPieceTotal];
 		ActivatedEventListSoft = new List<string>();
 		ActivatedEventListHard = new List<string>();
 		CollectedItemList = new List<string>();
-		EquippedModules = new ModuleType[3];
+		EquippedModules = new ModuleType[Constants.ModuleLimit];
 		DestroyersFoundOverall = new List<DestroyerType>();
 		MeleesFoundOverall = new List<MeleeType>();
 		AuxiliariesFoundOverall = new List<AuxiliaryType>();
 		ModulesFoundOverall = new List<ModuleType>();
 		UpgradeCostData[] rank1Costs = new UpgradeCostData[1]
 		{
-			new UpgradeCostData(ResourceItemType.BloodMetal, 20)
+			new UpgradeCostData(ResourceItemType.BloodMetal, Constants.Upgrade.BloodMetalsRequired_Rank1)
 		};
 		UpgradeCostData[] rank2Costs = new UpgradeCostData[2]
 		{
-			new UpgradeCostData(ResourceItemType.BloodMetal, 30),
+			new UpgradeCostData(ResourceItemType.BloodMetal, Constants.Upgrade.BloodMetalsRequired_Rank2),
 			new UpgradeCostData(ResourceItemType.BloodOfValfaris, 1)
 		};
 		UpgradeCostData[] rank3Costs = new UpgradeCostData[2]
 		{
-			new UpgradeCostData(ResourceItemType.BloodMetal, 40),
+			new UpgradeCostData(ResourceItemType.BloodMetal, Constants.Upgrade.BloodMetalsRequired_Rank3),
 			new UpgradeCostData(ResourceItemType.BloodOfValfaris, 3)
 		};
 		UpgradeCostData[][] array = new UpgradeCostData[3][] { rank1Costs, rank2Costs, rank3Costs };
@@ -917,13 +917,13 @@ public class CurrentGameData : MonoBehaviour
 		EquippedDestroyer = DestroyerType.Hellwraith;
 		EquippedMelee = MeleeType.Bathoryn;
 		EquippedAuxiliary = AuxiliaryType.HomingSwords;
-		EquippedModules = new ModuleType[3];
+		EquippedModules = new ModuleType[Constants.ModuleLimit];
 		NewGameCurrent = 0;
 		SecretsDiscovered.Clear();
 		TutorialProgress = 0;
 		HasCollectedPowerUp = false;
 		BloodOfValfaris = 0;
-		SoulEaterPiecesFoundArray = new bool[3];
+		SoulEaterPiecesFoundArray = new bool[Constants.Upgrade.SoulEaterPieceTotal];
 		ActivatedEventListHard.Clear();
 		ActivatedEventListSoft.Clear();
 		GameClearStatsList.Clear();

@@ -245,7 +245,7 @@ public class GameSaver : MonoBehaviour
 		gameData.EquippedDestroyer = CurrentGameData.EquippedDestroyer;
 		gameData.EquippedMelee = CurrentGameData.EquippedMelee;
 		gameData.EquippedAuxiliary = CurrentGameData.EquippedAuxiliary;
-		gameData.EquippedModules = new ModuleType[3];
+		gameData.EquippedModules = new ModuleType[Constants.ModuleLimit];
 		for (int i = 0; i < gameData.EquippedModules.Length; i++)
 		{
 			gameData.EquippedModules[i] = CurrentGameData.EquippedModules[i];
@@ -545,7 +545,7 @@ public class GameSaver : MonoBehaviour
 	public bool PullOverallEquipmentFoundFromAllSaveSlots()
 	{
 		bool result = false;
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < Constants.Save.SaveSlotTotal; i++)
 		{
 			GameData gameData = null;
 			if (!CheckGameData(i, out gameData))

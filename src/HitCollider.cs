@@ -99,7 +99,7 @@ public class HitCollider : MonoBehaviour
 			damage = damage * this.DamageMultiplier * damageData.DamageMultiplier;
 			if (this.IsWeakPoint)
 			{
-				damage *= 1.4f;
+				damage *= Constants.Damage.WeakPointDamageMultiplier;
 			}
 			damageData.FinalDamage = Mathf.RoundToInt(damage);
 			// A hit counts as blocked if the parent blocks, the attack level is below

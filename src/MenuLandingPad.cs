@@ -515,7 +515,7 @@ public class MenuLandingPad : MenuBase
                     resourceStr = "ITEM_BloodMetal";
                     // Clamped to 0-999 only for display; the colour test below uses the clamped
                     // value, while HasUpgradeMaterials checks the unclamped amount.
-                    resourceTotal = Mathf.Clamp(CurrentGameData.TrueBloodMetal, 0, 999);
+                    resourceTotal = Mathf.Clamp(CurrentGameData.TrueBloodMetal, 0, Constants.Upgrade.TrueBloodMetalLimit);
                     break;
                 case (ResourceItemType.BloodOfValfaris):
                     resourceStr = "ITEM_BloodOfValfaris";
@@ -1173,7 +1173,7 @@ public class MenuLandingPad : MenuBase
         // The arrow option reports a zero-based index, so index 0 means one unit; each unit yields
         // 10 resources, e.g. index 2 shows 30.
         quantity++;
-        BloodMetalResultTotalText.TextMesh.text = (10 * quantity).ToString();
+        BloodMetalResultTotalText.TextMesh.text = (Constants.Upgrade.BloodOfValfarisToBloodMetalConversionRate * quantity).ToString();
     }
 
     private void CancelBloodShatterSelection()
@@ -1189,7 +1189,7 @@ public class MenuLandingPad : MenuBase
         // giving 10 and 50 resources.
         int bloodOfValfarisQuantity = i + 1;
         BloodOfValfarisQuantity = bloodOfValfarisQuantity;
-        int resultantBloodMetal = bloodOfValfarisQuantity * 10;
+        int resultantBloodMetal = bloodOfValfarisQuantity * Constants.Upgrade.BloodOfValfarisToBloodMetalConversionRate;
         BloodShatterPanel.Close();
         BloodShatterInfoPanel.Exit();
 

@@ -95,7 +95,7 @@ public class MenuModuleOrSpecialItem : MenuBase
 			this.ItemCollectedFunction(true);
 		}
 		// Fires once the third piece is collected.
-		if (this.IsSoulEaterPiece && this.CurrentGameData.GetSoulEaterPieceTotal == 3)
+		if (this.IsSoulEaterPiece && this.CurrentGameData.GetSoulEaterPieceTotal == Constants.Upgrade.SoulEaterPieceTotal)
 		{
 			this.RunnerStage.ReferenceHolder.AllSoulsPiecesFoundEventTrigger.Trigger(this.RunnerStage);
 		}

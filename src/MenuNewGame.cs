@@ -45,7 +45,7 @@ public class MenuNewGame : MenuBase
         var spacing = 110f;
         // Exactly three save slots; SaveSlotList index equals the slot number, which
         // FileErasedConfirm relies on when it indexes by the highlighted option.
-        for (var i = 0; i < 3; i++)
+        for (var i = 0; i < Constants.Save.SaveSlotTotal; i++)
         {
             var saveSlotPanel = new SaveSlotPanel();
             saveSlotPanel.PanelOption = CreatePanelOption(null, BasePanel.transform, pos, Vector2.zero, null);

@@ -314,7 +314,7 @@ public class MenuPause : MenuBase
 		if ( hasAtLeastOnePartOfSoulEater == true )
 		{
 			// The total of 3 pieces is fixed in the text.
-			dataList.Add( new MissionStatData( "STAT_MysteryWeaponParts", CurrentGameData.GetSoulEaterPieceTotal + " / " + 3, false, true ) );
+			dataList.Add( new MissionStatData( "STAT_MysteryWeaponParts", CurrentGameData.GetSoulEaterPieceTotal + " / " + Constants.Upgrade.SoulEaterPieceTotal, false, true ) );
 		}
 		
 		// Setup UI

@@ -67,7 +67,7 @@ public class SoulEaterManager : MonoBehaviour
 
         Vector3 itemCentre = RunnerStage.Player.CentralPoint;
 
-        ItemSoulEaterPiece[] weaponPieceArray = new ItemSoulEaterPiece[3];
+        ItemSoulEaterPiece[] weaponPieceArray = new ItemSoulEaterPiece[Constants.Upgrade.SoulEaterPieceTotal];
         // Each piece gets its index i, which UpdatePosition presumably uses to space the three
         // around the shared angle.
         for (int i = 0; i < 3; i++)

@@ -19,7 +19,7 @@ public class UpgradeSequence : MonoBehaviour
                 case ResourceItemType.BloodMetal:
                     // Costs are in whole units and BloodMetal is kept in hundredths, so 20 takes
                     // 2000. Spending leaves the overall total and the threat level alone.
-                    currentGameData.AddToBloodMetalValue(-cost.Amount * 100, false, false);
+                    currentGameData.AddToBloodMetalValue(-cost.Amount * Constants.Upgrade.BloodMetalFragmentTotal, false, false);
                     break;
                 case ResourceItemType.BloodOfValfaris:
                     currentGameData.BloodOfValfaris -= cost.Amount;
