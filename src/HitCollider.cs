@@ -69,11 +69,11 @@ public class HitCollider : MonoBehaviour
 		{
 			if (!this.BecomesTerrainWhenDisabled)
 			{
-				this.Collider.gameObject.layer = 0;
+				this.Collider.gameObject.layer = Constants.Layers.Default;
 			}
 			else
 			{
-				this.Collider.gameObject.layer = 8;
+				this.Collider.gameObject.layer = Constants.Layers.Terrain;
 			}
 		}
 	}
