@@ -49,13 +49,13 @@ public class ExplosionCollider : MonoBehaviour
 					switch (this.AttackerType)
 					{
 					case AttackerType.Player:
-						this.MeshCollider.gameObject.layer = 9;
+						this.MeshCollider.gameObject.layer = Constants.Layers.PlayerAttack;
 						break;
 					case AttackerType.Enemy:
-						this.MeshCollider.gameObject.layer = 12;
+						this.MeshCollider.gameObject.layer = Constants.Layers.EnemyAttack;
 						break;
 					case AttackerType.Neutral:
-						this.MeshCollider.gameObject.layer = 15;
+						this.MeshCollider.gameObject.layer = Constants.Layers.NeutralAttack;
 						break;
 					}
 				}
@@ -68,13 +68,13 @@ public class ExplosionCollider : MonoBehaviour
 				switch (this.AttackerType)
 				{
 				case AttackerType.Player:
-					this.BoxCollider.gameObject.layer = 9;
+					this.BoxCollider.gameObject.layer = Constants.Layers.PlayerAttack;
 					break;
 				case AttackerType.Enemy:
-					this.BoxCollider.gameObject.layer = 12;
+					this.BoxCollider.gameObject.layer = Constants.Layers.EnemyAttack;
 					break;
 				case AttackerType.Neutral:
-					this.BoxCollider.gameObject.layer = 15;
+					this.BoxCollider.gameObject.layer = Constants.Layers.NeutralAttack;
 					break;
 				}
 			}
@@ -86,13 +86,13 @@ public class ExplosionCollider : MonoBehaviour
 			switch (this.AttackerType)
 			{
 			case AttackerType.Player:
-				this.SphereCollider.gameObject.layer = 9;
+				this.SphereCollider.gameObject.layer = Constants.Layers.PlayerAttack;
 				break;
 			case AttackerType.Enemy:
-				this.SphereCollider.gameObject.layer = 12;
+				this.SphereCollider.gameObject.layer = Constants.Layers.EnemyAttack;
 				break;
 			case AttackerType.Neutral:
-				this.SphereCollider.gameObject.layer = 15;
+				this.SphereCollider.gameObject.layer = Constants.Layers.NeutralAttack;
 				break;
 			}
 		}
@@ -171,19 +171,19 @@ public class ExplosionCollider : MonoBehaviour
 		{
 		case ExplosionColliderShapeType.Sphere:
 			this.SphereCollider.radius = this.RadiusStart;
-			this.SphereCollider.gameObject.layer = 0;
+			this.SphereCollider.gameObject.layer = Constants.Layers.Default;
 			this.SphereCollider.enabled = false;
 			break;
 		case ExplosionColliderShapeType.Box:
 			this.BoxCollider.size = this.BoxSizeStart;
 			this.BoxCollider.center = this.BoxOffsetStart;
-			this.BoxCollider.gameObject.layer = 0;
+			this.BoxCollider.gameObject.layer = Constants.Layers.Default;
 			this.BoxCollider.enabled = false;
 			break;
 		case ExplosionColliderShapeType.Mesh:
 			this.MeshCollider.transform.localScale = this.BoxSizeStart;
 			this.MeshCollider.transform.localPosition = this.BoxOffsetStart;
-			this.MeshCollider.gameObject.layer = 0;
+			this.MeshCollider.gameObject.layer = Constants.Layers.Default;
 			this.MeshCollider.enabled = false;
 			break;
 		}
