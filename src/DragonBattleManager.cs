@@ -156,8 +156,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 		{
 			if (BattleStartHideArray != null)
 			{
-				UnityEngine.GameObject[] battleStartHideArray = BattleStartHideArray;
-				foreach (UnityEngine.GameObject gameObject in battleStartHideArray)
+				foreach (UnityEngine.GameObject gameObject in BattleStartHideArray)
 				{
 					if (gameObject != null)
 					{
@@ -418,8 +417,7 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 	public void StabbedVroll()
 	{
 		UnityEngine.Vector3 localEulerAngles = new UnityEngine.Vector3(-90f, 0f, 0f);
-		PooledPTFX[] bathorynPulsePTFXArray = BathorynPulsePTFXArray;
-		foreach (PooledPTFX pooledPTFX in bathorynPulsePTFXArray)
+		foreach (PooledPTFX pooledPTFX in BathorynPulsePTFXArray)
 		{
 			// The pulse effects are moved onto the sword, so every stab pulse fires from the
 			// blade.

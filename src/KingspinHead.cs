@@ -60,8 +60,7 @@ public class KingspinHead : Character
         // colliders.
         Flamethrower = Instantiate(FlamethrowerObj).GetComponent<Flamethrower>();
         Flamethrower.Initiate(RunnerStage, Turret, AttackerType.Enemy, Parent.IgnoreColliderArray);
-        ChargeUpFX[] chargeUpArray = ChargeUpArray;
-        foreach (ChargeUpFX chargeUpFX in chargeUpArray)
+        foreach (ChargeUpFX chargeUpFX in ChargeUpArray)
         {
             chargeUpFX.BaseInitiate(RunnerStage);
         }
@@ -155,8 +154,7 @@ public class KingspinHead : Character
     protected override void RunDeathAction(DamageData damageData)
     {
         base.RunDeathAction(damageData);
-        ChargeUpFX[] chargeUpArray = ChargeUpArray;
-        foreach (ChargeUpFX chargeUpFX in chargeUpArray)
+        foreach (ChargeUpFX chargeUpFX in ChargeUpArray)
         {
             chargeUpFX.Stop();
         }

@@ -122,8 +122,7 @@ public class MegashipIntro : MonoBehaviour
 		while (timer < 16f)
 		{
 			int index = 0;
-			Transform[] breakableHalfArray = BreakableHalfArray;
-			foreach (Transform half in breakableHalfArray)
+			foreach (Transform half in BreakableHalfArray)
 			{
 				half.Rotate(Vector3.right, rotVel[index] * Time.deltaTime, Space.Self);
 				half.position += vel[index] * Time.deltaTime;
