@@ -195,7 +195,7 @@ public class Herrick : BossMech
   public override void Initiate(RunnerStage runnerStage)
   {
     base.Initiate(runnerStage);
-    this.Sword.Initiate(runnerStage, (Entity) this, (Transform) null);
+    this.Sword.Initiate(runnerStage, this, (Transform) null);
     this.Sword.IsVisible = false;
   }
 
@@ -398,7 +398,7 @@ public class Herrick : BossMech
           case 0:
             // Needs both 0.7 s elapsed and arrival within 0.5 units of the first point before
             // aiming at the player begins.
-            if ((double) timer >= 0.699999988079071 && (double) this.DistanceToTarget < 0.5)
+            if (timer >= 0.699999988079071 && this.DistanceToTarget < 0.5)
             {
               aimType = 1;
               this.SoundPlayer.PlaySound(this.VocalSoundArray[5]);
@@ -409,7 +409,7 @@ public class Herrick : BossMech
             }
             break;
           case 1:
-            if ((double) timer >= (double) shotInterval)
+            if (timer >= shotInterval)
             {
               this.ChargeUp.Play();
               timer = 0.0f;
@@ -418,7 +418,7 @@ public class Herrick : BossMech
             }
             break;
           case 2:
-            if ((double) timer >= 1.60000002384186)
+            if (timer >= 1.60000002384186)
             {
               this.SoundPlayer.PlaySound(this.VocalSoundArray[0]);
               this.PlayAnimForced(Constants.AnimationStates.Fire, 0.05f);
@@ -428,7 +428,7 @@ public class Herrick : BossMech
             }
             break;
           case 3:
-            if ((double) timer >= 0.800000011920929)
+            if (timer >= 0.800000011920929)
             {
               ++movementPointSlot;
               if (movementPointSlot == axisTargetArray.Length)
@@ -468,14 +468,14 @@ public class Herrick : BossMech
       return;
     // Recoil: sets horizontal velocity to 4 on each shot.
     this.Velocity = new Vector3(4f, this.Velocity.y);
-    projectile.Fire(this.RunnerStage.GetFlattenedZPosition(this.TurretPoint, this.PersonalForward), (Vector3) this.RunnerStage.GetFlattenedZDir((Vector2) this.TurretDir, this.PersonalForward), this.PersonalForward, this.Turret, AttackerType.Enemy, 0.0f, true, 1f);
+    projectile.Fire(this.RunnerStage.GetFlattenedZPosition(this.TurretPoint, this.PersonalForward), this.RunnerStage.GetFlattenedZDir((Vector2) this.TurretDir, this.PersonalForward), this.PersonalForward, this.Turret, AttackerType.Enemy, 0.0f, true, 1f);
     // Only live projectiles get tracked, so that RunDeathAction can kill those still in flight.
     if (projectile.IsAlive)
     {
       projectile.EntityUnregisteredFunction = new EntityFunction(this.ProjectileDestroyed);
       projectile.AddMiniHealthBar(MiniHealthBarWidthType.Medium, new Vector3(0.0f, -2f, 0.0f));
       this.RunnerStage.ShakeCamera(0.15f, 0.2f, (string) null);
-      this.SpawnedProjectileList.Add((Entity) projectile);
+      this.SpawnedProjectileList.Add(projectile);
     }
     // The hint to destroy plasma is shown only on the first shot of the fight.
     if (this.HasFiredPlasmaBall)
@@ -523,7 +523,7 @@ public class Herrick : BossMech
         switch (state)
         {
           case 0:
-            if ((double) timer >= 0.5)
+            if (timer >= 0.5)
             {
               timer = 0.0f;
               ++state;
@@ -531,7 +531,7 @@ public class Herrick : BossMech
             }
             break;
           case 1:
-            if ((double) this.DistanceToTarget < 0.5)
+            if (this.DistanceToTarget < 0.5)
             {
               this.HitColliders[0].DamageMultiplier = 1f;
               this.PlayAnim(Constants.AnimationStates.Enemy.Summon, 0.5f);
@@ -550,7 +550,7 @@ public class Herrick : BossMech
             }
             break;
           case 2:
-            if ((double) timer >= 1.79999995231628)
+            if (timer >= 1.79999995231628)
             {
               for (int index = 0; index < this.SummonedSpawnTotal; ++index)
               {
@@ -566,7 +566,7 @@ public class Herrick : BossMech
                     enemyControl.Activate(true, SpawnType.FlyIn);
                     // Summoned guards drop no blood metal.
                     enemyControl.Character.BloodMetalValueCurrent = 0;
-                    this.SpawnedGuardList.Add((Entity) enemyControl.Character);
+                    this.SpawnedGuardList.Add(enemyControl.Character);
                   }
                 }
               }
@@ -576,7 +576,7 @@ public class Herrick : BossMech
             }
             break;
           case 3:
-            if ((double) timer >= 0.600000023841858)
+            if (timer >= 0.600000023841858)
             {
               this.TurnModule.Turn(-1, 0.9f, 0.0f, true, false);
               this.RestoreAnimationState(0.5f);
@@ -588,7 +588,7 @@ public class Herrick : BossMech
           case 4:
             if (this.SpawnedGuardList.Count > 0)
             {
-              if ((double) timer > 2.5)
+              if (timer > 2.5)
               {
                 timer = 0.0f;
                 ++state;
@@ -623,7 +623,7 @@ public class Herrick : BossMech
             this.Position = this.RunnerStage.GetCamConnectedPosition(this.transform.position);
             break;
           case 10:
-            if ((double) timer >= 0.5)
+            if (timer >= 0.5)
             {
               this.RunNextAction();
               ++state;
@@ -735,7 +735,7 @@ public class Herrick : BossMech
     // Throw direction is limited to between 60° and -60°.
     Vector2 throwDir = this.EnemyControl.DirToTargetAxisPositionWithAngleLimit((Vector2) this.AxisPosition, BoomerangAngleLimit, -60f);
     this.Boomerang = UnityEngine.Object.Instantiate<GameObject>(this.BoomerangObj).GetComponent<BoomerangWeapon>();
-    this.Boomerang.BoomerangGo(this.RunnerStage, this.PoleAxeObj, (Entity) this, this.RunnerStage.ObjectPool.PTFXPoolDictionary[this.Sword.PooledImpactPTFX.PooledPTFX], this.PoleAxeTrans.transform.position, 1f, this.FacingDir, (Vector3) throwDir, new Vector2(0.6f, 0.35f), 0.35f, new FunctionReturnBool(this.CaughtAxe));
+    this.Boomerang.BoomerangGo(this.RunnerStage, this.PoleAxeObj, this, this.RunnerStage.ObjectPool.PTFXPoolDictionary[this.Sword.PooledImpactPTFX.PooledPTFX], this.PoleAxeTrans.transform.position, 1f, this.FacingDir, (Vector3) throwDir, new Vector2(0.6f, 0.35f), 0.35f, new FunctionReturnBool(this.CaughtAxe));
   }
 
   /// <summary>

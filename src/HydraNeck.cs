@@ -65,7 +65,7 @@ public class HydraNeck : MonoBehaviour
         neckNode.BasePos = this.transform.position + forward * this.NeckSegmentLength * (float) num1;
         float num2 = circularTime + neckNode.CircularMotionOffset;
         // Wraps the phase into [0,1); the offset plus time can exceed 1.
-        while ((double) num2 >= 1.0)
+        while (num2 >= 1.0)
           --num2;
         // Circle radius is 2 times the node's multiplier, and the phase is turned into degrees.
         Vector2 pointAroundCircle = Calculations.GetPointAroundCircle(2f * neckNode.CircularRadiusMultiplier, num2 * 360f);

@@ -25,7 +25,7 @@ public class HydraTest : Character
   {
     // Motion time loops through [0,1) at 0.3 per second, so a full circle takes about 3.3 s.
     this.CircularMotionTime += this.CircularMotionSpeed * Time.deltaTime;
-    if ((double) this.CircularMotionTime >= 1.0)
+    if (this.CircularMotionTime >= 1.0)
       --this.CircularMotionTime;
     int num = 0;
     foreach (HydraNeck hydraNeck in this.HydraNeckArray)

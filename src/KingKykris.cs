@@ -852,7 +852,7 @@ public class KingKykris : KykrisBase
 			meleeWeapon.ClashInternal();
 		}
 		// A clash pushes the boss 6 units/s backward, away from where it faces.
-		this.FFM.ForceVelocity(this.PersonalRight * (float)(-(float)this.FacingDir) * 6f, 0.15f, 0.6f);
+		this.FFM.ForceVelocity(this.PersonalRight * -(float)this.FacingDir * 6f, 0.15f, 0.6f);
 	}
 
 	public override MeleeWeapon GetMeleeWeaponForSwordLock
