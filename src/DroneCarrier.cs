@@ -107,8 +107,7 @@ public class DroneCarrier : FlyingEnemyAngledAttacker {
 				component.SetRotationSpeeds(0f, 0f);
 				component.SetMovementSpeeds(25f, 6f);
 			}
-			int num = volleySize;
-			volleySize = num - 1;
+			volleySize--;
 			yield return new WaitForSeconds(0.3f);
 		}
 	}
@@ -135,16 +134,14 @@ public class DroneCarrier : FlyingEnemyAngledAttacker {
 					if (counter >= 0.225f) {
 						ReleaseDrone();
 						counter = 0f;
-						int num = state;
-						state = num + 1;
+						state++;
 					}
 					break;
 				case 1:
 					if (counter >= 1f) {
 						PlayAnim(Constants.AnimationStates.Idle, 0.35f);
 						counter = 0f;
-						int num = state;
-						state = num + 1;
+						state++;
 					}
 					break;
 				}

@@ -97,8 +97,7 @@ public class EnemyWolfship : FlyingEnemy {
 							TurretBodyPart.EnableChargeUp(true);
 						}
 						shotTimer = 0f;
-						int num = state;
-						state = num + 1;
+						state++;
 					}
 					break;
 				case 1:
@@ -107,8 +106,7 @@ public class EnemyWolfship : FlyingEnemy {
 							TurretBodyPart.EnableChargeUp(false);
 						}
 						shotTimer = 0f;
-						int num = state;
-						state = num + 1;
+						state++;
 					}
 					break;
 				case 2:
@@ -117,14 +115,12 @@ public class EnemyWolfship : FlyingEnemy {
 							LaserBeam.Stop();
 						}
 						shotTimer = 0f;
-						int num = state;
-						state = num + 1;
+						state++;
 					}
 					break;
 				case 3:
 					if (shotTimer >= 0.35f) {
-						int num = shotCount;
-						shotCount = num - 1;
+						shotCount--;
 						shotTimer = 0f;
 						state = 0;
 					}

@@ -134,8 +134,7 @@ public class GoreManager : MonoBehaviour
 			}
 			if (fluidPerBurst > fluidPerBurstMin)
 			{
-				int num = fluidPerBurst;
-				fluidPerBurst = num - 1;
+				fluidPerBurst--;
 			}
 			yield return new WaitForSeconds(timeBetweenBursts);
 		}

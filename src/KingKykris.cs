@@ -402,10 +402,9 @@ public class KingKykris : KykrisBase
 					// spawns left of centre. State 1 waits for cos in -0.6..-0.5 and spawns right.
 					// Because the state flips, the several frames spent inside one window, and the
 					// second crossing of the same window per loop, spawn nothing extra.
-					int num6 = wormSpawnState;
-					if (num6 != 0)
+					if (wormSpawnState != 0)
 					{
-						if (num6 == 1)
+						if (wormSpawnState == 1)
 						{
 							if (num2 > -0.6f && num2 < -0.5f)
 							{
@@ -419,8 +418,7 @@ public class KingKykris : KykrisBase
 					else if (num2 < 0.6f && num2 > 0.5f)
 					{
 						this.SpawnWorm(-wormSpawnCentralOffsetX + UnityEngine.Random.Range(-wormSpawnRangeMaxX, wormSpawnRangeMaxX), wormSpawnState);
-						num6 = wormSpawnState;
-						wormSpawnState = num6 + 1;
+						wormSpawnState++;
 					}
 				}
 			}
