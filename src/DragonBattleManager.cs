@@ -600,9 +600,9 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 			if (Stage.CanUpdate)
 			{
 				spinPointTrans.transform.Rotate(UnityEngine.Vector3.right, spinSpeed * UnityEngine.Time.deltaTime, UnityEngine.Space.World);
-				float num = speed * UnityEngine.Time.deltaTime;
+				float moveThisFrame = speed * UnityEngine.Time.deltaTime;
 				spinSpeed = UnityEngine.Mathf.Clamp(speed * -110f, -300f, 200f);
-				distanceTravelled += num;
+				distanceTravelled += moveThisFrame;
 				spinPointTrans.transform.position = bathorynStartPoint + UnityEngine.Vector3.right * distanceTravelled;
 				switch (state)
 				{
@@ -617,15 +617,15 @@ public class DragonBattleManager : UnityEngine.MonoBehaviour
 					break;
 				case 1:
 				{
-					float num2 = 0.6f;
+					float acceleration = 0.6f;
 					if (speed > 0f)
 					{
-						num2 = 1.2f;
+						acceleration = 1.2f;
 					}
 					// The sword then slows and turns back towards 4 units per second to the right,
 					// speeding up faster once it moves right. Erupting the portal at +2 units
 					// hides the blade.
-					speed = UnityEngine.Mathf.MoveTowards(speed, 4f, UnityEngine.Time.deltaTime * num2);
+					speed = UnityEngine.Mathf.MoveTowards(speed, 4f, UnityEngine.Time.deltaTime * acceleration);
 					if (distanceTravelled >= 2f)
 					{
 						LordVroll.EruptPortal();

@@ -205,10 +205,10 @@ public class ExplosionCollider : MonoBehaviour
 		}
 		else
 		{
-			DestructibleTerrain component2 = col.GetComponent<DestructibleTerrain>();
-			if (component2 != null)
+			DestructibleTerrain destructibleTerrain = col.GetComponent<DestructibleTerrain>();
+			if (destructibleTerrain != null)
 			{
-				component2.Explode();
+				destructibleTerrain.Explode();
 			}
 		}
 	}

@@ -88,25 +88,25 @@ public class GoreManager : MonoBehaviour
 	public void BloodBurstGo(BloodSprayType fluidType, Vector3 pos)
 	{
 		List<GoreManager.BloodSprayData> list = new List<GoreManager.BloodSprayData>();
-		float num = 0f;
+		float offsetMin = 0f;
 		float d = 0.25f;
-		int num2 = 5;
-		float num3 = 110f / (float)num2;
-		int num4 = 1;
-		float num5 = UnityEngine.Random.Range(0f, 360f);
-		for (int i = 0; i < num2; i++)
+		int rowTotal = 5;
+		float rowAngleSpacing = 110f / (float)rowTotal;
+		int sprayTotal = 1;
+		float startAngle = UnityEngine.Random.Range(0f, 360f);
+		for (int i = 0; i < rowTotal; i++)
 		{
-			float num6 = 360f / (float)num4;
-			float num7 = num5 + num6;
-			Vector3 vector = Quaternion.AngleAxis(num3 * (float)i, Vector3.forward) * Vector3.up;
-			for (int j = 0; j < num4; j++)
+			float angleSpacing = 360f / (float)sprayTotal;
+			float angle = startAngle + angleSpacing;
+			Vector3 rowDir = Quaternion.AngleAxis(rowAngleSpacing * (float)i, Vector3.forward) * Vector3.up;
+			for (int j = 0; j < sprayTotal; j++)
 			{
-				Vector3 vector2 = Quaternion.AngleAxis(num7, Vector3.up) * vector;
-				num7 += num6;
-				Vector3 origin = pos + vector2 * UnityEngine.Random.Range(num, d);
-				list.Add(new GoreManager.BloodSprayData(origin, vector2));
+				Vector3 sprayDir = Quaternion.AngleAxis(angle, Vector3.up) * rowDir;
+				angle += angleSpacing;
+				Vector3 origin = pos + sprayDir * UnityEngine.Random.Range(offsetMin, d);
+				list.Add(new GoreManager.BloodSprayData(origin, sprayDir));
 			}
-			num4 += 2;
+			sprayTotal += 2;
 		}
 		base.StartCoroutine(this.RoutineSpray(list, fluidType));
 	}

@@ -57,24 +57,24 @@ public class HydraNeck : MonoBehaviour
     Mesh mesh = this.Shape.GenerateMesh(this.NeckPath.Nodes, true, this.transform.forward);
     this.MeshFilter.mesh = mesh;
     Vector3 forward = this.transform.forward;
-    int num1 = 0;
+    int nodeIndex = 0;
     foreach (HydraNeckNode neckNode in this.NeckNodeList)
     {
-      if (num1 > 0)
+      if (nodeIndex > 0)
       {
-        neckNode.BasePos = this.transform.position + forward * this.NeckSegmentLength * (float) num1;
-        float num2 = circularTime + neckNode.CircularMotionOffset;
+        neckNode.BasePos = this.transform.position + forward * this.NeckSegmentLength * (float) nodeIndex;
+        float phase = circularTime + neckNode.CircularMotionOffset;
         // Wraps the phase into [0,1); the offset plus time can exceed 1.
-        while (num2 >= 1.0)
-          --num2;
+        while (phase >= 1.0)
+          --phase;
         // Circle radius is 2 times the node's multiplier, and the phase is turned into degrees.
-        Vector2 pointAroundCircle = Calculations.GetPointAroundCircle(2f * neckNode.CircularRadiusMultiplier, num2 * 360f);
+        Vector2 pointAroundCircle = Calculations.GetPointAroundCircle(2f * neckNode.CircularRadiusMultiplier, phase * 360f);
         neckNode.Pos = neckNode.BasePos + circularRight * pointAroundCircle.x + circularUp * pointAroundCircle.y;
       }
       else
         neckNode.Pos = this.transform.position;
       neckNode.NodeTrans.transform.position = neckNode.Pos;
-      ++num1;
+      ++nodeIndex;
     }
   }
 }

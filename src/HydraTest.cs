@@ -27,13 +27,13 @@ public class HydraTest : Character
     this.CircularMotionTime += this.CircularMotionSpeed * Time.deltaTime;
     if (this.CircularMotionTime >= 1.0)
       --this.CircularMotionTime;
-    int num = 0;
+    int neckIndex = 0;
     foreach (HydraNeck hydraNeck in this.HydraNeckArray)
     {
       // Each neck's phase is offset by a further 0.2 so the necks sway out of step; HydraNeck
       // wraps values above 1.
-      hydraNeck.UpdateFixed(this.CircularMotionTime + (float) num * 0.2f, this.PersonalUp, this.PersonalRight);
-      ++num;
+      hydraNeck.UpdateFixed(this.CircularMotionTime + (float) neckIndex * 0.2f, this.PersonalUp, this.PersonalRight);
+      ++neckIndex;
     }
   }
 }

@@ -83,12 +83,12 @@ public class KingKykris : KykrisBase
 		{
 			// HP cannot drop below 1 until MainBattle, so damage taken in the cocoon or during the
 			// descent can never kill the boss early.
-			int num = 1;
+			int hpMin = 1;
 			if (this.ActionMode == KingKykris.KykrisActionMode.MainBattle)
 			{
-				num = 0;
+				hpMin = 0;
 			}
-			this._HP = Mathf.Clamp(value, num, this.HPMax);
+			this._HP = Mathf.Clamp(value, hpMin, this.HPMax);
 		}
 	}
 
@@ -320,23 +320,23 @@ public class KingKykris : KykrisBase
 					// Wrapping keeps movementTimer in 0..1, so the angle stays within one period.
 					movementTimer -= 1f;
 				}
-				float num = movementTimer * sineWave;
-				float num2 = Mathf.Cos(num);
+				float angle = movementTimer * sineWave;
+				float cos = Mathf.Cos(angle);
 				if (this.ActionMode == KingKykris.KykrisActionMode.Descending)
 				{
 					// Maps cos from -1..1 onto 0..1, so the body yaws between -45 and +45 degrees
 					// in step with the horizontal sweep.
-					float num3 = (num2 + 1f) * 0.5f;
-					this.TurnAngle = Mathf.Lerp(-turnAngleMax, turnAngleMax, num3);
+					float yawT = (cos + 1f) * 0.5f;
+					this.TurnAngle = Mathf.Lerp(-turnAngleMax, turnAngleMax, yawT);
 				}
-				// Figure-eight parametrisation. At angle 0: num4 = 2/(3-1) = 1, x = 6.6, y = 0. At
-				// angle pi/2: num4 = 2/(3+1) = 0.5, x = 0, y = 0. The curve crosses itself at the
+				// Figure-eight parametrisation. At angle 0: scale = 2/(3-1) = 1, x = 6.6, y = 0. At
+				// angle pi/2: scale = 2/(3+1) = 0.5, x = 0, y = 0. The curve crosses itself at the
 				// centre.
-				float num4 = 2f / (3f - Mathf.Cos(2f * num));
-				float x = num4 * num2 * radius.x;
-				float num5 = num4 * Mathf.Sin(2f * num) / 2f * radius.y;
+				float scale = 2f / (3f - Mathf.Cos(2f * angle));
+				float x = scale * cos * radius.x;
+				float y = scale * Mathf.Sin(2f * angle) / 2f * radius.y;
 				// The curve is centred 4 units above the route position.
-				Vector3 a = this.RunnerStage.RoutePosition + this.PersonalUp * (num5 + 4f) + this.PersonalRight * x;
+				Vector3 a = this.RunnerStage.RoutePosition + this.PersonalUp * (y + 4f) + this.PersonalRight * x;
 				Vector3 b = Vector3.zero;
 				if (this.ActionMode == KingKykris.KykrisActionMode.Descending)
 				{
@@ -406,7 +406,7 @@ public class KingKykris : KykrisBase
 					{
 						if (wormSpawnState == 1)
 						{
-							if (num2 > -0.6f && num2 < -0.5f)
+							if (cos > -0.6f && cos < -0.5f)
 							{
 								// The x offset stays within ±3 of the ±3 side centre, so it lies
 								// in 0..6 on the right side and -6..0 on the left.
@@ -415,7 +415,7 @@ public class KingKykris : KykrisBase
 							}
 						}
 					}
-					else if (num2 < 0.6f && num2 > 0.5f)
+					else if (cos < 0.6f && cos > 0.5f)
 					{
 						this.SpawnWorm(-wormSpawnCentralOffsetX + UnityEngine.Random.Range(-wormSpawnRangeMaxX, wormSpawnRangeMaxX), wormSpawnState);
 						wormSpawnState++;
