@@ -32,7 +32,7 @@ public class CharacterTests : IDisposable {
         Assert.Null(bat.EntityDeathFunction);
         Assert.Equal(50, S.CurrentGameData.BloodMetal);
         Assert.True(token.HasBeenDefeated);
-        Assert.Equal(0, bat.HitColliders[0].gameObject.layer);
+        Assert.Equal(Constants.Layers.Default, bat.HitColliders[0].gameObject.layer);
 
         // An instant kill passes the collider's checks, and still finds the entity dead.
         Assert.Equal(HitResultType.Fail, StageFixture.Hit(bat, 500, AttackType.InstantKill));

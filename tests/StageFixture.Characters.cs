@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public sealed partial class StageFixture {
     /// <summary>A character of 100 HP with its rigidbody, its EnemyControl and a stone body on the layer.</summary>
-    public static T NewCharacter<T>(GameObject obj, int layer = 0) where T : Character {
+    public static T NewCharacter<T>(GameObject obj, int layer = Constants.Layers.Default) where T : Character {
         T character = obj.AddComponent<T>();
         character.RB = obj.AddComponent<Rigidbody>();
         character.EnemyControl = obj.AddComponent<EnemyControl>();

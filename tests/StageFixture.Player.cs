@@ -289,7 +289,7 @@ public sealed partial class StageFixture {
         Set(player, "CapsuleCollider", capsule);
         Set(player, "TestOrb", Child(obj, "Test Orb"));
         // On a layer that enemies' attacks hit (ReferenceHolder.PlayerHitLayers).
-        player.HitColliders = StoneBody<CapsuleCollider>(obj, 10);
+        player.HitColliders = StoneBody<CapsuleCollider>(obj, Constants.Layers.PlayerHit);
         player.EnergyMax = 1000;
         player.FuelMax = 1000;
         player.HitViewSize = new Vector2(2f, 2f);
