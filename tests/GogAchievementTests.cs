@@ -34,14 +34,14 @@ public class GogAchievementTests : IDisposable {
         Stage.AddUISystem();
         StandInEngine.RunFrame(Program.FrameTime);
 
-        Stage.CurrentGameData.KillCount = 666;
+        Stage.CurrentGameData.KillCount = Constants.Achievements.ManyKills;
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<AchievementPopUp>());
 
         GalaxyInstance.User().IsSignedIn = true;
         StandInEngine.RunFrame(Program.FrameTime);
         Assert.False(IsUnlocked(AchievementType.KILL_666));
         Stage.CurrentGameData.KillCount = 665;
-        Stage.CurrentGameData.KillCount = 666;
+        Stage.CurrentGameData.KillCount = Constants.Achievements.ManyKills;
         Assert.True(IsUnlocked(AchievementType.KILL_666));
         Assert.Single(UnityEngine.Object.FindObjectsOfType<AchievementPopUp>());
     }

@@ -24,7 +24,7 @@ public class TitleJobTests : DataFolderTests {
         saved.CurrentGameData.DifficultyLevel = DifficultyType.Hard;
         // 666 kills, the count that unlocks KILL_666 as the slot is read back.
         GameData slot = saved.GameSaver.GetGameDataSnapshot(false);
-        slot.KillCount = 666;
+        slot.KillCount = Constants.Achievements.ManyKills;
         saved.GameSaver.SavePreparedGameData(slot);
         StandInEngine.Reset();
         // The stage scenes are engine data: an empty scene stands in for the one asked for.
