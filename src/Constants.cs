@@ -97,13 +97,12 @@ public static class Constants {
 		public const float MovementEventAccSlow = 5f;
 
 		/// <summary>
-		/// Equals BaseEnergy plus idolTotal times EnergyPerIdol, but the numbers are written as
-		/// literals. Editing those constants does not change this result. Example: 3 idols gives
-		/// 1300. There is no check on negative or large counts.
+		/// Equals BaseEnergy plus idolTotal times EnergyPerIdol. Example: 3 idols gives 1300. There
+		/// is no check on negative or large counts.
 		/// </summary>
 		public static int GetMaxEnergy(int idolTotal)
     {
-        return 1000 + idolTotal * 100;
+        return BaseEnergy + idolTotal * EnergyPerIdol;
 	}
 
 		public static class Orbitals {
@@ -341,10 +340,6 @@ public static class Constants {
 
 			public const int Credits = 16;
 
-			/// <summary>
-			/// GetStageSceneNumber uses the literal 5 rather than reading this constant. Changing
-			/// this value alone does not move the stage scenes.
-			/// </summary>
 			public const int FirstStageOffset = 5;
 
 			/// <summary>
@@ -399,9 +394,9 @@ public static class Constants {
 
 			public static int GetStageSceneNumber(StageType stageType)
     {
-        // Stage value plus 5 minus 1. Value 1 maps to scene 5 (Space), and value 9 maps to scene
-        // 13 (ThroneRoom).
-        return (int)stageType + 5 - 1;
+        // Stage value plus FirstStageOffset minus 1. Value 1 maps to scene 5 (Space), and value 9
+        // maps to scene 13 (ThroneRoom).
+        return (int)stageType + FirstStageOffset - 1;
     	}
 
 			/// <summary>
