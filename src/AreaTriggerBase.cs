@@ -105,6 +105,6 @@ public class AreaTriggerBase : MonoBehaviour {
     public void RestoreSecretAreaCollision() {
         // Single-use areas never get their collision layer back, so they cannot trigger again.
         if (!SingleUse)
-            gameObject.layer = 23;
+            gameObject.layer = Constants.Layers.PlayerEventTrigger;
     }
 }
