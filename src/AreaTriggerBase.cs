@@ -49,7 +49,7 @@ public class AreaTriggerBase : MonoBehaviour {
             if (runnerStage.CurrentGameData.SecretsDiscovered.Count == 1) {
                 runnerStage.AchievementManager.UnlockAchievement(AchievementType.SECRET_AREA);
             }
-            else if (runnerStage.CurrentGameData.SecretsDiscovered.Count == 19) {
+            else if (runnerStage.CurrentGameData.SecretsDiscovered.Count == Constants.SecretTotal) {
                 runnerStage.AchievementManager.UnlockAchievement(AchievementType.ALL_SECRET_AREAS);
             }
 

@@ -23,7 +23,7 @@ public class FuelCanister : Destructible
             RunnerStage.CurrentGameData.FuelCanistersDestroyed++;
             // Equality means the achievement is unlocked once, at exactly the 25th canister;
             // tutorial breaks never count.
-            if (RunnerStage.CurrentGameData.FuelCanistersDestroyed == 25)
+            if (RunnerStage.CurrentGameData.FuelCanistersDestroyed == Constants.Achievements.FuelCanisterTotal)
             {
                 RunnerStage.AchievementManager.UnlockAchievement(AchievementType.FUEL_CANISTERS);
             }

@@ -30,7 +30,7 @@ public class ItemBloodOfValfaris : ItemPickup
         {
             RunnerStage.AchievementManager.UnlockAchievement(global::AchievementType.FIRST_BLOOD_OF_VALFARIS);
         }
-        else if (RunnerStage.CurrentGameData.OverallBloodOfValfaris == 10)
+        else if (RunnerStage.CurrentGameData.OverallBloodOfValfaris == Constants.Achievements.ManyBloodOfValfaris)
         {
             RunnerStage.AchievementManager.UnlockAchievement(global::AchievementType.MANY_BLOOD_OF_VALFARIS);
         }

@@ -206,7 +206,7 @@ public class JellySpy : Character
 		StartCoroutine(RoutineDeath());
 
 		// The achievement fires on exactly the eighth kill; later kills do not fire it again.
-		if (this.CurrentGameData.JellySpyKills == 8)
+		if (this.CurrentGameData.JellySpyKills == Constants.Achievements.SpyFleaTotal)
 		{
 			this.RunnerStage.AchievementManager.UnlockAchievement(AchievementType.KILL_ALL_SPY_FLEAS);
 		}

@@ -1680,7 +1680,7 @@ public class RunnerStage : Stage
         {
             AchievementManager.UnlockAchievement(AchievementType.KILL_CHAMPION);
         }
-        else if (CurrentGameData.ChampionsSlain == 20)
+        else if (CurrentGameData.ChampionsSlain == Constants.Achievements.ChampionsToKill)
         {
             AchievementManager.UnlockAchievement(AchievementType.KILL_MANY_CHAMPIONS);
         }
@@ -2329,21 +2329,21 @@ public class RunnerStage : Stage
         {
             case StageType.Ruins:
                 // Counts stage-specific destroyable targets; achievements fire at exactly 7 or 10.
-                if (AchievementCounter == 7)
+                if (AchievementCounter == Constants.Achievements.WheelTotal)
                 {
                     AchievementManager.UnlockAchievement(AchievementType.DESTROY_ALL_WHEELS);
                 }
                 break;
 
             case StageType.Ocean:
-                if (AchievementCounter == 7)
+                if (AchievementCounter == Constants.Achievements.MegashipBlockTotal_Ocean)
                 {
                     AchievementManager.UnlockAchievement(AchievementType.DESTROY_MEGASHIP_BLOCKS);
                 }
                 break;
 
             case StageType.Fortress:
-                if (AchievementCounter == 10)
+                if (AchievementCounter == Constants.Achievements.MegashipBlockTotal_Fortress)
                 {
                     AchievementManager.UnlockAchievement(AchievementType.DESTROY_MEGASHIP_BLOCKS);
                 }

@@ -773,11 +773,11 @@ public class Stage : MonoBehaviour {
         if (CurrentGameData.DifficultyLevel != DifficultyType.Easy) {
 
             // This is two hours, in seconds (7200).
-            if (CurrentGameData.TimeSeconds < 60 * 60 * 2) {
+            if (CurrentGameData.TimeSeconds < Constants.Achievements.FastCompletionTimeSeconds) {
                 AchievementManager.UnlockAchievement(AchievementType.FAST_COMPLETION);
             }
 
-            if (CurrentGameData.DeathCount <= 10) {
+            if (CurrentGameData.DeathCount <= Constants.Achievements.LowDeathCompletionLimit) {
                 AchievementManager.UnlockAchievement(AchievementType.LOW_DEATH_COMPLETION);
             }
         }
