@@ -134,7 +134,7 @@ public class BringerOfMayhemZap : MonoBehaviour
                     if (hasHit == false && result == HitResultType.Success)
                     {
                         hasHit = true;
-                        Player.Energy += 10;
+                        Player.Energy += Constants.Player.EnergyBoMZap;
                     }
 
                     // Counts every tick, connected or not, so the zap lasts at most three ticks,

@@ -36,7 +36,7 @@ public class EnergyOrb : ItemPickup
                 break;
 
             case OrbType.Fuel:
-                RunnerStage.Player.Fuel += 500;
+                RunnerStage.Player.Fuel += Constants.Player.FuelPerOrb;
                 break;
 
             case OrbType.Vigor:

@@ -31,7 +31,7 @@ public class ItemHeart : ItemPickup
             }
             else
             {
-                RunnerStage.Player.Energy += 500;
+                RunnerStage.Player.Energy += Constants.Player.EnergyBlueHeart;
             }
         }
         else

@@ -386,7 +386,7 @@ public class PlayerModuleManager : MonoBehaviour
         // Heart of Xyla
         HeartOfXylaEquipped = false;
 
-        InvulnerabilityDuration = 0.825f;
+        InvulnerabilityDuration = Constants.Player.InvulnerabilityDuration;
         EnergyPassiveRestorationAmount = 3;
         VerticalSpeed = 5f;
         VerticalAcc = 50f;

@@ -126,7 +126,7 @@ public class PlayerOrbiterController : MonoBehaviour {
             foreach( var orb in Orbiters ) orb.UpdateOrbit( Angle, centralPoint );
 
             // Spins at 250 degrees per second in the direction the player faces.
-            Angle += 250f * Player.FacingDir * Time.deltaTime;
+            Angle += Constants.Player.OrbiterRotationSpeed * Player.FacingDir * Time.deltaTime;
             if( Angle >= Angle360 ) Angle -= Angle360;
             else if( Angle < 0f ) Angle += Angle360;
         }

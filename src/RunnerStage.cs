@@ -2146,7 +2146,7 @@ public class RunnerStage : Stage
 
     public void BossExplode(Vector3 orbSpawnPoint)
     {
-        SpawnEnergyOrbsInACircle(15, 140, orbSpawnPoint);
+        SpawnEnergyOrbsInACircle(Constants.EnergyOrbTotalFromBoss, Constants.Player.EnergyPerOrbNormal, orbSpawnPoint);
         CreateStandardBloomExplosion();
         CreateFlashFade(FaderColour.White, 0.5f, 0.25f);
         DramaticSlowDown();

@@ -320,7 +320,7 @@ public class ShipBursterBase : Character
 		SoundPlayer.PlaySound(ExplodeSound);
 		RunnerStage.ShakeCamera(0.2f, 0.45f, null);
 		RunnerStage.SpawnPooledItem(PooledItemType.VigorOrb, null, HeadBone.transform.position, Quaternion.identity, Vector2.zero, FindScreenType.Off, false, ItemMovementType.Static);
-		RunnerStage.SpawnEnergyOrbsInACircle(15, 140, HeadBone.transform.position);
+		RunnerStage.SpawnEnergyOrbsInACircle(Constants.EnergyOrbTotalFromBoss, Constants.Player.EnergyPerOrbNormal, HeadBone.transform.position);
 		RunnerStage.CreateFlashFade(FaderColour.Red, 0.5f, 0.15f);
 		RunnerStage.CreatePooledPTFX(PooledPTFXType.GoreExplosionLarge, HeadBone.transform.position, Quaternion.identity);
 		NeckSprayPTFX.Go(RunnerStage, true);

@@ -671,7 +671,7 @@ public class WA_Boost : WeaponAction
     {
         if (IsActive)
         {
-            MeleeWeapon.Slash(MeleeAttackType.Critical, 3.33f * ModuleManager.HeartOfXylaCriticalDamageMultiplier, 2f, true);
+            MeleeWeapon.Slash(MeleeAttackType.Critical, Constants.Player.CriticalHitDamageMultiplier * ModuleManager.HeartOfXylaCriticalDamageMultiplier, 2f, true);
         }
     }
 
@@ -712,7 +712,7 @@ public class WA_Boost : WeaponAction
             if (Player.IsAlive)
             {
                 Player.PlayerFX.AfterBoostLightning.Go();
-                Player.StartInvulnerability(0.45f);
+                Player.StartInvulnerability(Constants.Player.InvulnerabilityDurationAfterBoost);
             }
         }
     }

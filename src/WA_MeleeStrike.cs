@@ -384,7 +384,7 @@ public class WA_MeleeStrike : WA_ChargeUp
                     }
                     else
                     {
-                        MeleeWeapon.Slash(MeleeAttackType.Backward, DamageMultiplier * 1.1f, 1.0f, true);
+                        MeleeWeapon.Slash(MeleeAttackType.Backward, DamageMultiplier * Constants.Player.BackSlashDamageMultiplier, 1.0f, true);
                     }
 
                 }
@@ -485,7 +485,7 @@ public class WA_MeleeStrike : WA_ChargeUp
         {
             if (ModuleManager.ModuleEquippedDictionary[ModuleType.SoulOfTheBanshee])
             {
-                MeleeWeapon.WeaponDamageMultiplier = 1.25f;
+                MeleeWeapon.WeaponDamageMultiplier = Constants.Player.BathorynModuleDamageIncreaseMultiplier;
             }
             else
             {
@@ -496,7 +496,7 @@ public class WA_MeleeStrike : WA_ChargeUp
         {
             if (ModuleManager.ModuleEquippedDictionary[ModuleType.SoulOfTheTitan])
             {
-                MeleeWeapon.WeaponDamageMultiplier = 1.15f;
+                MeleeWeapon.WeaponDamageMultiplier = Constants.Player.TherionsFistModuleDamageIncreaseMultiplier;
             }
             else
             {
