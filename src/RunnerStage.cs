@@ -2299,7 +2299,7 @@ public class RunnerStage : Stage
     {
         if (this.StageType != StageType.Tutorial)
         {
-            CurrentGameData.AddToBloodMetalValue(30, true, true);
+            CurrentGameData.AddToBloodMetalValue(Constants.WaveDestructionBloodMetalBonus, true, true);
             CurrentGameData.WavesDestroyed++;
             PlayerHUD.SendBloodMetalMessage(BloodMetalMessageType.WaveDestroyed);
 

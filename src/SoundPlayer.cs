@@ -105,7 +105,7 @@ public class SoundPlayer : MonoBehaviour
         SoundAudioSources = new List<SoundAudioSource>();
         // Sixteen world sources and five UI sources; when all are busy the first one is reused and
         // its sound cut off.
-        for (int i = 0; i < 16; i++)
+        for (int i = 0; i < Constants.Sound.NumberOfAudioSources; i++)
         {
             SoundAudioSources.Add(CreateAudioSource(oneShotContainerObj, "Audio Source " + i, false));
         }
@@ -114,7 +114,7 @@ public class SoundPlayer : MonoBehaviour
         uiOneShotContainerObj.transform.SetParent(transform);
 
         UISoundAudioSources = new List<SoundAudioSource>();
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < Constants.Sound.NumberOfUIAudioSources; i++)
         {
             SoundAudioSource uiSoundAudioSource = CreateAudioSource(uiOneShotContainerObj, "UI Audio Source " + i, true);
             // UI sounds never get reverb; SetAudioReverbPreset only updates the world sources.

@@ -146,7 +146,7 @@ public class Stage : MonoBehaviour {
         // previous scene.
         TimeScale = 1.0f;
 
-        Time.fixedDeltaTime = 0.02f;
+        Time.fixedDeltaTime = Constants.FixedDeltaTimeBase;
         _RecordedTimeScale = 1.0f;
         StandardScale = new Vector3(1, 1, 1);
 
@@ -612,7 +612,7 @@ public class Stage : MonoBehaviour {
         TimeScale = newTimeScale;
         // The physics step scales with time, so physics runs the same number of steps per scaled
         // second.
-        Time.fixedDeltaTime = 0.02f * newTimeScale;
+        Time.fixedDeltaTime = Constants.FixedDeltaTimeBase * newTimeScale;
     }
 
     protected float TimeScale {
@@ -650,7 +650,7 @@ public class Stage : MonoBehaviour {
                 float newScale = Mathf.Lerp(oldTimeScale, timeData.TimeScale, timer);
                 TimeScale = newScale;
                 RecordedTimeScale = newScale;
-                Time.fixedDeltaTime = 0.02f * newScale;
+                Time.fixedDeltaTime = Constants.FixedDeltaTimeBase * newScale;
             }
 
             yield return null;

@@ -43,7 +43,7 @@ public class TurnModule : MonoBehaviour
 
     public FunctionInt TurnFunction { get; set; }
 
-    public void Turn (int targetDir, float turnDuration = 0.2f, float turnStartProgress = 0, bool startFromHalfway = false, bool forced = false)
+    public void Turn (int targetDir, float turnDuration = Constants.DefaultTurnDuration, float turnStartProgress = 0, bool startFromHalfway = false, bool forced = false)
     {
 
         // A turn starts only when idle and outside the after-turn window, unless forced.
