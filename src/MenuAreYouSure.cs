@@ -56,13 +56,13 @@ public class MenuAreYouSure : MenuBase
                 break;
             case AreYouSureType.QuitToTitle:
                 Stage.InvulnerabilityOn = false;
-                // Both paths load scene 1; outside the tutorial an extra flag is passed.
+                // Both paths load the title scene; outside the tutorial an extra flag is passed.
                 if (Stage.StageType != StageType.Tutorial)
                 {
-                    Stage.JumpToScene(1, FadeSpeedType.Normal, true, true);
+                    Stage.JumpToScene(Constants.Scenes.Title, FadeSpeedType.Normal, true, true);
                 }
                 else                
-                    Stage.JumpToScene(1, FadeSpeedType.Normal, true);                
+                    Stage.JumpToScene(Constants.Scenes.Title, FadeSpeedType.Normal, true);                
                 Close();
 
                 break;

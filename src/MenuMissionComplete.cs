@@ -75,7 +75,7 @@ public class MenuMissionComplete : MenuStatsBase
 
 	private void Continue()
 	{
-		this.Stage.JumpToScene(1, FadeSpeedType.Slow, true, false);
+		this.Stage.JumpToScene(Constants.Scenes.Title, FadeSpeedType.Slow, true, false);
 	}
 
 	private void ShowHardModeUnlock()

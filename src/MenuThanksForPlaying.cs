@@ -63,8 +63,7 @@ public class MenuThanksForPlaying : MenuBase
 	/////////////////////////////////////////
 	private void ReturnToTitle()
 	{
-		// Scene index 1 is the one used here as the title scene.
-		Stage.JumpToScene(1, FadeSpeedType.Slow, true);
+		Stage.JumpToScene(Constants.Scenes.Title, FadeSpeedType.Slow, true);
 	}
 
 	/////////////////////////////////////////

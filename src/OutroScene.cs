@@ -127,7 +127,7 @@ public class OutroScene : EndingSceneBase
         yield return new WaitForSeconds(0.5f);
 
         //Load next scene
-        SceneManager.LoadScene(16);
+        SceneManager.LoadScene(Constants.Scenes.Credits);
     }
     #endregion ==============================================================END
 }

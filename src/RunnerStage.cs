@@ -2112,7 +2112,7 @@ public class RunnerStage : Stage
     {
         CurrentGameData.StageStartType = StageStartType.EnteringNewStage;
         // Scene index 5 + i: stage scenes are expected to start at build index 5.
-        JumpToScene(5 + i, FadeSpeedType.Normal);
+        JumpToScene(Constants.Scenes.FirstStageOffset + i, FadeSpeedType.Normal);
     }
 
     // USED TO JUMP TO CHECKPOINT FROM LEVEL SELECT

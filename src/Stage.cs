@@ -404,7 +404,7 @@ public class Stage : MonoBehaviour {
         // achievement at the end.
         CurrentGameData.NewGameCurrent++;
 
-        JumpToScene(3, FadeSpeedType.Normal, true, false);
+        JumpToScene(Constants.Scenes.Intro, FadeSpeedType.Normal, true, false);
     }
 
     public void StartNewGamePlus(FadeSpeedType fadeSpeedType) {
@@ -417,7 +417,7 @@ public class Stage : MonoBehaviour {
     private int GetFirstStage() {
 
         // Scene 5 is the first stage unless the release mode limits the choice.
-        int sceneNumber = 5;
+        int sceneNumber = Constants.Scenes.FirstStageOffset;
         LimitedStageType limitedStageMode = ReleaseModeData.LimitedStageMode;
 
         if (limitedStageMode == LimitedStageType.Stage2Only) {
@@ -442,7 +442,7 @@ public class Stage : MonoBehaviour {
         CurrentGameData.DifficultyLevel = difficulty;
         CurrentGameData.ResetValuesForNewGame();
 
-        JumpToScene(4, FadeSpeedType.Normal, true, false);
+        JumpToScene(Constants.Scenes.Tutorial, FadeSpeedType.Normal, true, false);
     }
 
     public void ContinueGame(int slot) {
