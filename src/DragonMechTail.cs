@@ -408,9 +408,9 @@ public class DragonMechTail : BodyPart
 			foreach (HitCollider hc in HitColliders)
 			{
 				if (com)
-					hc.SetLayer(14);
+					hc.SetLayer(Constants.Layers.EnemyBody);
 				else
-					hc.SetLayer(13);
+					hc.SetLayer(Constants.Layers.EnemyHit);
 			}
 		}
 	}

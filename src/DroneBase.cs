@@ -132,7 +132,7 @@ public class DroneBase : Character
 				hitCollider.AttackTypeVulnerabilityList = new List<AttackType>();
 				hitCollider.AttackTypeVulnerabilityList.Add(AttackType.HomingMissile);
 				hitCollider.HardnessType = ColliderHardnessType.CauseCriticalSlash;
-				hitCollider.SetLayer(13);
+				hitCollider.SetLayer(Constants.Layers.EnemyHit);
 				break;
 
 			case 1:

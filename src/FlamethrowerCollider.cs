@@ -118,13 +118,13 @@ public class FlamethrowerCollider : DamageColliderContact
         switch (AttackerType)
         {
             case AttackerType.Player:
-                Collider.gameObject.layer = 9;
+                Collider.gameObject.layer = Constants.Layers.PlayerAttack;
                 break;
             case AttackerType.Enemy:
-                Collider.gameObject.layer = 12;
+                Collider.gameObject.layer = Constants.Layers.EnemyAttack;
                 break;
             case AttackerType.Neutral:
-                Collider.gameObject.layer = 15;
+                Collider.gameObject.layer = Constants.Layers.NeutralAttack;
                 break;
         }
 

@@ -31,7 +31,7 @@ public class FrostFleaBattle : MonoBehaviour
         FrostBarrierPTFX.Go(RunnerStage, true);
         // Layer 12 arms the barrier's damage collider and layer 0 disarms it, so the barrier hurts
         // only while the turret lives.
-        FrostBarrierDamageCollider.gameObject.layer = 12;
+        FrostBarrierDamageCollider.gameObject.layer = Constants.Layers.EnemyAttack;
     }
 
     public void FrostFleaKilled()

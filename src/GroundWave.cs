@@ -48,7 +48,7 @@ public class GroundWave : MonoBehaviour
     {
         ActivityState = 1;
 
-        DamageCollider.gameObject.layer = 9;
+        DamageCollider.gameObject.layer = Constants.Layers.PlayerAttack;
         DamageCollider.EntityList.Clear();
 
         // Interpolation is turned off while teleporting, so the wave is not drawn sliding from its

@@ -35,7 +35,7 @@ public class JellyMotherTentacle : Character
             // colliders switch between the two.
             if (com)
             {
-                collider.Collider.gameObject.layer = 12;
+                collider.Collider.gameObject.layer = Constants.Layers.EnemyAttack;
             }
             else
             {

@@ -157,7 +157,7 @@ public class PlayerOrbiter : MonoBehaviour {
         // out; contracting drops it from layer 9 at the end.
         if( IsAlive ) {
             if( expand ) {
-                gameObject.layer = 9;
+                gameObject.layer = Constants.Layers.PlayerAttack;
             } else {
                 TrailMeshRenderer.enabled = false;
 

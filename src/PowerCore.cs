@@ -590,7 +590,7 @@ public class PowerCore : Character
         intenseFireLooper.FadeIn(1.5f);
 
         TunnelIsExploding = true;
-        TunnelExplosionCollider.gameObject.layer = 15;
+        TunnelExplosionCollider.gameObject.layer = Constants.Layers.NeutralAttack;
 
         TunnelExplosionPTFX.FadeInLight(0.5f);
 

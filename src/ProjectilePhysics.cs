@@ -99,13 +99,13 @@ public class ProjectilePhysics : Projectile
                 switch (attackerType)
                 {
                     case AttackerType.Enemy:
-                        HitColliders[0].SetLayer(14);
+                        HitColliders[0].SetLayer(Constants.Layers.EnemyBody);
                         break;
                     case AttackerType.Player:
-                        HitColliders[0].SetLayer(9);
+                        HitColliders[0].SetLayer(Constants.Layers.PlayerAttack);
                         break;
                     case AttackerType.Neutral:
-                        HitColliders[0].SetLayer(15);
+                        HitColliders[0].SetLayer(Constants.Layers.NeutralAttack);
                         break;
                 }
             }
@@ -119,23 +119,23 @@ public class ProjectilePhysics : Projectile
                 case AttackerType.Enemy:
                     if (HitColliders != null && HitColliders.Count > 0)
                     {
-                        HitColliders[0].SetLayer(13);
+                        HitColliders[0].SetLayer(Constants.Layers.EnemyHit);
                     }
-                    DamageCollider.gameObject.layer = 12;
+                    DamageCollider.gameObject.layer = Constants.Layers.EnemyAttack;
                     break;
                 case AttackerType.Player:
                     if (HitColliders != null && HitColliders.Count > 0)
                     {
-                        HitColliders[0].SetLayer(10);
+                        HitColliders[0].SetLayer(Constants.Layers.PlayerHit);
                     }
-                    DamageCollider.gameObject.layer = 9;
+                    DamageCollider.gameObject.layer = Constants.Layers.PlayerAttack;
                     break;
                 case AttackerType.Neutral:
                     if (HitColliders != null && HitColliders.Count > 0)
                     {
-                        HitColliders[0].SetLayer(16);
+                        HitColliders[0].SetLayer(Constants.Layers.NeutralHit);
                     }
-                    DamageCollider.gameObject.layer = 15;
+                    DamageCollider.gameObject.layer = Constants.Layers.NeutralAttack;
                     break;
             }
         }

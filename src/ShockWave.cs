@@ -58,7 +58,7 @@ public class ShockWave : MonoBehaviour
 			{
 				// Layer 9 is never restored, so a wave once fired by the player keeps it on later
 				// calls.
-				this.DamageCollider.gameObject.layer = 9;
+				this.DamageCollider.gameObject.layer = Constants.Layers.PlayerAttack;
 			}
 
 			Collider = this.DamageCollider.GetComponent<CircleCollider2D>();

@@ -80,7 +80,7 @@ public class SpiderTentacle : FiringFlexibleTentacle
 			if (com)
 			{
 				// Collision layer 12 while colliders are on; layer 0 while they are off.
-				dc.Collider.gameObject.layer = 12;
+				dc.Collider.gameObject.layer = Constants.Layers.EnemyAttack;
 			}
 			else
 			{

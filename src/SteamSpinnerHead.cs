@@ -38,7 +38,7 @@ public class SteamSpinnerHead : Character
 	{
 		this.PreSteamPTFX.Stop();
 		this.SteamPTFX.FadeInLight(0.15f);
-		this.SteamDamageCollider.gameObject.layer = 12;
+		this.SteamDamageCollider.gameObject.layer = Constants.Layers.EnemyAttack;
 	}
 
 	public void StopSteam()
