@@ -385,7 +385,7 @@ public class EnemyControl : MonoBehaviour
         if (Physics.Raycast(origin, Calculations.GetDirBetween2Vectors(origin, TargetPosition3D), out hit, distance, RunnerStage.ReferenceHolder.LayerMaskEnemyLineOfSight))
         {
             // Only a hit on layer 11 or 27 counts as sight; any other first hit blocks it.
-            if (hit.collider.gameObject.layer == 11 || hit.collider.gameObject.layer == 27)
+            if (hit.collider.gameObject.layer == Constants.Layers.PlayerBody || hit.collider.gameObject.layer == Constants.Layers.Shield)
                 return true;
         }
 

@@ -380,7 +380,7 @@ public class ExplodingPart : MonoBehaviour
     private void OnCollisionEnter(Collision col)
     {
         // Anything on layer 22 is ignored, so the piece can pass through it without bursting.
-        if (IsAlive && ExplodeOnImpact && col.gameObject.layer != 22)
+        if (IsAlive && ExplodeOnImpact && col.gameObject.layer != Constants.Layers.Giblet)
         {
             if (ExplodePTFXRef != null)
             {

@@ -306,7 +306,7 @@ public class Guard : Character
 
 	private void Collided(GameObject collisionObj)
 	{
-		if(collisionObj.layer == 11 || collisionObj.layer == 22 || collisionObj.layer == 27)
+		if(collisionObj.layer == Constants.Layers.PlayerBody || collisionObj.layer == Constants.Layers.Giblet || collisionObj.layer == Constants.Layers.Shield)
 		{
 			Kill();
 		}

@@ -629,7 +629,7 @@ public class LaserBeam : MonoBehaviour
                 {
                     // The terrain impact effect starts once when the hit layer becomes 8 and stops
                     // when it changes, not every frame.
-                    if(hitLayer == 8)
+                    if(hitLayer == Constants.Layers.Terrain)
                     {
                         isCollidingWithWall = true;
                         if (TerrainImpactPTFX != null)
@@ -640,7 +640,7 @@ public class LaserBeam : MonoBehaviour
                 }
                 else
                 {
-                    if(hitLayer != 8)
+                    if(hitLayer != Constants.Layers.Terrain)
                     {
                         isCollidingWithWall = false;
                         if (TerrainImpactPTFX != null)
@@ -1124,7 +1124,7 @@ public class LaserBeam : MonoBehaviour
             if(LaserSightFoundTargetFunction != null)
             {
                 // The callback fires only for hits on layers 11 or 27.
-                if (hitLayer == 11 || hitLayer == 27)
+                if (hitLayer == Constants.Layers.PlayerBody || hitLayer == Constants.Layers.Shield)
                 {
                     LaserSightFoundTargetFunction(this);
                 }

@@ -104,7 +104,7 @@ public class PlainsSwarm : SwarmBase
     {
 		// Layer 11 is treated as the player; while inside, speed is cut to 0.2 for a 0.1 s window
 		// renewed each physics step.
-		if (IsAlive && other.gameObject.layer == 11)
+		if (IsAlive && other.gameObject.layer == Constants.Layers.PlayerBody)
 		{
 			RunnerStage.Player.SetTemporarySpeedMultiplier(0.2f, 0.1f);
 		}

@@ -868,7 +868,7 @@ public class Player : Character
                     // during an active forward boost, against layer 8.
                     if (rayCastArrayRef.CanBoostCrash && rayCastArrayRef.DirInt == FacingDir && BoostAction.IsActive && BoostAction.RamSpeed > 0)
                     {
-                        if(hit.collider.gameObject.layer == 8)
+                        if(hit.collider.gameObject.layer == Constants.Layers.Terrain)
                         {
                             BoostAction.RamWallImpact();
                         }

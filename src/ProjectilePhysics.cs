@@ -296,7 +296,7 @@ public class ProjectilePhysics : Projectile
             //Non-enemy target.
             else
             {
-                if (col.gameObject.layer != 4 && col.gameObject.layer != 27)
+                if (col.gameObject.layer != Constants.Layers.Water && col.gameObject.layer != Constants.Layers.Shield)
                 {
                     ExplodeProjectile(false);
                     Kill(new DamageData());
@@ -310,7 +310,7 @@ public class ProjectilePhysics : Projectile
     /// </summary>
     protected override void OnTriggerEnter(Collider col)
     {
-        if (col.gameObject.layer != 9)
+        if (col.gameObject.layer != Constants.Layers.PlayerAttack)
         {
             CollidedWithTarget(col);
         }

@@ -215,7 +215,7 @@ public class ProjectileRaycast : Projectile
             Vector3 localPosition = hitPoint - RayHitOriginTrans.localPosition; //position relative to parent.
             // A target on layer 8 counts as terrain, so the shot explodes instead of dealing
             // damage.
-            if (hitCol != null && hitCol.Collider.gameObject.layer != 8)
+            if (hitCol != null && hitCol.Collider.gameObject.layer != Constants.Layers.Terrain)
             {
                 HitList.Add(hitCol);
                 //Should always hit, since terrain doesn't count.

@@ -138,10 +138,10 @@ public class TetraDrone : Character
                     {
                         if (
                         //layer 21: super shield detector
-                        (hit.collider.gameObject.layer != 21 &&
+                        (hit.collider.gameObject.layer != Constants.Layers.EnemyOnlyCollision &&
                         hit.distance < InitialCheckRayLengthMin)
                         ||
-                        hit.collider.gameObject.layer == 21
+                        hit.collider.gameObject.layer == Constants.Layers.EnemyOnlyCollision
                         )
                         {
                             makeAdd = false;
