@@ -149,7 +149,7 @@ public class BodyPart : Entity
         {
             foreach (Renderer r in ShowDestroyedMeshArray)
             {
-                r.gameObject.layer = 0;//Default
+                r.gameObject.layer = Constants.Layers.Default;
             }
         }
     }
@@ -199,7 +199,7 @@ public class BodyPart : Entity
         {
             foreach (GameObject g in LayerToZeroArray)
             {
-                g.layer = 0;//Default
+                g.layer = Constants.Layers.Default;
             }
         }
 
@@ -394,7 +394,7 @@ public class MegashipCannon : SingleAxisTurretBodyPart
         base.RunDeathAction(damageData);
 
         // Only the first hit collider is moved to layer 8.
-        HitColliders[0].Collider.gameObject.layer = 8;
+        HitColliders[0].Collider.gameObject.layer = Constants.Layers.Terrain;
         MainLight.FadeOutLight(0.35f);//Duration is irrelevant
         MeshFX.Shaker.Shake(0.1f, 0.3f);
     }

@@ -336,7 +336,7 @@ public class CableCleanserBase : Character
         {
             // Moves terrain colliders to layer 0, changing what they collide with once the boss is
             // gone.
-            item.gameObject.layer = 0;
+            item.gameObject.layer = Constants.Layers.Default;
         }
 
         Top.Explode();

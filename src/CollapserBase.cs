@@ -58,7 +58,7 @@ public class CollapserBase : RouteDependant
             {
                 // Moving the trigger collider to layer 0 keeps it from reporting again to whatever
                 // filters by its layer.
-                this.TriggerCollider.gameObject.layer = 0;
+                this.TriggerCollider.gameObject.layer = Constants.Layers.Default;
             }
             this.HasBeenTriggered = true;
         }

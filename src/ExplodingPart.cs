@@ -178,7 +178,7 @@ public class ExplodingPart : MonoBehaviour
             Collider.enabled = true;
             // Layer 0 at first; RoutineDistance moves the collider to layer 19 after
             // BecomeCollidableTime.
-            Collider.gameObject.layer = 0;
+            Collider.gameObject.layer = Constants.Layers.Default;
             Collider.isTrigger = false;
         }
 
@@ -431,7 +431,7 @@ public class ExplodingPart : MonoBehaviour
 
                 if (Collider != null)
                 {
-                    Collider.gameObject.layer = 0;
+                    Collider.gameObject.layer = Constants.Layers.Default;
                     Collider.isTrigger = true;
                     Collider.enabled = ColliderShouldBeActiveWhenRestored;
                 }

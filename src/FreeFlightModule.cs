@@ -300,7 +300,7 @@ public class FreeFlightModule : MonoBehaviour
         }
         else
         {
-            TerrainCollider.gameObject.layer = 0;
+            TerrainCollider.gameObject.layer = Constants.Layers.Default;
         }
     }
 

@@ -37,7 +37,7 @@ public class FrostFleaBattle : MonoBehaviour
     public void FrostFleaKilled()
     {
         FrostBarrierPTFX.Stop();
-        FrostBarrierDamageCollider.gameObject.layer = 0;
+        FrostBarrierDamageCollider.gameObject.layer = Constants.Layers.Default;
     }
 
     /// <summary>

@@ -74,7 +74,7 @@ public class Giblet : MonoBehaviour
 
 	public void Hide()
 	{
-		base.gameObject.layer = 0;
+		base.gameObject.layer = Constants.Layers.Default;
 		this.SphereCollider.enabled = false;
 		this.RB.velocity = Vector3.zero;
 		this.RB.angularVelocity = Vector3.zero;

@@ -106,12 +106,12 @@ public class Gorgoroth : Character
 		{
 			if(com)
 			{
-				c.gameObject.layer = 8;
+				c.gameObject.layer = Constants.Layers.Terrain;
 			}
 			else
 			{
 				// Layer 0 drops terrain detection; layer 8 puts it back.
-				c.gameObject.layer = 0; //We don't need TerrainCheck detection when we're off screen
+				c.gameObject.layer = Constants.Layers.Default; //We don't need TerrainCheck detection when we're off screen
 			}
 		}
 	}

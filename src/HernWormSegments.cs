@@ -237,7 +237,7 @@ public class HernWormSegments: FreeWorm
 
 		// Moving segments to the default layer stops them taking further hits during the chain.
 		foreach(var segment in SegmentArray)
-		segment.Transform.gameObject.layer = 0;	//Default layer
+		segment.Transform.gameObject.layer = Constants.Layers.Default;
 
 
 		yield return waitTime;

@@ -61,7 +61,7 @@ public class ItemPickup : MonoBehaviour
 		{
 			// Layer 0 keeps the player from collecting the item until Go, or the end of the grow,
 			// sets PlayerCollectionLayer.
-			CollectCollider.gameObject.layer = 0;
+			CollectCollider.gameObject.layer = Constants.Layers.Default;
 		}
 		if(SpriteRenderer)
 		{
@@ -676,7 +676,7 @@ public class ItemPickup : MonoBehaviour
 
 			if(CollectCollider)
 			{
-				CollectCollider.gameObject.layer = 0;
+				CollectCollider.gameObject.layer = Constants.Layers.Default;
 			}
 			if (SpriteAnimator)
 			{

@@ -39,7 +39,7 @@ public class JellyMotherTentacle : Character
             }
             else
             {
-                collider.Collider.gameObject.layer = 0;
+                collider.Collider.gameObject.layer = Constants.Layers.Default;
             }
         }
     }

@@ -1645,7 +1645,7 @@ public class JellyQueen : Character
         }
 
         // Layer 0 takes the body's terrain collider out of the layer it used before.
-        BodyTerrainCollider.gameObject.layer = 0;
+        BodyTerrainCollider.gameObject.layer = Constants.Layers.Default;
 
         // The lists are cleared only after every part has been blown away or removed, so later
         // loops over these lists do nothing.

@@ -703,7 +703,7 @@ public class Kingspin : Character
         }
         // Once moved to layer 0, the intact terrain collider drops out of whatever layer-based
         // checks used it, and the destroyed-terrain collider takes over.
-        TerrainCollider.gameObject.layer = 0;
+        TerrainCollider.gameObject.layer = Constants.Layers.Default;
         DestroyedTerrainCollider.gameObject.SetActive(value: true);
         RunnerStage.ActivateXylasRage(false);
         Explode();

@@ -21,7 +21,7 @@ public class KykrisCocoon : Character
 	{
 		base.Initiate (runnerStage);
 		// Layer set at initiate; ET_StartAI moves it to 17 and death puts it back to 8.
-		HitColliders [0].Collider.gameObject.layer = 8;
+		HitColliders [0].Collider.gameObject.layer = Constants.Layers.Terrain;
 	}
 	public override void Spawn (SpawnType spawnType)
 	{
@@ -129,7 +129,7 @@ public class KykrisCocoon : Character
 	protected override void RunDeathAction (DamageData damageData)
 	{
 		base.RunDeathAction (damageData);
-		HitColliders [0].gameObject.layer = 8;
+		HitColliders [0].gameObject.layer = Constants.Layers.Terrain;
 		foreach (PlainsSoldier soldier in SoldierList)
 		{
 			if (soldier != null)
@@ -151,7 +151,7 @@ public class KykrisCocoon : Character
 		yield return new WaitForSeconds (shakeTime);
 		MeshFX.IsVisible = false;
 		CocoonExplosionPTFX.Go (RunnerStage, true);
-		HitColliders [0].gameObject.layer = 0;
+		HitColliders [0].gameObject.layer = Constants.Layers.Default;
 		KingKykris.EmergeFromCocoon ();
 	}
 }

@@ -472,7 +472,7 @@ public class LandingPad : Entity
     {
         if (com)
         {
-            HitColliders[0].gameObject.layer = 8;
+            HitColliders[0].gameObject.layer = Constants.Layers.Terrain;
         }
         else
         {

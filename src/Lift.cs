@@ -114,7 +114,7 @@ public class Lift : AreaDependant
         }
         else
         {
-            ActivationCollider.gameObject.layer = 0;
+            ActivationCollider.gameObject.layer = Constants.Layers.Default;
         }
     }
 }

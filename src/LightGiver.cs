@@ -350,7 +350,7 @@ public class LightGiver : Character
         yield return new WaitForSeconds(2.5f);
         RunnerStage.AutoMoveToNextNode(2f);
         // Layer 0 stops the main hit collider from being targeted during the explosion.
-        HitColliders[0].SetLayer(0);
+        HitColliders[0].SetLayer(Constants.Layers.Default);
         ArmTerrainCollider.gameObject.SetActive(false);
         FlamePTFX.Stop();
         ExplodePTFX.Go(RunnerStage);

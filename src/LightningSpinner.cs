@@ -164,7 +164,7 @@ public class LightningSpinner : Entity {
         CentralPTFX.Stop();
 
         // Set the layer so that we cant take damage or hit things
-        CapsuleCollider.gameObject.layer = 0;
+        CapsuleCollider.gameObject.layer = Constants.Layers.Default;
 
         Destroy(gameObject, 1f);
     }

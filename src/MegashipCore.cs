@@ -139,7 +139,7 @@ public class MegashipCore : Character
 		{
 			// When closed, only the first hit collider is moved to layer 8 rather than disabled;
 			// other colliders keep their current state.
-			HitColliders[0].Collider.gameObject.layer = 8;
+			HitColliders[0].Collider.gameObject.layer = Constants.Layers.Terrain;
 		}
 	}
 

@@ -90,7 +90,7 @@ public class PlayerOrbiter : MonoBehaviour {
             else {
                 // A drone that is not expanded starts on layer 0 at zero scale, so it stays hidden
                 // and takes no hits until Expand runs.
-                gameObject.layer    = 0;
+                gameObject.layer    = Constants.Layers.Default;
                 transform.localScale = Vector3.zero;
             }
 
@@ -162,7 +162,7 @@ public class PlayerOrbiter : MonoBehaviour {
                 TrailMeshRenderer.enabled = false;
 
                 TrailAnimator.AnimationOn = false;
-                gameObject.layer          = 0;
+                gameObject.layer          = Constants.Layers.Default;
             }
         }
     }
@@ -249,7 +249,7 @@ public class PlayerOrbiter : MonoBehaviour {
     }
 
     public void Kill( Vector3 centralPoint ) {
-        gameObject.layer = 0;
+        gameObject.layer = Constants.Layers.Default;
         ExplodingPart.Explode( Player.RunnerStage, centralPoint, new DamageData() );
     }
 

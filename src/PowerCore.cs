@@ -446,7 +446,7 @@ public class PowerCore : Character
         base.RunDeathAction(damageData);
         // Moves the hit collider to another layer while the death sequence plays. It goes back to
         // layer 0 before the boss explodes.
-        HitColliders[0].gameObject.layer = 8;
+        HitColliders[0].gameObject.layer = Constants.Layers.Terrain;
 
         if (LooseOrbiterList.Count > 0)
         {
@@ -484,7 +484,7 @@ public class PowerCore : Character
 
         yield return new WaitForSeconds(1.1f);
 
-        HitColliders[0].gameObject.layer = 0;
+        HitColliders[0].gameObject.layer = Constants.Layers.Default;
         MeshFX.StopDamageFlash();
 
         RunnerStage.ActivateXylasRage(false);

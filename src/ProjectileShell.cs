@@ -91,7 +91,7 @@ public class ProjectileShell : MonoBehaviour
 
     private void Hide()
     {
-        gameObject.layer = 0;
+        gameObject.layer = Constants.Layers.Default;
         Renderer.enabled = false;
         RB.collisionDetectionMode = CollisionDetectionMode.ContinuousSpeculative;
         RB.isKinematic = true;

@@ -14,7 +14,7 @@ public class RoomAreaTrigger : AreaTriggerBase
     {
         // Switches to the default layer once the player has touched it. How the layer change
         // affects later contact is not decided here.
-        base.gameObject.layer = 0;
+        base.gameObject.layer = Constants.Layers.Default;
         Vector3 offsetDirection = base.transform.position - playerPos;
         // The sign of the dot product with the trigger's up axis gives the crossing direction. A
         // positive value means the trigger lies ahead along up, which counts as entering. A value

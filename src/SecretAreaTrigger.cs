@@ -19,7 +19,7 @@ public class SecretAreaTrigger : AreaTriggerBase
             SecretTriggered(runnerStage);
         }
 
-        base.gameObject.layer = 0;
+        base.gameObject.layer = Constants.Layers.Default;
         // The secret camera extents are rewritten on every pass, before the direction is known.
         runnerStage.CamStage.ExtensionDataSecret = new CamExtensionData(Vector2.zero, ExtensionUpper, ExtensionLower, ExtensionForward,
             ExtensionBackward, ExtensionPercentUpper, ExtensionPercentLower, ExtensionPercentForward, ExtensionPercentBackward, 0, 0, 0, 0);

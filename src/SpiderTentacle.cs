@@ -84,7 +84,7 @@ public class SpiderTentacle : FiringFlexibleTentacle
 			}
 			else
 			{
-				dc.Collider.gameObject.layer = 0;
+				dc.Collider.gameObject.layer = Constants.Layers.Default;
 			}
 		}
 	}

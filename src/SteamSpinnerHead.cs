@@ -45,7 +45,7 @@ public class SteamSpinnerHead : Character
 	{
 		this.PreSteamPTFX.Stop();
 		this.SteamPTFX.FadeOutLight(0.15f);
-		this.SteamDamageCollider.gameObject.layer = 0;
+		this.SteamDamageCollider.gameObject.layer = Constants.Layers.Default;
 	}
 
 #endregion

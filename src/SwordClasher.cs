@@ -112,7 +112,7 @@ public class SwordClasher : MonoBehaviour
 		if (this.IsActive)
 		{
 			this.IsActive = false;
-			base.gameObject.layer = 0;
+			base.gameObject.layer = Constants.Layers.Default;
 		}
 	}
 

@@ -457,7 +457,7 @@ public class TankBase : GroundedEnemy
 
         // disable tank's own collider and all attached Non-Enemy-Parts so that their normals aren't detected
         int tankLayer = HitColliders[0].gameObject.layer;
-        HitColliders[0].gameObject.layer = 0;
+        HitColliders[0].gameObject.layer = Constants.Layers.Default;
 
         int hits = 0;
         Vector3 addedNormal = Vector3.zero;

@@ -28,7 +28,7 @@ public class WarpPortalTrigger : AreaTriggerBase
         {
             WarpLoopPTFX.Stop(0.2f);
             // Layer 0 stops the portal from being triggered again while it is inactive.
-            gameObject.layer = 0;
+            gameObject.layer = Constants.Layers.Default;
         }
     }
 
@@ -45,7 +45,7 @@ public class WarpPortalTrigger : AreaTriggerBase
     public override void TriggerArea(RunnerStage runnerStage, CamRouteTraveller mainRouteTraveller, Vector3 playerPos)
     {
         // Disables further triggering straight away so one entry fires once.
-        gameObject.layer = 0;
+        gameObject.layer = Constants.Layers.Default;
         if (IsInWarp)
         {
             // The offset is zero, and the last four values are passed as zero while the remaining
