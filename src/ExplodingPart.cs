@@ -340,7 +340,7 @@ public class ExplodingPart : MonoBehaviour
                 if (becameCollidable == false && Collider != null && timer >= BecomeCollidableTime)
                 {
                     becameCollidable = true;
-                    Collider.gameObject.layer = 19;
+                    Collider.gameObject.layer = Constants.Layers.CollidesWithTerrain;
                 }
 
                 if (Vector3.Distance(transform.position, startPoint) > MaxDistance)

@@ -36,7 +36,7 @@ public class FallingEnemy : MonoBehaviour
 
         IsActive = true;
         WaterCollider.enabled = true;
-        WaterCollider.gameObject.layer = 19; // FallingPiece
+        WaterCollider.gameObject.layer = Constants.Layers.CollidesWithTerrain; // FallingPiece
         this.DamageCollider.gameObject.SetActive(true);
     }
 

@@ -128,7 +128,7 @@ public class FlamethrowerCollider : DamageColliderContact
                 break;
         }
 
-        TerrainCollider.gameObject.layer = 19;
+        TerrainCollider.gameObject.layer = Constants.Layers.CollidesWithTerrain;
 
         IsActive = true;
 

@@ -296,7 +296,7 @@ public class FreeFlightModule : MonoBehaviour
         if (com)
         {
             // Layer 30 turns terrain collisions on for this collider and layer 0 turns them off.
-            TerrainCollider.gameObject.layer = 30;
+            TerrainCollider.gameObject.layer = Constants.Layers.FlyingEnemy;
         }
         else
         {

@@ -47,7 +47,7 @@ public class Giblet : MonoBehaviour
 		this.RB.AddTorque(force, ForceMode.Impulse);
 		this.SphereCollider.enabled = true;
 		this.SphereCollider.radius = gibData.ColliderScale;
-		base.gameObject.layer = 22;
+		base.gameObject.layer = Constants.Layers.Giblet;
 		base.StartCoroutine("RoutineUpdate");
 	}
 

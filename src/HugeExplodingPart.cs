@@ -127,11 +127,11 @@ public class HugeExplodingPart : ExplodingPart
         {
             if (CanColliderWithOtherExplodingParts)
             {
-                Collider.gameObject.layer = 22; // Exploding part layer
+                Collider.gameObject.layer = Constants.Layers.Giblet; // Exploding part layer
             }
             else
             {
-                Collider.gameObject.layer = 19;
+                Collider.gameObject.layer = Constants.Layers.CollidesWithTerrain;
             }
         }
     }

@@ -47,7 +47,7 @@ public class KykrisCocoon : Character
 	public void ET_StartAI()
 	{
 		StartCoroutine (RoutineGo ());
-		HitColliders [0].Collider.gameObject.layer = 17;
+		HitColliders [0].Collider.gameObject.layer = Constants.Layers.DestructibleTerrainEnemy;
 		SoundPlayer.MusicController.PlayMiniBossMusic ();
 		AddBossBar (BossType.KykrisCocoon, false);
 

@@ -476,7 +476,7 @@ public class LandingPad : Entity
         }
         else
         {
-            HitColliders[0].gameObject.layer = 17;
+            HitColliders[0].gameObject.layer = Constants.Layers.DestructibleTerrainEnemy;
         }
     }
 

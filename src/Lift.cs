@@ -110,7 +110,7 @@ public class Lift : AreaDependant
     {
         if ( com )
         {
-            ActivationCollider.gameObject.layer = 23;
+            ActivationCollider.gameObject.layer = Constants.Layers.PlayerEventTrigger;
         }
         else
         {

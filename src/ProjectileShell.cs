@@ -33,7 +33,7 @@ public class ProjectileShell : MonoBehaviour
     {
         IsActive = true;
         BounceCount = 0;
-        gameObject.layer = 19;
+        gameObject.layer = Constants.Layers.CollidesWithTerrain;
 
         Renderer.enabled = true;
 

@@ -35,7 +35,7 @@ public class SwordClasher : MonoBehaviour
 		if (!this.IsActive)
 		{
 			this.IsActive = true;
-			base.gameObject.layer = 29;
+			base.gameObject.layer = Constants.Layers.SwordClash;
 		}
 		base.transform.position = swingData.Origin;
 		this.Collider.height = swingData.RayLength;
@@ -68,7 +68,7 @@ public class SwordClasher : MonoBehaviour
 		if (!this.IsActive)
 		{
 			this.IsActive = true;
-			base.gameObject.layer = 29;
+			base.gameObject.layer = Constants.Layers.SwordClash;
 			base.StartCoroutine(this.RoutineUpdateSphereCollision());
 		}
 	}

@@ -97,7 +97,7 @@ public class TycridEarthSpike : Character
 				if (!hasBecomeNonLethal && scaleValue > 0.9f)
 				{
 					hasBecomeNonLethal = true;
-					HitColliders[0].SetLayer(18);
+					HitColliders[0].SetLayer(Constants.Layers.DestructibleTerrainNeutral);
 				}
 
 				// The vibrate value swings between 1 and -1, crossing the full range in 0.03

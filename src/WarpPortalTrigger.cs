@@ -38,7 +38,7 @@ public class WarpPortalTrigger : AreaTriggerBase
 
         PreWarpPTFX.Stop();
         // Moving to layer 23 is what makes the portal triggerable once the pre-warp finishes.
-        gameObject.layer = 23;
+        gameObject.layer = Constants.Layers.PlayerEventTrigger;
         WarpLoopPTFX.Go(RunnerStage, true);
     }
 

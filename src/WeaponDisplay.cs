@@ -28,7 +28,7 @@ public class WeaponDisplay : MonoBehaviour
         var trans = RotationPointTrans.GetComponentsInChildren<Transform>();
         for (int i = 0; i < trans.Length; i++)
         {
-            trans[i].gameObject.layer = 31;
+            trans[i].gameObject.layer = Constants.Layers.RenderTexture;
         }
 
         // Every lightning bolt under the rotation point is pointed at the preview camera.
