@@ -158,16 +158,8 @@ public class EnemySpawnPoint : EnemySpawnTriggerBase
 
     IEnumerator RoutineGoEventList()
     {
-        // spawnTotal sums the SpawnTotal of all SpawnWave events; each wave's counter is seeded
-        // with that wave's own count. With waves of 3 and 5, the counters start at 3 and 5.
-        int spawnTotal = 0;
-
-        foreach (var spawnEvent in SpawnEventList)
-        {
-            if (spawnEvent.EventType == EnemySpawnPointEventType.SpawnWave)
-                spawnTotal += spawnEvent.SpawnTotal;
-        }
-
+        // Each wave's counter is seeded with that wave's own count. With waves of 3 and 5, the
+        // counters start at 3 and 5.
         EnemyDeathCount.Add(SpawnEventList[0].SpawnTotal);
 
         bool isFinished = false;
