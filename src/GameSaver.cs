@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Rewired;
 using UnityEngine;
@@ -321,6 +322,7 @@ public class GameSaver : MonoBehaviour
 			if (PathExists(type, slot))
 			{
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
+				binaryFormatter.Binder = new SaveDataBinder();
 				FileStream fileStream = File.Open(GetPath(type, slot), FileMode.Open);
 				SaveSlotData saveSlotData = null;
 				try
@@ -355,6 +357,7 @@ public class GameSaver : MonoBehaviour
 			if (PathExists(type, slot))
 			{
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
+				binaryFormatter.Binder = new SaveDataBinder();
 				FileStream fileStream = File.Open(GetPath(type, slot), FileMode.Open);
 				SaveSlotData saveSlotData = null;
 				try
@@ -387,6 +390,7 @@ public class GameSaver : MonoBehaviour
 			if (PathExists(loadType, slot))
 			{
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
+				binaryFormatter.Binder = new SaveDataBinder();
 				FileStream fileStream = File.Open(GetPath(loadType, slot), FileMode.Open);
 				switch (loadType)
 				{
@@ -856,6 +860,35 @@ public class GameSaver : MonoBehaviour
 			return "Controls";
 		default:
 			return "";
+		}
+	}
+
+	/// <summary>
+	/// Lets a save file name only the game's own types and the generic lists, dictionaries and
+	/// comparers of them that the saves hold, so that a file from elsewhere can't have the
+	/// formatter build any other type.
+	/// </summary>
+	private class SaveDataBinder : SerializationBinder
+	{
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			Type type = Type.GetType(typeName + ", " + assemblyName);
+			if (type == null || !IsSaveType(type))
+			{
+				throw new SerializationException("A save file can't hold " + typeName);
+			}
+			return type;
+		}
+
+		private static bool IsSaveType(Type type)
+		{
+			if (!type.IsGenericType)
+			{
+				return type.Assembly == typeof(GameSaver).Assembly || type.IsPrimitive || type == typeof(string);
+			}
+			Type definition = type.GetGenericTypeDefinition();
+			bool isCollection = definition == typeof(List<>) || definition == typeof(Dictionary<,>) || definition == typeof(KeyValuePair<,>) || (type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(EqualityComparer<>));
+			return isCollection && Array.TrueForAll(type.GetGenericArguments(), IsSaveType);
 		}
 	}
 }
