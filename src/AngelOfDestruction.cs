@@ -218,14 +218,14 @@ public class AngelOfDestruction : Character {
 
 		if (powerUp){
 
-			SlashCollider.Damage = SlashDamageNormal;
+			SlashCollider.Damage = SlashDamagePoweredUp;
 			ShotInterval = 3.2f;
 
 			if (IsVisible)
 				PoweredUpPTFX.Play();
 		}
 		else{
-			SlashCollider.Damage = SlashDamagePoweredUp;
+			SlashCollider.Damage = SlashDamageNormal;
 			ShotInterval = 3.6f;
 		}
 	}
