@@ -22,11 +22,9 @@ public class EnemyTentacle : Character
     {
         base.Initiate(runnerStage);
 
-        // This reads EnemyToken before the null check below, so a token is required in practice.
-        Position3D = EnemyToken.transform.position;
-
         if (EnemyToken != null)
         {
+            Position3D = EnemyToken.transform.position;
             transform.SetParent(EnemyToken.transform);
 
             transform.localScale = new Vector3(1, 1, 1);
