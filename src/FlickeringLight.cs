@@ -53,12 +53,10 @@ public class FlickeringLight : LightControl
             else
             {
                 Light.enabled = false;
+                enabled = false;
             }
 
             HasBeenInitiated = true;
-            // This leaves the component disabled even after FadeInLight turns it on above, so an
-            // auto flicker light does not animate until something enables it again.
-            enabled = false;
         }
     }
 
