@@ -527,8 +527,8 @@ public class LightningStrike : MonoBehaviour {
 
                 if (growthTimer < 1f) {
                     growthTimer = Mathf.MoveTowards(growthTimer, 1f, Time.deltaTime / growthDuration);
-                    distanceAlongPath = growthTimer * DamageSplinePath.PathLength;
                 }
+                distanceAlongPath = growthTimer * DamageSplinePath.PathLength;
 
                 hitTimer += Time.deltaTime;
                 // Checks happen every 0.11 seconds rather than every frame; without single-hit
