@@ -62,10 +62,6 @@ public class MuzzleFlareInstant : MuzzleFlare
 
     private void Update()
     {
-        // Counter is advanced twice per frame, here and again below, so the flash ends after about
-        // half of Lifespan in real time.
-        Counter += Time.deltaTime;
-
         // Moves the flash by how far the parent moved since the last frame, scaled per axis. X and
         // Z both use FollowMultiplierX.
         if (Parent != null)
