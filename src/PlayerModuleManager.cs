@@ -291,10 +291,10 @@ public class PlayerModuleManager : MonoBehaviour
         }
 
         // Heart of Xyla
+        HeartOfXylaEquipped = ModuleEquippedDictionary[ModuleType.HeartOfXyla];
+
         if (ModuleEquippedDictionary[ModuleType.HeartOfXyla] != heartOfXylaPreValue)
         {
-            HeartOfXylaEquipped = ModuleEquippedDictionary[ModuleType.HeartOfXyla];
-
             if (ModuleEquippedDictionary[ModuleType.HeartOfXyla])
             {
                 ObjectPoolManager.AddPTFXPool(PooledPTFXType.XylaRageHit);
