@@ -318,8 +318,7 @@ public class SingleAxisTurretBodyPart : BodyPart
     {
         if (PooledProjectileRef != null)
         {
-            // Any set PooledProjectileRef fires GreenPlasmaShot; its own value is not read.
-            RunnerStage.FirePooledProjectile(PooledProjectileType.GreenPlasmaShot, firePos, fireDir, MainRouteForward, Turret, AttackerType.Enemy, speed, true, 1f);
+            RunnerStage.FirePooledProjectile(PooledProjectileRef.ProjectileType, firePos, fireDir, MainRouteForward, Turret, AttackerType.Enemy, speed, true, 1f);
         }
         else
         {
