@@ -244,20 +244,8 @@ public class WA_Skysplitter_Old : WA_ChargeUp
             }
         }
 
-        if (isPoweredUp)
+        if (!isPoweredUp)
         {
-            for (int i = 0; i < SideShotAngleArray.Length; i++)
-            {
-                RunnerStage.FirePooledLaserBeam(PooledProjectileType.SkysplitterBeam, DestroyerTurretTransform, 1f, false, true, SideShotAngleArray[i]);
-            }
-        }
-        else
-        {
-            for (int i = 0; i < SideShotAngleArray.Length; i++)
-            {
-                RunnerStage.FirePooledLaserBeam(PooledProjectileType.SkysplitterBeamWeak, DestroyerTurretTransform, 1f, false, true, SideShotAngleArray[i]);
-            }
-
             // Unpowered shots add one extra straight weak beam that is registered with the stage.
             RunnerStage.FirePooledLaserBeam(PooledProjectileType.SkysplitterBeamWeak, DestroyerTurretTransform, 1f, true, true);
         }
