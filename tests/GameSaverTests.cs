@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Rewired;
 using UnityEngine;
@@ -216,7 +217,21 @@ public class GameSaverTests : DataFolderTests {
         Assert.Contains("A", padMap.ElementMapsWithAction(Cancel).Select(button => button.elementIdentifierName));
     }
 
-    /// <summary>A missing or damaged file, or settings of another version, leave the game's values as they are.</summary>
+    /// <summary>An object that isn't the game's, which notes when a formatter builds it.</summary>
+    [Serializable]
+    private class ForeignObject {
+        public static bool WasBuilt;
+
+        [OnDeserialized]
+        private void Built(StreamingContext context) {
+            WasBuilt = true;
+        }
+    }
+
+    /// <summary>
+    /// A missing or damaged file, a file holding what isn't the game's (refused before it is
+    /// built), or settings of another version, leave the game's values as they are.
+    /// </summary>
     [Fact]
     public void AMissingOrDamagedFileLeavesTheValuesAsTheyAre() {
         Persistence persistence = NewPersistence();
@@ -238,6 +253,12 @@ public class GameSaverTests : DataFolderTests {
         Assert.False(persistence.GameSaver.LoadGame(SaveType.OverallProgress, 0));
         Assert.Equal(7, data.KillCount);
         Assert.Equal(3, data.UnlockProgress);
+
+        using (FileStream stream = File.Create(SavePath("Slot_0"))) {
+            new BinaryFormatter().Serialize(stream, new ForeignObject());
+        }
+        Assert.False(persistence.GameSaver.LoadGame(SaveType.Game, 0));
+        Assert.False(ForeignObject.WasBuilt);
 
         using (FileStream stream = File.Create(SavePath("Settings"))) {
             new BinaryFormatter().Serialize(stream, new SettingsData { SettingsVersion = 0, VolumeMaster = 1 });
