@@ -5,10 +5,12 @@ using Xunit;
 
 /// <summary>
 /// MeshFX fades a mesh out in the Standard shader's Fade mode and, faded back in, gives the mesh its
-/// own render mode back (StandardShaderUtils switches the material).
+/// own render mode back (StandardShaderUtils switches the material). A flickering light set to
+/// flicker on its own fades in as it comes into the scene.
 /// </summary>
 public class MeshFXTests : IDisposable {
     public void Dispose() {
+        Stage.CanUpdate = false;
         StandInEngine.Reset();
     }
 
@@ -34,6 +36,22 @@ public class MeshFXTests : IDisposable {
         Assert.True(finished);
         Assert.Equal(1f, material.color.a);
         AssertMode(material, "_ALPHATEST_ON", 2450);
+    }
+
+    [Fact]
+    public void AnAutoFlickerLightFadesInWhenItsPrefabIsPlacedInTheScene() {
+        GameObject prefab = StandInEngine.NewAsset("Glow");
+        FlickeringLight prefabLight = prefab.AddComponent<FlickeringLight>();
+        prefabLight.Light = prefab.AddComponent<Light>();
+        prefabLight.Light.intensity = 2f;
+        prefabLight.AutoFlicker = true;
+
+        Stage.CanUpdate = true;
+        FlickeringLight light = UnityEngine.Object.Instantiate(prefab).GetComponent<FlickeringLight>();
+        Program.Run(0.3f);
+
+        Assert.True(light.Light.enabled);
+        Assert.True(light.Light.intensity > 0f, $"intensity {light.Light.intensity}");
     }
 
     private static void AssertMode(Material material, string keyword, int renderQueue) {
