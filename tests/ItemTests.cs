@@ -79,6 +79,26 @@ public class ItemTests : IDisposable {
     }
 
     [Fact]
+    public void HeartOfXylaStillStartsItsRageAfterAnotherModuleIsEquippedBesideIt() {
+        S.RunnerStage.StageType = StageType.Space;
+        Player player = S.SpawnPlayer();
+        S.AddEffectPools(PooledPTFXType.XylaRageHit);
+        PlayerModuleManager modules = player.ModuleManager;
+
+        // Heart of Xyla chosen for the first slot on the landing pad, then another module for the
+        // second (MenuLandingPad.ModuleSelectedFromInventory).
+        modules.SetModule(ModuleType.HeartOfXyla, 0);
+        modules.UpdateModuleEffects();
+        modules.SetModule(ModuleType.ItemMagnet, 1);
+        modules.UpdateModuleEffects();
+        // A boss's entry into battle (DragonMech.ET_LeapIntoBattle).
+        S.RunnerStage.ActivateXylasRage(true);
+
+        Assert.True(modules.HeartOfXylaActive);
+        Assert.Equal(1.4f, modules.HeartOfXylaDamageMultiplier);
+    }
+
+    [Fact]
     public void AnUpgradeOnTheLandingPadSpendsItsBloodMetalAndUnlocksItsAchievements() {
         // The first stage, where a weapon can be upgraded once.
         S.RunnerStage.StageType = StageType.Space;

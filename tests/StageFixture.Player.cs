@@ -253,6 +253,7 @@ public sealed partial class StageFixture {
         Set(player.ModuleManager, "RevengeBurstPool", new PTFXPool());
         player.ModuleManager.CrashWavePool = new PTFXPool();
         player.ModuleManager.TitanSlashPool = new PTFXPool();
+        Set(player.ModuleManager, "HeartOfXylaPTFX", Child(obj, "Heart Of Xyla PTFX").AddComponent<PooledPTFX>());
         player.BuffManager = obj.AddComponent<PlayerBuffManager>();
         Set(player.BuffManager, "Player", player);
         player.PlayerFX = obj.AddComponent<PlayerFX>();
