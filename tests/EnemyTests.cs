@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// Enemies on a stage: a token spawns its enemy when the screen reaches it, an event that enables
-/// the actions of a token not yet spawned goes on with its list, and a wave's last kill, or a
-/// spawn point's lone enemy's kill, gives the wave's bonus.
+/// the actions of a token not yet spawned goes on with its list, a wave's last kill, or a spawn
+/// point's lone enemy's kill, gives the wave's bonus, a tentacle spawner's tentacle sways, and a
+/// megaship block's turret fires the shot type of its reference.
 /// </summary>
 [Collection("StandInEngine")]
 public class EnemyTests : IDisposable {
@@ -82,6 +85,91 @@ public class EnemyTests : IDisposable {
         trigger.Trigger(S.RunnerStage);
         Program.Run(0.1f);
         Assert.True(wayOn.activeSelf);
+    }
+
+    [Fact]
+    public void ATentacleSpawnersTentacleGrowsUnderItAndSwaysOnItsTimer() {
+        GameObject tentacleObj = StandInEngine.NewAsset("Tentacle");
+        EnemyTentacle tentacle = StageFixture.NewCharacter<EnemyTentacle>(tentacleObj, Constants.Layers.EnemyHit);
+        tentacle.HitViewSize = new Vector2(2f, 2f);
+        StageFixture.Set(tentacle, "TentacleSegmentArray", TentacleSegments(StageFixture.Child(tentacleObj, "Bone").transform));
+        TentacleSpawner spawner = new GameObject("Tentacle Spawner").AddComponent<TentacleSpawner>();
+        StageFixture.Set(spawner, "TentacleObj", tentacleObj);
+        UniversalTimer timer = new GameObject("Timer").AddComponent<UniversalTimer>();
+        timer.Initiate(S.RunnerStage);
+        // As the stage's Awake sets it.
+        S.RunnerStage.StandardScale = Vector3.one;
+        Stage.CanUpdate = true;
+
+        spawner.Initiate(S.RunnerStage, timer);
+        spawner.GenerateTentacle();
+        StageFixture.RunFrames(1);
+
+        EnemyTentacle grown = Assert.Single(spawner.GetComponentsInChildren<EnemyTentacle>());
+        Assert.True(grown.IsAlive && grown.InActiveView);
+        Assert.Equal(Vector3.one, grown.transform.localScale);
+        // At the timer's start the sway is at its far side, the weave's 30 degrees back.
+        Assert.Equal(-30f, Mathf.DeltaAngle(0f, Array.Find(grown.GetComponentsInChildren<Transform>(), bone => bone.name == "Bone").localEulerAngles.z), 2);
+    }
+
+    [Fact]
+    public void AMegashipBlocksTurretFiresTheProjectileTypeOfItsPooledProjectileReference() {
+        S.SpawnPlayer();
+        // Two of the stage's standard pools, of one shot each.
+        foreach (PooledProjectileType type in new[] { PooledProjectileType.GreenPlasmaShot, PooledProjectileType.PlasmaOrb }) {
+            S.RunnerStage.ObjectPool.ProjectilePoolObjDictionary[type] = StageFixture.ProjectilePoolPrefab(type.ToString(), 1);
+            S.RunnerStage.ObjectPool.AddProjectilePool(type);
+        }
+
+        GameObject blockObj = StandInEngine.NewAsset("Megaship Block");
+        blockObj.transform.position = new Vector3(5f, -3f, 0f);
+        MegashipBlock block = StageFixture.NewCharacter<MegashipBlock>(blockObj, Constants.Layers.EnemyHit);
+        block.HitViewSize = new Vector2(4f, 4f);
+        GameObject turretObj = StageFixture.Child(blockObj, "Turret");
+        SingleAxisTurretBodyPart turret = turretObj.AddComponent<SingleAxisTurretBodyPart>();
+        turret.HitViewSize = new Vector2(2f, 2f);
+        turret.HitColliders = new List<HitCollider>();
+        turret.CanCheckIfInView = true;
+        turret.Turret = StageFixture.Child(turretObj, "Barrels").transform;
+        StageFixture.Set(turret, "BaseTrans", turretObj.transform);
+        StageFixture.Set(turret, "BarrelsTrans", turret.Turret);
+        StageFixture.Set(turret, "ChargeUp", StageFixture.Child(turretObj, "Charge Up").AddComponent<ChargeUpFX>());
+        StageFixture.Set(turret, "ProjectileSpeed", 10f);
+        // Fires as the block's shot cycle first wraps, 0.1 of a cycle in.
+        StageFixture.Set(turret, "FireTimeOffset", 0.9f);
+        PooledProjectileReference projectileRef = turretObj.AddComponent<PooledProjectileReference>();
+        projectileRef.ProjectileType = PooledProjectileType.PlasmaOrb;
+        StageFixture.Set(turret, "PooledProjectileRef", projectileRef);
+        block.BodyPartList = new List<BodyPart> { turret };
+        StageFixture.Set(block, "TurretList", new List<SingleAxisTurretBodyPart> { turret });
+        StageFixture.Set(block, "CannonList", new List<MegashipCannon>());
+        // Its EnemyControl updates the block, as its megaship does.
+        turret = (SingleAxisTurretBodyPart)S.RunnerStage.SpawnEnemy(blockObj).Character.BodyPartList[0];
+
+        // The block's shooting routine, started as it comes into view, counts the turrets' shot
+        // cycle; the part's own update, as a ship that updates its parts runs it, aims the turret.
+        for (int frame = 0; frame < 60; frame++) {
+            turret.UpdateNonFixed();
+            StageFixture.RunFrames(1);
+        }
+
+        // The plasma orb is out; the green plasma shot stays in its pool.
+        Assert.Equal((true, false), (Shot(PooledProjectileType.PlasmaOrb).IsAlive, Shot(PooledProjectileType.GreenPlasmaShot).IsAlive));
+    }
+
+    /// <summary>The one shot of the stage's pool of the type.</summary>
+    private Projectile Shot(PooledProjectileType type) {
+        return Assert.Single(S.RunnerStage.ProjectilePoolDictionary[type].AllProjectileList);
+    }
+
+    /// <summary>The tentacle's one segment, its bone at rest, with no weave offset.</summary>
+    private static Array TentacleSegments(Transform bone) {
+        Type segmentType = typeof(EnemyTentacle).GetNestedType("TentacleSegmentData", BindingFlags.NonPublic);
+        object segment = Activator.CreateInstance(segmentType);
+        segmentType.GetField("BoneTrans").SetValue(segment, bone);
+        Array segments = Array.CreateInstance(segmentType, 1);
+        segments.SetValue(segment, 0);
+        return segments;
     }
 
     /// <summary>A path through the points, each an event node of the path's default speed and spacing.</summary>

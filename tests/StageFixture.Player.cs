@@ -151,7 +151,7 @@ public sealed partial class StageFixture {
     }
 
     /// <summary>A pool of straight shots that hit enemies for 10 HP.</summary>
-    private static GameObject ProjectilePoolPrefab(string name, int total) {
+    public static GameObject ProjectilePoolPrefab(string name, int total) {
         GameObject shotObj = StandInEngine.NewAsset(name);
         ProjectileRaycast shot = shotObj.AddComponent<ProjectileRaycast>();
         shot.RB = shotObj.AddComponent<Rigidbody>();
