@@ -6,8 +6,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The player's weapons on a stage: the destroyer's shot, the sword's combo, the boost shield and
-/// the Wrath of Kykris's aim, with the hits that the engine's physics would report and the events
+/// The player's weapons on a stage: the destroyer's shot, the old Skysplitter's beams and muzzle
+/// flash, the Hellhammer's angel's slash, the sword's combo, the boost shield and the Wrath of
+/// Kykris's aim, with the hits that the engine's physics would report and the events
 /// that the player's animations would send called as the engine calls them.
 /// </summary>
 [Collection("StandInEngine")]
@@ -53,6 +54,59 @@ public class WeaponTests : IDisposable {
         // Back in the pool after its return delay: both shots can be pulled again.
         StageFixture.RunFrames(30);
         Assert.Contains(shot, new[] { pool.PullProjectile(), pool.PullProjectile() });
+    }
+
+    [Fact]
+    public void AnOldSkysplitterShotFiresOneBeamForEachSideAngleOfItsRank() {
+        Player player = S.SpawnPlayer();
+        StageFixture.RunFrames(2);
+        SkysplitterOld(player, 2);
+        ProjectilePool beams = S.RunnerStage.ObjectPool.ProjectilePoolDictionary[PooledProjectileType.SkysplitterBeam];
+        // With the energy for a powered shot.
+        player.Energy = 1000;
+
+        Press(Constants.Input.ActionId.Destroyer);
+        StageFixture.RunFrames(1);
+
+        // Rank 2's side angles are 0 and plus and minus 11 degrees: three of the pool's eight beams.
+        Assert.Equal(5, beams.AvailableLaserBeamList.Count);
+    }
+
+    [Fact]
+    public void AMuzzleFlashIsStillShownPastHalfItsLifespanAndEndsAfterIt() {
+        Player player = S.SpawnPlayer();
+        StageFixture.RunFrames(2);
+        SkysplitterOld(player, 0);
+        player.Energy = 1000;
+        Press(Constants.Input.ActionId.Destroyer);
+        StageFixture.RunFrames(1);
+        MuzzleFlareInstant flash = Assert.Single(UnityEngine.Object.FindObjectsOfType<MuzzleFlareInstant>(), flare => flare.enabled);
+
+        // Its lifespan is 1 s: shown 0.6 s after the shot, ended 1.1 s after it.
+        StageFixture.RunFrames(29);
+        Assert.True(flash.enabled);
+        StageFixture.RunFrames(25);
+        Assert.False(flash.enabled);
+    }
+
+    [Fact]
+    public void APoweredUpAngelSlashesWithThePoweredUpDamageAndANormalOneWithTheNormalDamage() {
+        Player player = S.SpawnPlayer();
+        Bat normalTarget = S.SpawnBat(), poweredTarget = S.SpawnBat();
+        StageFixture.RunFrames(2);
+        S.AddEffectPools(PooledPTFXType.AngelMissileImpact);
+        // As the Hellhammer spawns the angel, on a stage that isn't powered up yet.
+        player.SpawnAngelOfDestruction(AngelOfDestructionPrefab());
+        AngelOfDestruction angel = Assert.Single(UnityEngine.Object.FindObjectsOfType<AngelOfDestruction>());
+        DamageCollider slash = Assert.Single(angel.GetComponentsInChildren<DamageCollider>());
+
+        slash.Collision(normalTarget.HitColliders[0], normalTarget.CentralPoint, Vector3.right);
+        // As the Hellhammer's PowerUp powers it up.
+        player.PowerUpAngelOfDestruction();
+        slash.Collision(poweredTarget.HitColliders[0], poweredTarget.CentralPoint, Vector3.right);
+
+        Assert.Equal(100 - 60, normalTarget.HP);
+        Assert.Equal(100 - 80, poweredTarget.HP);
     }
 
     [Fact]
@@ -191,5 +245,83 @@ public class WeaponTests : IDisposable {
         for (int i = 0; i < 4; i++) {
             baseData.PTFXPoolArray[i] = new PTFXPool { PTFXObj = StandInEngine.NewAsset("Worm Explosion") };
         }
+    }
+
+    /// <summary>
+    /// The old Skysplitter in the player's destroyer slot at the rank, initiated as SetDestroyer
+    /// initiates a destroyer: the charge-up effects on the destroyer weapon, the weak and powered
+    /// muzzle flares in its data, and the Object Pool prefab's beam pools and impact effect pools.
+    /// No destroyer type names it, so SetDestroyer can't.
+    /// </summary>
+    private void SkysplitterOld(Player player, int rank) {
+        ObjectPoolManager pool = S.RunnerStage.ObjectPool;
+        pool.ProjectilePoolObjDictionary[PooledProjectileType.SkysplitterBeam] = BeamPool("Skysplitter Beam");
+        pool.ProjectilePoolObjDictionary[PooledProjectileType.SkysplitterBeamWeak] = BeamPool("Skysplitter Beam Weak");
+        pool.ProjectilePoolObjDictionary[PooledProjectileType.SkysplitterMegaBeam] = BeamPool("Skysplitter Mega Beam");
+        S.AddEffectPools(PooledPTFXType.SkysplitterBeamImpact, PooledPTFXType.SkysplitterBeamImpactWeak, PooledPTFXType.SkysplitterBeamImpactMega);
+        GameObject chargeUp = StandInEngine.NewAsset("Charge Up");
+        chargeUp.AddComponent<ChargeUpFX>();
+        player.WeaponManager.DestroyerWeapon.ObjArray = new GameObject[] { chargeUp, chargeUp };
+        WeaponBaseData baseData = StandInEngine.NewAsset("Weapon Data").AddComponent<WeaponBaseData>();
+        baseData.ObjArray = new GameObject[] { MuzzleFlash("Weak Muzzle Flash"), MuzzleFlash("Muzzle Flash") };
+        WeaponData weaponData = new WeaponData(baseData, DestroyerType.None, true, new UpgradeCostData[3][]) { Rank = rank };
+
+        WeaponAction skysplitter = player.gameObject.AddComponent<WA_Skysplitter_Old>();
+        player.WeaponManager.DestroyerAction = skysplitter;
+        skysplitter.Initiate(S.RunnerStage, player, player.WeaponManager, weaponData);
+    }
+
+    /// <summary>A pool of eight one-shot beams of the player.</summary>
+    private static GameObject BeamPool(string name) {
+        LaserBeam beam = StandInEngine.NewAsset(name).AddComponent<LaserBeam>();
+        beam.IsContinuous = false;
+        beam.BeamLayerArray = new LaserBeamLayer[0];
+        beam.PTFX = new LaserBeamPTFX[0];
+        beam.DamageCollider = StageFixture.CustomDamage(beam.gameObject, 25, AttackType.Beam);
+        ProjectilePool pool = StandInEngine.NewAsset(name + " Pool").AddComponent<ProjectilePool>();
+        pool.ProjectileObj = beam.gameObject;
+        pool.ProjectileTotal = 8;
+        pool.AttackerType = AttackerType.Player;
+        return pool.gameObject;
+    }
+
+    /// <summary>A flash of particles with the default lifespan of 1 s.</summary>
+    private static GameObject MuzzleFlash(string name) {
+        MuzzleFlareInstant flash = StandInEngine.NewAsset(name).AddComponent<MuzzleFlareInstant>();
+        StageFixture.Set(flash, "PTFX", flash.gameObject.AddComponent<ParticleSystem>());
+        return flash.gameObject;
+    }
+
+    /// <summary>
+    /// The Hellhammer's angel: its body, hair, sword and the slash's damage collider (60, or 80
+    /// powered up), its charge-up and powered-up effects, its slash impact and lightning strike,
+    /// and its beam pool.
+    /// </summary>
+    private static GameObject AngelOfDestructionPrefab() {
+        GameObject obj = StandInEngine.NewAsset("Angel Of Destruction");
+        AngelOfDestruction angel = obj.AddComponent<AngelOfDestruction>();
+        angel.RB = obj.AddComponent<Rigidbody>();
+        StageFixture.AddMeshFX(angel);
+        FlickeringLight chargeUpLight = StageFixture.Child(obj, "Charge Up Light").AddComponent<FlickeringLight>();
+        chargeUpLight.Light = chargeUpLight.gameObject.AddComponent<Light>();
+        StageFixture.Set(angel, "ChargeUpLight", chargeUpLight);
+        StageFixture.Set(angel, "HairRenderer", StageFixture.Child(obj, "Hair").AddComponent<MeshRenderer>());
+        StageFixture.Set(angel, "SwordRenderer", StageFixture.Child(obj, "Sword").AddComponent<MeshRenderer>());
+        StageFixture.Set(angel, "SlashCollider", StageFixture.CustomDamage(StageFixture.Child(obj, "Slash"), 0, AttackType.Melee));
+        StageFixture.Set(angel, "PoweredUpPTFX", StageFixture.Child(obj, "Powered Up").AddComponent<ParticleSystem>());
+        StageFixture.Set(angel, "LightningChargeUpPTFX", StageFixture.Child(obj, "Lightning Charge Up").AddComponent<ChargeUpFX>());
+        ProjectilePool frenzyBeams = StageFixture.Child(obj, "Frenzy Beams").AddComponent<ProjectilePool>();
+        frenzyBeams.ProjectileObj = StandInEngine.NewAsset("Frenzy Beam");
+        StageFixture.Set(angel, "AngelFrenzyBeamPool", frenzyBeams);
+        GameObject slashImpact = StandInEngine.NewAsset("Slash Impact");
+        slashImpact.AddComponent<PooledPTFX>();
+        StageFixture.Set(angel, "SlashImpactObj", slashImpact);
+        LightningStrike lightning = StandInEngine.NewAsset("Lightning Strike").AddComponent<LightningStrike>();
+        lightning.SplineHolder = StageFixture.Child(lightning.gameObject, "Splines").transform;
+        lightning.SplineList = new System.Collections.Generic.List<GameObject> {
+            StageFixture.Child(lightning.SplineHolder.gameObject, "Spline 0"), StageFixture.Child(lightning.SplineHolder.gameObject, "Spline 1")
+        };
+        StageFixture.Set(angel, "LightningStrikeObj", lightning.gameObject);
+        return obj;
     }
 }
